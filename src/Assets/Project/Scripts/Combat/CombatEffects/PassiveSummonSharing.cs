@@ -1,0 +1,4 @@
+public class PassiveSummonSharing : PassiveEffect
+{
+    public float ShareChance;
+}

@@ -1,0 +1,8 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class SerializableMetaUpgrade
+{
+	[SerializeField] public int ID;
+}

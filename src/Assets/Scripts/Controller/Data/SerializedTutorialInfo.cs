@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+
+[Serializable]
+public class SerializableTutorialInfo
+{
+	[SerializeField] public bool Happened;
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+public class MonsterCultivationDialogueEventManager : SmallEventDialogueEventManager
+{
+    [SerializeField] private int expAmount;
+    [SerializeField] private float favouredTypeMultiplier;
+
+    public void StartMonsterCultivationEvent()
+    {
+        Monster monster = (Monster)CurrentInteraction.GetSelection(0);
+        MonsterType chosenMonsterType = (MonsterType)CurrentInteraction.GetSelection(1);
+
+        monster.SkillManager.SkillPicker.AddLevelUpInfluence(chosenMonsterType.gameObject, favouredTypeMultiplier);
+
+        UIController.Instance.PostCombatMenu.Open(monster, expAmount, 0, EndEvent);
+    }
+
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+public class WwiseReverbZone : MonoBehaviour
+{
+    public AK.Wwise.AuxBus AuxBus;
+    void Start()
+    {
+
+    }
+}

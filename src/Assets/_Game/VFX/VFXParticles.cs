@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class VFXParticles : ParticleSystemModifier
+{
+    [SerializeField] internal VFX parentVfx;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PassiveHundredHanded : PassiveGrantAction
+{
+	public int HitPerAgeStacks = 3;
+}

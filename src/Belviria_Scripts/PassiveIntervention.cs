@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PassiveIntervention : PassiveEffect
+{
+	protected string VariableName { get { return "InterventionTurn"; } }
+}

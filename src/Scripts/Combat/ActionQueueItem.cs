@@ -1,0 +1,10 @@
+public class ActionQueueItem
+{
+    public Monster Target { get; set; }
+
+    public float Time { get; set; }
+
+    public virtual void Execute(BaseAction action)
+    {
+    }
+}

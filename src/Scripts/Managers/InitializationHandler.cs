@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public class InitializationHandler
+{
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.AfterSceneLoad)]
+    static void InitializeControllers()
+    {
+        SceneManager.LoadScene("ControllerScene", LoadSceneMode.Additive);
+    }
+}

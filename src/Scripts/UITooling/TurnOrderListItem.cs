@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TurnOrderListItem : MenuListItem
+{
+    public CombatRecordingMonsterData MonsterData;
+}

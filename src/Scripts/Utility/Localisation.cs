@@ -1,0 +1,5 @@
+using System;
+using UnityEngine;
+
+public class LocalisationAttribute : Attribute
+{ }
