@@ -165,7 +165,7 @@ public class CombatStateManager : MonoBehaviour
 		ExplorationController.Instance.TotalCombatsWonThisRun++;
 		int timeToEnd = 0;
 		State.SetState(EState.EndCombatTriggers);
-		DataTracker.Instance.OnEncounterCompleted(won: true, CombatController.Instance.DeadEnemies);
+		DataTracker.Instance.OnEncounterCompleted(true, CombatController.Instance.DeadEnemies);
 		CombatTimeline.Instance.ClearTriggers();
 		foreach (Monster playerMonster in CombatController.Instance.PlayerMonsters)
 		{
@@ -216,7 +216,7 @@ public class CombatStateManager : MonoBehaviour
 	{
 		if (CombatController.Instance.CurrentEncounter.IsDeityEncounter)
 		{
-			DataTracker.Instance.OnRunFinished(won: true, forExpedition: false);
+			DataTracker.Instance.OnRunFinished(true);
 			SaveFileManager.instance.Data.DidWin = true;
 			ProgressManager.Instance.UnlockedDifficulty = Mathf.Max(ProgressManager.Instance.UnlockedDifficulty, (int)(ExplorationController.Instance.Difficulty + 1));
 			WwiseAudioController.Instance.EndCombatWwise();
@@ -273,10 +273,10 @@ public class CombatStateManager : MonoBehaviour
 	{
 		WonEncounter = false;
 		State.SetState(EState.CombatFinished);
-		CombatController.Instance.CurrentEncounter.OnCombatFinished.Invoke(obj: false);
+		CombatController.Instance.CurrentEncounter.OnCombatFinished.Invoke(false);
 		CombatTimeline.Instance.EndCombat();
-		DataTracker.Instance.OnEncounterCompleted(won: false, CombatController.Instance.Enemies);
-		DataTracker.Instance.OnEncounterCompleted(won: false, CombatController.Instance.DeadEnemies);
+		DataTracker.Instance.OnEncounterCompleted(false, CombatController.Instance.Enemies);
+		DataTracker.Instance.OnEncounterCompleted(false, CombatController.Instance.DeadEnemies);
 		CombatUIController.Instance.EndCombat();
 		CombatUIController.Instance.BigTextBannerDefeat.Open(Loca.TEXT("Defeat"), LoseCombatMessageCompleted, CombatUIController.Instance.TimeBeforeDefeatBanner);
 	}
@@ -291,7 +291,7 @@ public class CombatStateManager : MonoBehaviour
 
 	private void StopAllCoroutinesThenReturnToPilgrimsRest()
 	{
-		DataTracker.Instance.OnRunFinished(won: false, forExpedition: false);
+		DataTracker.Instance.OnRunFinished(false);
 		DeathAnimator.Instance.StopAllCoroutines();
 		DeathAnimator.Instance.ClearEffects();
 		CameraController.Instance.StopAllCoroutines();

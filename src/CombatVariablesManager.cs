@@ -164,7 +164,7 @@ public class CombatVariablesManager : MonoBehaviour, ISaveFile
         return IncreaseVariable(instance, null, identifier, valueDelta);
     }
 
-    public CombatVariable IncreaseVariable(SkillInstance instance, Monster target, string identifier, int valueDelta)
+    public CombatVariable IncreaseVariable(SkillInstance instance, Monster target, string identifier, int valueDelta = 1)
     {
         int oldValue = GetVariable(instance, target, identifier);
         return SetVariable(instance, target, identifier, (int)(oldValue + valueDelta));

@@ -190,8 +190,8 @@ public class TargetSelector : MonoBehaviour
         {
             if (monster != null)
             {
-                monster.PlayerMonsterHUD.ClearPreview();
-                monster.PlayerMonsterFieldHealthBar.ClearPreview();
+                monster.PlayerMonsterHUD.ClearPreview(true);
+                monster.PlayerMonsterFieldHealthBar.ClearPreview(true);
                 monster.TargetVisuals.Hide();
             }
         }

@@ -60,7 +60,7 @@ public class RMGScreenshots : MonoBehaviour
     {
         if(generateLevel)
         {
-            generator.GenerateMap(false, LevelGenerator.Instance.LevelBiome, generateStartAndEnd: true, generatePlayer: false);
+            generator.GenerateMap(false, LevelGenerator.Instance.LevelBiome);
         }
 
         // Calculates the center of the size of the level and moves the camera to there 

@@ -70,7 +70,7 @@ public class PassiveLivingTome : PassiveEffect
 		if (instance.Owner.SkillManager.GetSkill(UnleashTomeAction.ID) == null) {
 			instance.Owner.SkillManager.LearnSkill(UnleashTomeAction).IsTemporary = true;
 
-			VFX.Play(LearnUnleashTomeVFX, target);
+			global::VFX.Play(LearnUnleashTomeVFX, target);
 		}
 	}
 	

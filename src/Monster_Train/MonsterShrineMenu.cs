@@ -399,7 +399,7 @@ public class MonsterShrineMenu : MonoBehaviour
         if (Input.Main.enabled && ShrineSelectionState == EShrineState.NormalShrineSelection && InventoryManager.Instance.ShrineRerolls > 0)
 		{
             PopupController.Instance.Open(Loca.TEXT("Reroll Monsters"), Loca.TEXT_FORMAT("Reroll Monsters at this Monster Shrine?\n (x{0} remaining uses)", InventoryManager.Instance.ShrineRerolls),
-                ConfirmRerollMonsters, CancelRerollMonsters, true, allowClickOutsideToClose: false, true, null, null, false, true);
+                ConfirmRerollMonsters, CancelRerollMonsters, true, isPriorityLayer: false, true, null, null, false, true);
             WwiseAudioController.Instance.PostWwiseEventGlobal("Play_SFX_menu_confirm");
         }
     }
@@ -468,7 +468,7 @@ public class MonsterShrineMenu : MonoBehaviour
         buttons.Add(new PopUpButtonItem(PopupController.Instance.BaseConfirmText, () => ConfirmSelection()));
         buttons.Add(new PopUpButtonItem(PopupController.Instance.BaseCancelText, () => CancelConfirmation()));
 
-        PopupController.Instance.Open(headerText, "", buttons, true, allowClickOutsideToClose: false, true, null, false, true, requiresInitialHoldDown: 0);
+        PopupController.Instance.Open(headerText, "", buttons, true, isPriorityLayer: false, true, null, false, true, selectIndex: 0);
     }
 
     private void ConfirmSelection()
@@ -534,7 +534,7 @@ public class MonsterShrineMenu : MonoBehaviour
 
             case EShrineState.StarterSelection:
                 ProgressManager.Instance.UnlockMetaUpgrade(ProgressManager.Instance.StarterSoulbondedMonster[MonsterSelection.GetSelectedMonsterIndex()]);
-                InventoryManager.Instance.UnlockMonsterMemento(monster);
+                InventoryManager.Instance.UnlockMonsterMemento(monster, monster.Shift);
 
                 foreach (var pickedMonster in DisplayedMonsters)
                 {

@@ -63,7 +63,7 @@ public class MonsterShrineMenuActionDisplay : MonoBehaviour
 
 		// sig trait
 		ExplorationMonsterInfoTraitDescription signatureTrait = Instantiate(TraitPrefab, Container);
-		signatureTrait.SetTrait(Monster.SkillManager.SignatureTraitInstance);
+		signatureTrait.SetTrait(Monster.SkillManager.SignatureTraitInstance, true, true);
 		signatureTrait.TraitName.ForceMeshUpdate();
 
 		signatureTrait.transform.localPosition = new Vector3(0, -totalHeight, 0);

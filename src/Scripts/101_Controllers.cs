@@ -143,14 +143,14 @@ public class CheatMonsterMenu : MonoBehaviour
 					for (var i = 0; i < monster.AI.PickedActionList.Count; i++)
 					{
 						var entry = monster.AI.PickedActionList[i];
-						if (entry.Action.Action.TargetType == TargetType.Enemy && id < CombatController.Instance.PlayerMonsters.Count)
+						if (entry.Action.Action.TargetType == ETargetType.SingleEnemy && id < CombatController.Instance.PlayerMonsters.Count)
 						{
 							entry.Action.Action.Target = MonsterManager.Instance.Active[id];
 							monster.AI.PickedActionList[i] = new MonsterAI.PickedActionEntry(entry.Action, MonsterManager.Instance.Active[id]);
 						}
 					}
 
-					if (monster.AI.PickedAction != null && monster.AI.PickedAction.Action != null && monster.AI.PickedAction.Action.TargetType == TargetType.Enemy)
+					if (monster.AI.PickedAction != null && monster.AI.PickedAction.Action != null && monster.AI.PickedAction.Action.TargetType == ETargetType.SingleEnemy)
 					{
 						monster.AI.PickedAction.Action.Target = MonsterManager.Instance.Active[id];
 					}
@@ -175,11 +175,11 @@ public class CheatMonsterMenu : MonoBehaviour
 		var id = GetMonsterID();
 		if (id < MonsterManager.Instance.Active.Count)
 		{
-			MonsterManager.Instance.Active[id].GetHit(combinedstat);
+			MonsterManager.Instance.Active[id].GetHit(combinedstat, false, null, new System.Collections.Generic.List<EElement>(), null);
 			MonsterManager.Instance.Active[id].State.CheckDeath();
 		} else
 		{
-			CombatController.Instance.Enemies[id - CombatController.Instance.PlayerMonsters.Count].GetHit(combinedstat);
+			CombatController.Instance.Enemies[id - CombatController.Instance.PlayerMonsters.Count].GetHit(combinedstat, false, null, new System.Collections.Generic.List<EElement>(), null);
 			CombatController.Instance.Enemies[id - CombatController.Instance.PlayerMonsters.Count].State.CheckDeath();
 		}
 		CombatStateManager.Instance.CheckEndCombat();

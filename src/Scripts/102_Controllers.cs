@@ -129,7 +129,7 @@ public class CheatMetaUpgradeMenu : MonoBehaviour
 		{
 			foreach(var effect in metaUpgradeInstance.PassiveEffectList)
 			{
-				effect.OnRunStart();
+				effect.OnRunStart(metaUpgradeInstance);
 			}
 		}
 

@@ -193,7 +193,7 @@ public class CheatSkillsMenu : MonoBehaviour
 				case "Change Target Enemy Action":
 					var enemyInstance = TeachSkill(CombatController.Instance.Enemies[UIController.Instance.Cheats.CheatMonsterMenu.GetMonsterID() - CombatController.Instance.PlayerMonsters.Count], menuItem.Displayable as BaseSkill, isEnhanced);
 					CombatController.Instance.Enemies[UIController.Instance.Cheats.CheatMonsterMenu.GetMonsterID() - CombatController.Instance.PlayerMonsters.Count].AI.PickedActionList[0] = new MonsterAI.PickedActionEntry(
-							enemyInstance, CombatController.Instance.Enemies[UIController.Instance.Cheats.CheatMonsterMenu.GetMonsterID() - CombatController.Instance.PlayerMonsters.Count].AI.PickTarget(enemyInstance.Action));
+							enemyInstance, CombatController.Instance.Enemies[UIController.Instance.Cheats.CheatMonsterMenu.GetMonsterID() - CombatController.Instance.PlayerMonsters.Count].AI.PickTarget(enemyInstance.Action, null));
 					CombatController.Instance.EnemyAether.GenerateAether(CombatController.Instance.Enemies[UIController.Instance.Cheats.CheatMonsterMenu.GetMonsterID() - CombatController.Instance.PlayerMonsters.Count],
 								new Aether(enemyInstance.Action.Cost), 0f);
 					CombatController.Instance.Enemies[UIController.Instance.Cheats.CheatMonsterMenu.GetMonsterID() - CombatController.Instance.PlayerMonsters.Count].EnemyMonsterHUD.Show();

@@ -109,13 +109,13 @@ public class AdjustMonsterGroupMenu : MonoBehaviour
             switch (i)
             {
                 case 0:
-                    topMonsterDisplay.SetMonster(monster);
+                    topMonsterDisplay.SetMonster(monster, MonsterDisplay.EDisplayType.BaseInfo);
                     break;
                 case 1:
-                    centerMonsterDisplay.SetMonster(monster);
+                    centerMonsterDisplay.SetMonster(monster, MonsterDisplay.EDisplayType.BaseInfo);
                     break;
                 case 2:
-                    bottomMonsterDisplay.SetMonster(monster);
+                    bottomMonsterDisplay.SetMonster(monster, MonsterDisplay.EDisplayType.BaseInfo);
                     break;
             }
         }
@@ -134,14 +134,14 @@ public class AdjustMonsterGroupMenu : MonoBehaviour
         if (MonsterList.List.Count == 0)
         {
             MenuListItem noneItem = Instantiate(MonsterItemPrefab, MonsterList.gameObject.transform);
-            noneItem.GetComponent<MonsterDisplay>().SetMonster(null);
+            noneItem.GetComponent<MonsterDisplay>().SetMonster(null, MonsterDisplay.EDisplayType.BaseInfo);
             MonsterList.AddMenuItem(noneItem);
 
             for (int i = 0; i < GameController.Instance.MonsterList.Count; ++i)
             {
                 Monster monster = GameController.Instance.MonsterList[i].GetComponent<Monster>();
                 MenuListItem item = Instantiate(MonsterItemPrefab, MonsterList.gameObject.transform);
-                item.GetComponent<MonsterDisplay>().SetMonster(monster);
+                item.GetComponent<MonsterDisplay>().SetMonster(monster, MonsterDisplay.EDisplayType.BaseInfo);
                 MonsterList.AddMenuItem(item);
             }
         }

@@ -388,7 +388,7 @@ public class MonsterStateManager : MonoBehaviour
 
         StartActionSetup(action, target);
 
-        if (action.Action.TargetType == TargetType.All && originalTarget != null && target != originalTarget) {
+        if (action.Action.TargetType == ETargetType.SingleEnemy && originalTarget != null && target != originalTarget) {
             (target as Monster).State.StartTauntRedirect(originalTarget as Monster);
         }
 
@@ -517,7 +517,7 @@ public class MonsterStateManager : MonoBehaviour
                         startPosition = Monster.CombatPos,
                         endPosition = targetMonster.GetCenterPosition() + new Vector3(rightOffset * -Monster.MonsterDirection, 0, 0) - baseOffset + sortOffset + heightOffset,
                         duration = 0.15f + distance / 1500f,
-                        type = Monster.UseCustomAttackCurve ? PositionTweenType.CustomCurve : PositionTweenType.Jump,
+                        type = Monster.UseCustomAttackCurve ? PositionTweenType.Custom : PositionTweenType.Jump,
                         JumpHeight = 80f, customTween = Monster.AttackCurve
                 }; 
                     PositionTween.StartTween(gameObject, data);
@@ -526,7 +526,7 @@ public class MonsterStateManager : MonoBehaviour
                         startPosition = Monster.CombatPos,
                         endPosition = targetMonster.GetCenterPosition() + new Vector3(rightOffset * -Monster.MonsterDirection, 0, 0) - baseOffset + sortOffset + heightOffset,
                         duration = 0.15f + distance / 1500f,
-                        type = Monster.UseCustomAttackCurve ? PositionTweenType.CustomCurve : PositionTweenType.Decelerated,
+                        type = Monster.UseCustomAttackCurve ? PositionTweenType.Custom : PositionTweenType.Decelerated,
                         JumpHeight = 0f, customTween = Monster.AttackCurve
                     };
                     PositionTween.StartTween(gameObject, data);
@@ -645,7 +645,7 @@ public class MonsterStateManager : MonoBehaviour
     }
 
     private void TakeDamageEffect(bool isCritical) {
-        CosmeticVfxController.Instance.PlayEffect(Monster, isCritical ? CosmeticVfxController.Type.CriticalDamage : CosmeticVfxController.Type.MonsterDamage);
+        CosmeticVfxController.Instance.PlayEffect(Monster, isCritical ? CosmeticVfxController.Type.CriticalHit : CosmeticVfxController.Type.Hit);
         if (!Monster.IsSummon) {
             CosmeticVfxController.Instance.PlayEffect(Monster, CosmeticVfxController.Type.ScreenDamage);
         }

@@ -5,7 +5,8 @@ public enum EVariableResetType
     OnActionEnd,
     OnActionStart,
     OnMonsterTurn,
-    EndOfCurrentMonsterAction
+    EndOfCurrentMonsterAction,
+    Never
 }
 
 public class CombatVariable

@@ -633,7 +633,7 @@ public class CheatMenu : MonoBehaviour
             source.Add(enemy.Stats.MaxHealth);
             source.MultiplyEverythingOnStack(4f);
 
-            enemy.GetHit(source, false);
+            enemy.GetHit(source, false, null, new List<EElement>(), null);
 
             enemy.State.CheckDeath();
         }
@@ -661,7 +661,7 @@ public class CheatMenu : MonoBehaviour
                 source.Add(monster.Stats.MaxHealth);
                 source.MultiplyEverythingOnStack(4f);
 
-                monster.GetHit(source, false);
+                monster.GetHit(source, false, null, new List<EElement>(), null);
 
                 monster.State.CheckDeath();
             }
@@ -684,7 +684,7 @@ public class CheatMenu : MonoBehaviour
     {
         foreach (Monster player in CombatController.Instance.PlayerMonsters)
         {
-            player.GetHit(new CombinedStat(player.MaxHealth * 0.4f), false);
+            player.GetHit(new CombinedStat(player.MaxHealth * 0.4f), false, null, new List<EElement>(), null);
 
             player.State.CheckDeath();
         }

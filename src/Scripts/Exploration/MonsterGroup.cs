@@ -400,7 +400,7 @@ public class MonsterGroup : MonoBehaviour
                         continue;
                     }
 
-                    if (containsHeightIgnoringEnemies && posData.IsBlockedForPrefab(isOverworldMonster: true))
+                    if (containsHeightIgnoringEnemies && posData.IsBlockedForPrefab())
                     {
                         continue;
                     }

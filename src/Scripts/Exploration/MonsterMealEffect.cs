@@ -15,7 +15,7 @@ public class MonsterMealEffect : MonoBehaviour
     public int Amount { get; set; }
     public MonsterMealInteractable Interactable { get; set; }
 
-    public MonsterMealEffect(MonsterMealInteractable interactable, EMonsterMealEffect effect, int amount, MonsterMealFunction function)
+    public MonsterMealEffect(MonsterMealInteractable interactable, EMonsterMealEffect effect, int amount, MonsterMealFunction function = null)
     {
         Interactable = interactable;
         Effect = effect;

@@ -476,7 +476,7 @@ public class PropGenerator : MonoBehaviour
         return placedAmount;
     }
 
-    private GameObject PlacePrefab(GameObject prefab, Vector3Int prefabPosition, bool flipPrefab, bool isMonsterGroup, GameObject overrideParentGameObject = null, int gridRotation = -1)
+    private GameObject PlacePrefab(GameObject prefab, Vector3Int prefabPosition, bool flipPrefab, bool isMonsterGroup = false, GameObject overrideParentGameObject = null, int gridRotation = -1)
     {
         var parentGameObject = overrideParentGameObject != null ? overrideParentGameObject : PrefabParentGO;
         PlacementRequirement reqs = prefab.GetComponent<PlacementRequirement>();
@@ -1033,7 +1033,7 @@ public class PropGenerator : MonoBehaviour
             if (monsterEncounters.Where(x => x.EncounterType == MonsterEncounter.EEncounterType.Champion).ToList().Count == 0
                 && monsterEncounters[monsterEncounters.Count - 1].EncounterType == MonsterEncounter.EEncounterType.Ambush)
             {
-                var regularMonsterEncounters = monsterEncounters.Where(x => x.EncounterType == MonsterEncounter.EEncounterType.Combat || x.EncounterType == MonsterEncounter.EEncounterType.HiddenMonsters).ToList();
+                var regularMonsterEncounters = monsterEncounters.Where(x => x.EncounterType == MonsterEncounter.EEncounterType.Regular || x.EncounterType == MonsterEncounter.EEncounterType.HiddenMonsters).ToList();
 
                 if (regularMonsterEncounters.Count > 0)
                 {
@@ -1181,7 +1181,7 @@ public class PropGenerator : MonoBehaviour
             {
                 var encounterType = monsterEncounter.GetComponent<MonsterGroup>().EncounterData.EncounterType;
                 var tier = LevelGenerator.Instance.GetCurrentTierSettings();
-                if (encounterType == MonsterEncounter.EEncounterType.Combat || encounterType == MonsterEncounter.EEncounterType.Ambush || encounterType == MonsterEncounter.EEncounterType.HiddenMonsters)
+                if (encounterType == MonsterEncounter.EEncounterType.Regular || encounterType == MonsterEncounter.EEncounterType.Ambush || encounterType == MonsterEncounter.EEncounterType.HiddenMonsters)
                 {
                     groups.SelectReward(tier.RegularEncounterCommonDropChance, tier.RegularEncounterRareDropChance, tier.RegularEncounterEpicDropChance);
                 }

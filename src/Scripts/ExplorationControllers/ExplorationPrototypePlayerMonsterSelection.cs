@@ -23,7 +23,7 @@ public partial class ExplorationPrototypePlayerMonsterSelection : MonoBehaviour
             MonsterManager.Instance.InitializeMonsterManager(true, true);
             UIController.Instance.ShowDefaultUiForScene(ESceneType.Exploration);
             if(ExplorationController.Instance != null) ExplorationController.Instance.ResetAetherSprings();
-            AddStartItems();
+            ExplorationController.Instance.AddStartItems();
         }
     }
 }

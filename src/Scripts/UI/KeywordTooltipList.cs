@@ -23,7 +23,7 @@ public class KeywordTooltipList : MonoBehaviour
         OpeningAnim = gameObject.AddComponent<UIOpeningAnim>();
     }
 
-    public void Open(List<Keyword> keywords, float startOffset)
+    public void Open(List<Keyword> keywords, float startOffset = 0f)
     {
         IsOpen = true;
         

@@ -134,7 +134,7 @@ public class LevelUpUI : MonoBehaviour
 
             ClearXpContainers();
 
-            PerkInfoText.text = Loca.Localize(levelUpTypes[0] == SkillPicker.ELevelUpType.Action ? TextWhenGettingAction : TextWhenGettingTrait);
+            PerkInfoText.text = Loca.Localize(levelUpTypes[0] == SkillPicker.ELevelUpType.PickSpell ? TextWhenGettingAction : TextWhenGettingTrait);
 
             // Create empty segments
             for (int i = monster.LevelManager.CurrentExp; i < monster.LevelManager.ExpNeededTotal; i++)
@@ -232,7 +232,7 @@ public class LevelUpUI : MonoBehaviour
             return;
         }
 
-        PerkInfoText.text = Loca.Localize(levelUpTypes[0] == SkillPicker.ELevelUpType.Action ? TextWhenGettingAction : TextWhenGettingTrait);
+        PerkInfoText.text = Loca.Localize(levelUpTypes[0] == SkillPicker.ELevelUpType.PickSpell ? TextWhenGettingAction : TextWhenGettingTrait);
         LevelUpTextBottom.gameObject.SetActive(true);
     }
 }

@@ -36,7 +36,7 @@ public class PagingHeader : MonoBehaviour
         }
     }
 
-    public void SetLocked(bool isLocked)
+    public void SetLocked(bool isLocked = true)
     {
         pageMenu.SetLocked(isLocked, false);
     }

@@ -505,7 +505,7 @@ public class Monster : Referenceable, ITargetable, ISelectionViewSelectable
 			num = Mathf.Max(0, damage.CeilToInt - Shield);
 			int val = Mathf.Min(damage.CeilToInt, Shield);
 			Stats.Shield.RemoveValue(this, damage.CeilToInt);
-			State.OnGetHit(broke: true, isCritical);
+			State.OnGetHit(true, isCritical);
 			SkillManager.OnAbsorbShield(val);
 		}
 		ModifyHealth(-num);
@@ -516,7 +516,7 @@ public class Monster : Referenceable, ITargetable, ISelectionViewSelectable
 		}
 		if (num > 0)
 		{
-			State.OnGetHit(broke: false, isCritical);
+			State.OnGetHit(false, isCritical);
 		}
 		if (flag && action != null)
 		{
@@ -604,7 +604,7 @@ public class Monster : Referenceable, ITargetable, ISelectionViewSelectable
 		}
 		UpdateHealthBar();
 		int num = Stats.CurrentCorruption - currentCorruption;
-		Stats.Calculate(recalculateDerivatives: true);
+		Stats.Calculate(true);
 		if (num != 0)
 		{
 			if (num > 0)
@@ -661,7 +661,7 @@ public class Monster : Referenceable, ITargetable, ISelectionViewSelectable
 	{
 		Turn.WasStaggered = false;
 		Turn.SpentTurnStaggered = false;
-		ColorTween.EndTween(base.gameObject, endTweenType: false, endWithEvent: false);
+		ColorTween.EndTween(base.gameObject, false, false);
 		SkillManager.StaggerTypeCounter++;
 		foreach (StaggerDefine stagger in SkillManager.Stagger)
 		{
@@ -900,11 +900,11 @@ public class Monster : Referenceable, ITargetable, ISelectionViewSelectable
 		}
 		foreach (Monster allMonster2 in CombatController.Instance.AllMonsters)
 		{
-			allMonster2.Stats.Calculate(recalculateDerivatives: true);
+			allMonster2.Stats.Calculate(true);
 		}
 		foreach (Summon allSummon2 in CombatController.Instance.AllSummons)
 		{
-			allSummon2.Stats.Calculate(recalculateDerivatives: true);
+			allSummon2.Stats.Calculate(true);
 		}
 	}
 

@@ -62,7 +62,7 @@ public class Buff : Referenceable , IMenuListDisplayable
         return Loca.Localize(Name);
     }
 
-    public string GetTemporaryName(bool includeBraces)
+    public string GetTemporaryName(bool includeBraces = false)
     {
         if (includeBraces)
         {

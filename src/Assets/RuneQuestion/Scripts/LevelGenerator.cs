@@ -513,7 +513,7 @@ public class LevelGenerator : MonoBehaviour, ISaveFile
         else
         {
             Seed = counterSeed.ToString();
-            if(SaveFileManager.instance.HasDataOfCurrentArea(true, true) == false && currentMapBubble.BubbleSection == EMapBubbleSection.Entry)
+            if(SaveFileManager.instance.HasDataOfCurrentArea(true, true) == false && currentMapBubble.BubbleSection == MapBubble.MapBubbleSection.First)
             {
                 StatisticsManager.Instance.IncreaseStatistic(EStatistic.AreaVisitedCount, levelBiome.LevelID, 1);
             }
@@ -700,6 +700,7 @@ public class LevelGenerator : MonoBehaviour, ISaveFile
         layoutActions = items;
     }
     
+    public void StabilizeGeneration(GenerationGroup of) => StabilizeGeneration((int)of);
     public void StabilizeGeneration(int value = -1)
     {
         if (value >= 0)
@@ -1024,7 +1025,7 @@ public class LevelGenerator : MonoBehaviour, ISaveFile
 
         // Move camera to spawn and back
         CameraController.Instance.StopFollowingTarget();
-        yield return CameraController.Instance.MoveToPosition(player.transform.position);
+        yield return CameraController.Instance.MoveToPosition(player.transform.position, 0f);
         yield return null;
         CameraController.Instance.StartFollowingTarget();
 

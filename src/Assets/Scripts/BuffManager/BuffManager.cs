@@ -144,7 +144,7 @@ public class BuffManager : MonoBehaviour
           AddBuff(randomCoreDebuff, sourceMonster, source, 1);
       }
   }
-  public void AddBuff(Buff buff, Monster sourceMonster, Referenceable source, int stacks)
+  public void AddBuff(Buff buff, Monster sourceMonster, Referenceable source = null, int stacks = 1)
   {
     if (Monster.IsAethermancer)
     {

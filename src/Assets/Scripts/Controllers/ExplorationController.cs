@@ -211,7 +211,7 @@ public class ExplorationController : MonoBehaviour, ISaveFile
         LevelGenerator.Instance.NumberOfAreas = 9;
         if (mapBubble != null)
         {
-            if (mapBubble.BubbleSection == BubbleSection.Tutorial)
+            if (mapBubble.BubbleSection == MapBubble.MapBubbleSection.First)
             {
                 LevelGenerator.Instance.GenerateRandomizedMap(true, area, mapBubble);
             }
@@ -241,13 +241,13 @@ public class ExplorationController : MonoBehaviour, ISaveFile
 
     private void TutorialMonsterMessage()
     {
-        PopupController.Instance.Open(Loca.TEXT("First Monster"), Loca.TEXT("Choose your Soulbonded monster. \n(You can start with this monster in future runs.)"), OpenTutorialMonsterSelect,_shouldShowTwoColumns:true);
+        PopupController.Instance.Open(Loca.TEXT("First Monster"), Loca.TEXT("Choose your Soulbonded monster. \n(You can start with this monster in future runs.)"), OpenTutorialMonsterSelect);
     }
 
     // this is a lot of work to just raise the monster select screen :'(
     private void OpenTutorialMonsterSelect()
     {
-        UIController.Instance.SetMonsterShrineVisibility(active: true, EShrineState.StarterSelection, 0, () => FinishStarterSelect());
+        UIController.Instance.SetMonsterShrineVisibility(visible: true, EShrineState.StarterSelection, 0, () => FinishStarterSelect());
     }
 
     private void FinishStarterSelect()
@@ -436,7 +436,7 @@ public class ExplorationController : MonoBehaviour, ISaveFile
 
         MonsterManager.Instance.AethermancerMonster.SkillManager.OnRunStart();
 
-        LevelGenerator.Instance.Map.MonsterShrine.GenerateMementosForShrine(true, false);
+        ((MonsterShrineTrigger)LevelGenerator.Instance.Map.MonsterShrine).GenerateMementosForShrine(true, false);
     }
 
     public void ResetAetherSprings()
@@ -672,7 +672,7 @@ public class ExplorationController : MonoBehaviour, ISaveFile
             var monsters = MonsterManager.Instance.Active;
             var monster = monsters[monsters.Count - 1];
 
-            monster.Stats.AddPerk(boon.Boon.AppliedPerk);
+            monster.Stats.AddPerk(boon.Boon.AppliedPerk, 1f);
             monster.Stats.Perks[monster.Stats.Perks.Count - 1].BoonSource = boon;
             boon.AppliedPerks.Add(monster.Stats.Perks[monster.Stats.Perks.Count - 1]);
         }
@@ -711,7 +711,7 @@ public class ExplorationController : MonoBehaviour, ISaveFile
                 // Always take first monster since perks aren't stacking
                 Monster monster = MonsterManager.Instance.Active[0];
 
-                monster.Stats.AddPerk(activeBoon.AppliedPerk);
+                monster.Stats.AddPerk(activeBoon.AppliedPerk, 1f);
                 monster.Stats.Perks[monster.Stats.Perks.Count - 1].BoonSource = instance;
 
                 instance.AppliedPerks.Add(monster.Stats.Perks[monster.Stats.Perks.Count - 1]);

@@ -48,7 +48,7 @@ public class GameplaySettings : MonoBehaviour
 
         float multiplier = SaveFileManager.instance.HasPassiveMetaUpgrade(PassiveRunBonus.EBonusType.IncreaseShiftedMonsterChances) ? 2 : 1;
 
-        if (encounterType == MonsterEncounter.EEncounterType.Default ||
+        if (encounterType == MonsterEncounter.EEncounterType.Regular ||
             encounterType == MonsterEncounter.EEncounterType.Ambush)
         {
             return ShiftedMonsterChance * multiplier;

@@ -273,17 +273,17 @@ public class DialogueCharacterDisplay : MonoBehaviour
 
         if (characterColorTween != null && !characterColorTween.IsFinished)
         {
-            characterColorTween.EndTween(setColor: false);
+            characterColorTween.EndTween(resetColor: false);
         }
 
         if (characterPositionTween != null && !characterPositionTween.IsFinished)
         {
-            characterPositionTween.EndTween(setPosition: false);
+            characterPositionTween.EndTween(resetPosition: false);
         }
 
         if(characterScaleTween != null && !characterScaleTween.IsFinished)
         {
-            characterScaleTween.EndTween(setScale: false);
+            characterScaleTween.EndTween(resetScale: false);
         }
     }
 

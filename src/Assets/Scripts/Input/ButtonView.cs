@@ -1,4 +1,3 @@
-using Assets.Scripts.Shared;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

@@ -151,7 +151,7 @@ public class MerchantInteractable : Interactable
             case ShopItemType.Equipment:
                 Equipment equipment = (Equipment)referenceable;
 
-                EquipmentInstance equipmentInstance = new EquipmentInstance(equipment, null);
+                EquipmentInstance equipmentInstance = new EquipmentInstance(equipment, null, 1f, false);
                 foreach (var serializedAffix in merchantShopItem.Affixes)
                 {
                     equipmentInstance.Affixes.Add(new PerkInstance(

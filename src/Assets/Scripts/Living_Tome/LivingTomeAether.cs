@@ -28,7 +28,7 @@ public class LivingTomeAether : MonoBehaviour
         FillTween.UpdateStartColor = true;
         FillTweenOverlayColor.UpdateStartColor = true;
         ColorTween.StartTween(Aether.gameObject, FillTween, false);
-        ColorTween.StartTween(Aether.gameObject, FillTweenOverlayColor, false, overlay: true);
+        ColorTween.StartTween(Aether.gameObject, FillTweenOverlayColor, false, isOverlayColor: true);
         ScaleTween.StartTween(Aether.gameObject, FillScaleTween);
     }
 

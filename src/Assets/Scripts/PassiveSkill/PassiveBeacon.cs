@@ -36,7 +36,7 @@ public class PassiveBeacon : PassiveEffect
         }
         
         var applyTarget = Utils.DetermineRandom(CombatController.Instance.GetOppositeMonsters(instance.Owner),
-            (monster) => monster.BuffManager.GetBuffStacks(ConsumeBuff.GetComponent<Buff>()));
+            (monster) => monster.BuffManager.GetBuffStacks(ConsumeBuff.GetComponent<Buff>()) > 0);
         
         if (applyTarget != null)
         {

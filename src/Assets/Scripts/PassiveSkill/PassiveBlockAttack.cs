@@ -27,7 +27,7 @@ public class PassiveBlockAttack : PassiveEffect
         if (action.IsActionType(ActionType))
         {
             var attackAdditionalDamage = action.GetComponent<ActionAdditionalDamage>();
-            if ((action.Target as Monster) == instance.Target &&  action.TargetType == ETargetType.OneMonster || 
+            if ((action.Target as Monster) == instance.Target &&  action.TargetType == ETargetType.SingleEnemy || 
                 action.TargetType == ETargetType.AllEnemies ||
                 attackAdditionalDamage != null && attackAdditionalDamage.OverrideTarget && attackAdditionalDamage.Target == ETargetType.AllOtherEnemies )
             {

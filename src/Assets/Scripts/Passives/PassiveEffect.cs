@@ -81,7 +81,7 @@ public class PassiveEffect : MonoBehaviour
 		return false;
 	}
 
-	public virtual bool IsSummonEnabler(ESummonType summonType)
+	public virtual bool IsSummonEnabler(ESummonType summonType = ESummonType.Any)
 	{
 		return false;
 	}
@@ -604,7 +604,7 @@ public class PassiveEffect : MonoBehaviour
 		return 1f;
 	}
 
-	protected virtual PassiveStackTrigger QueueTrigger(ApplyEffectFunction applyEffectFunction, PassiveInstance instance, ITargetable target, float priority, int param = 0, int triggerCount = 1, bool dontRemoveOnDeath = false, bool shouldGroupTriggers = true)
+	protected virtual PassiveStackTrigger QueueTrigger(ApplyEffectFunction applyEffectFunction, PassiveInstance instance, ITargetable target, float priority, int param = 0, int triggerCount = 1, bool dontRemoveOnDeath = false, bool shouldGroupTriggers = true, bool forceImmediateExecution = false)
 	{
 		float triggerChance = GetTriggerChance(instance);
 
@@ -617,7 +617,7 @@ public class PassiveEffect : MonoBehaviour
 		}
 
 		// add for Insight Preview if action will trigger
-		if (!IsInstantTrigger)
+		if (!IsInstantTrigger && !forceImmediateExecution)
 		{
 			bool checkConditions = CheckConditionsWhenQueued || (this is PassiveTriggeredEffect && ((PassiveTriggeredEffect)this).Trigger == PassiveTriggeredEffect.ETriggerType.OnRetaliate);
 

@@ -15,7 +15,7 @@ public class BaseSkill : Referenceable, IMenuListDisplayable, IActionBarDisplaya
     public Sprite ActionIconSmall;
     public Sprite ActionIconCutSmall;
 
-    public ESkillType SkillType;
+    public CheatSkillsMenu.ESkillType SkillType;
     public GameObject EnhancedVersion;
     public int IconTitleOffset;
 
@@ -96,7 +96,7 @@ public class BaseSkill : Referenceable, IMenuListDisplayable, IActionBarDisplaya
         return false;
     }
 
-    public virtual bool IsSummonEnabler(ESummonType summonType)
+    public virtual bool IsSummonEnabler(ESummonType summonType = ESummonType.Any)
     {
         return false;
     }

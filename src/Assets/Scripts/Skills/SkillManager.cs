@@ -457,7 +457,7 @@ public class SkillManager : MonoBehaviour, IEnumerable<PassiveInstance>
                 passive.EndIteration();
             }
 
-            if(GameStateManager.Instance.IsCombat && CombatStateManager.Instance.State.CurrentState.ID < CombatState.EState.Combat_Cleanup)
+            if(GameStateManager.Instance.IsCombat && CombatStateManager.Instance.State.CurrentState.ID < CombatStateManager.EState.CombatFinished)
             {
                 for (int i = currentMonster.BuffManager.Buffs.Count - 1; i >= 0; i--)
                 {
@@ -563,7 +563,7 @@ public class SkillManager : MonoBehaviour, IEnumerable<PassiveInstance>
         return GetEnumerator();
     }
 
-    public SkillInstance LearnSkill(BaseSkill skill, bool isEnhanced = false, int index = -1)
+    public SkillInstance LearnSkill(BaseSkill skill, bool isEnhanced = false, int index = -1, bool notifyOthers = true)
     {
 
         SkillInstance instance;
@@ -572,19 +572,19 @@ public class SkillManager : MonoBehaviour, IEnumerable<PassiveInstance>
             instance = new PassiveInstance(skill as Trait, Monster);
             instance.SetEnhanced(isEnhanced);
 
-            LearnSkill(instance, index);
+            LearnSkill(instance, index, notifyOthers);
             return instance;
         }
         else
         {
             instance = new SkillInstance(skill as BaseAction, Monster);
             instance.SetEnhanced(isEnhanced);
-            LearnSkill(instance, index);
+            LearnSkill(instance, index, notifyOthers);
             return instance;
         }
     }
 
-    public void LearnSkill(SkillInstance instance, int index = -1)
+    public void LearnSkill(SkillInstance instance, int index = -1, bool notifyOthers = true)
     {
         if (instance == null || instance.Source == null)
         {
@@ -621,7 +621,7 @@ public class SkillManager : MonoBehaviour, IEnumerable<PassiveInstance>
             Debug.LogError("The owner of the Skillinstance the monster just learned is different from the Monster who learns it. This should not be the case! Please contact a programmer regarding this.");
         }
 
-        OnLearnSkill(instance);
+        if (notifyOthers) OnLearnSkill(instance);
     }
 
     /* Checks if the skill is already part of this monster's skill
@@ -1961,7 +1961,7 @@ public class SkillManager : MonoBehaviour, IEnumerable<PassiveInstance>
     public bool HasSummonTrait(int amount)
     {
         int counter = 0;
-        foreach (SkillInstance instance in Traits)
+        foreach (PassiveInstance instance in Traits)
         {
             foreach (PassiveEffect passiveEffect in instance.PassiveEffectList)
             {
@@ -1995,7 +1995,7 @@ public class SkillManager : MonoBehaviour, IEnumerable<PassiveInstance>
     public bool HasDamagingSummonTrait(int amount)
     {
         int counter = 0;
-        foreach (SkillInstance instance in Traits)
+        foreach (PassiveInstance instance in Traits)
         {
             foreach (PassiveEffect passiveEffect in instance.PassiveEffectList)
             {

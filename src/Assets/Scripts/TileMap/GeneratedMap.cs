@@ -1281,6 +1281,31 @@ public class GeneratedMap
 
     #region Clusters
     /// <summary>
+    /// Assigns to every cluster the areas it lies in, the smallest index of these areas and the path points inside it
+    /// </summary>
+    public void GenerateClusterData()
+    {
+        HashSet<Vector3Int> pathPoints = new HashSet<Vector3Int>(PathPoints.SelectMany(points => points));
+        foreach (TilemapCluster cluster in AllClusters)
+        {
+            cluster.Areas.Clear();
+            cluster.PathPoints.Clear();
+            foreach (Vector3Int position in cluster.Positions)
+            {
+                if (TryGetPositionDataViaDataPosition(position, out PositionData data) && data.Area != null && !cluster.Areas.Contains(data.Area))
+                {
+                    cluster.Areas.Add(data.Area);
+                }
+                if (pathPoints.Contains(position))
+                {
+                    cluster.PathPoints.Add(position);
+                }
+            }
+            cluster.SmallestTilemapAreaIndex = GetSmallestTilemapAreaIndex(cluster.Areas);
+        }
+    }
+
+    /// <summary>
     /// Returns the cluster associated with a position
     /// </summary>
     public TilemapCluster GetCluster(Vector3Int position)

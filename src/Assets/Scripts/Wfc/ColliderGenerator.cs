@@ -230,6 +230,20 @@ public class ColliderGenerator : MonoBehaviour
         }
     }
 
+    // The bottom left corner of a block: the collider of the block is traced from there
+    private Vector3Int ChooseStartPosition(List<Vector3Int> block)
+    {
+        Vector3Int start = block[0];
+        foreach (Vector3Int position in block)
+        {
+            if (position.y < start.y || (position.y == start.y && position.x < start.x))
+            {
+                start = position;
+            }
+        }
+        return start;
+    }
+
     private List<List<Vector2>> IncreaseResolution(List<List<Vector2>> blocks)
     {
         List<List<Vector2>> returnBlocks = new List<List<Vector2>>();
@@ -509,7 +523,7 @@ public class ColliderGenerator : MonoBehaviour
     }
 
     //Creation of the height colliders
-    public List<HashSet<Vector3Int>> ConnectedComponentLabeling(HashSet<Vector3Int> inaccessiblePositions, bool mergeNeighbours)
+    public List<HashSet<Vector3Int>> ConnectedComponentLabeling(HashSet<Vector3Int> inaccessiblePositions, bool mergeNeighbours = false)
     {
         List<HashSet<Vector3Int>> clusters;
         

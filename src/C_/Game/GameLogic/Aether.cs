@@ -268,7 +268,7 @@ public class Aether
     /// If modifyWild is false (which is also the default), then any negative changes are intended on modifying the element corresponding to the EElement you're passing in
     /// Example: An aether of {fire: 1, wild: 2}, if you called Modify(fire, -2, modifyWild=false), then the result would be {fire: 0, wild: 2}.
     /// </param>
-    public void Modify(EElement element, int delta, bool modifyWild = false)
+    public void Modify(EElement element, int delta = 1, bool modifyWild = false)
     {
         int convertToWild = modifyWild && delta < 0 ? Mathf.Max(0, -delta - Get(element)) : 0;
         Set(element, Mathf.Max(0, Get(element) + delta));

@@ -1,3 +1,4 @@
+using ExtensionMethods;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

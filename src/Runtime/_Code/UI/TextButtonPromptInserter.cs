@@ -107,9 +107,9 @@ public class ButtonPromptPreprocessor : ITextPreprocessor
 
     private string GetButtonDisplayString(InputBinding binding)
     {
-        InputDevice device = InputTracker.Instance.RecentDevice;
+        EInputDeviceType device = InputTracker.Instance.RecentDevice;
 
-        if (device == InputDevice.KeyboardAndMouse)
+        if (device == EInputDeviceType.Keyboard)
         {
             // Asian fonts seem to mix up the square brackets used to wrap input keys. Maybe because Noto Sans is dodgy. With the style tag it seems to convert the brackets properly.
             return $"<style=\"special\">{binding.ToDisplayString()}</style>";

@@ -520,7 +520,7 @@ public class CombatController : MonoBehaviour
         }
     }
 
-    public void InitMonster(Monster monster, int orientation, int index, bool isChampion = false)
+    public void InitMonster(Monster monster, int orientation, int index = 0, bool isChampion = false)
     {
         monster.gameObject.SetActive(true);
         monster.SetMonsterOrientation(orientation);

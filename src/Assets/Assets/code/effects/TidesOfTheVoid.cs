@@ -36,7 +36,7 @@ public class PassiveTidesOfTheVoid : PassiveEffect
 
     public void StartChangeElementAction(Monster monster, PassiveInstance instance, int param)
     {
-        BaseAction irregularAction = monster.State.StartIrregularAction(instance, ChangeElementAction, monster);
+        SkillInstance irregularAction = monster.State.StartIrregularAction(instance, ChangeElementAction, monster);
         if (irregularAction != null)
         {
             monster.State.DoesntCountsAsAction = true;
@@ -72,7 +72,7 @@ public class PassiveTidesOfTheVoid : PassiveEffect
 
         string title = ColorCodes.InfoText(instance.Trait.GetName());
         string description = ColorCodes.ReplaceTextHighlights(String.Format(Loca.Localize(ChangeElementText), ColorCodes.ElementString((EElement)newElement)));
-        PopupController.Instance.Open(title, description, null, null, true, normalMsgDisplay:true);
+        PopupController.Instance.Open(title, description, null, null, true);
     }
 
     private void ActionChangeElement(BaseAction action, Monster target)

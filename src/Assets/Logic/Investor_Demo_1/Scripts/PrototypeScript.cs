@@ -137,7 +137,7 @@ public class PrototypeScript : MonoBehaviour
 
         if (CurrentLevel == 1)
         {
-            GameController.Instance.StartCombat(encounter);
+            GameController.Instance.StartCombat(encounter, false, -1);
             return;
         }
 

@@ -408,7 +408,7 @@ public class BaseAction : BaseSkill {
     /// <param name="baseDelay">The base delay</param>
     /// <param name="sameTargetDelay">If there's an action queue item for the same target will use this delay instead of the animation buildup time + base delay if that results in a larger value</param>
     /// <param name="sameTeamDelay">If there's an action queue item for a monster on the same team will use this delay instead of the animation buildup time + base delay if that results in a larger value</param>
-    public float GetActionQueueTime(Monster target, float baseDelay, float sameTargetDelay = 0.4f, float sameTeamDelay = 0.15f) {
+    public float GetActionQueueTime(Monster target, float baseDelay = 0f, float sameTargetDelay = 0.4f, float sameTeamDelay = 0.15f) {
         ActionQueueItem targetQueueItem = GetLastQueueItemForMonster(target);
         ActionQueueItem teamQueueItem = GetLastQueueItemForAlly(target);
         ActionQueueItem lastQueueItem = GetLastQueueItem();
@@ -742,7 +742,7 @@ public class BaseAction : BaseSkill {
         return text;
     }
 
-    public override bool IsSummonEnabler(ESummonType summonType) {
+    public override bool IsSummonEnabler(ESummonType summonType = ESummonType.Any) {
         ActionSummon actionSummon = GetComponent<ActionSummon>();
         if (actionSummon != null) {
             if (summonType == ESummonType.Any)

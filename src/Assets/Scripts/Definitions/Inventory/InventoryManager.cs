@@ -126,7 +126,7 @@ public class InventoryManager : MonoBehaviour, ISaveFile
         ShrineRerolls += amount;
     }
 
-    public void RemoveGold(int amount, bool countAsSpent)
+    public void RemoveGold(int amount, bool countAsSpent = true)
     {
         if (Gold < amount)
         {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Serialization;
 using System.Collections.Generic;
 using UnityEngine;
-using static BoonShrineDialogueEventManager;
 
 public class MetaUpgradeDialogueEventManager : DialogueEventManager
 {

@@ -10,7 +10,7 @@ public class MonsterCultivationDialogueEventManager : SmallEventDialogueEventMan
         Monster monster = (Monster)CurrentInteraction.GetSelection(0);
         MonsterType chosenMonsterType = (MonsterType)CurrentInteraction.GetSelection(1);
 
-        monster.SkillManager.SkillPicker.AddLevelUpInfluence(chosenMonsterType.gameObject, favouredTypeMultiplier);
+        monster.SkillManager.SkillPicker.AddLevelUpInfluence(chosenMonsterType.gameObject, favouredTypeMultiplier, 0);
 
         UIController.Instance.PostCombatMenu.Open(monster, expAmount, 0, EndEvent);
     }

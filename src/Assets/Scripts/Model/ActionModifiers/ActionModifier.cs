@@ -67,7 +67,7 @@ public class ActionModifier : MonoBehaviour
 
 	protected void AddQueueEntryPerTarget(ActionModifier.AddQueueEntryFunction method, float delay, float perTargetDelay = 0f)
 	{
-		this.AddQueueEntryPerTarget(method, base.Action.Target, delay, perTargetDelay);
+		this.AddQueueEntryPerTarget(method, this.Action.Target, delay, perTargetDelay);
 	}
 
 	protected void AddQueueEntryPerTarget(ActionModifier.AddQueueEntryFunction method, ETargetType target, float delay, float perTargetDelay = 0f)
@@ -76,12 +76,12 @@ public class ActionModifier : MonoBehaviour
 		{
 			return;
 		}
-		ITargetable targetable = base.Action.Caster;
+		ITargetable targetable = this.Action.Caster;
 		targetable = this.GetTarget(target, null);
 		this.AddQueueEntryPerTarget(method, targetable, delay, perTargetDelay);
 		if (target == ETargetType.EnemyAndCaster || target == ETargetType.AllEnemiesAndCaster)
 		{
-			this.AddQueueEntryPerTarget(method, base.Action.Caster, delay, perTargetDelay);
+			this.AddQueueEntryPerTarget(method, this.Action.Caster, delay, perTargetDelay);
 		}
 	}
 
@@ -90,19 +90,19 @@ public class ActionModifier : MonoBehaviour
 		ITargetable targetable = null;
 		if (target == ETargetType.AllAllies)
 		{
-			targetable = CombatController.Instance.GetAlliedMonsterList(base.Action.Caster);
+			targetable = CombatController.Instance.GetAlliedMonsterList(this.Action.Caster);
 		}
 		else if (target == ETargetType.AllEnemies)
 		{
-			targetable = CombatController.Instance.GetOppositeMonsterList(base.Action.Caster);
+			targetable = CombatController.Instance.GetOppositeMonsterList(this.Action.Caster);
 		}
 		else if (target == ETargetType.SingleEnemy)
 		{
-			if (originalTarget != null && base.Action.Caster.BelongsToPlayer != originalTarget.BelongsToPlayer)
+			if (originalTarget != null && this.Action.Caster.BelongsToPlayer != originalTarget.BelongsToPlayer)
 			{
 				return originalTarget;
 			}
-			targetable = Utils.DetermineRandom<Monster>(CombatController.Instance.GetOppositeMonsters(base.Action.Caster), null);
+			targetable = Utils.DetermineRandom<Monster>(CombatController.Instance.GetOppositeMonsters(this.Action.Caster), null);
 		}
 		else if (target == ETargetType.SelfOrOwner)
 		{
@@ -114,23 +114,23 @@ public class ActionModifier : MonoBehaviour
 		}
 		else if (target == ETargetType.EnemyAndCaster)
 		{
-			targetable = base.Action.Target;
+			targetable = this.Action.Target;
 		}
 		else if (target == ETargetType.AllEnemiesAndCaster)
 		{
-			targetable = CombatController.Instance.GetOppositeMonsterList(base.Action.Caster);
+			targetable = CombatController.Instance.GetOppositeMonsterList(this.Action.Caster);
 		}
 		else if (target == ETargetType.AllOtherEnemies)
 		{
-			targetable = Utils.CreateAllOtherMonsterList(CombatController.Instance.GetOppositeMonsterList(base.Action.Caster), base.Action.Target as Monster);
+			targetable = Utils.CreateAllOtherMonsterList(CombatController.Instance.GetOppositeMonsterList(this.Action.Caster), this.Action.Target as Monster);
 		}
 		else if (target == ETargetType.AllOtherAllies)
 		{
-			targetable = Utils.CreateAllOtherMonsterList(CombatController.Instance.GetAlliedMonsterList(base.Action.Caster), base.Action.Target as Monster);
+			targetable = Utils.CreateAllOtherMonsterList(CombatController.Instance.GetAlliedMonsterList(this.Action.Caster), this.Action.Target as Monster);
 		}
 		else if (target == ETargetType.SingleAlly)
 		{
-			if (originalTarget != null && originalTarget.BelongsToPlayer == base.Action.Caster.BelongsToPlayer)
+			if (originalTarget != null && originalTarget.BelongsToPlayer == this.Action.Caster.BelongsToPlayer)
 			{
 				return originalTarget;
 			}
@@ -139,13 +139,13 @@ public class ActionModifier : MonoBehaviour
 		{
 			MonsterList monsterList = new MonsterList();
 			monsterList.Monsters = new List<Monster>();
-			monsterList.Monsters.Add(Utils.DetermineRandom<Monster>(CombatController.Instance.GetOppositeMonsters(base.Action.Caster), (Monster monster) => monster.CanGainBuffsAndDebuffs));
-			monsterList.Monsters.Add(Utils.DetermineRandom<Monster>(CombatController.Instance.GetAlliedMonsters(base.Action.Caster), (Monster monster) => monster.CanGainBuffsAndDebuffs));
+			monsterList.Monsters.Add(Utils.DetermineRandom<Monster>(CombatController.Instance.GetOppositeMonsters(this.Action.Caster), (Monster monster) => monster.CanGainBuffsAndDebuffs));
+			monsterList.Monsters.Add(Utils.DetermineRandom<Monster>(CombatController.Instance.GetAlliedMonsters(this.Action.Caster), (Monster monster) => monster.CanGainBuffsAndDebuffs));
 			targetable = monsterList;
 		}
 		else if (target == ETargetType.RandomEnemy)
 		{
-			targetable = Utils.DetermineRandom<Monster>(CombatController.Instance.GetOppositeMonsters(base.Action.Caster), null);
+			targetable = Utils.DetermineRandom<Monster>(CombatController.Instance.GetOppositeMonsters(this.Action.Caster), null);
 		}
 		return targetable;
 	}

@@ -101,7 +101,7 @@ public class MonsterAI : MonoBehaviour
 
     public void SetupForCombat()
     {
-        BiomeLevel.MonsterLevel level = CombatController.Instance.CurrentEncounter.Level;
+        int level = CombatController.Instance.CurrentEncounter.Level;
         Monster.LevelManager.SetLevel(level);
 
         if (CombatController.Instance.CurrentEncounter.IsBossEncounter)

@@ -203,13 +203,13 @@ public class SkillSelectMenu : MonoBehaviour
         if (menuItem == RerollSkillsButton)
         {
             InventoryManager.Instance.RemoveSkillReroll(1);
-            DataTracker.Instance.OnSkillPicked(monster, null, rolledSkills, sacrificedForReroll: true, maxHealthBonus: hasMaxHealthButton);
+            DataTracker.Instance.OnSkillPicked(monster, null, rolledSkills, wasRerolled: true, maxHealthOffered: hasMaxHealthButton);
             Open(monster, skillSelectDelegate, LevelUpType, true, null);
         }
         else if (menuItem == AlternativeBonusButton)
         {
             monster.Stats.MaxHealthIncrease += AlternativeMaxHealthBonus;
-            DataTracker.Instance.OnSkillPicked(monster, null, rolledSkills, maxHealthBonus: hasMaxHealthButton);
+            DataTracker.Instance.OnSkillPicked(monster, null, rolledSkills, wasRerolled: false, maxHealthOffered: hasMaxHealthButton);
             Close();
             skillSelectDelegate();
         }
@@ -277,7 +277,7 @@ public class SkillSelectMenu : MonoBehaviour
     private void LearnNewSkill(SkillInstance newSkill)
     {
         monster.SkillManager.LearnSkill(newSkill);
-        DataTracker.Instance.OnSkillPicked(monster, newSkill, rolledSkills, maxHealthBonus: hasMaxHealthButton);
+        DataTracker.Instance.OnSkillPicked(monster, newSkill, rolledSkills, wasRerolled: false, maxHealthOffered: hasMaxHealthButton);
         StatisticsManager.Instance.IncreaseStatistic(EStatistic.SkillTypeLearned, newSkill);
         StatisticsManager.Instance.IncreaseStatistic(EStatistic.MaverickSkillLearned, newSkill);
     }

@@ -177,7 +177,7 @@ public class PauseMenu : MonoBehaviour
         combatMonster.AddRange(CombatController.Instance.PlayerMonsters);
         combatMonster.AddRange(CombatController.Instance.Enemies);
 
-        UIController.Instance.SetMonsterInfoVisibility(true, GameStateManager.Instance.BaseState != GameStateManager.EGameState.InCombat ? MonsterManager.Instance.Active : combatMonster, (GameStateManager.Instance.BaseState != GameStateManager.EGameState.InCombat) ? ExplorationMonsterInfoMenu.EMonsterInfoState.Exploration : ExplorationMonsterInfoMenu.EMonsterInfoState.Combat, selectedMonster, _ => { OnClosingMonsterInfo(); }, _ => { OnClosingMonsterInfo(); });
+        UIController.Instance.SetMonsterInfoVisibility(true, GameStateManager.Instance.BaseState != GameStateManager.EGameState.InCombat ? MonsterManager.Instance.Active : combatMonster, (GameStateManager.Instance.BaseState != GameStateManager.EGameState.InCombat) ? ExplorationMonsterInfoMenu.EMonsterInfoState.ExplorationMonsterInfo : ExplorationMonsterInfoMenu.EMonsterInfoState.LimitedMonsterInfo, selectedMonster, _ => { OnClosingMonsterInfo(); }, _ => { OnClosingMonsterInfo(); });
         WwiseAudioController.Instance.PostWwiseEventGlobal("Play_SFX_menu_confirm");
     }
 

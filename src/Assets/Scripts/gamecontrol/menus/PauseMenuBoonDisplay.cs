@@ -9,7 +9,7 @@ public class PauseMenuBoonDisplay : MonoBehaviour
 
     public void Init()
     {
-        gameObject.SetActive(ExplorationController.Instance.CurrentArea != EExplorationArea.None);
+        gameObject.SetActive(ExplorationController.Instance.CurrentArea != EArea.None);
 
         var atviveBoons = ExplorationController.Instance.ActiveBoons;
 

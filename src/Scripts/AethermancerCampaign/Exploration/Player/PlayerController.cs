@@ -394,7 +394,7 @@ public class PlayerController : MonoBehaviour
         GameObject ambushVFX = Instantiate(AmbushVfxPrefab, monster.SpriteGO.transform.position, Quaternion.identity);
         ambushVFX.AddComponent<AutoDestroyer>().DestroyTimer = AetherParryDuration + AetherBlitzCombatDelay;
         CameraController.Instance.StopFollowingTarget();
-        CameraController.Instance.MoveToPosition(monster.transform.position, ZoomInTime, syncedMovement: true);
+        CameraController.Instance.MoveToPosition(monster.transform.position, ZoomInTime);
         CameraController.Instance.Zoom(AmbushZoomScale, ZoomInTime);
         yield return new WaitForSeconds(AetherParryDuration);
         aetherParryAvailable = false;

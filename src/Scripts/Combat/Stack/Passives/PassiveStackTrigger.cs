@@ -24,7 +24,7 @@ public class PassiveStackTrigger : CombatStackTrigger
     #endregion
 
 
-    public PassiveStackTrigger(PassiveEffect.ApplyEffectFunction function, Monster monster,ITargetable target, PassiveInstance instance, float duration, int param, int triggerCount = 1, bool dontRemoveOnDeath = false, bool shouldGroupTrigger = true)
+    public PassiveStackTrigger(PassiveEffect.ApplyEffectFunction function, Monster monster,ITargetable target, PassiveInstance instance, float duration, int param = 0, int triggerCount = 1, bool dontRemoveOnDeath = false, bool shouldGroupTrigger = true)
     {
         TriggerQueueItemFunction = function;
         Monster = monster;

@@ -20,7 +20,7 @@ public class PassiveEagleEyesPurge : PassiveEffect
     protected void PurgeAether(Monster target, PassiveInstance instance, int param)
     {
         Monster monster;
-        if(CombatStateManager.Instance.CurrentAction.TargetType == ETargetType.Monster)
+        if(CombatStateManager.Instance.CurrentAction.TargetType == ETargetType.SingleEnemy)
         {
             monster = CombatStateManager.Instance.CurrentAction.Target as Monster;
         }

@@ -673,7 +673,7 @@ public class ExplorationMapUIMenu : MonoBehaviour
                 radius = overrideRadius;
             }
             List<Vector3Int> possibleTargetPositions = LevelGenerator.Instance.Map.GetEmptyWorldPositionsInDistance(poi.transform.position, radius, isRetreat);
-            List<Vector3Int> possibleTargetPositionsRetreat = LevelGenerator.Instance.Map.GetEmptyWorldPositionsInDistance(isRetreat ? poi.transform.position + (96 * Vector3.down) : poi.transform.position, radius);
+            List<Vector3Int> possibleTargetPositionsRetreat = LevelGenerator.Instance.Map.GetEmptyWorldPositionsInDistance(isRetreat ? poi.transform.position + (96 * Vector3.down) : poi.transform.position, radius, false);
             possibleTargetPositions.AddRange(possibleTargetPositionsRetreat);
             possibleTargetPositions.Sort((x, y) => Vector3.Distance(targetPosition, x).CompareTo(Vector3.Distance(targetPosition, y)));
             if (possibleTargetPositions.Count > 0)

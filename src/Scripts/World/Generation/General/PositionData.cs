@@ -231,7 +231,7 @@ public class PositionData
         Biome = biome;
         IsBorder = isBorder;
 
-        if (biome.borderType != TilemapSubbiome.BorderTileType.None)
+        if (biome.borderType != TilemapSubbiome.BorderType.Terrain)
         {
             BlockPosition(true, false);
         }
@@ -251,7 +251,7 @@ public class PositionData
         return TileType.Ground;
     }
 
-    public void BlockPosition(bool blockHeight, bool blockGround)
+    public void BlockPosition(bool blockHeight = true, bool blockGround = true)
     {
         if (blockHeight)    BlockedForBigPrefab = true;
         if (blockGround)    BlockedForSmallPrefab = true;
@@ -266,7 +266,7 @@ public class PositionData
     /// <summary>
     /// Checks if position is blocked for prefab. Either for big (small) or both
     /// </summary>
-    public bool IsBlockedForPrefab(bool checkHeight, bool checkGround, bool allowPlacementOnPath = false)
+    public bool IsBlockedForPrefab(bool checkHeight = true, bool checkGround = true, bool allowPlacementOnPath = false)
     {
         if(checkHeight && checkGround)
         {

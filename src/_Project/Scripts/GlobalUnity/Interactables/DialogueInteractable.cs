@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Events;
-using GameUtils;
 using System.Collections.Generic;
 using Michsky.MUIP;
 using System;
@@ -765,9 +764,9 @@ public class DialogueInteractable : Interactable
             case DialogueNodeData.DialogueMultiplicatorType.RandomAffixBasedOnMonster:
                 if (baseNode.BasedOnPreviousSelection)
                 {
-                    EquipmentManager previousChoice = (EquipmentManager)DialogueEventManager.CurrentInteraction.GetPreviousChoice();
+                    EquipmentManager previousEquipmentChoice = (EquipmentManager)DialogueEventManager.CurrentInteraction.GetPreviousChoice();
 
-                    return new List<object>(previousChoice.Equipment.GetRandomAffixes(previousChoice.Equipment.Owner, 3, GameplaySettings.Instance.KnightUpgradeRareAffixChance));
+                    return new List<object>(previousEquipmentChoice.Equipment.GetRandomAffixes(previousEquipmentChoice.Equipment.Owner, 3, GameplaySettings.Instance.KnightUpgradeRareAffixChance));
                 }
                 break;
             case DialogueNodeData.DialogueMultiplicatorType.RandomAffixBasedOnTeam:

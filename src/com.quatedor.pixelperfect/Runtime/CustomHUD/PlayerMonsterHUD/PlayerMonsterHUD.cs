@@ -107,7 +107,7 @@ public class PlayerMonsterHUD : UIDisableBaseClass
         HealthBar.ClearPreview(updateBars);
     }
 
-    public void SetSelectedMonster(bool selectedMonster, bool isAboveSelectedMonster, bool finishedTurn)
+    public void SetSelectedMonster(bool selectedMonster, bool isAboveSelectedMonster = false, bool finishedTurn = false)
     {
         var sortingGroup = Portrait.GetComponentInParent<SortingGroup>();
         if (sortingGroup == null)

@@ -86,7 +86,7 @@ public class SecretRoomInteractable : FollowerInteractable
 
 	private void UnlockAlternativeEntry()
 	{
-		foreach(var secretRoomInteractable in LevelGenerator.Instance.Map.SecretRoomInteractables)
+		foreach(SecretRoomInteractable secretRoomInteractable in LevelGenerator.Instance.Map.SecretRoomInteractables)
 		{
 			secretRoomInteractable.DisableDecoy();
 			secretRoomInteractable.WasUsedUp = true;

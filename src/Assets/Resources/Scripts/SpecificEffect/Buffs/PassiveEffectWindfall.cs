@@ -9,7 +9,7 @@ public class PassiveEffectWindfall : PassiveEffect
         if (IsPreview())
             return;
 
-        if (buff.BuffType == EBuffType.Positive)
+        if (buff.BuffType == EBuffType.Buff)
         {
             for (var i = 0; i < stacks; i++)
             {

@@ -51,13 +51,13 @@ public class PassiveFearless : PassiveEffect
         if (retaliateTrigger == null)
             return;
         
-        TriggerRetaliate(instance, retaliateTrigger.Target, true);
+        TriggerRetaliate(instance, retaliateTrigger.Target as Monster, true);
     }
 
     private void TriggerRetaliate(PassiveInstance instance, Monster attacker, bool doOnDeath = false)
     {
         var retaliateTrigger = QueueTrigger(ExecuteRetaliateAttack, instance, attacker, 
-            doOnDeath ? TriggerPrioPreDeath : TriggerPrioRetaliate, 0, playVfx: true);
+            doOnDeath ? TriggerPrioPreDeath : TriggerPrioRetaliate, 0);
         StartRetaliateVFX(instance, retaliateTrigger);
     }
     
@@ -69,7 +69,7 @@ public class PassiveFearless : PassiveEffect
         {
             instance.Owner.State.IsRetaliateAction = true;
             CombatTimeline.Instance.AddCombatTrigger(new IrregularActionWaitFinishTrigger(instance.Owner));
-            VFX.Play(Prefabs.Instance.VFXRetaliate, instance.Owner);
+            global::VFX.Play(Prefabs.Instance.VFXRetaliate, instance.Owner);
         }
     }
 }

@@ -95,7 +95,7 @@ public class PassiveGrantAdditionalHit : PassiveTriggeredEffect
             action = null;
         }
 
-        if (action != null && action.TargetType == ETargetType.Target)
+        if (action != null && action.TargetType == ETargetType.SingleEnemy)
         {
             instance.SetSyncTarget(instance, (Monster)action.Target);
             return (Monster) action.Target;

@@ -86,7 +86,7 @@ public class Chernobog : Monster
     }
 
 
-    public void SetUpFrontArm(bool callCombatStart)
+    public void SetUpFrontArm(bool callCombatStart = false)
     {
         if (FrontArm != null)
         {
@@ -119,7 +119,7 @@ public class Chernobog : Monster
         }
     }
     
-    public void SetUpBackArm(bool callCombatStart)
+    public void SetUpBackArm(bool callCombatStart = false)
     {
         if (BackArm != null)
         {

@@ -104,8 +104,8 @@ public class PassiveChernobogCorruptedAether : PassiveEffect
     public void ApplyCorrupted(Monster target, PassiveInstance instance, int param)
     {
         ((MonsterAnimatorChernobog) (((ChernobogArm) instance.Owner).Chernobog.Animator)).CurrentCustomAnim = 
-            ((ChernobogArm)instance.Owner).IsFrontArm ? MonsterAnimatorChernobog.CurrentCustomAnimation.CorruptedAeatherFront 
-            : MonsterAnimatorChernobog.CurrentCustomAnimation.CorruptedAeatherBack;
+            ((ChernobogArm)instance.Owner).IsFrontArm ? MonsterAnimatorChernobog.CurrentCustomAnimation.CorruptedAetherFront 
+            : MonsterAnimatorChernobog.CurrentCustomAnimation.CorruptedAetherBack;
         
         SkillInstance corruptedInstance
             = ((ChernobogArm) instance.Owner).Chernobog.State.StartIrregularAction(instance, CorruptingAction, target, false, false);

@@ -101,7 +101,7 @@ public class CombatAetherManager : MonoBehaviour
         GenerateAether(CombatController.Instance.Aethermancer, aetherhermancerAether, delay);
     }
 
-    public void GenerateAether(Monster monster, Aether aether, float delay, Monster triggerAetherSource = null)
+    public void GenerateAether(Monster monster, Aether aether, float delay = 0f, Monster triggerAetherSource = null)
     {
         if (!CombatStateManager.Instance.IsPreview)
         {

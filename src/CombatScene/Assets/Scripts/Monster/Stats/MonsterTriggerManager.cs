@@ -12,7 +12,7 @@ public class MonsterTriggerManager : MonoBehaviour
         Monster = GetComponent<Monster>();
     }
 
-    public void ShowTrigger(SkillInstance triggerSource, int multiTriggerCounter)
+    public void ShowTrigger(SkillInstance triggerSource, int multiTriggerCounter = 1)
     {
         if (CombatStateManager.Instance.IsPreview)
             return;

@@ -2,7 +2,6 @@ using Steamworks;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TFTV;
 using UnityEngine;
 using UnityEngine.UI;
 public class PostCombatMenu : MonoBehaviour
@@ -260,7 +259,7 @@ public class PostCombatMenu : MonoBehaviour
 
         GameStateManager.Instance.AddStateLayer(this, GameStateManager.EGameState.InMenu, GameStateManagerCallBackFunction);
 
-        SkillSelectMenu.Open(monster, FinishOneTimeSkillSelection, levelUpOverride, usingWoundedPenalty: false, new List<SkillInstance> { previousSkill });
+        SkillSelectMenu.Open(monster, FinishOneTimeSkillSelection, levelUpOverride, keepPreviouslyRolledSkills: false, new List<SkillInstance> { previousSkill });
 
         postMenuDelegateMethod = skillSelectDelegate;
 

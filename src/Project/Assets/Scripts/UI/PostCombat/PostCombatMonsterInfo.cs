@@ -1,4 +1,3 @@
-using TFTV;
 using TMPro;
 using UnityEngine;
 

@@ -57,7 +57,7 @@ public class CheatConsumableMenu : MonoBehaviour
 		}
 		this.Close();
 		UIController.Instance.Cheats.Close();
-		if (SceneLoader.Instance.CurrentSceneType == ESceneTypes.Combat)
+		if (SceneLoader.Instance.CurrentSceneType == ESceneType.Combat)
 		{
 			UIController.Instance.CombatUI.Menu.Close();
 			UIController.Instance.CombatUI.Menu.Open(null);

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Prefabs;
+using static Prefabs;
 using TMPro;
 using UnityEngine;
 

@@ -80,7 +80,7 @@ public class ExplorationMonsterInfoStatsDisplay : MonoBehaviour
             LabelWithIcon item = Instantiate(LabelPrefab, ElementsContainer);
 
             if ((int)element >= Prefabs.Instance.ElementIcons.Count)
-                item.SetContent("?????");
+                item.SetContent("?????", null);
             else
                 item.SetContent(Loca.TEXT(element.ToString()), Prefabs.Instance.ElementIcons[(int)element]);
             elementLabels.Add(item);

@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    /// <summary>
+    /// What the Unity player does for this game: registers the scenes, loads the first one, calls the
+    /// [RuntimeInitializeOnLoadMethod] methods and steps frames; presses input actions and reads the shown texts.
+    /// </summary>
+    public static class GameHost
+    {
+        /// <summary>Frames stepped after each command so that the game reacts.</summary>
+        public const int FramesPerCommand = 10;
+
+        /// <summary>Frames stepped after the boot, until the ControllerScene and the first scene have started.</summary>
+        public const int BootFrames = 30;
+
+        public static void Boot()
+        {
+            EngineHost.Reset();
+            GameScenes.Register();
+
+            System.Reflection.Assembly game = typeof(GameController).Assembly;
+            EngineHost.RunRuntimeInitializeMethods(game, RuntimeInitializeLoadType.SubsystemRegistration);
+            EngineHost.RunRuntimeInitializeMethods(game, RuntimeInitializeLoadType.BeforeSceneLoad);
+            EngineHost.LoadSceneNow(GameScenes.FirstScene);
+            EngineHost.RunRuntimeInitializeMethods(game, RuntimeInitializeLoadType.AfterSceneLoad);
+            EngineHost.Step(BootFrames);
+        }
+
+        /// <summary>Runs one command line and returns what it prints.</summary>
+        public static IEnumerable<string> Execute(string line)
+        {
+            string[] parts = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0)
+                return Array.Empty<string>();
+
+            switch (parts[0])
+            {
+                case "wait":
+                    EngineHost.Step(parts.Length > 1 ? int.Parse(parts[1], CultureInfo.InvariantCulture) : 1);
+                    return Array.Empty<string>();
+                case "screen":
+                    return Screen();
+                default:
+                    InputHost.Press(parts[0], ParseValue(parts));
+                    EngineHost.Step(FramesPerCommand);
+                    return Array.Empty<string>();
+            }
+        }
+
+        /// <summary>The value of a pressed action: none for a button, a float for one number, a Vector2 for two.</summary>
+        private static object ParseValue(string[] parts)
+        {
+            float[] numbers = parts.Skip(1).Select(x => float.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+            switch (numbers.Length)
+            {
+                case 0: return null;
+                case 1: return numbers[0];
+                default: return new Vector2(numbers[0], numbers[1]);
+            }
+        }
+
+        /// <summary>The texts of the active text components, one line each.</summary>
+        public static List<string> Screen()
+        {
+            List<string> lines = new List<string>();
+            foreach (TMP_Text text in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
+            {
+                if (text.isActiveAndEnabled && !string.IsNullOrWhiteSpace(text.text))
+                    lines.Add(text.text);
+            }
+            foreach (UnityEngine.UI.Text text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
+            {
+                if (text.isActiveAndEnabled && !string.IsNullOrWhiteSpace(text.text))
+                    lines.Add(text.text);
+            }
+            return lines;
+        }
+    }
+}

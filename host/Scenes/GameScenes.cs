@@ -1,0 +1,42 @@
+using UnityEngine;
+
+namespace Host
+{
+    /// <summary>
+    /// The scenes of the game, as the Unity project's build settings list them. Each setup creates the scene's objects and sets
+    /// their serialized fields, as the scene file would.
+    /// </summary>
+    public static class GameScenes
+    {
+        public const string ControllerScene = "ControllerScene";
+        public const string MainMenuScene = "MainMenuScene";
+        public const string PilgrimsRestScene = "PilgrimsRest";
+        public const string ExplorationScene = "TilemapScene";
+        public const string TutorialScene = "TutorialScene";
+        public const string CombatScene = "CombatScene";
+        public const string DemoScene = "DemoScene";
+
+        /// <summary>The scene the player starts with (build index 0).</summary>
+        public const string FirstScene = MainMenuScene;
+
+        public static void Register()
+        {
+            EngineHost.RegisterScene(MainMenuScene, MainMenuSceneSetup.Create);
+            EngineHost.RegisterScene(ControllerScene, ControllerSceneSetup.Create);
+        }
+
+        /// <summary>Adds a component and returns it, for setting its fields like the inspector does.</summary>
+        public static T Add<T>(GameObject gameObject) where T : Component
+        {
+            return gameObject.AddComponent<T>();
+        }
+
+        /// <summary>A new object under the parent.</summary>
+        public static GameObject Child(GameObject parent, string name)
+        {
+            GameObject child = new GameObject(name);
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+}

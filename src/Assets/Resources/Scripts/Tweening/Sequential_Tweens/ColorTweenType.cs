@@ -1,0 +1,9 @@
+public enum ColorTweenType
+{
+    Linear,
+    PulseOnce,
+    PulseEndless,
+    Accelerate,
+    Custom,
+    Gradient,
+}

@@ -1,0 +1,9 @@
+public enum Light2DTweenType
+{
+    Linear,
+    PulseOnce,
+    PulseEndless,
+    Accelerate,
+    Custom,
+    CustomSeparate,
+}

@@ -1,0 +1,5 @@
+public enum EActionAnimationType
+{
+    CastSpell,
+    PhysicalAttack
+}

@@ -1,0 +1,13 @@
+public enum EActionSubType
+{
+    Any,
+    DamagingAction,
+    NonDamagingAction,
+    HealingAction,
+    ShieldingAction,
+    SummonAction,
+    BuffAction,
+    DebuffAction,
+    HealingOrShieldingAction,
+    NonCookingConsumingAction
+}

@@ -1,0 +1,6 @@
+public enum EDedicationType
+{
+    Any,
+    DedicatedAction,
+    FreeAction
+}

@@ -1,0 +1,11 @@
+public enum ESpawnCountType
+{
+    HitCount,
+    StacksOnCaster,
+    StacksOnTarget,
+    StacksConsumed,
+    StacksToBeApplied,
+    AdditionallyConsumedAether,
+    ShieldOnSelf,
+    RemainingAether
+}

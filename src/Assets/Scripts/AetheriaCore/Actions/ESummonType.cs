@@ -1,0 +1,6 @@
+public enum ESummonType
+{
+    Any,
+    AttackingSummons,
+    SpellcastingSummons
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// The text property a TextTween changes.
+/// </summary>
+public enum ETextModifyType
+{
+    CharacterSpacing,
+}

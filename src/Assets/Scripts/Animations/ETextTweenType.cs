@@ -1,0 +1,8 @@
+public enum ETextTweenType
+{
+    Linear,
+    PulseOnce,
+    PulseEndless,
+    Accelerate,
+    Custom,
+}

@@ -1,0 +1,7 @@
+public enum RotationTweenType
+{
+    Linear,
+    Endless,
+    Accelerated,
+    Decelerated,
+}

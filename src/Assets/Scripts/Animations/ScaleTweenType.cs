@@ -1,0 +1,10 @@
+public enum ScaleTweenType
+{
+    Linear,
+    PulseOnce,
+    PulseEndless,
+    Accelerated,
+    Decelerated,
+    Custom,
+    CubicJump,
+}

@@ -1,0 +1,6 @@
+public enum EBuffType
+{
+    Buff,
+    Debuff,
+    Note
+}

@@ -1,0 +1,6 @@
+public enum MonsterHistoryEventType
+{
+    Loss,
+    Replacement,
+    Rebirth
+}

@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class SerializableChestInteractable : SerializableInteractable
+{
+	[SerializeField] public int Rarity;
+	[SerializeField] public bool IsUnlocked;
+}

@@ -1,0 +1,7 @@
+public enum EDialogueCharacterType
+{
+    Default,
+    Ivy,
+    Lurker,
+    RescueCharacter,
+}

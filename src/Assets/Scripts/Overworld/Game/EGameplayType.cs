@@ -1,0 +1,6 @@
+public enum EGameplayType
+{
+    NormalGameplay,
+    CombatPrototype,
+    ExplorationPrototype,
+}

@@ -1,0 +1,5 @@
+public enum EBuffCheckType
+{
+    AnyBuff,
+    AnyDebuff
+}

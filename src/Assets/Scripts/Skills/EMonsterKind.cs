@@ -1,0 +1,7 @@
+public enum EMonsterKind
+{
+    Normal,
+    MiniBoss,
+    Boss,
+    Deity
+}

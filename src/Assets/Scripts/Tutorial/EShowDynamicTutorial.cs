@@ -1,0 +1,6 @@
+public enum EShowDynamicTutorial
+{
+    ExplorationOnly,
+    TutorialOnly,
+    Always
+}

@@ -1,0 +1,8 @@
+public enum ShopItemType
+{
+    Equipment,
+    Consumable,
+    MonsterSoul,
+    BlankMemento,
+    Exp,
+}

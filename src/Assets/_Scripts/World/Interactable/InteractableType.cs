@@ -1,0 +1,7 @@
+public enum InteractableType
+{
+    MinorEvent,
+    SmallEvent,
+    NPC,
+    Campfire
+}

@@ -1,0 +1,7 @@
+public enum EOverWorldBehaviour
+{
+    Summoner,
+    Ambush,
+    Shambler,
+    Djinn
+}

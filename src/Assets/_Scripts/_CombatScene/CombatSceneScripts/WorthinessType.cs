@@ -1,0 +1,11 @@
+public enum WorthinessType
+{
+    DamageDealt,
+    SupportDamage,
+    DamageHealed,
+    DamagePrevented,
+    ActionsPrevented,
+    AetherGenerated,
+    CombatDuration,
+    BossBonus
+}

@@ -1,0 +1,6 @@
+public enum EMonsterMainType
+{
+    Attacker,
+    Support,
+    FullSupport
+}

@@ -1,0 +1,8 @@
+public enum EAttackAnimationType
+{
+    WalkAttack,
+    Fly,
+    Projectile,
+    Boomerang,
+    Teleport
+}

@@ -1,0 +1,6 @@
+public enum ECollectibleLoot
+{
+    Gold,
+    Aether,
+    LurkerTeeth,
+}

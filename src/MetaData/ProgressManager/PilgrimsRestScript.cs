@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class PilgrimsRestScript : MonoBehaviour
+{
+    [System.Serializable]
+    public class MetaUpgradeDecoration
+    {
+        public MetaUpgrade Upgrade;
+        public List<GameObject> Decorations;
+    }
+
+    public static PilgrimsRestScript Instance { get; private set; }
+
+    [Header("Decorations")]
+    public List<MetaUpgradeDecoration> Decorations = new List<MetaUpgradeDecoration>();
+
+    private void Awake()
+    {
+        if (Instance != null && Instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
+        Instance = this;
+    }
+
+    private void Start()
+    {
+        // Show the decorations of all upgrades that were unlocked before
+        foreach (MetaUpgradeDecoration decoration in Decorations)
+        {
+            SetDecorationVisible(decoration, ProgressManager.Instance.HasMetaUpgrade(decoration.Upgrade));
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (Instance == this)
+        {
+            Instance = null;
+        }
+    }
+
+    public void UnlockDecoration(MetaUpgrade upgrade)
+    {
+        foreach (MetaUpgradeDecoration decoration in Decorations)
+        {
+            if (decoration.Upgrade == upgrade)
+            {
+                SetDecorationVisible(decoration, true);
+            }
+        }
+    }
+
+    private void SetDecorationVisible(MetaUpgradeDecoration decoration, bool visible)
+    {
+        foreach (GameObject decorationObject in decoration.Decorations)
+        {
+            decorationObject.SetActive(visible);
+        }
+    }
+}

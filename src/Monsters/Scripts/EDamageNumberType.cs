@@ -1,0 +1,12 @@
+public enum EDamageNumberType
+{
+    Damage,
+    Heal,
+    Shield,
+    Buff,
+    Debuff,
+    Mana,
+    Corruption,
+    CleanseCorruption,
+    Text
+}

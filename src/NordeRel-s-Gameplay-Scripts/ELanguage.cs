@@ -1,0 +1,13 @@
+public enum ELanguage
+{
+    English,
+    French,
+    German,
+    Spanish,
+    Chinese,
+    Japanese,
+    Russian,
+    Italian,
+    Portuguese,
+    Korean,
+}

@@ -1,0 +1,5 @@
+public enum EConsumableType
+{
+    Consumable,
+    Artifact,
+}

@@ -1,0 +1,6 @@
+public enum ERarity
+{
+    Common,
+    Rare,
+    Epic,
+}

@@ -1,0 +1,6 @@
+public enum EDebuffType
+{
+    Poison,
+    Bleed,
+    Burn
+}

@@ -1,0 +1,6 @@
+public enum EPerkTag
+{
+    None,
+    FullCounter,
+    HigherSummonings
+}

@@ -1,0 +1,5 @@
+public enum ELoadingScreenTransitionType
+{
+    Default,
+    AetherBlitzed,
+}

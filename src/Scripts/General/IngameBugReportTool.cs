@@ -1,0 +1,59 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using Codecks;
+using UnityEngine;
+
+/// <summary>
+/// Sends a bug report from the game as a Codecks card, with a screenshot and the save files attached if asked.
+/// </summary>
+public class IngameBugReportTool : MonoBehaviour
+{
+    [SerializeField] private string reportToken;
+
+    public static IngameBugReportTool Instance { get; private set; }
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
+    public IEnumerator ReportBug(bool attachScreenshot, bool attachSaveFiles, string description, Action onFinished)
+    {
+        Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+
+        if (attachScreenshot)
+        {
+            yield return new WaitForEndOfFrame();
+            Texture2D screenshot = ScreenCapture.CaptureScreenshotAsTexture();
+            files.Add("Screenshot.png", screenshot.EncodeToPNG());
+            Destroy(screenshot);
+        }
+
+        if (attachSaveFiles && Directory.Exists(Application.persistentDataPath))
+        {
+            foreach (string path in Directory.GetFiles(Application.persistentDataPath))
+            {
+                files.Add(Path.GetFileName(path), File.ReadAllBytes(path));
+            }
+        }
+
+        bool isDone = false;
+        yield return CodecksCardCreator.CreateNewCard(reportToken, description, files, (success, message) =>
+        {
+            if (!success)
+            {
+                Debug.LogError("Bug report could not be sent: " + message);
+            }
+            isDone = true;
+        });
+
+        while (!isDone)
+        {
+            yield return null;
+        }
+
+        onFinished?.Invoke();
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public interface IActionBarDisplayable
+{
+    Sprite GetBigIcon();
+    Sprite GetSmallIcon();
+    Sprite GetCutSmallIcon();
+}

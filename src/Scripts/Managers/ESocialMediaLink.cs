@@ -1,0 +1,7 @@
+public enum ESocialMediaLink
+{
+    Discord,
+    Steam,
+    Twitter,
+    YouTube,
+}

@@ -1,0 +1,11 @@
+/// <summary>
+/// Look of an icon in the combat action bar.
+/// </summary>
+public enum ActionBarIconStates
+{
+    SelectedAvailable,
+    SelectedUnavailable,
+    UnselectedAvailable,
+    UnselectedUnavailable,
+    UnselectedMonster
+}

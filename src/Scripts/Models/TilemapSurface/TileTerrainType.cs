@@ -1,0 +1,9 @@
+public enum TileTerrainType
+{
+    Grass,
+    Sand,
+    Path,
+    Stone,
+    Wood,
+    Water
+}

@@ -1,0 +1,5 @@
+public enum EExplorationAbility
+{
+    None,
+    SearchCommand
+}

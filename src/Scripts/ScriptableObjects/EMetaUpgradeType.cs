@@ -1,0 +1,7 @@
+public enum EMetaUpgradeType
+{
+    Passive,
+    UnlockMonster,
+    UnlockExplorationAbility,
+    Decor,
+}

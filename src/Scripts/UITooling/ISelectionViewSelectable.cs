@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// Something the SelectionView arrows can frame (monsters, menu entries, the all-targets proxy).
+public interface ISelectionViewSelectable
+{
+    Rect GetBounds();
+}

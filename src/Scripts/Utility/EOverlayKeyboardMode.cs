@@ -1,0 +1,6 @@
+public enum EOverlayKeyboardMode
+{
+    SingleLine,
+    MultiLine,
+    eMail
+}

@@ -1,0 +1,15 @@
+public enum EPortalCustomization
+{
+    None,
+    Witch,
+    Knight,
+    Merchant,
+    AetherSprings,
+    Gold,
+    AetherDrop,
+    MysteryNPC,
+    Cook,
+    Envoy,
+    EpicLootDrop,
+    RareLootDrop
+}

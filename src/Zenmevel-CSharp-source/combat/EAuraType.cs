@@ -1,0 +1,11 @@
+public enum EAuraType
+{
+    AllMonsters,
+    Self,
+    Allies,
+    AlliedNonSummons,
+    AlliedSummons,
+    OtherAllies,
+    OtherAlliedNonSummons,
+    Enemies
+}

@@ -1,0 +1,5 @@
+public enum ECorruptionSource
+{
+    Any,
+    Combat,
+}

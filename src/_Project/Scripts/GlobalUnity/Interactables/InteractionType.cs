@@ -1,0 +1,5 @@
+public enum InteractionType
+{
+    Talk,
+    Interact
+}

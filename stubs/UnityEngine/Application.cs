@@ -1,0 +1,154 @@
+// Stand-in for UnityEngine.Application (Unity engine): player facts (paths from EngineHost, version, platform, language) and Quit as a flag the host reads.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        WebGLPlayer = 17,
+        PS4 = 25,
+        XboxOne = 27,
+        tvOS = 31,
+        Switch = 32,
+        Stadia = 34,
+        GameCoreXboxSeries = 36,
+        GameCoreXboxOne = 37,
+        PS5 = 38
+    }
+
+    public enum SystemLanguage
+    {
+        Afrikaans = 0, Arabic = 1, Basque = 2, Belarusian = 3, Bulgarian = 4, Catalan = 5, Chinese = 6, Czech = 7, Danish = 8, Dutch = 9,
+        English = 10, Estonian = 11, Faroese = 12, Finnish = 13, French = 14, German = 15, Greek = 16, Hebrew = 17, Hugarian = 18, Hungarian = 18,
+        Icelandic = 19, Indonesian = 20, Italian = 21, Japanese = 22, Korean = 23, Latvian = 24, Lithuanian = 25, Norwegian = 26, Polish = 27,
+        Portuguese = 28, Romanian = 29, Russian = 30, SerboCroatian = 31, Slovak = 32, Slovenian = 33, Spanish = 34, Swedish = 35, Thai = 36,
+        Turkish = 37, Ukrainian = 38, Vietnamese = 39, ChineseSimplified = 40, ChineseTraditional = 41, Hindi = 42, Unknown = 43
+    }
+
+    public enum NetworkReachability
+    {
+        NotReachable = 0,
+        ReachableViaCarrierDataNetwork = 1,
+        ReachableViaLocalAreaNetwork = 2
+    }
+
+    public enum ThreadPriority
+    {
+        Low = 0,
+        BelowNormal = 1,
+        Normal = 2,
+        High = 4
+    }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        public static event LogCallback logMessageReceived;
+        public static event LogCallback logMessageReceivedThreaded;
+        public static event Action quitting;
+        public static event Func<bool> wantsToQuit;
+        public static event Action<bool> focusChanged;
+        public static event Action lowMemory;
+
+        internal static void ClearEvents()
+        {
+            logMessageReceived = null;
+            logMessageReceivedThreaded = null;
+            quitting = null;
+            wantsToQuit = null;
+            focusChanged = null;
+            lowMemory = null;
+        }
+
+        internal static void RaiseLog(string condition, string stackTrace, LogType type)
+        {
+            LogCallback a = logMessageReceived, b = logMessageReceivedThreaded;
+            if (a != null) a(condition, stackTrace, type);
+            if (b != null) b(condition, stackTrace, type);
+        }
+
+        internal static bool RaiseWantsToQuit()
+        {
+            Func<bool> w = wantsToQuit;
+            if (w == null) return true;
+            foreach (Delegate d in w.GetInvocationList())
+                if (!((Func<bool>)d)()) return false;
+            return true;
+        }
+        internal static void RaiseQuitting() { Action q = quitting; if (q != null) q(); }
+        internal static void RaiseFocusChanged(bool focus) { Action<bool> f = focusChanged; if (f != null) f(focus); }
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                string p = EngineHost.PersistentDataPath;
+                Directory.CreateDirectory(p);
+                return p;
+            }
+        }
+        public static string dataPath { get { return Path.Combine(Directory.GetCurrentDirectory(), "Data"); } }
+        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
+        public static string temporaryCachePath
+        {
+            get
+            {
+                string p = Path.Combine(Path.GetTempPath(), "game-cache");
+                Directory.CreateDirectory(p);
+                return p;
+            }
+        }
+        public static string consoleLogPath { get { return ""; } }
+
+        public static string version { get { return EngineHost.ApplicationVersion; } }
+        public static string productName { get { return EngineHost.ProductName; } }
+        public static string companyName { get { return EngineHost.CompanyName; } }
+        public static string identifier { get { return "com." + EngineHost.CompanyName + "." + EngineHost.ProductName; } }
+        public static string unityVersion { get { return "2022.3.0f1"; } }
+        public static string buildGUID { get { return "00000000000000000000000000000000"; } }
+        public static bool isPlaying { get { return true; } }
+        public static bool isEditor { get { return false; } }
+        public static bool isBatchMode { get { return true; } }
+        public static bool isMobilePlatform { get { return false; } }
+        public static bool isConsolePlatform { get { return false; } }
+        public static bool isFocused { get; internal set; } = true;
+        public static bool runInBackground { get; set; } = true;
+        public static bool genuine { get { return true; } }
+        public static bool genuineCheckAvailable { get { return false; } }
+        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static SystemLanguage systemLanguage { get { return EngineHost.SystemLanguage; } }
+        public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+        public static int targetFrameRate { get; set; } = -1;
+        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
+        public static string absoluteURL { get { return ""; } }
+        public static bool isLoadingLevel { get { return false; } }
+
+        public static void Quit() { Quit(0); }
+        public static void Quit(int exitCode)
+        {
+            if (EngineHost.QuitRequested) return;
+            if (!RaiseWantsToQuit()) return;
+            EngineHost.QuitRequested = true;
+            EngineHost.ExitCode = exitCode;
+        }
+
+        public static void OpenURL(string url)
+        {
+            Debug.Log("[Application] OpenURL " + url + " (not opened: no browser in the headless player)");
+        }
+
+        public static bool CanStreamedLevelBeLoaded(string levelName) { return Scenes.IsRegistered(levelName); }
+        public static bool CanStreamedLevelBeLoaded(int levelIndex) { return levelIndex >= 0 && levelIndex < Scenes.RegisteredCount; }
+        public static void Unload() { Quit(); }
+    }
+}

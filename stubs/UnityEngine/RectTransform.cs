@@ -1,0 +1,165 @@
+// Stand-in for UnityEngine.RectTransform (Unity engine): UI transform with anchors, pivot and size; rect computed from the parent rect (no layout drawing).
+using System;
+
+namespace UnityEngine
+{
+    public sealed class RectTransform : Transform
+    {
+        public enum Edge
+        {
+            Left = 0,
+            Right = 1,
+            Top = 2,
+            Bottom = 3
+        }
+
+        public enum Axis
+        {
+            Horizontal = 0,
+            Vertical = 1
+        }
+
+        internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
+        internal Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
+        internal Vector2 m_AnchoredPosition = Vector2.zero;
+        internal Vector2 m_SizeDelta = new Vector2(100f, 100f);
+        internal Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
+        internal float m_LocalZ;
+
+        public RectTransform() { }
+
+        public static event Action<RectTransform> reapplyDrivenProperties;
+
+        RectTransform ParentRect { get { return m_Parent as RectTransform; } }
+
+        // Rect of the parent in its local space (a parent without RectTransform counts as zero-sized).
+        Rect ParentRectValue
+        {
+            get
+            {
+                RectTransform p = ParentRect;
+                return (object)p == null ? new Rect(0f, 0f, 0f, 0f) : p.rect;
+            }
+        }
+
+        // Point in parent space the anchoredPosition is measured from.
+        Vector2 AnchorReference
+        {
+            get
+            {
+                Rect pr = ParentRectValue;
+                Vector2 a = new Vector2(Mathf.LerpUnclamped(m_AnchorMin.x, m_AnchorMax.x, m_Pivot.x), Mathf.LerpUnclamped(m_AnchorMin.y, m_AnchorMax.y, m_Pivot.y));
+                return new Vector2(pr.x + a.x * pr.width, pr.y + a.y * pr.height);
+            }
+        }
+
+        public override Vector3 localPosition
+        {
+            get
+            {
+                Vector2 r = AnchorReference;
+                return new Vector3(r.x + m_AnchoredPosition.x, r.y + m_AnchoredPosition.y, m_LocalZ);
+            }
+            set
+            {
+                Vector2 r = AnchorReference;
+                m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y);
+                m_LocalZ = value.z;
+                m_LocalPosition = value;
+            }
+        }
+
+        public Rect rect
+        {
+            get
+            {
+                Rect pr = ParentRectValue;
+                Vector2 size = new Vector2((m_AnchorMax.x - m_AnchorMin.x) * pr.width + m_SizeDelta.x, (m_AnchorMax.y - m_AnchorMin.y) * pr.height + m_SizeDelta.y);
+                return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
+            }
+        }
+
+        public Vector2 anchorMin { get { return m_AnchorMin; } set { m_AnchorMin = value; } }
+        public Vector2 anchorMax { get { return m_AnchorMax; } set { m_AnchorMax = value; } }
+        public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; } }
+        public Vector3 anchoredPosition3D
+        {
+            get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalZ); }
+            set { m_AnchoredPosition = new Vector2(value.x, value.y); m_LocalZ = value.z; }
+        }
+        public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
+        public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; } }
+
+        public Vector2 offsetMin
+        {
+            get { return m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
+            set
+            {
+                Vector2 offset = value - (m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot));
+                m_SizeDelta -= offset;
+                m_AnchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
+            }
+        }
+        public Vector2 offsetMax
+        {
+            get { return m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot); }
+            set
+            {
+                Vector2 offset = value - (m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot));
+                m_SizeDelta += offset;
+                m_AnchoredPosition += Vector2.Scale(offset, m_Pivot);
+            }
+        }
+
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            int i = (int)axis;
+            Rect pr = ParentRectValue;
+            float parentSize = i == 0 ? pr.width : pr.height;
+            Vector2 sd = m_SizeDelta;
+            sd[i] = size - parentSize * (m_AnchorMax[i] - m_AnchorMin[i]);
+            m_SizeDelta = sd;
+        }
+
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            int axis = (edge == Edge.Top || edge == Edge.Bottom) ? 1 : 0;
+            bool end = edge == Edge.Top || edge == Edge.Right;
+            float anchorValue = end ? 1 : 0;
+            Vector2 amin = m_AnchorMin; amin[axis] = anchorValue; m_AnchorMin = amin;
+            Vector2 amax = m_AnchorMax; amax[axis] = anchorValue; m_AnchorMax = amax;
+            Vector2 sd = m_SizeDelta; sd[axis] = size; m_SizeDelta = sd;
+            Vector2 ap = m_AnchoredPosition;
+            ap[axis] = end ? -inset - size * (1 - m_Pivot[axis]) : inset + size * m_Pivot[axis];
+            m_AnchoredPosition = ap;
+        }
+
+        public void GetLocalCorners(Vector3[] fourCornersArray)
+        {
+            if (fourCornersArray == null || fourCornersArray.Length < 4)
+            {
+                Debug.LogError("Calling GetLocalCorners with an array that is null or has less than 4 elements.");
+                return;
+            }
+            Rect r = rect;
+            fourCornersArray[0] = new Vector3(r.x, r.y, 0f);
+            fourCornersArray[1] = new Vector3(r.x, r.yMax, 0f);
+            fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
+            fourCornersArray[3] = new Vector3(r.xMax, r.y, 0f);
+        }
+
+        public void GetWorldCorners(Vector3[] fourCornersArray)
+        {
+            if (fourCornersArray == null || fourCornersArray.Length < 4)
+            {
+                Debug.LogError("Calling GetWorldCorners with an array that is null or has less than 4 elements.");
+                return;
+            }
+            GetLocalCorners(fourCornersArray);
+            Matrix4x4 m = localToWorldMatrix;
+            for (int i = 0; i < 4; i++) fourCornersArray[i] = m.MultiplyPoint3x4(fourCornersArray[i]);
+        }
+
+        public void ForceUpdateRectTransforms() { }
+    }
+}
