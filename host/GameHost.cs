@@ -18,8 +18,8 @@ namespace Host
         /// <summary>Frames stepped after each command so that the game reacts.</summary>
         public const int FramesPerCommand = 10;
 
-        /// <summary>Frames stepped after the boot, until the ControllerScene and the first scene have started.</summary>
-        public const int BootFrames = 30;
+        /// <summary>Frames stepped after the boot, until the ControllerScene has started and the main menu has opened.</summary>
+        public const int BootFrames = 180;
 
         public static void Boot()
         {

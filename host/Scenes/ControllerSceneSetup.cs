@@ -43,9 +43,16 @@ namespace Host
             gameController.ScreenSettings.AllowedResolutions = new List<Vector2Int> { new Vector2Int(1920, 1080), new Vector2Int(1280, 720) };
             gameController.GameSettingsController = GameScenes.Add<GameSettingsController>(controller);
             gameController.WwiseAudioController = GameScenes.Add<WwiseAudioController>(controller);
+            AudioContent.Configure(gameController.WwiseAudioController);
             gameController.PlayerPrefsManager = GameScenes.Add<PlayerPrefsManager>(controller);
             gameController.GameplaySettings = GameScenes.Add<GameplaySettings>(controller);
             gameController.ColorCodes = GameScenes.Add<ColorCodes>(controller);
+
+            MetaSetup.CreateControllers(gameController);
+            CombatSetup.CreateControllers(gameController);
+            ExplorationSetup.CreateControllers(gameController);
+            UiSetup.Create(gameController);
+            ToolsSetup.CreateControllers(gameController);
         }
     }
 }

@@ -23,6 +23,9 @@ namespace Host
         {
             EngineHost.RegisterScene(MainMenuScene, MainMenuSceneSetup.Create);
             EngineHost.RegisterScene(ControllerScene, ControllerSceneSetup.Create);
+            ExplorationSetup.RegisterScenes();
+            CombatSetup.RegisterScenes();
+            ToolsSetup.RegisterScenes();
         }
 
         /// <summary>Adds a component and returns it, for setting its fields like the inspector does.</summary>

@@ -85,7 +85,7 @@ namespace UnityEngine
                 default: prefix = ""; break;
             }
             string stack = exception != null ? exception.StackTrace ?? "" : "";
-            string line = exception != null ? prefix + exception.ToString() : prefix + message;
+            string line = exception != null ? prefix + TrimEngineFrames(exception.ToString()) : prefix + message;
             Action<LogType, string> sink = LogSink;
             if (sink != null) sink(type, line);
             if (s_InLogCallback) return; // a log written by a log listener is not sent to the listeners again
@@ -105,6 +105,21 @@ namespace UnityEngine
 
         [ThreadStatic] static bool s_InLogCallback;
 
+        // Drops the reflection frames of the engine's message calls from a stack trace (they say nothing about the game).
+        static string TrimEngineFrames(string text)
+        {
+            string[] lines = text.Split('\n');
+            System.Text.StringBuilder sb = new System.Text.StringBuilder();
+            foreach (string l in lines)
+            {
+                string t = l.TrimStart();
+                if (t.StartsWith("at System.Reflection.") || t.StartsWith("at System.RuntimeMethodHandle.") || t.StartsWith("--- End of inner exception stack trace ---")) continue;
+                if (sb.Length > 0) sb.Append('\n');
+                sb.Append(l.TrimEnd('\r'));
+            }
+            return sb.ToString();
+        }
+
         // Destroys everything and clears scenes, resources, time, random and registries (between test boots).
         public static void Reset()
         {
@@ -115,6 +130,7 @@ namespace UnityEngine
             Lifecycle.Reset();
             Coroutines.Reset();
             Invokes.Reset();
+            MainThreadContext.Instance.Clear();
             Scenes.Reset();
             Resources.Reset();
             Time.Reset();
@@ -146,7 +162,9 @@ namespace UnityEngine
         {
             int i = Scenes.ResolveName(name);
             if (i < 0) return new Scene();
-            return Scenes.LoadNow(i, mode).AsScene();
+            Scene loaded = new Scene();
+            MainThreadContext.Run(() => loaded = Scenes.LoadNow(i, mode).AsScene());
+            return loaded;
         }
 
         // Everything created inside this scope is a prefab asset: in no scene, never awoken, found by no Find; Instantiate it to use it.
@@ -193,7 +211,7 @@ namespace UnityEngine
                 {
                     RuntimeInitializeOnLoadMethodAttribute a = m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>();
                     if (a == null || a.loadType != loadType || m.GetParameters().Length != 0) continue;
-                    Lifecycle.Call(null, m);
+                    MainThreadContext.Run(() => Lifecycle.Call(null, m));
                 }
             }
         }
@@ -201,7 +219,9 @@ namespace UnityEngine
         static bool s_QuitNotified;
 
         // One frame, in Unity's order.
-        public static void Step()
+        public static void Step() { MainThreadContext.Run(StepFrame); }
+
+        static void StepFrame()
         {
             Time.BeginFrame();
             Scenes.ProcessSynchronousLoads();
@@ -224,6 +244,7 @@ namespace UnityEngine
 
             Lifecycle.RunUpdate();
             Coroutines.RunUpdatePhase();
+            MainThreadContext.Instance.Execute();
             Invokes.Run();
             Raise(AfterUpdate);
             Lifecycle.RunLateUpdate();

@@ -179,6 +179,7 @@ namespace UnityEngine
                     AddRequired(rc.m_Type2);
                 }
                 c = (Component)Cloner.CreateInstance(componentType);
+                Cloner.InitSerializedDefaults(c);
                 AttachComponent(c);
             }
             finally

@@ -33,6 +33,7 @@ namespace UnityEngine
                 return null;
             }
             ScriptableObject so = (ScriptableObject)Cloner.CreateInstance(type);
+            Cloner.InitSerializedDefaults(so);
             Registry.RegisterScriptableObject(so);
             Lifecycle.ActivateScriptableObject(so);
             return so;

@@ -213,6 +213,54 @@ namespace UnityEngine
             CopyFields(src, dst, src.GetType(), ctx, 0);
         }
 
+        // Unity never leaves a serialized field null: strings become "", lists/arrays empty, [Serializable] classes and UnityEvents new instances
+        // (recursively, with a depth guard); engine Object references stay null. Run on new components and ScriptableObjects, before Awake.
+        internal static void InitSerializedDefaults(object obj) { InitSerializedDefaults(obj, obj.GetType(), 0); }
+
+        static void InitSerializedDefaults(object obj, Type type, int depth)
+        {
+            if (depth > MaxDepth) return;
+            for (Type t = type; t != null && !IsEngineBase(t) && !IsSystemType(t); t = t.BaseType)
+            {
+                if (IsEngineType(t)) continue;
+                foreach (FieldInfo f in GetCopiedFields(t))
+                {
+                    if (f.IsDefined(typeof(SerializeReference), false)) continue;
+                    Type ft = f.FieldType;
+                    object value = f.GetValue(obj);
+                    if (value == null)
+                    {
+                        object made = DefaultFor(ft, depth);
+                        if (made != null) f.SetValue(obj, made);
+                    }
+                    else if (!ft.IsPrimitive && !ft.IsEnum && ft != typeof(string) && !typeof(Object).IsAssignableFrom(ft)
+                        && !typeof(UnityEventBase).IsAssignableFrom(ft) && !ft.IsArray && !IsGenericList(ft))
+                    {
+                        Type vt = value.GetType();
+                        if (IsSerializableClassOrStruct(vt))
+                        {
+                            InitSerializedDefaults(value, vt, depth + 1);
+                            if (vt.IsValueType) f.SetValue(obj, value);
+                        }
+                    }
+                }
+            }
+        }
+
+        static object DefaultFor(Type ft, int depth)
+        {
+            if (ft == typeof(string)) return "";
+            if (ft.IsArray) return ft.GetArrayRank() == 1 ? Array.CreateInstance(ft.GetElementType(), 0) : null;
+            if (IsGenericList(ft)) return Activator.CreateInstance(ft);
+            if (typeof(Object).IsAssignableFrom(ft)) return null;
+            if (typeof(UnityEventBase).IsAssignableFrom(ft)) return ft.IsAbstract ? null : CreateInstance(ft);
+            if (ft.IsValueType || !IsSerializableClassOrStruct(ft) || depth >= MaxDepth) return null;
+            if (ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null) return null;
+            object made = CreateInstance(ft);
+            InitSerializedDefaults(made, ft, depth + 1);
+            return made;
+        }
+
         // Types whose own fields are the engine's bookkeeping, never copied.
         static bool IsEngineBase(Type t)
         {
@@ -337,6 +385,11 @@ namespace UnityEngine
             result = null;
             if (depth > MaxDepth) return false;
 
+            if (type == typeof(string) && value == null && !lenient)
+            {
+                result = "";
+                return true;
+            }
             if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal))
             {
                 result = value;
