@@ -29,7 +29,7 @@ namespace Host
             System.Reflection.Assembly game = typeof(GameController).Assembly;
             EngineHost.RunRuntimeInitializeMethods(game, RuntimeInitializeLoadType.SubsystemRegistration);
             EngineHost.RunRuntimeInitializeMethods(game, RuntimeInitializeLoadType.BeforeSceneLoad);
-            EngineHost.LoadSceneNow(GameScenes.FirstScene);
+            EngineHost.LoadSceneNow(GameScenes.FirstScene());
             EngineHost.RunRuntimeInitializeMethods(game, RuntimeInitializeLoadType.AfterSceneLoad);
             EngineHost.Step(BootFrames);
         }
@@ -48,6 +48,10 @@ namespace Host
                     return Array.Empty<string>();
                 case "screen":
                     return Screen();
+                case "type":
+                    InputHost.Type(line.Trim().Substring(parts[0].Length).Trim());
+                    EngineHost.Step(FramesPerCommand);
+                    return Array.Empty<string>();
                 default:
                     InputHost.Press(parts[0], ParseValue(parts));
                     EngineHost.Step(FramesPerCommand);

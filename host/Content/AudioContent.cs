@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using AK.Wwise;
+using UnityEngine;
+using Event = AK.Wwise.Event;
 
 namespace Host
 {
@@ -10,6 +12,24 @@ namespace Host
     /// </summary>
     public static class AudioContent
     {
+        /// <summary>
+        /// The banks of the exploration areas (unloaded when leaving the area, and the ones whose loading starts the camera's ambience
+        /// bed); the global banks (general, music all-in-one, characters, combat) are not among them.
+        /// </summary>
+        private static readonly HashSet<WwiseAudioController.ESoundbank> ExplorationBanks = new HashSet<WwiseAudioController.ESoundbank>
+        {
+            WwiseAudioController.ESoundbank.SBExplorationGeneral,
+            WwiseAudioController.ESoundbank.SBPilgrimsRest,
+            WwiseAudioController.ESoundbank.SBPilgrimagePath,
+            WwiseAudioController.ESoundbank.SBForbiddenFortress,
+            WwiseAudioController.ESoundbank.SBAlchemicalWoods,
+            WwiseAudioController.ESoundbank.SBForgeDistrict,
+            WwiseAudioController.ESoundbank.SBGardenDistrict,
+            WwiseAudioController.ESoundbank.SBUndergroundCistern,
+            WwiseAudioController.ESoundbank.SBCaelum,
+            WwiseAudioController.ESoundbank.SBVoid,
+        };
+
         public static void Configure(WwiseAudioController audio)
         {
             List<WwiseAudioController.Soundbank> soundbanks = new List<WwiseAudioController.Soundbank>();
@@ -20,7 +40,7 @@ namespace Host
                 {
                     ESoundbank = bank,
                     SBank = new Bank { Name = name },
-                    IsForExploration = name.StartsWith("SBExploration") || name.StartsWith("SBMusic") || name.StartsWith("SBRS"),
+                    IsForExploration = ExplorationBanks.Contains(bank) || (name.StartsWith("SBMusic") && bank != WwiseAudioController.ESoundbank.SBMusicAllInOne) || name.StartsWith("SBRS"),
                     IsRestSite = name.StartsWith("SBRS") || name == "SBMusicPPRestSite",
                 });
             }
@@ -33,6 +53,69 @@ namespace Host
             Serialized.Set(audio, "resumeAll_Exploration", new Event { Name = "ResumeAll_Exploration" });
             Serialized.Set(audio, "setup_MainMenu", new Event { Name = "Setup_MainMenu" });
             Serialized.Set(audio, "stopAll_Combat", new Event { Name = "StopAll_Combat" });
+        }
+
+        /// <summary>The player character's sounds (WwisePlayerSounds on the player object): spawn, dash, jump, land, void blitz, start of run.</summary>
+        public static void ConfigurePlayerSounds(WwisePlayerSounds sounds)
+        {
+            Serialized.Set(sounds, "spawnSFX", new Event { Name = "Play_sfx_player_spawn" });
+            Serialized.Set(sounds, "dashSFX", new Event { Name = "Play_sfx_player_dash" });
+            Serialized.Set(sounds, "voidBlitzTeleportSFX", new Event { Name = "Play_sfx_player_voidBlitz_teleport" });
+            Serialized.Set(sounds, "voidBlitzImpactSFX", new Event { Name = "Play_sfx_player_voidBlitz_impact" });
+            Serialized.Set(sounds, "voidBlitzTargetStartSFX", new Event { Name = "Play_sfx_player_voidBlitz_targetStart" });
+            Serialized.Set(sounds, "voidBlitzTargetSwitchSFX", new Event { Name = "Play_sfx_player_voidBlitz_targetSwitch" });
+            Serialized.Set(sounds, "jumpSFX", new Event { Name = "Play_sfx_player_jump" });
+            Serialized.Set(sounds, "landSFX", new Event { Name = "Play_sfx_player_land" });
+            Serialized.Set(sounds, "startOfRunSFX_rise", new Event { Name = "Play_sfx_startOfRun_rise" });
+            Serialized.Set(sounds, "startOfRunSFX_impact", new Event { Name = "Play_sfx_startOfRun_impact" });
+            Serialized.Set(sounds, "startOfRunSFX_flyby", new Event { Name = "Play_sfx_startOfRun_flyby" });
+        }
+
+        /// <summary>The ambience beds that the camera's WwiseAmbiencePlayer starts when an area's bank has loaded.</summary>
+        public static void ConfigureAmbience(WwiseAmbiencePlayer ambience)
+        {
+            Serialized.Set(ambience, "Ambience_PilgrimsRest", new Event { Name = "Play_amb_pilgrimsRest" });
+            Serialized.Set(ambience, "Ambience_PilgrimagePath", new Event { Name = "Play_amb_pilgrimagePath" });
+            Serialized.Set(ambience, "Ambience_PP_RestSite", new Event { Name = "Play_amb_pilgrimagePath_restSite" });
+            Serialized.Set(ambience, "Ambience_ForbiddenFortress", new Event { Name = "Play_amb_forbiddenFortress" });
+            Serialized.Set(ambience, "Ambience_FF_RestSite", new Event { Name = "Play_amb_forbiddenFortress_restSite" });
+            Serialized.Set(ambience, "Ambience_GardenDistrict", new Event { Name = "Play_amb_gardenDistrict" });
+        }
+
+        /// <summary>
+        /// An inactive child object with a WwiseSFX that posts its event when it first becomes active (as BreakableInteraction's
+        /// "WwiseSFX" object does when the prop breaks).
+        /// </summary>
+        public static GameObject CreateSfxObject(GameObject parent, string eventName, WwiseAudioController.ESoundbank bank = WwiseAudioController.ESoundbank.SBExplorationGeneral)
+        {
+            GameObject sfxObject = GameScenes.Child(parent, "WwiseSFX");
+            WwiseSFX sfx = GameScenes.Add<WwiseSFX>(sfxObject);
+            Serialized.Set(sfx, "startEvent", new Event { Name = eventName });
+            Serialized.Set(sfx, "oneshotEvent", new Event { Name = eventName });
+            Serialized.Set(sfx, "stopEvent", new Event { Name = eventName.Replace("Play_", "Stop_") });
+            Serialized.Set(sfx, "playOnStart", true);
+            Serialized.Set(sfx, "InSoundbank", bank);
+            sfxObject.SetActive(false);
+            return sfxObject;
+        }
+
+        /// <summary>A combat action prefab's sound: WwiseActionSFX posts the event on the action's target when the action starts.</summary>
+        public static WwiseActionSFX AddActionSfx(GameObject actionPrefab, string eventName, bool singleTarget = true, bool targetSelf = false)
+        {
+            WwiseActionSFX sfx = GameScenes.Add<WwiseActionSFX>(actionPrefab);
+            Serialized.Set(sfx, "wwiseEvent", new Event { Name = eventName });
+            Serialized.Set(sfx, "singleTarget", singleTarget);
+            Serialized.Set(sfx, "targetSelf", targetSelf);
+            return sfx;
+        }
+
+        /// <summary>A monster prefab's own sound bank (Monster.Soundbank), loaded when a fight starts and unloaded when it ends.</summary>
+        public static AkBank AddMonsterSoundbank(Monster monster, string bankName)
+        {
+            AkBank bank = GameScenes.Add<AkBank>(monster.gameObject);
+            bank.data = new Bank { Name = bankName };
+            monster.Soundbank = bank;
+            return bank;
         }
     }
 }

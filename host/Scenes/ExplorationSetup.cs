@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Host
@@ -8,11 +9,53 @@ namespace Host
         /// <summary>Registers the scenes of this part.</summary>
         public static void RegisterScenes()
         {
+            EngineHost.RegisterScene(GameScenes.PilgrimsRestScene, CreatePilgrimsRest);
+            EngineHost.RegisterScene(GameScenes.ExplorationScene, ExploreLevel.CreateExplorationScene);
         }
 
         /// <summary>Creates this part's objects of the ControllerScene.</summary>
         public static void CreateControllers(GameController gameController)
         {
+            // The run flow: starts Pilgrim's Rest, the areas and the fights, and outlives the scene loads that call it back
+            GameObject exploration = new GameObject("ExplorationController");
+            ExplorationController explorationController = GameScenes.Add<ExplorationController>(exploration);
+            explorationController.AvailableBoons = new List<GameObject>();
+            explorationController.AvailableHalfBoons = new List<GameObject>();
+
+            // The player and the camera that follows it persist between the scenes
+            PlayerController player = ExplorePlayer.CreatePlayer();
+            ExplorePlayer.CreateCamera(player.GetComponentInChildren<PlayerMovementController>(true).transform);
+
+            // The run's areas in order
+            SceneLoader sceneLoader = gameController.GetComponent<SceneLoader>();
+            ExploreBiome.Reset();
+            sceneLoader.AreaOrder = new List<EArea> { EArea.PilgrimagePath };
+            sceneLoader.Areas = new List<SceneLoader.AreaData>
+            {
+                new SceneLoader.AreaData { Area = EArea.PilgrimagePath, LevelBiome = ExploreBiome.PilgrimagePath, RestSiteScene = "" },
+            };
+        }
+
+        /// <summary>Pilgrim's Rest: the hub with the portal that starts a run.</summary>
+        public static void CreatePilgrimsRest()
+        {
+            GameObject hub = new GameObject("PilgrimsRest");
+            PilgrimsRestScript script = GameScenes.Add<PilgrimsRestScript>(hub);
+            script.PlayerSpawnPoint = GameScenes.Child(hub, "PlayerSpawnPoint").transform;
+            script.PlayerSpawnPoint.position = new Vector3(0f, -64f, 0f);
+
+            // The portal that starts a run: the player walks into its zone and interacts
+            GameObject portal = GameScenes.Child(hub, "StartRunPortal");
+            portal.transform.position = new Vector3(0f, 64f, 0f);
+            BoxCollider2D zone = GameScenes.Add<BoxCollider2D>(portal);
+            zone.isTrigger = true;
+            zone.size = new Vector2(64f, 64f);
+            NextAreaInteractable startRun = GameScenes.Add<NextAreaInteractable>(portal);
+            startRun.HeadlinerText = NextAreaInteractable.Headliner.StartRun;
+            startRun.PlayAnimationBeforeSceneChange = true;
+            startRun.Animation = PlayerAnimator.EAnim.StartOfRun;
+
+            DialogueContent.PopulatePilgrimsRest(hub);
         }
     }
 }

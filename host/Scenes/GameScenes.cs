@@ -16,8 +16,15 @@ namespace Host
         public const string CombatScene = "CombatScene";
         public const string DemoScene = "DemoScene";
 
-        /// <summary>The scene the player starts with (build index 0).</summary>
-        public const string FirstScene = MainMenuScene;
+        /// <summary>
+        /// The scene the player starts with (build index 0): the main menu, or the scene named by the setting GAME_FIRST_SCENE
+        /// (e.g. the combat prototype's scene, which was the first scene of its own build).
+        /// </summary>
+        public static string FirstScene()
+        {
+            string scene = System.Environment.GetEnvironmentVariable("GAME_FIRST_SCENE");
+            return string.IsNullOrEmpty(scene) ? MainMenuScene : scene;
+        }
 
         public static void Register()
         {

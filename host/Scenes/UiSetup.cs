@@ -8,6 +8,26 @@ namespace Host
         /// <summary>Creates this part's objects of the ControllerScene.</summary>
         public static void Create(GameController gameController)
         {
+            UiPrefabBuilder.Reset();
+            UiContent.ConfigureParts();
+
+            // UI helpers that the menus reach through their Instance
+            GameObject ui = new GameObject("UIController");
+            UiPrefabBuilder.Build<ShadeLayer>(ui, "ShadeLayer");
+            UiPrefabBuilder.Build<NicknameMenu>(ui, "NicknameMenu");
+
+            // The hub with all its menus, HUDs and popups
+            UIController controller = GameScenes.Add<UIController>(ui);
+            controller.Cheats = ToolsContent.CreateCheatMenu(ui);
+            controller.BugReportMenu = ToolsContent.CreateBugReportMenu(ui);
+            controller.DialogueDisplay = DialogueUiContent.CreateDialogueDisplay(ui.transform);
+            UiPrefabBuilder.Fill(controller);
+            UiContent.SetInitialState(controller);
+
+            UiPrefabBuilder.Build<LoadingScreenController>(null, "LoadingScreenController");
+            UiPrefabBuilder.Build<MouseInputController>(null, "MouseInputController");
+            UiPrefabBuilder.Build<DynamicTutorialManager>(null, "DynamicTutorialManager");
+            UiPrefabBuilder.Build<IngameBugReportTool>(null, "IngameBugReportTool");
         }
     }
 }

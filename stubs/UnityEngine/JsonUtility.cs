@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine.JsonUtility (Unity engine): JSON of an object's serialized fields (public or [SerializeField]), handed on to Newtonsoft.Json.
+#pragma warning disable SYSLIB0050
 using System;
 using System.Collections.Generic;
 using System.Reflection;

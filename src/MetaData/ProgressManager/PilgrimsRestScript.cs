@@ -12,6 +12,9 @@ public class PilgrimsRestScript : MonoBehaviour
 
     public static PilgrimsRestScript Instance { get; private set; }
 
+    [Header("References - Scene")]
+    public Transform PlayerSpawnPoint;
+
     [Header("Decorations")]
     public List<MetaUpgradeDecoration> Decorations = new List<MetaUpgradeDecoration>();
 
@@ -32,6 +35,18 @@ public class PilgrimsRestScript : MonoBehaviour
         {
             SetDecorationVisible(decoration, ProgressManager.Instance.HasMetaUpgrade(decoration.Upgrade));
         }
+
+        // The persistent player arrives at the hub: it can walk around, the camera follows it and the hub's HUD shows
+        if (PlayerSpawnPoint != null)
+        {
+            PlayerMovementController.Instance.transform.position = PlayerSpawnPoint.position;
+        }
+        PlayerController.Instance.gameObject.SetActive(true);
+        PlayerMovementController.Instance.LockPlayer(false);
+        GameStateManager.Instance.SetBaseState(GameStateManager.EGameState.InExploration);
+        CameraController.Instance.AdjustSettingForScene(ESceneType.PilgrimsRest);
+        UIController.Instance.ShowDefaultUiForScene(ESceneType.PilgrimsRest);
+        ExplorationController.Instance.StartPilgrimsRest();
     }
 
     private void OnDestroy()

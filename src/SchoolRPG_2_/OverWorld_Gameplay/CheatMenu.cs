@@ -196,6 +196,8 @@ public class CheatMenu : MonoBehaviour
         MonsterGroupMenu.OnSelectionCancelled = CloseMonsterGroupsMenu;
 
         Input = new InputActions();
+        Input.Main.CheatsUtilityControl.started += _ => InputCheats();
+        Input.Enable();
     }
 
     public void Open()

@@ -7,6 +7,7 @@ using UnityEngine;
 
 /// <summary>
 /// Sends a bug report from the game as a Codecks card, with a screenshot and the save files attached if asked.
+/// The caller's onFinished follows a sent report; a report that was not sent brings the bug report form back with its send issue notice.
 /// </summary>
 public class IngameBugReportTool : MonoBehaviour
 {
@@ -40,12 +41,14 @@ public class IngameBugReportTool : MonoBehaviour
         }
 
         bool isDone = false;
+        bool isSent = false;
         yield return CodecksCardCreator.CreateNewCard(reportToken, description, files, (success, message) =>
         {
             if (!success)
             {
                 Debug.LogError("Bug report could not be sent: " + message);
             }
+            isSent = success;
             isDone = true;
         });
 
@@ -54,6 +57,29 @@ public class IngameBugReportTool : MonoBehaviour
             yield return null;
         }
 
-        onFinished?.Invoke();
+        if (isSent)
+        {
+            onFinished?.Invoke();
+        }
+        else
+        {
+            ShowSendIssue();
+        }
+    }
+
+    /// <summary>
+    /// The report was not sent: the form comes back with its send issue notice, so the report can be sent again or closed.
+    /// </summary>
+    private void ShowSendIssue()
+    {
+        IngameBugReportMenu menu = IngameBugReportMenu.Instance;
+        if (menu == null || !menu.IsOpen)
+        {
+            return;
+        }
+
+        menu.UIParent.SetActive(true);
+        menu.SendIssueGO.SetActive(true);
+        menu.ResumeSelection();
     }
 }

@@ -174,11 +174,11 @@ public class MenuList : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes all items. Items created by the list itself are destroyed.
+    /// Removes all items. Items created by the list itself (AddTextItem, AddDisplayable) are destroyed.
     /// </summary>
     /// <param name="animate">Ends the hover of the selected item, so its hover animation plays</param>
-    /// <param name="destroyCreatedItems">Destroys the items created by AddTextItem and AddDisplayable</param>
-    public void Clear(bool animate = true, bool destroyCreatedItems = true)
+    /// <param name="resetPage">Goes back to the first page; otherwise the refilled list stays on its page</param>
+    public void Clear(bool animate = true, bool resetPage = true)
     {
         MenuListItem selected = CurrentSelected;
         if (selected != null)
@@ -190,14 +190,11 @@ public class MenuList : MonoBehaviour
             }
         }
 
-        if (destroyCreatedItems)
+        foreach (MenuListItem item in createdItems)
         {
-            foreach (MenuListItem item in createdItems)
+            if (item != null)
             {
-                if (item != null)
-                {
-                    Destroy(item.gameObject);
-                }
+                Destroy(item.gameObject);
             }
         }
 
@@ -208,7 +205,10 @@ public class MenuList : MonoBehaviour
 
         MenuItemCount = 0;
         CurrentIndex = -1;
-        CurrentPageIndex = 1;
+        if (resetPage)
+        {
+            CurrentPageIndex = 1;
+        }
     }
 
     public void SetSelecting(bool isSelecting)
@@ -371,6 +371,11 @@ public class MenuList : MonoBehaviour
 
         item.IsSelected = false;
         item.SetLocked(IsLocked);
+        // An item added while its menu is still hidden has not run its Awake yet: a shown item is selectable
+        if (item.gameObject.activeSelf)
+        {
+            item.IsSelectable = true;
+        }
         MenuItemCount = List.Count;
 
         UpdateItemPositions(false);

@@ -81,6 +81,7 @@ public class MainMenuManager : MonoBehaviour
                 saveFileManager.NewGame(SaveFileManager.DefaultProfile);
             }
 
+            WwiseAudioController.Instance.ReturnToPilgrimsRest();
             sceneLoader.LoadScenesAsync(sceneLoader.PilgrimsRest, ESceneType.PilgrimsRest, true, true, ELoadingScreenTransitionType.Default,
                 () => ExplorationController.Instance.GetStartFunction(EArea.PilgrimsRest, false, false)?.Invoke());
             return;
@@ -96,6 +97,7 @@ public class MainMenuManager : MonoBehaviour
         {
             scene = sceneLoader.PilgrimsRest;
             sceneType = ESceneType.PilgrimsRest;
+            WwiseAudioController.Instance.ReturnToPilgrimsRest();
         }
         else if (area == EArea.Tutorial)
         {

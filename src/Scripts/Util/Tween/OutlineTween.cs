@@ -126,6 +126,7 @@ public class OutlineTween : MonoBehaviour
             Duration = duration,
             Delay = delay
         };
+        enabled = true;
 
         if (queue)
         {

@@ -100,6 +100,7 @@ public class OverlayTween : MonoBehaviour
             Duration = duration,
             Delay = delay
         };
+        enabled = true;
 
         if (queue)
         {

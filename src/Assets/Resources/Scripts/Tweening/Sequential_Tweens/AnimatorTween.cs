@@ -106,6 +106,7 @@ public class AnimatorTween : MonoBehaviour
             Delay = delay,
             Clip = clip,
         };
+        enabled = true;
 
         if (queue)
         {

@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Host;
+using TMPro;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>Audio by game state, tweens and combat/exploration feedback (issue 8).</summary>
+    public class FxTests
+    {
+        /// <summary>Runs the action and returns the [audio] lines logged meanwhile (the log still goes to standard output).</summary>
+        private static List<string> AudioLog(Action action)
+        {
+            List<string> lines = new List<string>();
+            Action<LogType, string> previous = EngineHost.LogSink;
+            EngineHost.LogSink = (type, text) =>
+            {
+                if (text.StartsWith("[audio] ")) lines.Add(text.Substring(8));
+                previous(type, text);
+            };
+            try { action(); }
+            finally { EngineHost.LogSink = previous; }
+            return lines;
+        }
+
+        private static GameObject SpriteObject()
+        {
+            EngineHost.Reset();
+            GameObject go = new GameObject("Target");
+            go.AddComponent<SpriteRenderer>().sharedMaterial = new Material((Shader)null);
+            return go;
+        }
+
+        private static Gradient Gradient(Color from, Color to)
+        {
+            Gradient gradient = new Gradient();
+            gradient.SetKeys(new[] { new GradientColorKey(from, 0f), new GradientColorKey(to, 1f) }, new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
+            return gradient;
+        }
+
+        [Fact]
+        public void MainMenuThenPilgrimsRestSwitchMusicBanksAndAmbience()
+        {
+            List<string> menu = AudioLog(TestGame.Boot);
+            Assert.Contains("state stg_musicState = st_mainMenu", menu);
+            Assert.Contains("event Play_Music_AllInOne on GameController", menu);
+
+            List<string> rest = AudioLog(() => { GameHost.Execute("Confirm"); EngineHost.Step(200); });
+
+            Assert.Contains("state stg_musicState = st_pilgrimsRest", rest);
+            Assert.Contains("state stg_gameState = st_pilgrimsRest", rest);
+            Assert.Contains("load bank SBPilgrimsRest", rest);
+            Assert.Contains("state stg_reverbPerArea = st_rev_pilgrimsRest", rest);
+            Assert.Contains("event Play_amb_pilgrimsRest on WwiseAmbiencePlayer", rest);
+            Assert.DoesNotContain("unload bank SBMusicAllInOne", rest);
+        }
+
+        [Fact]
+        public void VolumeSettingsAreSavedAndAppliedOnTheNextStart()
+        {
+            TestGame.Boot();
+            AudioController.Instance.SetMusicPlaying(false);
+            AudioController.Instance.SetSfxVolume(0.25f);
+            AudioController.Instance.SetUsingHeadphones(false);
+
+            List<string> restart = AudioLog(GameHost.Boot);
+
+            Assert.Contains("state stg_user_setting_music = st_deactivated_music", restart);
+            Assert.Contains("rtpc SFX_Volume = 0.25", restart);
+            Assert.Contains("panning Speakers", restart);
+            Assert.False(AudioController.Instance.IsMusicPlaying);
+        }
+
+        [Fact]
+        public void AreaChangeSetsTheAreaStateAndUnloadsThePreviousAreaBank()
+        {
+            TestGame.Boot();
+            WwiseAudioController audio = WwiseAudioController.Instance;
+
+            List<string> fortress = AudioLog(() => { audio.StartExploration(EArea.ForbiddenFortress); EngineHost.Step(30); });
+            Assert.Contains("load bank SBForbiddenFortress", fortress);
+            Assert.Contains("state stg_areaState = st_forbiddenFortress", fortress);
+            Assert.Contains("state stg_musicState = st_exploration", fortress);
+
+            List<string> garden = AudioLog(() => { audio.StartExploration(EArea.GardenDistrict); EngineHost.Step(30); });
+            Assert.Contains("state stg_areaState = st_gardenDistrict", garden);
+            Assert.Contains("unload bank SBForbiddenFortress", garden);
+            Assert.True(audio.IsSoundBankLoaded(WwiseAudioController.ESoundbank.SBGardenDistrict));
+            Assert.False(audio.IsSoundBankLoaded(WwiseAudioController.ESoundbank.SBForbiddenFortress));
+        }
+
+        [Fact]
+        public void PlayTweenRunsItsSequencesToTheirEndValuesThenDestroysTheTarget()
+        {
+            GameObject target = SpriteObject();
+            PlayTween play = new GameObject("Trigger").AddComponent<PlayTween>();
+            play.targetObject = target;
+            play.DestroyTargetAfterTweens = true;
+            play.usePosition = true;
+            play.positionTweens = new[]
+            {
+                new PositionTweenData { endPosition = new Vector3(10, 0, 0), duration = 0.5f },
+                new PositionTweenData { startAtCurrentPosition = true, endRelativeToStart = true, endPosition = new Vector3(0, 5, 0), duration = 0.5f },
+            };
+            play.useScale = true;
+            play.scaleTweens = new[] { new ScaleTweenData { startScale = Vector3.one, endScale = new Vector3(2, 2, 1), duration = 0.5f, type = ScaleTweenType.Decelerated } };
+            play.useColor = true;
+            play.colorTweens = new[] { new ColorTweenData { startColor = Color.white, endColor = Color.red, duration = 0.5f } };
+
+            play.HandleMyTrigger();
+            EngineHost.Step(30);
+            Assert.Equal(new Vector3(10, 0, 0), target.transform.localPosition);
+            Assert.Equal(Color.red, target.GetComponent<SpriteRenderer>().color);
+            Assert.Equal(new Vector3(2, 2, 1), target.transform.localScale);
+
+            EngineHost.Step(15);
+            Assert.Equal(10f, target.transform.localPosition.x, 3);
+            Assert.InRange(target.transform.localPosition.y, 2f, 3f);
+
+            EngineHost.Step(20);
+            Assert.True(target == null);
+        }
+
+        [Fact]
+        public void QueuedTextTweenAndRestartedOutlineOverlayAndClipTweensRun()
+        {
+            GameObject go = SpriteObject();
+            TextMeshPro text = go.AddComponent<TextMeshPro>();
+            Material material = go.GetComponent<SpriteRenderer>().material;
+
+            TextTween.StartTween(go, new TextTweenData { startValue = 0f, endValue = 4f, duration = 0.25f });
+            TextTween.QueueTween(go, new TextTweenData { startValue = 4f, endValue = 10f, duration = 0.25f });
+            OutlineTween.StartTween(go, Gradient(Color.white, Color.white), 1, 0.25f, 0f);
+            OverlayTween.StartTween(go, Gradient(Color.white, Color.white), 0.25f, 0f);
+            AnimationClip clip = FxContent.Clip("Flash", 0.25f);
+            AnimatorTween.StartTween(go, clip, 0f);
+            EngineHost.Step(40);
+            Assert.Equal(10f, text.characterSpacing);
+            Assert.Equal(0, material.GetInt("_ShowOutline"));
+
+            OutlineTween.StartTween(go, Gradient(Color.red, Color.red), 2, 0.25f, 0f);
+            OverlayTween.StartTween(go, Gradient(Color.blue, Color.blue), 0.25f, 0f);
+            AnimatorTween.StartTween(go, clip, 0f);
+            EngineHost.Step(5);
+            Assert.Equal(1, material.GetInt("_ShowOutline"));
+            Assert.Equal(Color.red, material.GetColor("_OutlineColor"));
+            Assert.Equal(Color.blue, material.GetColor("_OverlayColor"));
+            Assert.True(go.GetComponent<SpriteAnim>().IsPlaying(clip));
+        }
+
+        [Fact]
+        public void TweenEasingPulseAndLoopCount()
+        {
+            GameObject go = SpriteObject();
+            PositionTween.StartTween(go, new PositionTweenData { endPosition = new Vector3(8, 0, 0), duration = 1f, type = PositionTweenType.Accelerated });
+            ColorTween.StartTween(go, new ColorTweenData { startColor = Color.white, endColor = Color.black, duration = 1f, type = ColorTweenType.PulseOnce });
+            RotationTween.StartTween(go, new RotationTweenData { startRotation = 0f, endRotation = 90f, duration = 0.5f, shouldLoop = true, loopCount = 2, rotationAxis = Vector3.forward });
+
+            EngineHost.Step(30);
+            Assert.Equal(2f, go.transform.localPosition.x, 1);
+            Assert.Equal(0f, go.GetComponent<SpriteRenderer>().color.r, 1);
+
+            EngineHost.Step(45);
+            Assert.Equal(8f, go.transform.localPosition.x, 3);
+            Assert.Equal(Color.white, go.GetComponent<SpriteRenderer>().color);
+            Assert.True(go.GetComponent<RotationTween>().enabled);
+            Assert.Equal(45f, go.transform.localEulerAngles.z, 0);
+
+            EngineHost.Step(20);
+            Assert.False(go.GetComponent<RotationTween>().enabled);
+            Assert.Equal(90f, go.transform.localEulerAngles.z, 2);
+        }
+    
+        [Fact]
+        public void ScratchFight()
+        {
+            List<string> screens = new List<string>();
+            List<string> log = AudioLog(() =>
+            {
+                TestGame.Boot();
+                UnityEngine.Object.DontDestroyOnLoad(FxContent.CreateCosmeticVfxController(null).gameObject);
+                MonsterManager.Instance.InitializeMonsterManager();
+                foreach (GameObject monster in CombatContent.PlayerMonsters)
+                    MonsterManager.Instance.AddActiveMonster(monster);
+                GameController.Instance.StartCombat(CombatContent.Encounter(), false, -1);
+                EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen, 1200);
+                screens.Add("--- start"); screens.AddRange(GameHost.Screen());
+                for (int i = 0; i < 6; i++)
+                {
+                    GameHost.Execute("Confirm"); EngineHost.Step(120);
+                    screens.Add("--- confirm " + i + " cosmetic: " + UnityEngine.Object.FindObjectsOfType<CosmeticVfxAnimator>().Length + " numbers: " + UnityEngine.Object.FindObjectsOfType<DamageNumber>().Length);
+                    screens.AddRange(GameHost.Screen());
+                }
+            });
+            System.IO.File.WriteAllLines("/tmp/fx_scratch_audio.txt", log);
+            System.IO.File.WriteAllLines("/tmp/fx_scratch_screens.txt", screens);
+        }
+    }
+}
