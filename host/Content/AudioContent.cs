@@ -99,6 +99,38 @@ namespace Host
             return sfxObject;
         }
 
+        /// <summary>
+        /// The audio listener of the camera rig: the main camera carries Wwise's default listener (AkAudioListener + AkGameObj), the
+        /// rig's listener object the game's WwiseAudioListener (WwiseAudioListener.Instance, followed by SoundSphereManager), which
+        /// takes the listener role from the camera when it starts.
+        /// </summary>
+        public static WwiseAudioListener AddListener(GameObject listenerObject, GameObject mainCamera)
+        {
+            GameScenes.Add<AkGameObj>(mainCamera);
+            GameScenes.Add<AkAudioListener>(mainCamera);
+            GameScenes.Add<AkGameObj>(listenerObject);
+            GameScenes.Add<AkAudioListener>(listenerObject);
+            WwiseAudioListener listener = GameScenes.Add<WwiseAudioListener>(listenerObject);
+            listener.MainCamera = mainCamera;
+            return listener;
+        }
+
+        /// <summary>
+        /// The prefab PropGenerator places once per map chunk (PropGenerator.SoundSphere): a SoundSphere that SoundSphereManager keeps
+        /// at the chunk's edge nearest to the listener, with a WwiseSFX that starts the chunk's ambience loop.
+        /// </summary>
+        public static GameObject SoundSpherePrefab(string eventName = "Play_amb_chunk_loop")
+        {
+            GameObject prefab = EngineHost.CreatePrefab("SoundSphere");
+            GameScenes.Add<SoundSphere>(prefab);
+            WwiseSFX sfx = GameScenes.Add<WwiseSFX>(prefab);
+            Serialized.Set(sfx, "startEvent", new Event { Name = eventName });
+            Serialized.Set(sfx, "stopEvent", new Event { Name = eventName.Replace("Play_", "Stop_") });
+            Serialized.Set(sfx, "playOnStart", true);
+            Serialized.Set(sfx, "InSoundbank", WwiseAudioController.ESoundbank.SBExplorationGeneral);
+            return prefab;
+        }
+
         /// <summary>A combat action prefab's sound: WwiseActionSFX posts the event on the action's target when the action starts.</summary>
         public static WwiseActionSFX AddActionSfx(GameObject actionPrefab, string eventName, bool singleTarget = true, bool targetSelf = false)
         {

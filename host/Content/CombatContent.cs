@@ -27,10 +27,16 @@ namespace Host
         public static List<GameObject> AllMonsters => Content.AllMonsters;
         public static GameObject Aethermancer => Content.Aethermancer;
 
-        /// <summary>An encounter with these enemy prefabs (default: the first two enemy monsters), as a monster group holds it.</summary>
+        /// <summary>An encounter with these enemy prefabs (default: the first two enemy monsters) at enemy level 1, as a monster group holds it.</summary>
         public static MonsterEncounter Encounter(params GameObject[] enemies)
         {
-            MonsterEncounter encounter = new MonsterEncounter { EncounterType = MonsterEncounter.EEncounterType.Regular };
+            return Encounter(1, enemies);
+        }
+
+        /// <summary>An encounter with these enemy prefabs at this enemy level (the biome's encounter set gives the level).</summary>
+        public static MonsterEncounter Encounter(int level, params GameObject[] enemies)
+        {
+            MonsterEncounter encounter = new MonsterEncounter { EncounterType = MonsterEncounter.EEncounterType.Regular, Level = level };
             if (enemies == null || enemies.Length == 0)
                 enemies = new[] { EnemyMonsters[0], EnemyMonsters[1] };
             foreach (GameObject enemy in enemies)
@@ -58,15 +64,29 @@ namespace Host
             public List<GameObject> EnemyMonsters = new List<GameObject>();
             public List<GameObject> AllMonsters = new List<GameObject>();
 
+            /// <summary>A champion-strength enemy whose crushing default attack ends a fight quickly (not part of the regular enemy pool).</summary>
+            public GameObject Brute;
+
             /// <summary>Every prefab with a Referenceable (for the WorldData).</summary>
             public List<GameObject> Referenceables = new List<GameObject>();
 
             /// <summary>Blank placeholders for missing art.</summary>
             public Sprite BlankSprite;
+            public Material SpriteMaterial;
+
+            /// <summary>A sprite renderer with a blank sprite and the default sprite material, as Unity gives one.</summary>
+            public SpriteRenderer AddSpriteRenderer(GameObject go)
+            {
+                SpriteRenderer renderer = GameScenes.Add<SpriteRenderer>(go);
+                renderer.sprite = BlankSprite;
+                renderer.sharedMaterial = SpriteMaterial;
+                return renderer;
+            }
 
             public Set()
             {
                 BlankSprite = Sprite.Create(new Texture2D(16, 16), new Rect(0, 0, 16, 16), new Vector2(0.5f, 0.5f), 16);
+                SpriteMaterial = new Material(Shader.Find("Sprites/Default"));
 
                 // Buffs and debuffs
                 PowerBuff = MakeBuff(3001, "Power", EBuffType.Buff, "Deals 2 more damage per stack.", EStat.BaseDamageModifier, 2f);
@@ -140,8 +160,14 @@ namespace Host
                 EnemyMonsters.Add(MakeMonster(3411, "Mudgrub", EElement.Earth, 34, new[] { rockSlam, quake }, toughness, weaknessType, EElement.Wind, EElement.Water));
                 EnemyMonsters.Add(MakeMonster(3412, "Hexmoth", EElement.Wild, 28, new[] { hex, gust }, ferocity, weaknessType, EElement.Fire, EElement.Water));
 
+                GameObject crush = MakeAction(3210, "Crush", EActionType.DefaultAttack, EActionAnimationType.PhysicalAttack, ETargetType.SingleEnemy, new Aether(), "Deals {0} damage.");
+                AddDamage(crush, 45);
+                Brute = MakeMonster(3413, "Gravelord", EElement.Earth, 120, new[] { quake, harden }, thickSkin, powerType, EElement.Fire, EElement.Water, EElement.Wind);
+                Brute.GetComponent<SkillManager>().DefaultAttackOverride = crush;
+
                 AllMonsters.AddRange(PlayerMonsters);
                 AllMonsters.AddRange(EnemyMonsters);
+                AllMonsters.Add(Brute);
 
                 // The Aethermancer (the player's avatar in combat; acts through the player's items, not in the turn order)
                 Aethermancer = MakeMonster(3499, "Aethermancer", EElement.Wild, 50, new GameObject[0], null, null, EElement.Any);
@@ -186,6 +212,8 @@ namespace Host
                 // Visual parts instantiated per monster in combat (HUDs, target marker, shadow), assembled like the UI prefabs
                 UiPrefabBuilder.ListSizes["EnemyMonsterHUD.AdditionalActionPreviews"] = 2;
                 prefabs.EnemyMonsterHUD = UiPart<EnemyMonsterHUD>();
+                foreach (TargetPreviewElement element in prefabs.EnemyMonsterHUD.GetComponentsInChildren<TargetPreviewElement>(true))
+                    element.ElementLineSprites = Sprites(3);
                 prefabs.PlayerMonsterHealthBar = UiPart<PlayerMonsterHealthBar>(typeof(UISorting));
                 prefabs.TargetVisual = UiPart<TargetVisuals>();
                 prefabs.MonsterShadow = UiPart<MonsterShadow>();
@@ -230,13 +258,15 @@ namespace Host
             }
 
             /// <summary>A HUD part built like the UI prefabs; its bars fade and flash through a ColorTween each.</summary>
-            private static GameObject UiPart<T>(params System.Type[] companions) where T : Component
+            private GameObject UiPart<T>(params System.Type[] companions) where T : Component
             {
                 GameObject go = UiPrefabBuilder.Prefab<T>().gameObject;
                 foreach (System.Type companion in companions)
                     go.AddComponent(companion);
                 foreach (SpriteRenderer bar in go.GetComponentsInChildren<SpriteRenderer>(true))
                 {
+                    if (bar.sharedMaterial == null)
+                        bar.sharedMaterial = SpriteMaterial;
                     if (bar.GetComponent<ColorTween>() == null)
                         GameScenes.Add<ColorTween>(bar.gameObject).enabled = false;
                 }
@@ -246,7 +276,7 @@ namespace Host
             private GameObject SpritePrefab(string name)
             {
                 GameObject go = EngineHost.CreatePrefab(name);
-                GameScenes.Add<SpriteRenderer>(go).sprite = BlankSprite;
+                AddSpriteRenderer(go);
                 return go;
             }
 
@@ -365,8 +395,7 @@ namespace Host
             private GameObject MakeMonster(int id, string name, EElement element, int maxHealth, GameObject[] actions, GameObject trait, GameObject type, params EElement[] stagger)
             {
                 GameObject go = EngineHost.CreatePrefab(name);
-                SpriteRenderer renderer = GameScenes.Add<SpriteRenderer>(go);
-                renderer.sprite = BlankSprite;
+                AddSpriteRenderer(go);
 
                 Monster monster = GameScenes.Add<Monster>(go);
                 monster.ID = id;
@@ -376,6 +405,9 @@ namespace Host
                 monster.PortraitSpriteSmall = BlankSprite;
                 monster.MonsterTriggerIcon = BlankSprite;
                 monster.AttackAnimationType = EAttackAnimationType.WalkAttack;
+                AkBank soundbank = GameScenes.Add<AkBank>(go);
+                soundbank.data.Name = "SB_Monster_" + name;
+                monster.Soundbank = soundbank;
 
                 GameScenes.Add<MonsterStats>(go).BaseMaxHealth = maxHealth;
 
@@ -392,7 +424,7 @@ namespace Host
                 }
                 skills.StaggerDefines = new List<StaggerDefine>();
                 foreach (EElement poiseElement in stagger)
-                    skills.StaggerDefines.Add(new StaggerDefine { Element = poiseElement, Hits = 2 });
+                    skills.StaggerDefines.Add(new StaggerDefine { Element = poiseElement, Hits = 1 });
 
                 GameScenes.Add<MonsterAI>(go);
 

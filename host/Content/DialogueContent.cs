@@ -22,7 +22,7 @@ namespace Host
         private class Content
         {
             public DialogueCharacter Siriux, Merchant, Cook, Witch, Knight, Envoy, Lurker, Pilgrim, Spring, Pentagram;
-            public GameObject CookPrefab, WitchPrefab, KnightPrefab, EnvoyPrefab, SpringPrefab, PentagramPrefab, PilgrimPrefab;
+            public GameObject CookPrefab, WitchPrefab, KnightPrefab, EnvoyPrefab, LurkerPrefab, SpringPrefab, PentagramPrefab, PilgrimPrefab;
             public DialogueContainer PilgrimWelcome, PilgrimReturn, PilgrimChatter;
         }
 
@@ -124,6 +124,14 @@ namespace Host
         private static GameObject Prefab(string name)
         {
             return EngineHost.CreatePrefab(name);
+        }
+
+        /// <summary>A prop prefab that the PropGenerator places in a generated level (one tile, as an NPC stands).</summary>
+        private static GameObject PropPrefab(string name)
+        {
+            GameObject prefab = EngineHost.CreatePrefab(name);
+            ExploreProps.Placement(prefab, 1, 1);
+            return prefab;
         }
 
         #endregion
@@ -255,7 +263,7 @@ namespace Host
                 if (c.CookPrefab != null)
                     return c.CookPrefab;
 
-                c.CookPrefab = Prefab("NPC_Cook");
+                c.CookPrefab = PropPrefab("NPC_Cook");
                 CookDialogueEventManager m = Npc<CookDialogueEventManager>(c.CookPrefab, c.Cook, null, InteractableType.NPC);
                 m.T1RandomExpAmountMin = 20; m.T1RandomExpAmountMax = 40;
                 m.T2RandomExpAmountMin = 40; m.T2RandomExpAmountMax = 80;
@@ -286,7 +294,7 @@ namespace Host
                 if (c.WitchPrefab != null)
                     return c.WitchPrefab;
 
-                c.WitchPrefab = Prefab("NPC_Witch");
+                c.WitchPrefab = PropPrefab("NPC_Witch");
                 WitchDialogueEventManager m = Npc<WitchDialogueEventManager>(c.WitchPrefab, c.Witch, null, InteractableType.NPC);
                 m.T1RefuseExpAmount = 30; m.T2RefuseExpAmount = 60; m.T3RefuseExpAmount = 90;
 
@@ -310,7 +318,7 @@ namespace Host
                 if (c.KnightPrefab != null)
                     return c.KnightPrefab;
 
-                c.KnightPrefab = Prefab("NPC_Knight");
+                c.KnightPrefab = PropPrefab("NPC_Knight");
                 KnightDialogueEventManager m = Npc<KnightDialogueEventManager>(c.KnightPrefab, c.Knight, null, InteractableType.NPC);
                 m.T1RefuseGoldAmount = 25; m.T2RefuseGoldAmount = 50; m.T3RefuseGoldAmount = 75;
 
@@ -336,7 +344,7 @@ namespace Host
                 if (c.EnvoyPrefab != null)
                     return c.EnvoyPrefab;
 
-                c.EnvoyPrefab = Prefab("NPC_Envoy");
+                c.EnvoyPrefab = PropPrefab("NPC_Envoy");
                 EnvoyDialogueEventManager m = Npc<EnvoyDialogueEventManager>(c.EnvoyPrefab, c.Envoy, null, InteractableType.NPC);
                 m.T1RefuseGoldAmount = 25; m.T2RefuseGoldAmount = 50; m.T3RefuseGoldAmount = 75;
 
@@ -353,6 +361,18 @@ namespace Host
             }
         }
 
+        /// <summary>The run's Lurker (question NPC) dropping Lurker teeth (ItemContent.LurkerToothLoot).</summary>
+        public static GameObject LurkerPrefab
+        {
+            get
+            {
+                Content c = Assets;
+                if (c.LurkerPrefab == null)
+                    c.LurkerPrefab = CreateLurkerPrefab(ItemContent.LurkerToothLoot);
+                return c.LurkerPrefab;
+            }
+        }
+
         /// <summary>
         /// The Lurker: asks a question from its pool (the unanswered one first); a right answer drops Lurker teeth
         /// (the ItemDropper drops <paramref name="tooth"/> when given).
@@ -360,7 +380,7 @@ namespace Host
         public static GameObject CreateLurkerPrefab(CollectibleLoot tooth = null)
         {
             Content c = Assets;
-            GameObject prefab = Prefab("NPC_Lurker");
+            GameObject prefab = PropPrefab("NPC_Lurker");
             GameObject reward = GameScenes.Child(prefab, "Reward");
             reward.SetActive(false);
             LurkerDialogueEventManager m = Npc<LurkerDialogueEventManager>(prefab, c.Lurker, null, InteractableType.NPC, usePool: true);
@@ -401,7 +421,7 @@ namespace Host
                 if (c.SpringPrefab != null)
                     return c.SpringPrefab;
 
-                c.SpringPrefab = Prefab("SmallEvent_CleansingSpring");
+                c.SpringPrefab = PropPrefab("SmallEvent_CleansingSpring");
                 SmallEventDialogueEventManager m = Npc<SmallEventDialogueEventManager>(c.SpringPrefab, c.Spring, null, InteractableType.SmallEvent);
                 m.SmallEventID = 20;
                 m.Name = "Cleansing Spring";
@@ -426,7 +446,7 @@ namespace Host
                 if (c.PentagramPrefab != null)
                     return c.PentagramPrefab;
 
-                c.PentagramPrefab = Prefab("SmallEvent_Pentagram");
+                c.PentagramPrefab = PropPrefab("SmallEvent_Pentagram");
                 SmallEventDialogueEventManager m = Npc<SmallEventDialogueEventManager>(c.PentagramPrefab, c.Pentagram, null, InteractableType.SmallEvent);
                 m.SmallEventID = 21;
                 m.Name = "Pentagram of Rebirth";

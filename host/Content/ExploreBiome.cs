@@ -106,6 +106,13 @@ namespace Host
             levelBiome.WaterTile = Blank("WaterTile");
             levelBiome.FenceTile = Blank("FenceTile");
             levelBiome.BehindWallTile = Blank("BehindWallTile");
+            levelBiome.GroundTilemapWater = ScriptableObject.CreateInstance<WaterShaderSettings>();
+            levelBiome.FenceTilemapWater = ScriptableObject.CreateInstance<WaterShaderSettings>();
+            levelBiome.PostProcessingProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+            levelBiome.VignetteSettingsExploration = ScriptableObject.CreateInstance<CustomVignetteSettings>();
+            levelBiome.VignetteSettingsCombat = ScriptableObject.CreateInstance<CustomVignetteSettings>();
+            levelBiome.GodRaySettingsExploration = ScriptableObject.CreateInstance<GodRaySettings>();
+            levelBiome.GodRaySettingsCombat = ScriptableObject.CreateInstance<GodRaySettings>();
             levelBiome.ChampionMonsters = new List<GameObject>();
             levelBiome.ChampionRarity = new List<float>();
             levelBiome.SmallEventProps = new List<GameObject>();
@@ -131,6 +138,9 @@ namespace Host
             List<GameObject> layoutT = new List<GameObject> { Layout("T", "NES") };
             List<GameObject> layoutX = new List<GameObject> { Layout("X", "NESW") };
 
+            GameObject chest = ExploreProps.ChestPrefab("Chest", 25);
+            GameObject exit = ExploreProps.ExitPrefab();
+
             levelBiome.MapBubbles = new List<MapBubble>();
             for (int section = 0; section < levelBiome.ZoneCount; section++)
             {
@@ -142,12 +152,26 @@ namespace Host
                 bubble.EncounterCount = 2;
                 bubble.MonsterEncounterSet = encounters;
                 bubble.HeightChance = 0f;
-                bubble.Customization = EPortalCustomization.Witch;
+                bubble.Customization = section % 2 == 0 ? EPortalCustomization.Witch : EPortalCustomization.Knight;
                 bubble.PrefabO = layoutO;
                 bubble.PrefabI = layoutI;
                 bubble.PrefabL = layoutL;
                 bubble.PrefabT = layoutT;
                 bubble.PrefabX = layoutX;
+                // the first zone has a merchant, the second the run's NPC event (one of the four NPCs)
+                bubble.AreaPurposesToSpawn = new List<AreaPurposeSettings>
+                {
+                    new AreaPurposeSettings
+                    {
+                        Placement = AreaPurposeSettings.RoomType.Default,
+                        Purposes = new List<TilemapArea.TilemapAreaPurpose> { section == 0 ? TilemapArea.TilemapAreaPurpose.Merchant : TilemapArea.TilemapAreaPurpose.NPCEvent },
+                    },
+                };
+                bubble.MandatoryLoot = new List<MapBubble.LootStashOption> { new MapBubble.LootStashOption { Loot = chest } };
+                bubble.OptionalLoot = new List<MapBubble.LootStashOption> { new MapBubble.LootStashOption { Loot = chest } };
+                bubble.OptionalLootCount = 1;
+                bubble.ExitPrefabs = new List<GameObject> { exit };
+                bubble.ExitPrefabAmount = new List<int> { 1 };
                 bubble.AllBiomes = new List<TilemapSubbiome> { meadow };
                 bubble.EntryBiomes = new List<TilemapSubbiome> { meadow };
                 bubble.ExitBiomes = new List<TilemapSubbiome> { meadow };

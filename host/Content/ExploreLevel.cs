@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.Tilemaps;
 
 namespace Host
@@ -102,13 +103,23 @@ namespace Host
             GameObject lighting = new GameObject("ExplorationLighting");
             LightingController light = GameScenes.Add<LightingController>(lighting);
             Serialized.Set(light, "isExplorationLighting", true);
+            Serialized.Set(light, "globalLight", GameScenes.Add<Light2D>(lighting));
+            Serialized.Set(light, "fallbackSettings", new SunLightSettings(Color.white, 1f));
             GameScenes.Add<ConstantWindController>(new GameObject("Wind"));
             GameScenes.Add<PropVisibilityManager>(new GameObject("PropVisibilityManager"));
+            GameScenes.Add<SoundSphereManager>(new GameObject("SoundSphereManager"));
+
+            ExplorePlayer.CreateFollower();
 
             // The minimap of the generated level (its map and icons are drawn from the map data)
             Minimap minimap = UiPrefabBuilder.Build<Minimap>(null, "Minimap");
-            minimap.MinimapTile = ExploreBiome.Blank("MinimapTile");
-            minimap.MapTile = ExploreBiome.Blank("MapTile");
+            Tile minimapTile = ExploreBiome.Blank("MinimapTile");
+            minimapTile.sprite = UiPrefabBuilder.BlankSprite;
+            Tile mapTile = ExploreBiome.Blank("MapTile");
+            mapTile.sprite = UiPrefabBuilder.BlankSprite;
+            minimap.MinimapTile = minimapTile;
+            minimap.MapTile = mapTile;
+            minimap.MinimapPOI = ExplorePlayer.Effect("MinimapPOI");
         }
 
         private static Tilemap TilemapLayer(GameObject grid, string name)

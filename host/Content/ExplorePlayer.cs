@@ -56,6 +56,40 @@ namespace Host
             return controller;
         }
 
+        /// <summary>The follower monster of a level scene that walks after the player (it shows the first active monster; it gets the player as its target when the level activates it).</summary>
+        public static void CreateFollower()
+        {
+            GameObject followerObject = new GameObject("PlayerFollower");
+            followerObject.tag = "PlayerFollower";
+            Rigidbody2D body = GameScenes.Add<Rigidbody2D>(followerObject);
+            body.bodyType = RigidbodyType2D.Dynamic;
+            CircleCollider2D collider = GameScenes.Add<CircleCollider2D>(followerObject);
+            collider.radius = 6f;
+            collider.isTrigger = true;
+            WeightedNavigation navigation = GameScenes.Add<WeightedNavigation>(followerObject);
+            GameObject sprite = GameScenes.Child(followerObject, "Sprite");
+            GameScenes.Add<SpriteRenderer>(sprite).sprite = UiPrefabBuilder.BlankSprite;
+            SpriteAnim anim = GameScenes.Add<SpriteAnim>(sprite);
+
+            PlayerFollower follower = GameScenes.Add<PlayerFollower>(followerObject);
+            Serialized.Set(follower, "WeightedNavigation", navigation);
+            Serialized.Set(follower, "Animator", anim);
+            Serialized.Set(follower, "Rigidbody", body);
+            Serialized.Set(follower, "CurrentFollowerMonster", CombatContent.PlayerMonsters[0]);
+            Serialized.Set(follower, "AlertIndicator", GameScenes.Child(followerObject, "AlertIndicator"));
+            Serialized.Set(follower, "EmptyTarget", EngineHost.CreatePrefab("FollowerTarget"));
+            Serialized.Set(follower, "ActivationDistance", 48);
+            Serialized.Set(follower, "DeactivationDistance", 24);
+            Serialized.Set(follower, "HurryDistance", 96);
+            Serialized.Set(follower, "TeleportDistance", 320f);
+            follower.Speed = 110f;
+            follower.HurrySpeed = 180f;
+            Serialized.Set(follower, "TeleportOffsetFactor", 16f);
+            Serialized.Set(follower, "MaxSearchDistance", 320f);
+            Serialized.Set(follower, "FailedSearchDuration", 1f);
+            Serialized.Set(follower, "ReturnToPlayerDelay", 1f);
+        }
+
         /// <summary>A blank effect prefab (a sprite that the caller places and destroys).</summary>
         public static GameObject Effect(string name)
         {
@@ -110,6 +144,14 @@ namespace Host
             movement.PlayerAnimator = animator;
             movement.SpriteTransform = sprite.transform;
 
+            // The player's wind source (it bends the grass) and fog clearing, which the free camera mode hides with the sprite and light
+            GameObject wind = GameScenes.Child(player, "WindSource");
+            GameScenes.Add<WindSource>(wind);
+            FreeCameraMode freeCamera = GameScenes.Add<FreeCameraMode>(player);
+            freeCamera.SpriteGO = sprite;
+            freeCamera.WindSourceGO = wind;
+            freeCamera.FogPlayerSource = GameScenes.Add<FogPlayerSource>(player);
+
             GameObject shadow = GameScenes.Child(player, "Shadow");
             GameScenes.Add<SpriteRenderer>(shadow).sprite = UiPrefabBuilder.BlankSprite;
             GameScenes.Add<PlayerShadow>(shadow);
@@ -121,6 +163,7 @@ namespace Host
             PlayerLightController lightController = GameScenes.Add<PlayerLightController>(light);
             lightController.PlayerLight = GameScenes.Add<Light2D>(light);
             lightController.BaseIntensity = 1f;
+            freeCamera.SpotlightGO = light;
             movement.WwisePlayerSounds = GameScenes.Add<WwisePlayerSounds>(player);
             AudioContent.ConfigurePlayerSounds(movement.WwisePlayerSounds);
             PlayerVfxController vfx = GameScenes.Add<PlayerVfxController>(player);
@@ -143,12 +186,16 @@ namespace Host
             interaction.TargetDirectionIndicator.SetActive(false);
             GameObject dashTarget = GameScenes.Child(player, "AutoDashTargetIndicator");
             GameScenes.Add<SpriteRenderer>(dashTarget).sprite = UiPrefabBuilder.BlankSprite;
-            interaction.AutoDashTargetIndicator = GameScenes.Add<AutoDashTargetIndicator>(dashTarget);
+            AutoDashTargetIndicator dashIndicator = GameScenes.Add<AutoDashTargetIndicator>(dashTarget);
+            dashIndicator.AfterImageParticles = GameScenes.Add<ParticleSystem>(GameScenes.Child(dashTarget, "AfterImages"));
+            dashIndicator.CameraTarget = GameScenes.Add<CameraTarget>(GameScenes.Child(dashTarget, "CameraTarget"));
+            dashIndicator.CameraTarget.Weight = 0.5f;
+            dashIndicator.CameraTarget.BlendDistance = 64f;
+            dashIndicator.CameraTarget.BlendCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            dashIndicator.SpriteUp = dashIndicator.SpriteUpDiagonal = dashIndicator.SpriteRight = dashIndicator.SpriteDownDiagonal = dashIndicator.SpriteDown = UiPrefabBuilder.BlankSprite;
+            interaction.AutoDashTargetIndicator = dashIndicator;
             dashTarget.SetActive(false);
 
-            // The camera follows the player
-            GameObject cameraTarget = GameScenes.Child(player, "CameraTarget");
-            CameraTarget target = GameScenes.Add<CameraTarget>(cameraTarget);
             return movement;
         }
 
@@ -190,6 +237,15 @@ namespace Host
             camera.UiParent = GameScenes.Child(root, "UiParent").transform;
             camera.GameCameraDisplay = GameScenes.Add<SpriteRenderer>(GameScenes.Child(root, "GameCameraDisplay"));
             camera.WwiseListener = GameScenes.Child(root, "WwiseListener");
+            AudioContent.AddListener(camera.WwiseListener, gameCamera);
+
+            // Post-processing of the game camera: the volume with its profile, the custom vignette and god ray materials
+            GameObject postProcessing = GameScenes.Child(root, "PostProcessing");
+            PostProcessingController postController = GameScenes.Add<PostProcessingController>(postProcessing);
+            postController.BaseVolume = GameScenes.Add<UnityEngine.Rendering.Volume>(postProcessing);
+            postController.DefaultProfile = ScriptableObject.CreateInstance<UnityEngine.Rendering.VolumeProfile>();
+            postController.CustomVignetteMaterial = new Material(Shader.Find("Custom/Vignette"));
+            postController.GodRayMaterial = new Material(Shader.Find("Custom/GodRays"));
             camera.WwiseAmbiencePlayer = GameScenes.Add<WwiseAmbiencePlayer>(GameScenes.Child(root, "WwiseAmbiencePlayer"));
             AudioContent.ConfigureAmbience(camera.WwiseAmbiencePlayer);
             return camera;

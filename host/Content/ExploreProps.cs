@@ -18,9 +18,86 @@ namespace Host
             props.LastEncounterPrefab = AreaTrigger<LastEncounterInteractable>("LastEncounterTrigger");
             props.MonsterShrineReminderPrefab = AreaTrigger<MonsterShrineReminder>("MonsterShrineReminder");
             props.AreaEffectTrigger = AreaTrigger<AreaEffectTrigger>("AreaEffectTrigger");
-            GameObject sound = EngineHost.CreatePrefab("SoundSphere");
-            GameScenes.Add<SoundSphere>(sound);
-            props.SoundSphere = sound;
+            props.SoundSphere = AudioContent.SoundSpherePrefab();
+            props.MerchantPrefab = ItemContent.MerchantPrefab;
+            props.NPCWitchPrefab = DialogueContent.WitchPrefab;
+            props.NPCKnightPrefab = DialogueContent.KnightPrefab;
+            props.NPCCookPrefab = DialogueContent.CookPrefab;
+            props.NPCEnvoyPrefab = DialogueContent.EnvoyPrefab;
+        }
+
+        /// <summary>A chest with gold in it (any rarity): the player opens it with Interact.</summary>
+        public static GameObject ChestPrefab(string name, int gold)
+        {
+            GameObject prefab = EngineHost.CreatePrefab(name);
+            Placement(prefab, 1, 1);
+            BoxCollider2D zone = GameScenes.Add<BoxCollider2D>(prefab);
+            zone.isTrigger = true;
+            zone.size = new Vector2(48f, 48f);
+            LootDropTable table = GameScenes.Add<LootDropTable>(prefab);
+            table.CommonDrops = new List<LootDropTable.LootDropOption> { GoldDrop(ERarity.Common, gold) };
+            table.RareDrops = new List<LootDropTable.LootDropOption> { GoldDrop(ERarity.Rare, gold * 2) };
+            table.EpicDrops = new List<LootDropTable.LootDropOption> { GoldDrop(ERarity.Epic, gold * 4) };
+            table.PityDrops = new List<LootDropTable.PityOption>();
+
+            GameObject sprite = GameScenes.Child(prefab, "Sprite");
+            ChestVisual visual = GameScenes.Add<ChestVisual>(sprite);
+            visual.SpriteRenderer = GameScenes.Add<SpriteRenderer>(sprite);
+            visual.SpriteRenderer.sprite = UiPrefabBuilder.BlankSprite;
+            visual.Animator = GameScenes.Add<SpriteAnim>(sprite);
+            visual.UnlockChestAnimation = ExplorePlayer.Clip("ChestUnlock", 0.5f);
+            visual.LoopAnimation = ExplorePlayer.Clip("ChestLoop", 1f, true);
+            visual.DissolveSprite = UiPrefabBuilder.BlankSprite;
+            visual.AppearanceLightAnimations = new List<ChestVisual.LightAnimationData>();
+            visual.DissolveLightAnimations = new List<ChestVisual.LightAnimationData>();
+            visual.DissolveDuration = 0.5f;
+            visual.DissolveCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+
+            ChestInteractible chest = GameScenes.Add<ChestInteractible>(prefab);
+            chest.LootDropTable = table;
+            chest.Visual = visual;
+            GiveMaterials(prefab);
+            return prefab;
+        }
+
+        private static LootDropTable.LootDropOption GoldDrop(ERarity rarity, int gold)
+        {
+            return new LootDropTable.LootDropOption
+            {
+                Rarity = rarity,
+                LootRewards = new List<LootDropTable.LootReward> { new LootDropTable.LootReward { RewardType = LootDropTable.Reward.Gold, Amount = gold } },
+            };
+        }
+
+        /// <summary>The portal at the end of a zone that leads to the next zone (or out of the area).</summary>
+        public static GameObject ExitPrefab()
+        {
+            GameObject prefab = EngineHost.CreatePrefab("ExitPortal");
+            Placement(prefab, 1, 1);
+            BoxCollider2D zone = GameScenes.Add<BoxCollider2D>(prefab);
+            zone.isTrigger = true;
+            zone.size = new Vector2(48f, 48f);
+            GameObject icon = GameScenes.Child(prefab, "Icon");
+            SpriteRenderer iconRenderer = GameScenes.Add<SpriteRenderer>(icon);
+            ExitInteractable exit = GameScenes.Add<ExitInteractable>(prefab);
+            exit.ActiveWhenInteractable = new GameObject[0];
+            Serialized.Set(exit, "iconRenderer", iconRenderer);
+            Serialized.Set(exit, "InteractText", "Enter Portal");
+            foreach (string field in new[] { "noneIcon", "witchIcon", "knightIcon", "merchantIcon", "aetherSpringsIcon", "goldIcon", "aetherIcon", "mysteryNPCIcon", "cookIcon", "envoyIcon", "epicLootDropIcon" })
+                Serialized.Set(exit, field, UiPrefabBuilder.BlankSprite);
+            Serialized.Set(exit, "WwisePlayer", AudioContent.CreateSfxObject(prefab, "Play_SFX_exploration_portal").GetComponent<WwiseSFX>());
+            GiveMaterials(prefab);
+            return prefab;
+        }
+
+        /// <summary>Renderers come with the default sprite material, as in Unity.</summary>
+        public static void GiveMaterials(GameObject prefab)
+        {
+            foreach (SpriteRenderer renderer in prefab.GetComponentsInChildren<SpriteRenderer>(true))
+            {
+                if (renderer.sharedMaterial == null)
+                    renderer.sharedMaterial = new Material(Shader.Find("Sprites/Default"));
+            }
         }
 
         /// <summary>The tiles a placed prop takes (no terrain or level requirements).</summary>
@@ -61,6 +138,7 @@ namespace Host
             group.OverworldMonster = OverworldMonsterPrefab<OverworldMonster>("OverworldMonster");
             group.OverworldMonsterShambler = OverworldMonsterPrefab<OverworldMonsterShambler>("OverworldMonsterShambler");
             group.OverworldMonsterDjinn = OverworldMonsterPrefab<OverworldMonsterDjinn>("OverworldMonsterDjinn");
+            GiveMaterials(prefab);
             return prefab;
         }
 
@@ -99,6 +177,7 @@ namespace Host
             monster.SneakmeterBG = GameScenes.Add<SpriteRenderer>(GameScenes.Child(monster.Sneakmeter, "Background"));
             monster.LevelText = GameScenes.Add<TextMeshPro>(GameScenes.Child(prefab, "LevelText"));
             UiPrefabBuilder.Fill(monster);
+            GiveMaterials(prefab);
             return monster;
         }
     }

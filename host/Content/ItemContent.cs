@@ -36,6 +36,8 @@ namespace Host
 
         /// <summary>Mementos: 8400 + the index of the monster in CombatContent.AllMonsters.</summary>
         public const int FirstMementoID = 8400;
+        /// <summary>Shifted mementos: 8450 + the index of the monster in CombatContent.AllMonsters.</summary>
+        public const int FirstShiftedMementoID = 8450;
 
         private static BlankMemento blankMemento;
         private static MonsterSoul monsterSoul;
@@ -48,6 +50,34 @@ namespace Host
         private static List<PerkInfos> curseAffixes;
         private static List<MonsterMemento> mementos;
         private static List<GameObject> referenceables;
+        private static GameObject merchantPrefab;
+        private static CollectibleLoot goldLoot;
+        private static CollectibleLoot aetherCrystalLoot;
+        private static CollectibleLoot lurkerToothLoot;
+
+        /// <summary>
+        /// The merchant the PropGenerator places in a run (PropGenerator.MerchantPrefab): MerchantInteractable with the game's stock and
+        /// discount settings (2 equipment, 1 soul or blank memento, 1 consumable; 2 items 34% off), its idle/greeting animation, a trigger
+        /// zone; talking to it (DialogueContent.AddMerchantDialogue) opens the shop.
+        /// </summary>
+        public static GameObject MerchantPrefab
+        {
+            get
+            {
+                Build();
+                if (merchantPrefab == null)
+                {
+                    merchantPrefab = CreateMerchant();
+                    DialogueContent.AddMerchantDialogue(merchantPrefab);
+                }
+                return merchantPrefab;
+            }
+        }
+
+        /// <summary>Pick-ups that an ItemDropper drops and the player collects (CollectibleLoot): gold, aether crystals, lurker teeth.</summary>
+        public static CollectibleLoot GoldLoot { get { Build(); return goldLoot; } }
+        public static CollectibleLoot AetherCrystalLoot { get { Build(); return aetherCrystalLoot; } }
+        public static CollectibleLoot LurkerToothLoot { get { Build(); return lurkerToothLoot; } }
 
         public static BlankMemento BlankMementoItem { get { Build(); return blankMemento; } }
         public static MonsterSoul MonsterSoulItem { get { Build(); return monsterSoul; } }
@@ -75,7 +105,8 @@ namespace Host
         public static List<PerkInfos> RareAffixes { get { Build(); return new List<PerkInfos>(rareAffixes); } }
         public static List<PerkInfos> CurseAffixes { get { Build(); return new List<PerkInfos>(curseAffixes); } }
 
-        /// <summary>One memento per monster of CombatContent.AllMonsters (normal form), found in the Pilgrimage Path.</summary>
+        /// <summary>Two mementos per monster of CombatContent.AllMonsters, found in the Pilgrimage Path: the normal forms (same order as
+        /// AllMonsters), then the shifted forms.</summary>
         public static List<MonsterMemento> Mementos { get { Build(); return new List<MonsterMemento>(mementos); } }
 
         /// <summary>All item prefabs with a Referenceable (items, their actions, affix perks, mementos; for the WorldData).</summary>
@@ -121,6 +152,10 @@ namespace Host
                 rareAffixes = new List<PerkInfos> { CreateAffix(MightyAffixID, "Mighty", "+3 Attack", EStat.Attack, 3f, true) };
                 curseAffixes = new List<PerkInfos> { CreateAffix(FrailAffixID, "Frail", "-1 Defense", EStat.Defense, -1f, false) };
 
+                goldLoot = CreateLoot("Gold", ECollectibleLoot.Gold, 5);
+                aetherCrystalLoot = CreateLoot("AetherCrystal", ECollectibleLoot.Aether, 10);
+                lurkerToothLoot = CreateLoot("LurkerTooth", ECollectibleLoot.LurkerTeeth, 1);
+
                 mementos = new List<MonsterMemento>();
                 for (int i = 0; i < monsters.Count; i++)
                 {
@@ -131,7 +166,57 @@ namespace Host
                     memento.Area = EArea.PilgrimagePath;
                     mementos.Add(memento);
                 }
+                for (int i = 0; i < monsters.Count; i++)
+                {
+                    Monster monster = monsters[i].GetComponent<Monster>();
+                    MonsterMemento memento = CreateItem<MonsterMemento>(FirstShiftedMementoID + i, "Memento of " + monster.Name, 0);
+                    memento.Monster = monster;
+                    memento.Shift = EMonsterShift.Shifted;
+                    memento.Area = EArea.PilgrimagePath;
+                    mementos.Add(memento);
+                }
             }
+        }
+
+        private static GameObject CreateMerchant()
+        {
+            GameObject prefab = EngineHost.CreatePrefab("Merchant");
+            using (EngineHost.BuildingPrefabs())
+            {
+                ExploreProps.Placement(prefab, 1, 1);
+                BoxCollider2D zone = prefab.AddComponent<BoxCollider2D>();
+                zone.isTrigger = true;
+                zone.size = new Vector2(48f, 48f);
+
+                GameObject sprite = GameScenes.Child(prefab, "Sprite");
+                sprite.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+                SpriteAnim animator = sprite.AddComponent<SpriteAnim>();
+
+                MerchantInteractable merchant = prefab.AddComponent<MerchantInteractable>();
+                merchant.Animator = animator;
+                merchant.MerchantIdle = new AnimationClip { name = "MerchantIdle", length = 1f, isLooping = true };
+                merchant.MerchantStartInteraction = new AnimationClip { name = "MerchantStartInteraction", length = 0.5f };
+                merchant.StockedItems = new List<ShopItem>();
+                ExploreProps.GiveMaterials(prefab);
+            }
+            return prefab;
+        }
+
+        /// <summary>A pick-up: it flies out, waits, then follows the player and is collected (curves as the prefab's).</summary>
+        private static CollectibleLoot CreateLoot(string name, ECollectibleLoot collectible, int value)
+        {
+            GameObject go = new GameObject("Loot_" + name);
+            go.AddComponent<SpriteRenderer>().sprite = BlankSprite();
+            CollectibleLoot loot = go.AddComponent<CollectibleLoot>();
+            loot.Collectible = collectible;
+            loot.CollectibleValue = value;
+            loot.DropHorizontalMovement = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            loot.DropVerticalMovement = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
+            loot.FollowHorizontalMovement = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            loot.FollowVerticalMovement = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(0.5f, 1f), new Keyframe(1f, 0f));
+            loot.DropVFXPrefabs = new GameObject[0];
+            loot.FollowingVFXPrefabs = new FollowTarget[0];
+            return loot;
         }
 
         private static Consumable CreateConsumable(int id, string name, string description, int price, int charges, int actionId, ETargetType target)

@@ -17,6 +17,10 @@ namespace Host
         public const int SearchCommandID = 7004;
         public const int BannerDecorID = 7005;
 
+        /// <summary>Soulbond upgrades: 7100 + the index of the monster in CombatContent.AllMonsters.</summary>
+        public const int FirstSoulbondID = 7100;
+
+        private static List<MetaUpgrade> soulbonds;
         private static MetaUpgrade soulCatcher;
         private static MetaUpgrade shiftedSight;
         private static MetaUpgrade shiftedAffinity;
@@ -34,11 +38,37 @@ namespace Host
         /// <summary>Decor for Pilgrim's Rest, unlocked by default (ProgressManager.DefaultUnlockedDecorationInPilgrimsRest).</summary>
         public static MetaUpgrade BannerDecor { get { Build(); return bannerDecor; } }
 
-        public static List<MetaUpgrade> WitchUpgrades => new List<MetaUpgrade> { SoulCatcher, ShiftedSight, ShiftedAffinity };
+        /// <summary>
+        /// One "Soulbond with" upgrade (UnlockMonster) per monster of CombatContent.AllMonsters: runs can start with an unlocked monster.
+        /// The player monsters' ones are the starters (ProgressManager.StarterSoulbondedMonster, one is chosen at the first visit); all are
+        /// sold at the witch, each once its monster's memento is owned.
+        /// </summary>
+        public static List<MetaUpgrade> Soulbonds { get { Build(); return new List<MetaUpgrade>(soulbonds); } }
+
+        /// <summary>ProgressManager.StarterSoulbondedMonster: the soulbonds of CombatContent.PlayerMonsters.</summary>
+        public static List<MetaUpgrade> StarterSoulbonds { get { Build(); return soulbonds.FindAll(x => CombatContent.PlayerMonsters.Contains(x.UnlockedMonster)); } }
+
+        public static List<MetaUpgrade> WitchUpgrades
+        {
+            get
+            {
+                List<MetaUpgrade> upgrades = new List<MetaUpgrade> { SoulCatcher, ShiftedSight, ShiftedAffinity };
+                upgrades.AddRange(soulbonds);
+                return upgrades;
+            }
+        }
         public static List<MetaUpgrade> LurkerUpgrades => new List<MetaUpgrade> { SearchCommand };
         public static List<MetaUpgrade> DecorUpgrades => new List<MetaUpgrade> { BannerDecor };
 
-        public static List<MetaUpgrade> All => new List<MetaUpgrade> { SoulCatcher, ShiftedSight, ShiftedAffinity, SearchCommand, BannerDecor };
+        public static List<MetaUpgrade> All
+        {
+            get
+            {
+                List<MetaUpgrade> all = new List<MetaUpgrade> { SoulCatcher, ShiftedSight, ShiftedAffinity, SearchCommand, BannerDecor };
+                all.AddRange(soulbonds);
+                return all;
+            }
+        }
 
         /// <summary>The pages of the witch's meta upgrade shop (MetaUpgradeDialogueEventManager.AvailableUpgrades, currency Aether).</summary>
         public static List<MetaUpgradeDialogueEventManager.MetaUpgradePageData> WitchPages => new List<MetaUpgradeDialogueEventManager.MetaUpgradePageData>
@@ -65,8 +95,18 @@ namespace Host
             if (soulCatcher != null)
                 return;
 
+            List<GameObject> monsters = CombatContent.AllMonsters;
             using (EngineHost.BuildingPrefabs())
             {
+                soulbonds = new List<MetaUpgrade>();
+                for (int i = 0; i < monsters.Count; i++)
+                {
+                    Monster monster = monsters[i].GetComponent<Monster>();
+                    MetaUpgrade soulbond = Create(FirstSoulbondID + i, monster.Name, "", 30, ECollectibleLoot.Aether, EMetaUpgradeType.UnlockMonster);
+                    soulbond.UnlockedMonster = monsters[i];
+                    soulbonds.Add(soulbond);
+                }
+
                 soulCatcher = Create(SoulCatcherID, "Soul Catcher", "Capturing a monster also grants its soul.", 50, ECollectibleLoot.Aether, EMetaUpgradeType.Passive);
                 AddRunBonus(soulCatcher, PassiveRunBonus.EBonusType.SoulCatcher);
 

@@ -18,27 +18,147 @@ namespace Host
             // The monster entries of the monster selection are monster displays
             cheats.MonsterMenuItem = MonsterMenuItemPrefab();
 
-            // Each sub-menu hides itself on start; its list is shown beside it, under the cheat menu, while it is open
-            foreach (MonoBehaviour subMenu in cheats.GetComponentsInChildren<MonoBehaviour>(true))
+            // Each sub-menu hides itself on start; its lists are shown beside it, under the cheat menu, while they are open
+            foreach (MenuList list in cheats.GetComponentsInChildren<MenuList>(true))
             {
-                if (subMenu == cheats || subMenu is MenuList || subMenu is MenuListItem || subMenu.transform.parent != cheats.transform)
+                Transform owner = list.transform.parent;
+                if (owner == cheats.transform || owner.GetComponent<MenuList>() != null)
                     continue;
-                foreach (MenuList list in subMenu.GetComponentsInChildren<MenuList>(true))
-                {
-                    if (list.transform.parent == subMenu.transform)
-                    {
-                        list.transform.SetParent(cheats.transform, false);
-                        list.gameObject.name = subMenu.GetType().Name + "." + list.gameObject.name;
-                        list.gameObject.SetActive(false);
-                    }
-                }
+                list.transform.SetParent(cheats.transform, false);
+                list.gameObject.name = owner.name + "." + list.gameObject.name;
+                list.gameObject.SetActive(false);
             }
             foreach (MenuList list in new[] { cheats.MenuList, cheats.MonsterSelectMenu, cheats.ExplorationRecordingToolsMenu, cheats.MonsterGroupMenu })
             {
                 list.MaxItemsPerColumn = 60;
                 list.gameObject.SetActive(false);
             }
+
+            WireRecordingAetherMenu(cheats.RecordingAetherMenu);
+            WireRecordingTeamsMenu(cheats.RecordingTeamsMenu);
+            WireTurnOrderMenu(cheats.AdjustTurnOrderMenu);
             return cheats;
+        }
+
+        /// <summary>The recorder's aether menu: a slider per element and side (0-10), each setting its amount.</summary>
+        private static void WireRecordingAetherMenu(CombatRecordingAetherMenu menu)
+        {
+            var sliders = new (MenuListItemSlider slider, string label, UnityEngine.Events.UnityAction<float> set)[]
+            {
+                (menu.PlayerFireSlider, "Player Fire", menu.SetPlayerFireAether),
+                (menu.PlayerEarthSlider, "Player Earth", menu.SetPlayerEarthAether),
+                (menu.PlayerWaterSlider, "Player Water", menu.SetPlayerWaterAether),
+                (menu.PlayerWindSlider, "Player Wind", menu.SetPlayerWindAether),
+                (menu.PlayerWildSlider, "Player Wild", menu.SetPlayerWildAether),
+                (menu.EnemyFireSlider, "Enemy Fire", menu.SetEnemyFireAether),
+                (menu.EnemyEarthSlider, "Enemy Earth", menu.SetEnemyEarthAether),
+                (menu.EnemyWaterSlider, "Enemy Water", menu.SetEnemyWaterAether),
+                (menu.EnemyWindSlider, "Enemy Wind", menu.SetEnemyWindAether),
+                (menu.EnemyWildSlider, "Enemy Wild", menu.SetEnemyWildAether),
+            };
+            menu.MenuList.List.Clear();
+            foreach (var entry in sliders)
+            {
+                Slider(entry.slider, entry.label, 10f);
+                entry.slider.OnValueChanged.AddListener(entry.set);
+                entry.slider.transform.SetParent(menu.MenuList.transform, false);
+                menu.MenuList.List.Add(entry.slider);
+            }
+            menu.MenuList.MaxItemsPerColumn = 5;
+            menu.MenuList.ColumnCount = 2;
+        }
+
+        /// <summary>The recorder's team menu: six slots (player top/center/bottom, then enemies), each opening the monster menu.</summary>
+        private static void WireRecordingTeamsMenu(CombatRecordingMonsterTeamsMenu menu)
+        {
+            MenuListItem[] slots = { menu.PlayerMonsterTopItem, menu.PlayerMonsterCenterItem, menu.PlayerMonsterBottomItem, menu.EnemyMonsterTopItem, menu.EnemyMonsterCenterItem, menu.EnemyMonsterBottomItem };
+            menu.MenuList.List.Clear();
+            for (int i = 0; i < slots.Length; i++)
+            {
+                int index = i;
+                MonsterDisplay display = MonsterSlot(slots[i], menu.MenuList);
+                slots[i].OnItemSelected.AddListener(_ => menu.OpenMonsterSelection(index));
+                menu.MenuList.List.Add(slots[i]);
+            }
+
+            CombatRecordingMonsterMenu monsterMenu = menu.MonsterMenu;
+            monsterMenu.TeamsMenu = menu;
+            monsterMenu.MenuList.List.Clear();
+            MonsterSlot(monsterMenu.MonsterSelectionItem, monsterMenu.MenuList);
+            monsterMenu.MonsterSelectionItem.OnItemSelected.AddListener(_ => monsterMenu.ShowMonsterSelection());
+            monsterMenu.MenuList.List.Add(monsterMenu.MonsterSelectionItem);
+            var sliders = new (MenuListItemSlider slider, string label, UnityEngine.Events.UnityAction<float> set)[]
+            {
+                (monsterMenu.MaxHealthSlider, "Max HP", monsterMenu.OnMaxHealthChanged),
+                (monsterMenu.CurrentHealthSlider, "HP", monsterMenu.OnCurrentHealthChanged),
+                (monsterMenu.MaxPoiseSlider, "Max Poise", monsterMenu.OnMaxPoiseChanged),
+                (monsterMenu.RemainingPoiseSlider, "Poise", monsterMenu.OnRemainingPoiseChanged),
+            };
+            foreach (var entry in sliders)
+            {
+                Slider(entry.slider, entry.label, 200f);
+                entry.slider.OnValueChanged.AddListener(entry.set);
+                entry.slider.transform.SetParent(monsterMenu.MenuList.transform, false);
+                monsterMenu.MenuList.List.Add(entry.slider);
+            }
+            monsterMenu.MaxPoiseSlider.MaxValue = 10f;
+            monsterMenu.RemainingPoiseSlider.MaxValue = 10f;
+            monsterMenu.AddActionItem.Text.text = "Add Action";
+            monsterMenu.AddActionItem.OnItemSelected.AddListener(_ => monsterMenu.StartActionSelection());
+            monsterMenu.AddTraitItem.Text.text = "Add Trait";
+            monsterMenu.AddTraitItem.OnItemSelected.AddListener(_ => monsterMenu.StartTraitSelection());
+            foreach (MenuListItem item in new[] { monsterMenu.AddActionItem, monsterMenu.AddTraitItem })
+            {
+                item.transform.SetParent(monsterMenu.MenuList.transform, false);
+                monsterMenu.MenuList.List.Add(item);
+            }
+            monsterMenu.ActionContainer.SetParent(monsterMenu.MenuList.transform, false);
+            monsterMenu.TraitContainer.SetParent(monsterMenu.MenuList.transform, false);
+            monsterMenu.MonsterItemPrefab = MonsterMenuItemPrefab().GetComponent<MenuListItem>();
+            foreach (MenuList list in new[] { monsterMenu.MonsterList, monsterMenu.TypeList, monsterMenu.ActionList, monsterMenu.TraitList })
+            {
+                list.MaxItemsPerColumn = 60;
+                list.gameObject.SetActive(false);
+            }
+        }
+
+        /// <summary>The recorder's turn order menu: who starts, then the player's and the enemies' three slots.</summary>
+        private static void WireTurnOrderMenu(CombatRecordingTurnOrderMenu menu)
+        {
+            menu.MenuList.List.Clear();
+            menu.StartingTeamToggleItem.transform.SetParent(menu.MenuList.transform, false);
+            menu.MenuList.List.Add(menu.StartingTeamToggleItem);
+            menu.PlayerMonsterItems = new TurnOrderListItem[3];
+            menu.EnemyMonsterItems = new TurnOrderListItem[3];
+            for (int i = 0; i < 3; i++)
+            {
+                menu.PlayerMonsterItems[i] = UiPrefabBuilder.Build<TurnOrderListItem>(menu.MenuList.gameObject, "Player " + i);
+                menu.MenuList.List.Add(menu.PlayerMonsterItems[i]);
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                menu.EnemyMonsterItems[i] = UiPrefabBuilder.Build<TurnOrderListItem>(menu.MenuList.gameObject, "Enemy " + i);
+                menu.MenuList.List.Add(menu.EnemyMonsterItems[i]);
+            }
+        }
+
+        private static void Slider(MenuListItemSlider slider, string label, float max)
+        {
+            slider.Text.text = label;
+            slider.MinValue = 0f;
+            slider.MaxValue = max;
+            slider.Increment = 1f;
+            slider.ShowPercent = false;
+        }
+
+        /// <summary>A menu entry that displays a monster (its name is the entry's text).</summary>
+        private static MonsterDisplay MonsterSlot(MenuListItem item, MenuList list)
+        {
+            MonsterDisplay display = item.GetComponent<MonsterDisplay>() ?? GameScenes.Add<MonsterDisplay>(item.gameObject);
+            UiPrefabBuilder.Fill(display);
+            item.Text = display.MonsterName;
+            item.transform.SetParent(list.transform, false);
+            return display;
         }
 
         /// <summary>The bug report form, on a new child of the parent (UIController.BugReportMenu).</summary>

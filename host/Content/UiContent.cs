@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Host
@@ -22,6 +23,17 @@ namespace Host
             // Sprite animations play on the sprite renderer of their object
             UiPrefabBuilder.Companions[typeof(SpriteAnim)] = new Type[] { typeof(SpriteRenderer) };
 
+            // Parts that a display finds on or under the object of one of its fields
+            UiPrefabBuilder.FieldParts["MonsterShrineMenuEntry.MonsterRenderer"] = new Type[] { typeof(ShiftedMonsterDisplay) };
+            UiPrefabBuilder.FieldParts["ExplorationMapUIMenu.PlayerIcon"] = new Type[] { typeof(SpriteRenderer) };
+            UiPrefabBuilder.FieldParts["MonsterTriggerView.WhiteCircle"] = new Type[] { typeof(SpriteRenderer) };
+            UiPrefabBuilder.FieldParts["MonsterTriggerView.FullCircle"] = new Type[] { typeof(SpriteRenderer) };
+            UiPrefabBuilder.FieldParts["BiomeHistoryZonesDisplay.DefeatOverlay"] = new Type[] { typeof(SpriteRenderer), typeof(SpriteAnim) };
+            UiPrefabBuilder.FieldParts["BiomeHistoryZonesDisplay.ChampionIcon"] = new Type[] { typeof(SpriteRenderer), typeof(SpriteAnim) };
+            foreach (string element in new[] { "Earth", "Fire", "Water", "Wind", "Wild" })
+                UiPrefabBuilder.FieldParts["AetherHUD." + element + "PurgeBall"] = new Type[] { typeof(SpriteRenderer), typeof(PositionTween) };
+            UiPrefabBuilder.FieldChildren["ExplorationMonsterOverviewActionsDisplay.IconContainer"] = (typeof(ExplorationMonsterOverviewActionIcon), 6);
+
             UiPrefabBuilder.ListSizes["CombatUIController.PlayerMonsterHUDs"] = TeamSlots;
             UiPrefabBuilder.ListSizes["CombatMenuItem.AetherCostIcons"] = 4;
             UiPrefabBuilder.ListSizes["ExplorationHUD.MonsterDisplays"] = TeamSlots;
@@ -39,11 +51,85 @@ namespace Host
             UiPrefabBuilder.ListSizes["MonsterMementoPopup.Elements"] = 2;
             UiPrefabBuilder.ListSizes["WorthinessRunDataDisplay.CategoryDisplays"] = 4;
             UiPrefabBuilder.ListSizes["WorthinessRunDataDisplay.RowSelectionIndicators"] = TeamSlots;
+            UiPrefabBuilder.ListSizes["EndOfRunOtherStatsDisplay.Dividers"] = 6;
+        }
+
+        /// <summary>The keywords that texts mark with {Name} and that keyword tooltips explain.</summary>
+        public static List<Keyword> Keywords()
+        {
+            List<Keyword> keywords = new List<Keyword>();
+            void Add(string name, string description, Color color)
+            {
+                Keyword keyword = ScriptableObject.CreateInstance<Keyword>();
+                keyword.name = name;
+                keyword.Name = name;
+                keyword.Identifier = new List<string> { name };
+                keyword.Description = description;
+                keyword.Color = color;
+                keywords.Add(keyword);
+            }
+            Add("Power", "Deals 2 more damage per stack.", new Color(1f, 0.6f, 0.2f));
+            Add("Barrier", "Takes 2 less damage per stack.", new Color(0.4f, 0.7f, 1f));
+            Add("Regeneration", "Heals 2 more per stack.", new Color(0.4f, 1f, 0.4f));
+            Add("Weakness", "Deals 2 less damage per stack.", new Color(0.7f, 0.4f, 1f));
+            Add("Poise", "Breaking an enemy's poise staggers it: it loses its next action.", Color.white);
+            Add("Aether", "Actions cost aether of their elements; aether is generated each round.", new Color(0.6f, 0.9f, 1f));
+            return keywords;
+        }
+
+        /// <summary>The dynamic tutorials that the game shows once, when their moment first comes.</summary>
+        public static List<DynamicTutorialManager.DynamicTutorial> Tutorials()
+        {
+            List<DynamicTutorialManager.DynamicTutorial> tutorials = new List<DynamicTutorialManager.DynamicTutorial>();
+            void Add(ETutorial type, params string[] texts)
+            {
+                DynamicTutorialManager.DynamicTutorial tutorial = new DynamicTutorialManager.DynamicTutorial();
+                tutorial.TutorialType = type;
+                tutorial.DynamicTutorialText = new List<string>(texts);
+                tutorial.CanAppear = EShowDynamicTutorial.ExplorationOnly;
+                tutorial.name = type.ToString();
+                tutorials.Add(tutorial);
+            }
+            Add(ETutorial.AetherIntroductionFirstCombat,
+                "Actions cost aether. Your team generates aether of its elements every round.",
+                "Choose an action with Navigate and Confirm, then pick its target.");
+            Add(ETutorial.WorthinessMenuIntroduction, "Monsters grow in worthiness by fighting well. Worthy monsters get stronger skills.");
+            Add(ETutorial.MonsterShrineIntroduction, "At a monster shrine you can rebirth a monster from a memento to join your team.");
+            Add(ETutorial.MonsterShrineIntroduction2, "Choose which monster to rebirth. It replaces a team member if your team is full.");
+            Add(ETutorial.AetherSpringIntroduction, "An aether spring grants a boon of one element for the rest of the run.");
+            Add(ETutorial.FirstTimeMonsterSpotsPlayer, "A monster has spotted you! Touching it starts a fight.");
+            return tutorials;
+        }
+
+        private static void Banner(GameObject banner, string text)
+        {
+            TMPro.TextMeshPro label = GameScenes.Add<TMPro.TextMeshPro>(GameScenes.Child(banner, "Text"));
+            label.text = text;
+            banner.SetActive(false);
+        }
+
+        /// <summary>The UI art on the Prefabs component (worthiness badges and borders, the keyboard key), blank placeholders.</summary>
+        public static void ConfigurePrefabArt(Prefabs prefabs)
+        {
+            if (prefabs.WorthinessBadges == null || prefabs.WorthinessBadges.Count == 0)
+            {
+                prefabs.WorthinessBadges = new List<Prefabs.WorthinessBadgeInfo>();
+                foreach (WorthinessType type in Enum.GetValues(typeof(WorthinessType)))
+                    prefabs.WorthinessBadges.Add(new Prefabs.WorthinessBadgeInfo { WorthinessType = type, WorthinessSprite = UiPrefabBuilder.BlankSprite });
+            }
+            if (prefabs.WorthinessBorders == null || prefabs.WorthinessBorders.Count == 0)
+                prefabs.WorthinessBorders = new List<Sprite> { UiPrefabBuilder.BlankSprite, UiPrefabBuilder.BlankSprite, UiPrefabBuilder.BlankSprite, UiPrefabBuilder.BlankSprite };
+            if (prefabs.KeyboardButton == null)
+                prefabs.KeyboardButton = UiPrefabBuilder.BlankSprite;
         }
 
         /// <summary>Objects that the scene holds hidden until their menu or HUD shows them.</summary>
         public static void SetInitialState(UIController controller)
         {
+            // The end-of-run banners carry their words
+            Banner(controller.EndOfRunMenu.VictoryBanner, "Victory");
+            Banner(controller.EndOfRunMenu.DefeatBanner, "Defeat");
+
             // The combat menu's entries show the action's aether cost
             controller.CombatUI.Menu.MenuList.MenuItemPrefab = UiPrefabBuilder
                 .PrefabObject("CombatMenuItem", new Type[] { typeof(MenuListItem), typeof(CombatMenuItem) }).GetComponent<MenuListItem>();

@@ -40,6 +40,12 @@ namespace Host
         /// <summary>Components that sit on the same object as a part of the given type (e.g. the MenuListItem of a selectable display).</summary>
         public static readonly Dictionary<Type, Type[]> Companions = new Dictionary<Type, Type[]>();
 
+        /// <summary>Components on the object built for a field, by "Type.Field" (e.g. the tween a display starts on its part).</summary>
+        public static readonly Dictionary<string, Type[]> FieldParts = new Dictionary<string, Type[]>();
+
+        /// <summary>Children (with this component each) of the object built for a Transform/GameObject field, by "Type.Field".</summary>
+        public static readonly Dictionary<string, (Type type, int count)> FieldChildren = new Dictionary<string, (Type, int)>();
+
         /// <summary>Components of the elements of a GameObject list, by "Type.Field".</summary>
         public static readonly Dictionary<string, Type[]> GameObjectListParts = new Dictionary<string, Type[]>();
 
@@ -66,6 +72,8 @@ namespace Host
             ListSizes.Clear();
             Companions.Clear();
             GameObjectListParts.Clear();
+            FieldParts.Clear();
+            FieldChildren.Clear();
             blankSprite = null;
             blankTexture = null;
             defaultMaterial = null;
@@ -212,7 +220,10 @@ namespace Host
                     }
                     object value = CreateValue(field, owner, depth);
                     if (value != null)
+                    {
                         field.SetValue(component, value);
+                        AddFieldParts(field, value, depth);
+                    }
                 }
             }
             finally
@@ -221,9 +232,38 @@ namespace Host
             }
         }
 
+        /// <summary>Unity deserializes a [Serializable] class even without a parameterless constructor: its fields get their empty values.</summary>
+        private static object CreateSerializableWithoutConstructor(Type type)
+        {
+            object value;
+            try
+            {
+                value = System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+            }
+            catch (ArgumentException)
+            {
+                System.Console.WriteLine("[uibuild] cannot create " + type.FullName);
+                return null;
+            }
+            foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (f.IsNotSerialized || f.IsInitOnly || !(f.IsPublic || f.GetCustomAttributes(typeof(SerializeField), true).Any()))
+                    continue;
+                if (f.FieldType == typeof(string))
+                    f.SetValue(value, "");
+                else if (f.FieldType.GetConstructor(Type.EmptyTypes) != null && !typeof(UnityEngine.Object).IsAssignableFrom(f.FieldType) && !f.FieldType.IsValueType
+                    && (f.FieldType.IsSerializable || f.FieldType.IsGenericType))
+                    f.SetValue(value, Activator.CreateInstance(f.FieldType));
+            }
+            return value;
+        }
+
         private static object CreateValue(FieldInfo field, GameObject owner, int depth)
         {
             Type type = field.FieldType;
+            if (type.IsClass && !type.IsArray && !type.IsAbstract && !type.IsGenericTypeDefinition && type.IsSerializable && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) == null
+                && type.Assembly != typeof(MonoBehaviour).Assembly && !typeof(Delegate).IsAssignableFrom(type) && type != typeof(string))
+                return CreateSerializableWithoutConstructor(type);
             if (type == typeof(Sprite))
                 return BlankSprite;
             if (type == typeof(Texture) || type == typeof(Texture2D))
@@ -233,6 +273,10 @@ namespace Host
             if ((type.IsArray && typeof(UnityEngine.Object).IsAssignableFrom(type.GetElementType()))
                 || (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) && typeof(UnityEngine.Object).IsAssignableFrom(type.GetGenericArguments()[0])))
                 return CreateList(field, owner, depth);
+
+            // A field named "...Prefab" holds a prefab asset of its type
+            if (!PrefabFields.ContainsKey(field.Name) && field.Name.EndsWith("Prefab") && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract)
+                return Prefab(type);
 
             if (PrefabFields.TryGetValue(field.Name, out Type[] prefabParts))
             {
@@ -250,13 +294,14 @@ namespace Host
 
             if (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsGenericType && !ForeignTypes.Contains(type.Name))
             {
-                // A component holding one of its own kind (a parent display, a nested list) is not built again inside itself
+                // A part of the kind of one of its parents refers to that parent (e.g. a display's menu), it is not built again inside itself
                 if (type.Assembly != typeof(MonoBehaviour).Assembly)
                 {
                     for (Transform t = owner.transform; t != null; t = t.parent)
                     {
-                        if (t.GetComponent(type) != null)
-                            return null;
+                        Component ancestor = t.GetComponent(type);
+                        if (ancestor != null)
+                            return ancestor;
                     }
                 }
                 return Build(type, owner, field.Name, depth + 1);
@@ -293,6 +338,30 @@ namespace Host
                         Fill(part, 1, IsPrefabBuild);
                     }
                 }
+            }
+        }
+
+        private static void AddFieldParts(FieldInfo field, object value, int depth)
+        {
+            GameObject go = value is GameObject g ? g : value is Component c ? c.gameObject : null;
+            if (go == null)
+                return;
+            string key = field.DeclaringType.Name + "." + field.Name;
+            if (FieldParts.TryGetValue(key, out Type[] parts))
+            {
+                foreach (Type part in parts)
+                {
+                    if (go.GetComponent(part) != null)
+                        continue;
+                    Component added = go.AddComponent(part);
+                    GiveDefaultMaterial(added);
+                    Fill(added, depth + 1, IsPrefabBuild);
+                }
+            }
+            if (FieldChildren.TryGetValue(key, out (Type type, int count) children))
+            {
+                for (int i = 0; i < children.count; i++)
+                    Build(children.type, go, children.type.Name + i, depth + 1);
             }
         }
 

@@ -35,7 +35,7 @@ namespace Host
         private static CombatBackground.CombatBackgroundInstance Background(GameObject parent, string name, params EArea[] areas)
         {
             GameObject background = GameScenes.Child(parent, name);
-            GameScenes.Add<SpriteRenderer>(background).sprite = CombatContent.Content.BlankSprite;
+            CombatContent.Content.AddSpriteRenderer(background);
             background.SetActive(false);
             CombatBackground.CombatBackgroundInstance instance = new CombatBackground.CombatBackgroundInstance();
             Serialized.Set(instance, "<Areas>k__BackingField", areas);
@@ -47,7 +47,7 @@ namespace Host
         private static CosmeticVfxAnimator CosmeticEffect(string name)
         {
             GameObject go = EngineHost.CreatePrefab(name);
-            GameScenes.Add<SpriteRenderer>(go).sprite = CombatContent.Content.BlankSprite;
+            CombatContent.Content.AddSpriteRenderer(go);
             CosmeticVfxAnimator animator = GameScenes.Add<CosmeticVfxAnimator>(go);
             animator.ColorOverLifetime = new Gradient();
             animator.Animation = new AnimationClip { name = name, length = 0.4f };
@@ -81,6 +81,10 @@ namespace Host
             vfx.AetherPurgeFx = CosmeticEffect("AetherPurgeFx");
             vfx.CriticalHitFx = CosmeticEffect("CriticalHitFx");
             vfx.ActionInterruptedFx = CosmeticEffect("ActionInterruptedFx");
+
+            // The full-screen colour flash of deaths and big hits
+            GameObject overlay = new GameObject("ColorOverlay");
+            GameScenes.Add<ColorOverlayController>(overlay).sprite = CombatContent.Content.AddSpriteRenderer(overlay);
 
             GameObject death = new GameObject("DeathAnimator");
             DeathAnimator deathAnimator = GameScenes.Add<DeathAnimator>(death);

@@ -21,6 +21,7 @@ namespace Host
             ExplorationController explorationController = GameScenes.Add<ExplorationController>(exploration);
             explorationController.AvailableBoons = new List<GameObject>();
             explorationController.AvailableHalfBoons = new List<GameObject>();
+            SetSecondaryMementos(explorationController);
 
             // The player and the camera that follows it persist between the scenes
             PlayerController player = ExplorePlayer.CreatePlayer();
@@ -34,6 +35,29 @@ namespace Host
             {
                 new SceneLoader.AreaData { Area = EArea.PilgrimagePath, LevelBiome = ExploreBiome.PilgrimagePath, RestSiteScene = "" },
             };
+        }
+
+        /// <summary>
+        /// The memento granted after the starter choice, per starter (the game names its starters Jotunn, Cherufe, Nixe, Minokawa):
+        /// each starter of the content gets the next starter's memento.
+        /// </summary>
+        private static void SetSecondaryMementos(ExplorationController controller)
+        {
+            List<GameObject> starters = CombatContent.PlayerMonsters;
+            string[] TEMP = { "Cherufe", "Nixe", "Jotunn" }; for (int t = 0; t < 3; t++) starters[t].GetComponent<Monster>().Name = TEMP[t];
+            List<GameObject> all = CombatContent.AllMonsters;
+            List<MonsterMemento> mementos = ItemContent.Mementos;
+            for (int i = 0; i < starters.Count; i++)
+            {
+                MonsterMemento secondary = mementos[all.IndexOf(starters[(i + 1) % starters.Count])];
+                switch (starters[i].GetComponent<Monster>().Name)
+                {
+                    case "Jotunn": controller.SecondaryMementoJotunn = secondary; break;
+                    case "Cherufe": controller.SecondaryMementoCherufe = secondary; break;
+                    case "Nixe": controller.SecondaryMementoNixe = secondary; break;
+                    case "Minokawa": controller.SecondaryMementoMinokawa = secondary; break;
+                }
+            }
         }
 
         /// <summary>Pilgrim's Rest: the hub with the portal that starts a run.</summary>

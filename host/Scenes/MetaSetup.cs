@@ -12,7 +12,7 @@ namespace Host
             // Meta progression (DontDestroyOnLoad in its Awake): the upgrades per NPC and the decor every save starts with
             ProgressManager progress = GameScenes.Add<ProgressManager>(new GameObject("ProgressManager"));
             progress.MetaUpgrades = MetaContent.MetaDataPerNpc;
-            progress.StarterSoulbondedMonster = new List<MetaUpgrade>();
+            progress.StarterSoulbondedMonster = MetaContent.StarterSoulbonds;
             progress.DefaultUnlockedDecorationInPilgrimsRest = MetaContent.DecorUpgrades;
 
             GameScenes.Add<StatisticsManager>(new GameObject("StatisticsManager"));

@@ -1,4 +1,4 @@
-// Stand-in for Cinemachine's impulse system (Unity package): an impulse definition creates a timed event in the impulse manager; listeners hold their settings; the shake moves no camera, since nothing is drawn.
+// Stand-in for Cinemachine's impulse system (Unity package): an impulse definition creates a timed event in the impulse manager; listeners hold their settings; the shake moves no camera, since nothing is drawn; each impulse writes one `[camera] impulse …` line to the log.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -38,6 +38,7 @@ namespace Cinemachine
         /// <summary>Starts an impulse at position with the given velocity (direction and strength).</summary>
         public void CreateEvent(Vector3 position, Vector3 velocity)
         {
+            Debug.Log($"[camera] impulse at ({position.x:0.##}, {position.y:0.##}) strength {velocity.magnitude:0.##} for {m_ImpulseDuration:0.##} s");
             CinemachineImpulseManager.Instance.AddImpulseEvent(new CinemachineImpulseManager.ImpulseEvent
             {
                 m_Channel = m_ImpulseChannel,

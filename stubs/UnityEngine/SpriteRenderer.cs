@@ -17,6 +17,15 @@ namespace UnityEngine
 
     public sealed class SpriteRenderer : Renderer
     {
+        static Material s_DefaultMaterial;
+
+        // As in Unity: a new sprite renderer draws with the shared default sprite material ("Sprites-Default").
+        public SpriteRenderer()
+        {
+            if (s_DefaultMaterial == null) s_DefaultMaterial = new Material((Shader)null) { name = "Sprites-Default" };
+            sharedMaterial = s_DefaultMaterial;
+        }
+
         [SerializeField] private Sprite currentSprite;
         [SerializeField] private Vector2 currentSize;
 

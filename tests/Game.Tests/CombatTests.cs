@@ -2,66 +2,164 @@ using System.Linq;
 using Host;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace Game.Tests
 {
     public class CombatTests
     {
-        private readonly ITestOutputHelper output;
-
-        public CombatTests(ITestOutputHelper output)
-        {
-            this.output = output;
-        }
-
-        /// <summary>Boots, puts the three player monsters in the party (as a run start does) and starts a fight the way exploration does.</summary>
-        private static void StartFight(params GameObject[] enemies)
+        /// <summary>A new player picks a starter in Pilgrim's Rest and starts a run (the portal's start), then meets a group of the shipped enemies: the fight starts the way exploration starts it.</summary>
+        private static void StartFight(System.Func<CombatContent.Set, GameObject[]> enemies = null)
         {
             TestGame.Boot();
-            GameHost.Execute("Confirm");
-            EngineHost.Step(120);
-            foreach (string line in GameHost.Screen()) System.Console.WriteLine("PR | " + line);
-            for (int i = 0; i < 5 && PopupController.Instance.IsOpen; i++)
+            GameSettingsController.Instance.SetDisableDynamicTutorials(true); // the settings' "Disable Tutorial Pop-Ups"
+            foreach (string command in new[] { "Confirm", "wait 200", "Confirm", "Confirm", "Confirm", "wait 60", "Navigate 0 -1", "Confirm", "wait 300" })
+                GameHost.Execute(command);
+            Object.FindObjectOfType<NextAreaInteractable>().StartRunAnimation();
+            EngineHost.Step(600);
+
+            // The party: the run's monsters, filled up with the shipped player monsters
+            foreach (GameObject monster in CombatContent.PlayerMonsters)
+            {
+                if (MonsterManager.Instance.Active.Count < MonsterManager.MAX_ACTIVE_MONSTERS && !MonsterManager.Instance.HasMonster(monster.GetComponent<Monster>()))
+                    MonsterManager.Instance.AddActiveMonster(monster);
+            }
+
+            GameController.Instance.StartCombat(CombatContent.Encounter(enemies?.Invoke(CombatContent.Content)), false, -1);
+            EngineHost.StepUntil(() => IsPlayerTurn || IsPopupOpen, 3000);
+            WaitForPlayerTurn();
+        }
+
+        private static bool IsPlayerTurn => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen && CombatMenu.Instance.MenuList.IsSelecting && !CombatMenu.Instance.TargetSelector.IsSelecting;
+
+        private static void WaitForPlayerTurn()
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                EngineHost.StepUntil(() => IsPlayerTurn || IsPopupOpen || !CombatStateManager.Instance.IsCombatLoop, 3000);
+                if (!IsPopupOpen)
+                    return;
+                AnswerPopups();
+            }
+        }
+
+        private static bool IsPopupOpen => PopupController.Instance.IsOpen || TutorialPopupController.Instance.IsOpen;
+
+        /// <summary>Confirms the popups that open on the way, as a user does.</summary>
+        private static void AnswerPopups()
+        {
+            for (int i = 0; i < 10 && IsPopupOpen; i++)
             {
                 GameHost.Execute("Confirm");
                 EngineHost.Step(60);
-                foreach (string line in GameHost.Screen()) System.Console.WriteLine("PR2 | " + line);
             }
-            System.Console.WriteLine("popup=" + PopupController.Instance.IsOpen + " active=" + MonsterManager.Instance.Active.Count);
-            MonsterManager.Instance.InitializeMonsterManager();
-            foreach (GameObject monster in CombatContent.PlayerMonsters)
-                MonsterManager.Instance.AddActiveMonster(monster);
+        }
 
-            GameController.Instance.StartCombat(CombatContent.Encounter(enemies), false, -1);
-            EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen, 1200);
+        /// <summary>The player picks the action at this menu index (Navigate down), confirms it and its first target, and waits for the next turn.</summary>
+        private static void PlayTurn(int actionIndex = 0)
+        {
+            for (int i = 0; i < actionIndex; i++)
+                GameHost.Execute("Navigate 0 -1");
+            GameHost.Execute("Confirm");
+            GameHost.Execute("Confirm");
+            EngineHost.Step(30);
+            WaitForPlayerTurn();
+        }
+
+        /// <summary>Default attacks until the fight ends; returns whether the enemies hurt a player monster meanwhile.</summary>
+        private static bool PlayUntilTheEnd()
+        {
+            bool hurt = false;
+            for (int i = 0; i < 60 && CombatStateManager.Instance.IsCombatLoop; i++)
+            {
+                PlayTurn();
+                hurt |= CombatController.Instance.PlayerMonsters.Any(monster => monster.CurrentHealth < monster.MaxHealth);
+            }
+            EngineHost.Step(300);
+            return hurt;
+        }
+
+        private static Monster Player(int index) => CombatController.Instance.PlayerMonsters[index];
+
+        [Fact]
+        public void AFightIsPlayedByInputToVictoryAndReturnsToExploration()
+        {
+            StartFight();
+            Monster galewing = CombatController.Instance.Enemies[0];
+            Assert.Equal(2, CombatController.Instance.Enemies.Count);
+            Assert.Same(Player(0), CombatMenu.Instance.Monster);
+            Assert.Contains("Fireball", GameHost.Screen());
+
+            int fire = CombatController.Instance.PlayerAether.Aether.Fire;
+            int health = galewing.CurrentHealth;
+            PlayTurn(1);
+            Assert.Equal(fire - 1, CombatController.Instance.PlayerAether.Aether.Fire);
+            Assert.True(galewing.CurrentHealth < health);
+            Assert.Same(Player(1), CombatMenu.Instance.Monster);
+
+            Assert.True(PlayUntilTheEnd());
+            Assert.True(CombatStateManager.Instance.WonEncounter);
+            Assert.Empty(CombatController.Instance.Enemies);
+            Assert.True(UIController.Instance.PostCombatMenu.IsOpen);
+
+            for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen; i++)
+            {
+                System.Console.WriteLine("POST " + UIController.Instance.PostCombatMenu.CurrentState + " skill=" + UIController.Instance.PostCombatMenu.SkillSelectMenu.gameObject.activeInHierarchy);
+                foreach (string line in GameHost.Screen()) System.Console.WriteLine("  | " + line.Replace("\n", " / "));
+                GameHost.Execute("Confirm");
+                EngineHost.Step(60);
+            }
+            EngineHost.Step(200);
+            Assert.False(UIController.Instance.PostCombatMenu.IsOpen);
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+            Assert.Equal(GameStateManager.EGameState.InExploration, GameStateManager.Instance.BaseState);
         }
 
         [Fact]
-        public void AFightRunsFromStartToVictory()
+        public void LosingEveryMonsterEndsTheRunInPilgrimsRest()
         {
-            StartFight();
-            System.Console.WriteLine("DIAG loading=" + SceneLoader.Instance.IsLoading + " state=" + CombatStateManager.Instance.State.CurrentState.ID + " loop=" + CombatStateManager.Instance.IsCombatLoop + " popup=" + PopupController.Instance.IsOpen + " order=" + CombatTimeline.Instance.TurnOrder.Count + " triggers=" + CombatTimeline.Instance.TriggerStack.Count + " menuActive=" + CombatMenu.Instance.gameObject.activeInHierarchy + " cur=" + CombatController.Instance.CurrentMonster);
-            Dump("diag");
-            Assert.Equal(2, CombatController.Instance.Enemies.Count);
-            Assert.True(CombatMenu.Instance.MenuList.IsOpen);
-            Dump("start");
-            for (int i = 0; i < 12; i++)
-            {
-                GameHost.Execute("Confirm");
-                Dump("after confirm " + i + " state=" + CombatStateManager.Instance.State.CurrentState.ID + " cur=" + CombatController.Instance.CurrentMonster?.name);
-                GameHost.Execute("Confirm");
-                EngineHost.StepUntil(() => CombatMenu.Instance.MenuList.IsOpen || !CombatStateManager.Instance.IsCombatLoop, 1500);
-                Dump("turn " + i + " state=" + CombatStateManager.Instance.State.CurrentState.ID + " cur=" + CombatController.Instance.CurrentMonster?.name + " enemies " + string.Join(",", CombatController.Instance.Enemies.Select(e => e.name + ":" + e.CurrentHealth)) + " players " + string.Join(",", CombatController.Instance.PlayerMonsters.Select(e => e.name + ":" + e.CurrentHealth)));
-                if (!CombatStateManager.Instance.IsCombatLoop) break;
-            }
+            StartFight(content => new[] { content.Brute });
+            System.Console.WriteLine("DBG enemies=" + string.Join(",", CombatController.Instance.Enemies.Select(e => e.name + ":" + e.CurrentHealth)) + " enc=" + CombatController.Instance.CurrentEncounter?.Enemies.Count + " loop=" + CombatStateManager.Instance.IsCombatLoop + " state=" + CombatStateManager.Instance.State.CurrentState.ID + " won=" + CombatStateManager.Instance.WonEncounter + " dead=" + CombatController.Instance.DeadEnemies.Count + " turn=" + IsPlayerTurn + " scene=" + SceneLoader.Instance.CurrentSceneType);
+            PlayUntilTheEnd();
+
+            Assert.False(CombatStateManager.Instance.WonEncounter);
+            Assert.All(CombatController.Instance.PlayerMonsters, monster => Assert.True(monster.IsDead));
+            Assert.True(UIController.Instance.EndOfRunMenu.IsOpen);
+
+            GameHost.Execute("Confirm");
+            EngineHost.Step(300);
+            Assert.Equal(ESceneType.PilgrimsRest, SceneLoader.Instance.CurrentSceneType);
         }
 
-        private void Dump(string title)
+        [Fact]
+        public void HittingEveryPoiseElementStaggersTheEnemy()
         {
-            System.Console.WriteLine("=== " + title);
-            foreach (string line in GameHost.Screen())
-                System.Console.WriteLine("  | " + line.Replace("\n", " / "));
+            StartFight(content => new[] { content.EnemyMonsters[0] });
+            Monster galewing = CombatController.Instance.Enemies[0];
+
+            System.Console.WriteLine("POISE0 " + string.Join(",", galewing.SkillManager.Stagger.Select(st => st.Element + ":" + st.CurrentPoise + "/" + st.MaxHits)));
+            PlayTurn(1); // Fireball: Fire poise
+            System.Console.WriteLine("POISE1 " + string.Join(",", galewing.SkillManager.Stagger.Select(st => st.Element + ":" + st.CurrentPoise + "/" + st.MaxHits)));
+            Assert.False(galewing.Turn.WasStaggered);
+            PlayTurn(0); // a neutral attack breaks no poise
+            Assert.False(galewing.Turn.WasStaggered);
+            PlayTurn(1); // Rock Slam: Earth poise
+            Assert.True(galewing.Turn.WasStaggered);
+        }
+
+        [Fact]
+        public void BuffStacksAreCappedAndChangeTheStats()
+        {
+            StartFight();
+            Monster monster = Player(0);
+            Buff power = CombatContent.Content.PowerBuff.GetComponent<Buff>();
+            float damage = monster.Stats.BaseDamageModifier.Value;
+
+            monster.BuffManager.AddBuff(power, monster, null, 3);
+            monster.BuffManager.AddBuff(power, monster, null, 3);
+            monster.Stats.Calculate(false);
+
+            Assert.Equal(power.MaxStacks, monster.BuffManager.GetBuffStacks(power));
+            Assert.Equal(damage + 2f * power.MaxStacks, monster.Stats.BaseDamageModifier.Value);
         }
     }
 }

@@ -9,20 +9,20 @@ namespace Game.Tests
 {
     public class DialogueTests
     {
-        /// <summary>Boots, confirms the main menu and answers the popups of the first arrival until the player can explore Pilgrim's Rest.</summary>
+        /// <summary>
+        /// Boots and does what a new player does: confirms the main menu, the first-monster popup, the monster and its selection,
+        /// declines the nickname, and waits until Pilgrim's Rest can be explored.
+        /// </summary>
         private static void ArriveInPilgrimsRest(bool untilExploring = true)
         {
             TestGame.Boot();
             GameHost.Execute("Confirm");
-            EngineHost.StepUntil(() => GameStateManager.Instance.IsExploring || PopupController.Instance != null && PopupController.Instance.IsOpen, 300);
+            EngineHost.Step(120);
             if (!untilExploring)
                 return;
-            for (int i = 0; i < 6 && !GameStateManager.Instance.IsExploring; i++)
-            {
-                GameHost.Execute("Confirm");
-                EngineHost.Step(60);
-            }
-            Assert.True(GameStateManager.Instance.IsExploring);
+            foreach (string command in new[] { "Confirm", "wait 60", "Confirm", "wait 60", "Confirm", "wait 60", "Navigate 0 -1", "wait 30", "Confirm" })
+                GameHost.Execute(command);
+            Assert.True(EngineHost.StepUntil(() => GameStateManager.Instance.IsExploring, 900));
         }
 
         private static bool Shows(string text) => GameHost.Screen().Any(x => x.Contains(text));

@@ -1,41 +1,211 @@
+using System.Collections.Generic;
 using System.Linq;
 using Host;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Game.Tests
 {
     public class ExploreTests
     {
+        /// <summary>A new player enters Pilgrim's Rest from the main menu and picks the first starter (no nickname).</summary>
         private static void EnterPilgrimsRest()
         {
             TestGame.Boot();
-            GameHost.Execute("Confirm");
-            EngineHost.Step(200);
+            foreach (string command in new[] { "Confirm", "wait 200", "Confirm", "Confirm", "Confirm", "wait 60", "Navigate 0 -1", "Confirm", "wait 300" })
+                GameHost.Execute(command);
+        }
+
+        /// <summary>
+        /// Starts a run as a user does: walk up to the portal, Interact, pick the soulbonded starter and confirm;
+        /// after the start animation the first zone of the first area is loaded and generated.
+        /// </summary>
+        private static GeneratedMap StartRun()
+        {
+            EnterPilgrimsRest();
+            Walk(Vector2.up, 50);
+            foreach (string command in new[] { "Interact", "Confirm", "Confirm", "wait 400" })
+                GameHost.Execute(command);
+            return LevelGenerator.Instance.Map;
+        }
+
+        private static void Walk(Vector2 direction, int frames)
+        {
+            InputHost.Hold("Move", direction);
+            EngineHost.Step(frames);
+            InputHost.Release("Move");
+            EngineHost.Step(2);
+        }
+
+        /// <summary>Puts the player below the target (as if it had walked there); props around it become visible.</summary>
+        private static void PlaceBelow(Component target, float distance)
+        {
+            PlayerMovementController.Instance.transform.position = target.transform.position + new Vector3(0f, -distance, 0f);
+            EngineHost.Step(20);
         }
 
         [Fact]
-        public void ConfirmEntersPilgrimsRestWithThePlayer()
+        public void ConfirmEntersPilgrimsRestWhereThePlayerWalksToThePortal()
         {
             EnterPilgrimsRest();
 
             Assert.Equal(ESceneType.PilgrimsRest, SceneLoader.Instance.CurrentSceneType);
-            Assert.NotNull(PilgrimsRestScript.Instance);
-            Assert.NotNull(PlayerMovementController.Instance);
-            Assert.Equal(PilgrimsRestScript.Instance.PlayerSpawnPoint.position, PlayerMovementController.Instance.transform.position);
             Assert.Equal(EArea.PilgrimsRest, ExplorationController.Instance.CurrentArea);
+            Assert.Equal(PilgrimsRestScript.Instance.PlayerSpawnPoint.position, PlayerMovementController.Instance.transform.position);
+            Assert.True(GameStateManager.Instance.IsExploring);
+
+            Walk(Vector2.up, 50);
+            NextAreaInteractable portal = Object.FindObjectOfType<NextAreaInteractable>();
+            Assert.True(PlayerMovementController.Instance.transform.position.y > PilgrimsRestScript.Instance.PlayerSpawnPoint.position.y + 80f);
+            Assert.Same(portal, PlayerInteractionController.Instance.GetFocusedInteractable);
+
+            GameHost.Execute("Interact");
+            Assert.True(PlayerMovementController.Instance.PlayerLocked);
+            Assert.True(UIController.Instance.MonsterShrineMenu.IsOpen);
         }
 
         [Fact]
-        public void StartingARunGeneratesALevel()
+        public void StartingARunGeneratesTheFirstZoneAndPlacesThePlayer()
         {
-            EnterPilgrimsRest();
-            Object.FindObjectOfType<NextAreaInteractable>().StartRunAnimation();
-            EngineHost.Step(400);
+            GeneratedMap map = StartRun();
 
             Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
-            GeneratedMap map = LevelGenerator.Instance.Map;
-            Assert.NotNull(map);
+            Assert.Equal(EArea.PilgrimagePath, ExplorationController.Instance.CurrentArea);
+            Assert.Equal(ExploreBiome.PilgrimagePath.MapBubbles[0], map.MapBubble);
+            Assert.Single(MonsterManager.Instance.Active);
+            Assert.True(map.AllAreas.Count >= map.MapBubble.PathLength);
+            Assert.NotSame(map.EntryArea, map.ExitArea);
+            Assert.Equal(map.MapBubble.EncounterCount, ExplorationController.Instance.EncounterGroups.Count);
+            Assert.All(ExplorationController.Instance.EncounterGroups, group => Assert.Equal(2, group.OverworldMonsters.Count));
+            Assert.Single(LevelGenerator.Instance.PropGenerator.ExitInteractables);
+            Assert.NotEmpty(map.ChestInteractables);
+            Assert.True(LevelGenerator.Instance.GroundTilemap.HasTile(map.EntryPosition));
+
+            Vector3Int playerCell = map.WorldPositionToDataPosition(PlayerMovementController.Instance.transform.position);
+            Assert.True(map.GetPositionDataViaDataPosition(playerCell).IsAccessible());
+            Assert.Same(map.EntryArea, map.GetPositionDataViaDataPosition(playerCell).Area);
+            Assert.True(PlayerFollower.Instance.gameObject.activeSelf);
+            Assert.True(GameStateManager.Instance.IsExploring);
+
+            Vector3 before = PlayerMovementController.Instance.transform.position;
+            Walk(Vector2.right, 20);
+            Assert.NotEqual(before, PlayerMovementController.Instance.transform.position);
+        }
+
+        [Fact]
+        public void InteractingWithAChestGivesItsLoot()
+        {
+            GeneratedMap map = StartRun();
+            ChestInteractible chest = map.ChestInteractables.OfType<ChestInteractible>().First(c => c.gameObject.activeInHierarchy);
+            PlaceBelow(chest, 20f);
+            Walk(Vector2.up, 5);
+            Assert.Same(chest, PlayerInteractionController.Instance.GetFocusedInteractable);
+
+            GameHost.Execute("Interact");
+            EngineHost.Step(60);
+
+            Assert.True(chest.WasUsedUp);
+            Assert.Equal(chest.SelectedLoot.LootRewards[0].Amount, InventoryManager.Instance.Gold);
+            Assert.True(GameStateManager.Instance.IsExploring);
+        }
+
+        [Fact]
+        public void WalkingIntoAMonsterGroupStartsItsFight()
+        {
+            StartRun();
+            MonsterGroup group = ExplorationController.Instance.EncounterGroups[0];
+            PlaceBelow(group.OverworldMonsters[0], 40f);
+            Walk(Vector2.up, 30);
+            EngineHost.Step(200);
+
+            Assert.Equal(ESceneType.Combat, SceneLoader.Instance.CurrentSceneType);
+            Assert.True(group.GetComponentInChildren<MonsterGroupTrigger>(true).StartedCombat);
+            Assert.Same(group.EncounterData, CombatController.Instance.CurrentEncounter);
+
+            // the encounter's end of a won fight returns to the level: the player is back where it was, the group is beaten
+            Vector3 position = PlayerMovementController.Instance.transform.position;
+            CombatController.Instance.CurrentEncounter.OnCombatFinished.Invoke(true);
+            EngineHost.Step(300);
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+            Assert.True(PlayerMovementController.Instance.gameObject.activeInHierarchy);
+            Assert.Equal(position, PlayerMovementController.Instance.transform.position);
+            Assert.True(group.EncounterDefeated);
+            Assert.All(group.OverworldMonsters, monster => Assert.False(monster.gameObject.activeSelf));
+        }
+
+        [Fact]
+        public void TheExitPortalLeadsToTheNextZone()
+        {
+            GeneratedMap map = StartRun();
+            ExitInteractable exit = LevelGenerator.Instance.PropGenerator.ExitInteractables[0].GetComponent<ExitInteractable>();
+            PlaceBelow(exit, 20f);
+            Walk(Vector2.up, 5);
+            Assert.Same(exit, PlayerInteractionController.Instance.GetFocusedInteractable);
+            GameHost.Execute("Interact");
+            EngineHost.Step(400);
+
+            Assert.Equal(ExploreBiome.PilgrimagePath.MapBubbles[1], LevelGenerator.Instance.Map.MapBubble);
+        }
+
+        /// <summary>What a generated map consists of: its areas, its accessible tiles and where the monsters and chests are.</summary>
+        private static string Fingerprint(GeneratedMap map)
+        {
+            IEnumerable<string> areas = map.AllAreas.Select(a => a.content + a.position + a.AreaPrefab.name);
+            int accessible = map.GetAllDataPositions().Count(p => map.GetPositionDataViaDataPosition(p).IsAccessible());
+            IEnumerable<string> groups = ExplorationController.Instance.EncounterGroups.Where(g => g != null).Select(g => g.transform.position.ToString());
+            IEnumerable<string> chests = map.ChestInteractables.Where(c => c != null).Select(c => c.transform.position.ToString());
+            return string.Join(";", areas) + "|" + accessible + "|" + string.Join(";", groups) + "|" + string.Join(";", chests);
+        }
+
+        private static string Generate(int seed)
+        {
+            ExplorationController.Instance.EncounterGroups.Clear();
+            LevelGenerator.Instance.counterSeed = seed;
+            LevelGenerator.Instance.GenerateMap(true, ExploreBiome.PilgrimagePath, false);
+            EngineHost.Step(2);
+            return Fingerprint(LevelGenerator.Instance.Map);
+        }
+
+        [Fact]
+        public void TheSameSeedGivesTheSameMapAndAnotherSeedAnother()
+        {
+            StartRun();
+            string first = Generate(1234);
+            string again = Generate(1234);
+            string other = Generate(98765);
+
+            Assert.Equal(first, again);
+            Assert.NotEqual(first, other);
+        }
+
+        [Fact]
+        public void TheExitMonstersAndChestsAreReachableFromTheEntry()
+        {
+            GeneratedMap map = StartRun();
+            HashSet<Vector3Int> reached = new HashSet<Vector3Int> { map.EntryPosition };
+            Queue<Vector3Int> open = new Queue<Vector3Int>(reached);
+            Vector3Int[] steps = { Vector3Int.up, Vector3Int.down, Vector3Int.left, Vector3Int.right };
+            while (open.Count > 0)
+            {
+                Vector3Int cell = open.Dequeue();
+                foreach (Vector3Int step in steps)
+                {
+                    Vector3Int next = cell + step;
+                    if (!reached.Contains(next) && map.TryGetPositionDataViaDataPosition(next, out PositionData data) && data.IsAccessible())
+                    {
+                        reached.Add(next);
+                        open.Enqueue(next);
+                    }
+                }
+            }
+
+            Assert.Contains(map.ExitPosition, reached);
+            foreach (MonsterGroup group in ExplorationController.Instance.EncounterGroups)
+                Assert.Contains(map.WorldPositionToDataPosition(group.transform.position), reached);
+            foreach (Interactable chest in map.ChestInteractables)
+                Assert.Contains(map.WorldPositionToDataPosition(chest.transform.position), reached);
+            Assert.Contains(map.WorldPositionToDataPosition(LevelGenerator.Instance.PropGenerator.ExitInteractables[0].transform.position), reached);
         }
     }
 }

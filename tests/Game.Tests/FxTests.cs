@@ -173,30 +173,5 @@ namespace Game.Tests
             Assert.False(go.GetComponent<RotationTween>().enabled);
             Assert.Equal(90f, go.transform.localEulerAngles.z, 2);
         }
-    
-        [Fact]
-        public void ScratchFight()
-        {
-            List<string> screens = new List<string>();
-            List<string> log = AudioLog(() =>
-            {
-                TestGame.Boot();
-                UnityEngine.Object.DontDestroyOnLoad(FxContent.CreateCosmeticVfxController(null).gameObject);
-                MonsterManager.Instance.InitializeMonsterManager();
-                foreach (GameObject monster in CombatContent.PlayerMonsters)
-                    MonsterManager.Instance.AddActiveMonster(monster);
-                GameController.Instance.StartCombat(CombatContent.Encounter(), false, -1);
-                EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen, 1200);
-                screens.Add("--- start"); screens.AddRange(GameHost.Screen());
-                for (int i = 0; i < 6; i++)
-                {
-                    GameHost.Execute("Confirm"); EngineHost.Step(120);
-                    screens.Add("--- confirm " + i + " cosmetic: " + UnityEngine.Object.FindObjectsOfType<CosmeticVfxAnimator>().Length + " numbers: " + UnityEngine.Object.FindObjectsOfType<DamageNumber>().Length);
-                    screens.AddRange(GameHost.Screen());
-                }
-            });
-            System.IO.File.WriteAllLines("/tmp/fx_scratch_audio.txt", log);
-            System.IO.File.WriteAllLines("/tmp/fx_scratch_screens.txt", screens);
-        }
     }
 }

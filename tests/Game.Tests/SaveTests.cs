@@ -1,7 +1,9 @@
 using System.IO;
+using System.Linq;
 using Host;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Game.Tests
@@ -17,6 +19,113 @@ namespace Game.Tests
             string folder = Application.persistentDataPath;
             EngineHost.PersistentDataPath = folder;
             GameHost.Boot();
+        }
+
+        private static void Run(params string[] commands)
+        {
+            foreach (string command in commands)
+                GameHost.Execute(command);
+        }
+
+        private static bool Shows(string text) => GameHost.Screen().Any(x => x.Contains(text));
+
+        /// <summary>Main menu → Pilgrim's Rest; on the first visit the first starter is chosen (no nickname) and the memento popups pass.</summary>
+        private static void EnterPilgrimsRest(bool firstVisit)
+        {
+            Run("Confirm", "wait 200");
+            if (firstVisit)
+                Run("Confirm", "wait 60", "Confirm", "wait 60", "Confirm", "wait 60", "Navigate 0 -1", "Confirm");
+            Assert.True(EngineHost.StepUntil(() => GameStateManager.Instance.IsExploring, 900));
+        }
+
+        private static void Walk(float x, float y, int frames)
+        {
+            InputHost.Hold("Move", new Vector2(x, y));
+            EngineHost.Step(frames);
+            InputHost.Release("Move");
+            EngineHost.Step(5);
+        }
+
+        /// <summary>Pause menu entries from the top: Resume, Map, Monsters, Journal, Inventory, Settings, Forfeit Run, Save &amp; Quit.</summary>
+        private static void PauseMenu(int entry)
+        {
+            Run("OpenMenu", "wait 30");
+            for (int i = 0; i < entry; i++)
+                Run("Navigate 0 -1");
+            Run("Confirm", "wait 30");
+        }
+
+        /// <summary>Job 1: a run is saved with Save &amp; Quit and continued after a restart; forfeiting it deletes the run and keeps the core progress.</summary>
+        [Fact]
+        public void ARunIsSavedContinuedAfterARestartAndForfeitingItKeepsOnlyTheCoreProgress()
+        {
+            TestGame.Boot();
+            EnterPilgrimsRest(true);
+            Walk(0f, 1f, 50);
+            Run("Interact", "wait 30", "Confirm", "wait 30", "Confirm", "wait 400");
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+            int starter = MonsterManager.Instance.Active.Single().ID;
+
+            PauseMenu(7);
+            Run("wait 200");
+            Assert.True(MainMenuManager.Instance.IsMainMenuOpen());
+            JObject saved = JObject.Parse(File.ReadAllText(SaveFile));
+            Assert.Equal((int)EArea.PilgrimagePath, (int)saved["CurrentArea"]);
+
+            Restart();
+            Run("Confirm", "wait 400");
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+            Assert.Equal(EArea.PilgrimagePath, ExplorationController.Instance.CurrentArea);
+            Assert.Equal((string)saved["Seed"], LevelGenerator.Instance.Seed);
+            Assert.Equal(starter, MonsterManager.Instance.Active.Single().ID);
+
+            PauseMenu(6);
+            Run("Confirm", "wait 400", "Confirm", "wait 300");
+            Assert.Equal(ESceneType.PilgrimsRest, SceneLoader.Instance.CurrentSceneType);
+            saved = JObject.Parse(File.ReadAllText(SaveFile));
+            Assert.Equal(-1, (int)saved["CurrentArea"]);
+            Assert.Empty(saved["ActiveMonsters"]);
+            Assert.Equal(1, (int)saved["RunCount"]);
+            Assert.Equal(2, saved["Mementos"].Count());
+        }
+
+        /// <summary>Job 2: aether crystals buy a meta upgrade at the Witch; the upgrade and the rest of the crystals are kept in the save.</summary>
+        [Fact]
+        public void AMetaUpgradeBoughtAtTheWitchIsKept()
+        {
+            TestGame.Boot();
+            EnterPilgrimsRest(true);
+            ProgressManager.Instance.AddAetherCrystals(200);
+            Walk(-1f, 1f, 40);
+            Run("Interact", "wait 60", "Confirm", "wait 60");
+            Assert.True(Shows("Soul Catcher"));
+            Run("Confirm", "wait 30");
+            Assert.True(Shows("Do you want to unlock"));
+            Run("Confirm", "wait 30");
+            Assert.True(Shows("Purchased"));
+            Assert.Equal(150, ProgressManager.Instance.AetherCrystals);
+            Run("Confirm", "wait 30", "Cancel", "wait 30");
+
+            PauseMenu(7);
+            Run("wait 200");
+            JObject saved = JObject.Parse(File.ReadAllText(SaveFile));
+            Assert.Equal(150, (int)saved["PrimaryMetaResource"]);
+            Assert.Contains(saved["MetaUpgrades"], upgrade => (int)upgrade["ID"] == MetaContent.SoulCatcherID);
+        }
+
+        /// <summary>Job 5: choosing German in the settings shows the localisation table's German texts.</summary>
+        [Fact]
+        public void ChoosingGermanInTheSettingsShowsGermanTexts()
+        {
+            TestGame.Boot();
+            EnterPilgrimsRest(true);
+            PauseMenu(5);
+            Run("Navigate 0 -1", "Navigate 0 -1", "Confirm", "wait 30", "Navigate 0 -1", "Navigate 0 -1", "Confirm", "wait 30");
+            Assert.True(Shows("Aktuell: Deutsch"));
+
+            Run("Cancel", "wait 30", "Cancel", "wait 30", "OpenMenu", "wait 30");
+            Assert.True(Shows("Pilgerrast"));
+            Assert.Equal(ELanguage.German, GameSettingsController.Instance.CurrentLanguage);
         }
 
         [Fact]
@@ -39,6 +148,7 @@ namespace Game.Tests
             Assert.Equal(3, ProgressManager.Instance.RunCount);
             Assert.True(ProgressManager.Instance.HasMetaUpgrade(MetaContent.SoulCatcher));
             Assert.True(SaveFileManager.instance.HasPassiveMetaUpgrade(PassiveRunBonus.EBonusType.SoulCatcher));
+            Assert.NotNull(ProgressManager.Instance.UnlockedNPCs);
         }
 
         [Fact]

@@ -36,6 +36,19 @@ public class PilgrimsRestScript : MonoBehaviour
             SetDecorationVisible(decoration, ProgressManager.Instance.HasMetaUpgrade(decoration.Upgrade));
         }
 
+        // The arrival needs the saved progress (mementos), which the SceneLoader loads after the scene's Start
+        if (SceneLoader.Instance.IsLoading)
+        {
+            SceneLoader.Instance.OnCoroutineComplete += Arrive;
+        }
+        else
+        {
+            Arrive();
+        }
+    }
+
+    private void Arrive()
+    {
         // The persistent player arrives at the hub: it can walk around, the camera follows it and the hub's HUD shows
         if (PlayerSpawnPoint != null)
         {
@@ -43,6 +56,7 @@ public class PilgrimsRestScript : MonoBehaviour
         }
         PlayerController.Instance.gameObject.SetActive(true);
         PlayerMovementController.Instance.LockPlayer(false);
+        ExplorationController.Instance.CurrentArea = EArea.PilgrimsRest;
         GameStateManager.Instance.SetBaseState(GameStateManager.EGameState.InExploration);
         CameraController.Instance.AdjustSettingForScene(ESceneType.PilgrimsRest);
         UIController.Instance.ShowDefaultUiForScene(ESceneType.PilgrimsRest);

@@ -62,7 +62,8 @@ public class MainMenuManager : MonoBehaviour
 
     private void Continue()
     {
-        if (!isMainMenuOpen)
+        // A menu opened over the main menu (cheat menu, bug report) takes the Confirm
+        if (!isMainMenuOpen || GameStateManager.Instance.StateLayerOpenBesides(this))
         {
             return;
         }
@@ -72,6 +73,9 @@ public class MainMenuManager : MonoBehaviour
 
         SaveFileManager saveFileManager = SaveFileManager.instance;
         SceneLoader sceneLoader = SceneLoader.Instance;
+
+        // The roster (and the Aethermancer) exists before the save data is loaded into it when the scene has loaded
+        MonsterManager.Instance.InitializeMonsterManager(true, true);
 
         bool hasSavedRun = saveFileManager.HasGameData() && saveFileManager.Data.CurrentArea >= 0 && saveFileManager.GetActiveMonsters().Count > 0;
         if (!hasSavedRun)

@@ -54,6 +54,12 @@ public class VFX : MonoBehaviour
 
     private void Update()
     {
+        // The VFX of an action prefab (on the same object as the BaseAction) waits until the action is started with it
+        if (Action == null && GetComponent<BaseAction>() != null)
+        {
+            return;
+        }
+
         if (pendingSpawns == null && (Caster != null || BaseTarget != null))
         {
             PrepareChildren();

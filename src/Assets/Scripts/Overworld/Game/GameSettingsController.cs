@@ -61,6 +61,7 @@ public class GameSettingsController : MonoBehaviour
         CurrentLanguage = language;
         GameController.Instance.OptionsManager.OptionsData.Language = (int)language;
         PlayerPrefsManager.SetString(CURRENT_LANGUAGE, language.ToString());
+        GameController.Instance.FontMapper.SetCurrentLanguage(language, true);
     }
 
     public void SetSkipTutorial(bool skipTutorial)

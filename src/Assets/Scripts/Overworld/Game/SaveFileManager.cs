@@ -401,7 +401,8 @@ public class SaveFileManager : MonoBehaviour
 
     public List<int> GetUnlockedNPCs()
     {
-        return new List<int>(Data.UnlockedNPCs);
+        // A save made before the progress was ever loaded holds no list (ProgressManager saves its unset list as null)
+        return Data.UnlockedNPCs != null ? new List<int>(Data.UnlockedNPCs) : new List<int>();
     }
 
     public int GetUnansweredLurkerQuestionID()

@@ -119,6 +119,12 @@ public class CombatMenu : UIDisableBaseClass
 
     private void OnActionSelected(MenuListItem item)
     {
+        // A menu over the combat (cheat menu, bug report, pause menu) takes the input
+        if (GameStateManager.Instance.IsMenu)
+        {
+            return;
+        }
+
         SkillInstance action = item.Displayable as SkillInstance;
         if (action == null || !DynamicTutorialManager.Instance.TrySelectingAction(action))
         {

@@ -287,7 +287,7 @@ public class MonsterWorthinessManager : MonoBehaviour
                     // the damage could be negative too, in that case it is healing
                     if (statSourcePair.ModifiedDelta > 0)
                     {
-                        if (sourceMonster == attacker || source is Buff || attacker.IsSummon)
+                        if (sourceMonster == attacker || source is Buff || (attacker != null && attacker.IsSummon))
                         {
                             sourceMonster.Worthiness.DamageDealt += statSourcePair.ModifiedDelta * damageMultiplier;                            
                         }

@@ -56,8 +56,10 @@ public class MementosUnlockedDisplay : MonoBehaviour
             entry.transform.localPosition = Vector3.down * (i * DistanceBetweenEntries);
             entry.gameObject.SetActive(true);
 
-            GameObject monsterPrefab = GameController.Instance.GetMonsterPrefab(mementos[i].ID);
-            entry.text = monsterPrefab != null ? monsterPrefab.GetComponent<Monster>().GetName() : mementos[i].ID.ToString();
+            // The saved ID is the memento's; its monster gives the name
+            Referenceable referenceable = WorldData.Instance.GetReferenceable(mementos[i].ID, true);
+            MonsterMemento memento = referenceable != null ? referenceable.GetComponent<MonsterMemento>() : null;
+            entry.text = memento != null && memento.Monster != null ? memento.Monster.GetName() : mementos[i].ID.ToString();
             entries.Add(entry);
 
             CountText.text = (i + 1).ToString();
