@@ -24,6 +24,7 @@ namespace Host
         public static void Boot()
         {
             EngineHost.Reset();
+            heldAction = null;
             GameScenes.Register();
 
             System.Reflection.Assembly game = typeof(GameController).Assembly;
@@ -49,14 +50,38 @@ namespace Host
                 case "screen":
                     return Screen();
                 case "type":
+                    ReleaseHeldAction();
                     InputHost.Type(line.Trim().Substring(parts[0].Length).Trim());
                     EngineHost.Step(FramesPerCommand);
                     return Array.Empty<string>();
                 default:
-                    InputHost.Press(parts[0], ParseValue(parts));
+                    ReleaseHeldAction();
+                    object value = ParseValue(parts);
+                    if (value == null)
+                    {
+                        InputHost.Press(parts[0]);
+                    }
+                    else
+                    {
+                        // A direction is held like a key until the next action command (`wait` keeps holding it).
+                        InputHost.Hold(parts[0], value);
+                        heldAction = parts[0];
+                    }
                     EngineHost.Step(FramesPerCommand);
                     return Array.Empty<string>();
             }
+        }
+
+        /// <summary>The action pressed with a value, held until the next action command.</summary>
+        private static string heldAction;
+
+        private static void ReleaseHeldAction()
+        {
+            if (heldAction == null)
+                return;
+
+            InputHost.Release(heldAction);
+            heldAction = null;
         }
 
         /// <summary>The value of a pressed action: none for a button, a float for one number, a Vector2 for two.</summary>

@@ -51,6 +51,9 @@ namespace Host
             public GameObject ResetPoiseAction;
             public GameObject ResetPoiseActionCasual;
 
+            /// <summary>The damage perk leveled enemies get (+1 damage per multiplier point).</summary>
+            public GameObject PerkDamage;
+
             // Buffs and debuffs (each a stat change per stack)
             public GameObject PowerBuff, BarrierBuff, RegenerationBuff, DodgeBuff, ForceBuff, AgeBuff, SidekickBuff, RedirectBuff, CookingBuff;
             public GameObject WeaknessDebuff, ArmorBreakDebuff, BurnDebuff, PoisonDebuff, BleedDebuff, TerrorDebuff;
@@ -115,6 +118,19 @@ namespace Host
                 ResetPoiseActionCasual = MakeAction(3102, "Recover (casual)", EActionType.DefaultAction, EActionAnimationType.CastSpell, ETargetType.SelfOrOwner, new Aether(), "Recovers from stagger.");
                 GameScenes.Add<ActionModifyPoise>(ResetPoiseActionCasual).ModifyType = ActionModifyPoise.EModifyType.ResetPoise;
 
+                PerkDamage = EngineHost.CreatePrefab("Perk Damage");
+                Perk perk = GameScenes.Add<Perk>(PerkDamage);
+                perk.ID = 3350;
+                perk.Name = "Strength";
+                perk.ShortDescription = "More damage.";
+                perk.Description = "Deals more damage.";
+                perk.Icon = BlankSprite;
+                PassiveStatModifier perkDamage = GameScenes.Add<PassiveStatModifier>(PerkDamage);
+                perkDamage.Stat = EStat.BaseDamageModifier;
+                perkDamage.ModifyType = PassiveStatModifier.EModifyType.Add;
+                perkDamage.Value = 1f;
+                Referenceables.Add(PerkDamage);
+
                 // Types
                 GameObject powerType = MakeType(EMonsterType.Power, PowerBuff);
                 GameObject weaknessType = MakeType(EMonsterType.Weakness, WeaknessDebuff);
@@ -151,9 +167,9 @@ namespace Host
                 GameObject keenEye = MakeTrait(3303, "Keen Eye", "Critical chance +10%.", EStat.CritChance, 0.1f);
 
                 // Player monsters
-                PlayerMonsters.Add(MakeMonster(3400, "Cinderpup", EElement.Fire, 40, new[] { fireball, ignite }, ferocity, powerType, EElement.Water, EElement.Earth));
-                PlayerMonsters.Add(MakeMonster(3401, "Brookling", EElement.Water, 36, new[] { tide, mend }, toughness, weaknessType, EElement.Fire, EElement.Wind));
-                PlayerMonsters.Add(MakeMonster(3402, "Pebblet", EElement.Earth, 44, new[] { rockSlam, harden }, thickSkin, powerType, EElement.Wind, EElement.Wild));
+                PlayerMonsters.Add(MakeMonster(3400, "Cherufe", EElement.Fire, 40, new[] { fireball, ignite }, ferocity, powerType, EElement.Water, EElement.Earth));
+                PlayerMonsters.Add(MakeMonster(3401, "Nixe", EElement.Water, 36, new[] { tide, mend }, toughness, weaknessType, EElement.Fire, EElement.Wind));
+                PlayerMonsters.Add(MakeMonster(3402, "Jotunn", EElement.Earth, 44, new[] { rockSlam, harden }, thickSkin, powerType, EElement.Wind, EElement.Wild));
 
                 // Enemy monsters
                 EnemyMonsters.Add(MakeMonster(3410, "Galewing", EElement.Wind, 30, new[] { gust, rally }, keenEye, powerType, EElement.Fire, EElement.Earth));
@@ -209,6 +225,7 @@ namespace Host
                 prefabs.AllBuffs = new List<Buff> { PowerBuff.GetComponent<Buff>(), BarrierBuff.GetComponent<Buff>(), RegenerationBuff.GetComponent<Buff>(), DodgeBuff.GetComponent<Buff>(), ForceBuff.GetComponent<Buff>() };
                 prefabs.AllDebuffs = new List<Buff> { WeaknessDebuff.GetComponent<Buff>(), ArmorBreakDebuff.GetComponent<Buff>(), BurnDebuff.GetComponent<Buff>(), PoisonDebuff.GetComponent<Buff>(), TerrorDebuff.GetComponent<Buff>() };
                 prefabs.AethermancerMonster = Aethermancer;
+                prefabs.PerkDamage = PerkDamage;
                 // Visual parts instantiated per monster in combat (HUDs, target marker, shadow), assembled like the UI prefabs
                 UiPrefabBuilder.ListSizes["EnemyMonsterHUD.AdditionalActionPreviews"] = 2;
                 prefabs.EnemyMonsterHUD = UiPart<EnemyMonsterHUD>();
@@ -263,6 +280,11 @@ namespace Host
                 GameObject go = UiPrefabBuilder.Prefab<T>().gameObject;
                 foreach (System.Type companion in companions)
                     go.AddComponent(companion);
+                foreach (BuffContainer buffs in go.GetComponentsInChildren<BuffContainer>(true))
+                {
+                    if (buffs.BuffPrefab == null)
+                        buffs.BuffPrefab = UiPrefabBuilder.Prefab<BuffView>().gameObject;
+                }
                 foreach (SpriteRenderer bar in go.GetComponentsInChildren<SpriteRenderer>(true))
                 {
                     if (bar.sharedMaterial == null)

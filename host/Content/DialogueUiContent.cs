@@ -85,10 +85,9 @@ namespace Host
             display.AnimationStayActiveEvent = Clip("EventBox_Stay", 0.1f);
             display.EventTextBoxContainer.SetActive(false);
 
-            GameObject tooltip = GameScenes.Child(go, "SkillTooltip");
-            display.SkillTooltip = tooltip.AddComponent<SkillTooltip>();
-            display.SkillTooltip.Title = Text(tooltip, "Title");
-            display.KeywordList = GameScenes.Child(go, "KeywordList").AddComponent<KeywordTooltipList>();
+            // The tooltip of a hovered choice (skill, equipment, perk) with its keyword list, assembled like the UI's other tooltips.
+            display.SkillTooltip = UiPrefabBuilder.Build<SkillTooltip>(go, "SkillTooltip");
+            display.KeywordList = UiPrefabBuilder.Build<KeywordTooltipList>(go, "KeywordList");
 
             return display;
         }

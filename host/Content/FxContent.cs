@@ -4,9 +4,8 @@ using UnityEngine;
 namespace Host
 {
     /// <summary>
-    /// The game's visual effect prefabs in their plainest form: sprite effects with a blank sprite and a clip of the effect's length,
-    /// the combat feedback controller with its effect prefabs, an action's hit effect (target outline and a screen shake) and the
-    /// champion auras. Built like the prefabs hold them; the game's own components do the rest.
+    /// The game's visual effect prefabs in their plainest form: an action's hit effect (target outline and a screen shake) and the
+    /// champion auras, with a blank sprite and placeholder clips. Built like the prefabs hold them; the game's own components do the rest.
     /// </summary>
     public static class FxContent
     {
@@ -26,55 +25,6 @@ namespace Host
         public static AnimationClip Clip(string name, float length, bool loop = false)
         {
             return new AnimationClip { name = name, length = length, isLooping = loop };
-        }
-
-        /// <summary>A gradient of one colour that fades out over the lifetime.</summary>
-        public static Gradient FadeOut(Color color)
-        {
-            Gradient gradient = new Gradient();
-            gradient.SetKeys(
-                new[] { new GradientColorKey(color, 0f), new GradientColorKey(color, 1f) },
-                new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(0f, 1f) });
-            return gradient;
-        }
-
-        /// <summary>A sprite effect prefab that CosmeticVfxController instantiates: it plays its clip and colour gradient, then destroys itself.</summary>
-        public static CosmeticVfxAnimator CosmeticEffect(string name, float length, Color color)
-        {
-            GameObject prefab = EngineHost.CreatePrefab(name);
-            SpriteRenderer renderer = GameScenes.Add<SpriteRenderer>(prefab);
-            renderer.sprite = BlankSprite;
-            renderer.sharedMaterial = new Material((Shader)null);
-            GameScenes.Add<SpriteAnim>(prefab);
-            CosmeticVfxAnimator animator = GameScenes.Add<CosmeticVfxAnimator>(prefab);
-            animator.Animation = Clip(name, length);
-            animator.ColorOverLifetime = FadeOut(color);
-            return animator;
-        }
-
-        /// <summary>
-        /// The combat feedback controller (CosmeticVfxController.Instance): jump, hit, critical hit, landing, turn start, shield,
-        /// screen damage, poise break, aether purge and interruption effects.
-        /// </summary>
-        public static CosmeticVfxController CreateCosmeticVfxController(GameObject parent)
-        {
-            GameObject controllerObject = parent == null ? new GameObject("CosmeticVfxController") : GameScenes.Child(parent, "CosmeticVfxController");
-            CosmeticVfxController controller = GameScenes.Add<CosmeticVfxController>(controllerObject);
-            controller.JumpFx = CosmeticEffect("JumpFx", 0.4f, Color.white);
-            controller.HitFx = CosmeticEffect("HitFx", 0.3f, Color.white);
-            controller.CriticalHitFx = CosmeticEffect("CriticalHitFx", 0.4f, new Color(1f, 0.85f, 0.3f));
-            controller.ShieldHitFx = CosmeticEffect("ShieldHitFx", 0.3f, Color.white);
-            controller.EnemyTurnStartFx = CosmeticEffect("EnemyTurnStartFx", 0.5f, Color.white);
-            controller.PlayerTurnStartFx = CosmeticEffect("PlayerTurnStartFx", 0.5f, Color.white);
-            controller.LandingFx = CosmeticEffect("LandingFx", 0.3f, Color.white);
-            controller.ScreenDamageFx = CosmeticEffect("ScreenDamageFx", 1.5f, new Color(0.8f, 0f, 0f));
-            controller.ShieldScreenDamageFx = CosmeticEffect("ShieldScreenDamageFx", 1f, new Color(0.5f, 0.75f, 1f));
-            controller.ScreenFlashFx = CosmeticEffect("ScreenFlashFx", 0.2f, Color.white);
-            controller.DummyStrawFx = CosmeticEffect("DummyStrawFx", 0.5f, Color.white);
-            controller.PoiseBreakFx = CosmeticEffect("PoiseBreakFx", 0.6f, Color.white);
-            controller.AetherPurgeFx = CosmeticEffect("AetherPurgeFx", 0.5f, Color.white);
-            controller.ActionInterruptedFx = CosmeticEffect("ActionInterruptedFx", 0.5f, Color.white);
-            return controller;
         }
 
         /// <summary>

@@ -24,6 +24,10 @@ namespace Host
                 Transform owner = list.transform.parent;
                 if (owner == cheats.transform || owner.GetComponent<MenuList>() != null)
                     continue;
+                // The recorder's team and monster menus keep their monster slots (which awake with the scene) under them
+                if ((owner.GetComponent<CombatRecordingMonsterTeamsMenu>() != null || owner.GetComponent<CombatRecordingMonsterMenu>() != null)
+                    && list.name == "MenuList")
+                    continue;
                 list.transform.SetParent(cheats.transform, false);
                 list.gameObject.name = owner.name + "." + list.gameObject.name;
                 list.gameObject.SetActive(false);

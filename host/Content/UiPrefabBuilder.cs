@@ -32,6 +32,7 @@ namespace Host
             { "MonsterMenuItem", new Type[] { typeof(MenuListItem) } },
             { "InteractableIcon", new Type[] { typeof(SpriteRenderer), typeof(MouseEventHandler) } },
             { "SummonToSpawn", new Type[0] },
+            { "BuffPrefab", new Type[] { typeof(BuffViewMonsterHUD) } },
         };
 
         /// <summary>Number of elements of a list or array part, by "Type.Field" (lists not named here stay empty).</summary>

@@ -84,7 +84,7 @@ namespace Host
 
             // The full-screen colour flash of deaths and big hits
             GameObject overlay = new GameObject("ColorOverlay");
-            GameScenes.Add<ColorOverlayController>(overlay).sprite = CombatContent.Content.AddSpriteRenderer(overlay);
+            GameScenes.Add<ColorOverlayController>(overlay).sprite = CombatContent.Content.AddSpriteRenderer(GameScenes.Child(overlay, "Overlay"));
 
             GameObject death = new GameObject("DeathAnimator");
             DeathAnimator deathAnimator = GameScenes.Add<DeathAnimator>(death);

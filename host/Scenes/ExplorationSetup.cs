@@ -44,7 +44,6 @@ namespace Host
         private static void SetSecondaryMementos(ExplorationController controller)
         {
             List<GameObject> starters = CombatContent.PlayerMonsters;
-            string[] TEMP = { "Cherufe", "Nixe", "Jotunn" }; for (int t = 0; t < 3; t++) starters[t].GetComponent<Monster>().Name = TEMP[t];
             List<GameObject> all = CombatContent.AllMonsters;
             List<MonsterMemento> mementos = ItemContent.Mementos;
             for (int i = 0; i < starters.Count; i++)

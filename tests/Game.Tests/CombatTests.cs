@@ -5,17 +5,17 @@ using Xunit;
 
 namespace Game.Tests
 {
+    /// <summary>A fight from its start to victory or defeat, and the rules it rests on. The helpers are shared with the other areas' fight tests.</summary>
     public class CombatTests
     {
-        /// <summary>A new player picks a starter in Pilgrim's Rest and starts a run (the portal's start), then meets a group of the shipped enemies: the fight starts the way exploration starts it.</summary>
-        private static void StartFight(System.Func<CombatContent.Set, GameObject[]> enemies = null)
+        /// <summary>A new player picks a starter in Pilgrim's Rest, walks to the portal and starts a run, then meets a group of the shipped enemies: the fight starts the way exploration starts it.</summary>
+        internal static void StartFight(System.Func<CombatContent.Set, GameObject[]> enemies = null)
         {
             TestGame.Boot();
             GameSettingsController.Instance.SetDisableDynamicTutorials(true); // the settings' "Disable Tutorial Pop-Ups"
-            foreach (string command in new[] { "Confirm", "wait 200", "Confirm", "Confirm", "Confirm", "wait 60", "Navigate 0 -1", "Confirm", "wait 300" })
+            foreach (string command in new[] { "Confirm", "wait 200", "Confirm", "Confirm", "Confirm", "wait 60", "Navigate 0 -1", "Confirm", "wait 300",
+                         "Move 0 1", "wait 50", "Interact", "Confirm", "Confirm", "wait 400" })
                 GameHost.Execute(command);
-            Object.FindObjectOfType<NextAreaInteractable>().StartRunAnimation();
-            EngineHost.Step(600);
 
             // The party: the run's monsters, filled up with the shipped player monsters
             foreach (GameObject monster in CombatContent.PlayerMonsters)
@@ -29,9 +29,9 @@ namespace Game.Tests
             WaitForPlayerTurn();
         }
 
-        private static bool IsPlayerTurn => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen && CombatMenu.Instance.MenuList.IsSelecting && !CombatMenu.Instance.TargetSelector.IsSelecting;
+        internal static bool IsPlayerTurn => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen && CombatMenu.Instance.MenuList.IsSelecting && !CombatMenu.Instance.TargetSelector.IsSelecting;
 
-        private static void WaitForPlayerTurn()
+        internal static void WaitForPlayerTurn()
         {
             for (int i = 0; i < 10; i++)
             {
@@ -42,10 +42,10 @@ namespace Game.Tests
             }
         }
 
-        private static bool IsPopupOpen => PopupController.Instance.IsOpen || TutorialPopupController.Instance.IsOpen;
+        internal static bool IsPopupOpen => PopupController.Instance.IsOpen || TutorialPopupController.Instance.IsOpen;
 
         /// <summary>Confirms the popups that open on the way, as a user does.</summary>
-        private static void AnswerPopups()
+        internal static void AnswerPopups()
         {
             for (int i = 0; i < 10 && IsPopupOpen; i++)
             {
@@ -55,7 +55,7 @@ namespace Game.Tests
         }
 
         /// <summary>The player picks the action at this menu index (Navigate down), confirms it and its first target, and waits for the next turn.</summary>
-        private static void PlayTurn(int actionIndex = 0)
+        internal static void PlayTurn(int actionIndex = 0)
         {
             for (int i = 0; i < actionIndex; i++)
                 GameHost.Execute("Navigate 0 -1");
@@ -66,7 +66,7 @@ namespace Game.Tests
         }
 
         /// <summary>Default attacks until the fight ends; returns whether the enemies hurt a player monster meanwhile.</summary>
-        private static bool PlayUntilTheEnd()
+        internal static bool PlayUntilTheEnd()
         {
             bool hurt = false;
             for (int i = 0; i < 60 && CombatStateManager.Instance.IsCombatLoop; i++)
@@ -101,10 +101,8 @@ namespace Game.Tests
             Assert.Empty(CombatController.Instance.Enemies);
             Assert.True(UIController.Instance.PostCombatMenu.IsOpen);
 
-            for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen; i++)
+            for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen; i++) // worthiness, then XP
             {
-                System.Console.WriteLine("POST " + UIController.Instance.PostCombatMenu.CurrentState + " skill=" + UIController.Instance.PostCombatMenu.SkillSelectMenu.gameObject.activeInHierarchy);
-                foreach (string line in GameHost.Screen()) System.Console.WriteLine("  | " + line.Replace("\n", " / "));
                 GameHost.Execute("Confirm");
                 EngineHost.Step(60);
             }
@@ -118,14 +116,17 @@ namespace Game.Tests
         public void LosingEveryMonsterEndsTheRunInPilgrimsRest()
         {
             StartFight(content => new[] { content.Brute });
-            System.Console.WriteLine("DBG enemies=" + string.Join(",", CombatController.Instance.Enemies.Select(e => e.name + ":" + e.CurrentHealth)) + " enc=" + CombatController.Instance.CurrentEncounter?.Enemies.Count + " loop=" + CombatStateManager.Instance.IsCombatLoop + " state=" + CombatStateManager.Instance.State.CurrentState.ID + " won=" + CombatStateManager.Instance.WonEncounter + " dead=" + CombatController.Instance.DeadEnemies.Count + " turn=" + IsPlayerTurn + " scene=" + SceneLoader.Instance.CurrentSceneType);
             PlayUntilTheEnd();
 
             Assert.False(CombatStateManager.Instance.WonEncounter);
             Assert.All(CombatController.Instance.PlayerMonsters, monster => Assert.True(monster.IsDead));
             Assert.True(UIController.Instance.EndOfRunMenu.IsOpen);
 
-            GameHost.Execute("Confirm");
+            for (int i = 0; i < 10 && UIController.Instance.EndOfRunMenu.IsOpen; i++)
+            {
+                EngineHost.Step(120); // the run summary plays before it takes input
+                GameHost.Execute("Confirm");
+            }
             EngineHost.Step(300);
             Assert.Equal(ESceneType.PilgrimsRest, SceneLoader.Instance.CurrentSceneType);
         }
@@ -136,9 +137,7 @@ namespace Game.Tests
             StartFight(content => new[] { content.EnemyMonsters[0] });
             Monster galewing = CombatController.Instance.Enemies[0];
 
-            System.Console.WriteLine("POISE0 " + string.Join(",", galewing.SkillManager.Stagger.Select(st => st.Element + ":" + st.CurrentPoise + "/" + st.MaxHits)));
             PlayTurn(1); // Fireball: Fire poise
-            System.Console.WriteLine("POISE1 " + string.Join(",", galewing.SkillManager.Stagger.Select(st => st.Element + ":" + st.CurrentPoise + "/" + st.MaxHits)));
             Assert.False(galewing.Turn.WasStaggered);
             PlayTurn(0); // a neutral attack breaks no poise
             Assert.False(galewing.Turn.WasStaggered);

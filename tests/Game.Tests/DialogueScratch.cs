@@ -32,16 +32,18 @@ namespace Game.Tests
             output.WriteLine("tier " + LevelGenerator.Instance.Map?.LevelBiome?.Tier + " active " + MonsterManager.Instance.Active.Count + " gold " + InventoryManager.Instance.Gold);
             string which = System.Environment.GetEnvironmentVariable("NPC") ?? "Cook";
             GameObject prefab = (GameObject)typeof(DialogueContent).GetProperty(which + "Prefab").GetValue(null);
+            InventoryManager.Instance.AddGold(int.Parse(System.Environment.GetEnvironmentVariable("GOLD") ?? "0"));
             GameObject npc = Object.Instantiate(prefab, at, Quaternion.identity);
             EngineHost.Step(10);
             output.WriteLine("focus " + PlayerInteractionController.Instance.GetFocusedInteractable);
             string[] cmds = (System.Environment.GetEnvironmentVariable("CMDS") ?? "Interact,wait 60,screen,Confirm,wait 60,screen,Confirm,wait 60,screen").Split(',');
             foreach (string c in cmds)
             {
+                if (c == "dbg") { var d = UIController.Instance.DialogueDisplay; var data = (DialogueDisplayData)typeof(DialogueDisplay).GetField("currentData", System.Reflection.BindingFlags.NonPublic|System.Reflection.BindingFlags.Instance).GetValue(d); output.WriteLine("DBG opts " + (data?.DialogueOptions == null ? "null" : string.Join("|", data.DialogueOptions)) + " choice " + data?.IsChoiceEvent + " left " + data?.ShowCharacterLeft + " cur " + DialogueEventManager.CurrentInteraction?.CurrentOptions?.Count + " evlist " + d.RightCharacter.ChoiceEventOptions.List.Count + "/" + d.LeftCharacter.ChoiceEventOptions.List.Count); continue; }
                 if (c == "screen") { output.WriteLine("----"); foreach (string l in GameHost.Screen()) output.WriteLine("S: " + l); }
                 else GameHost.Execute(c);
             }
-            output.WriteLine("after gold " + InventoryManager.Instance.Gold + " corr " + string.Join(",", MonsterManager.Instance.Active.Select(m => m.Stats.CurrentCorruption)) + " exp " + string.Join(",", MonsterManager.Instance.Active.Select(m => m.LevelManager.ExpTotal)));
+            output.WriteLine("after items " + InventoryManager.Instance.GetAllConsumables().Count + " blank " + InventoryManager.Instance.BlankMemento + " gold " + InventoryManager.Instance.Gold + " corr " + string.Join(",", MonsterManager.Instance.Active.Select(m => m.Stats.CurrentCorruption)) + " exp " + string.Join(",", MonsterManager.Instance.Active.Select(m => m.LevelManager.ExpTotal)));
         }
     }
 }

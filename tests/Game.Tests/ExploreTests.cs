@@ -80,6 +80,7 @@ namespace Game.Tests
             Assert.All(ExplorationController.Instance.EncounterGroups, group => Assert.Equal(2, group.OverworldMonsters.Count));
             Assert.Single(LevelGenerator.Instance.PropGenerator.ExitInteractables);
             Assert.NotEmpty(map.ChestInteractables);
+            Assert.NotNull(map.MerchantInteractable);
             Assert.True(LevelGenerator.Instance.GroundTilemap.HasTile(map.EntryPosition));
 
             Vector3Int playerCell = map.WorldPositionToDataPosition(PlayerMovementController.Instance.transform.position);

@@ -173,5 +173,49 @@ namespace Game.Tests
             Assert.False(go.GetComponent<RotationTween>().enabled);
             Assert.Equal(90f, go.transform.localEulerAngles.z, 2);
         }
+    
+        [Fact]
+        public void AnAttackShowsTurnJumpHitEffectsAndAFadingDamageNumberWhileCombatMusicPlays()
+        {
+            HashSet<string> effects = new HashSet<string>();
+            List<DamageNumber> numbers = new List<DamageNumber>();
+            List<string> log = AudioLog(() =>
+            {
+                TestGame.Boot();
+                GameSettingsController.Instance.SetDisableDynamicTutorials(true);
+                foreach (string command in new[] { "Confirm", "wait 200", "Confirm", "Confirm", "Confirm", "wait 60", "Navigate 0 -1", "Confirm", "wait 300" })
+                    GameHost.Execute(command);
+                UnityEngine.Object.FindObjectOfType<NextAreaInteractable>().StartRunAnimation();
+                EngineHost.Step(600);
+                foreach (GameObject monster in CombatContent.PlayerMonsters)
+                    if (MonsterManager.Instance.Active.Count < MonsterManager.MAX_ACTIVE_MONSTERS && !MonsterManager.Instance.HasMonster(monster.GetComponent<Monster>()))
+                        MonsterManager.Instance.AddActiveMonster(monster);
+                GameController.Instance.StartCombat(CombatContent.Encounter(), false, -1);
+                EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen && CombatMenu.Instance.MenuList.IsSelecting, 3000);
+
+                GameHost.Execute("Confirm");
+                GameHost.Execute("Confirm");
+                for (int frame = 0; frame < 300; frame++)
+                {
+                    EngineHost.Step();
+                    foreach (CosmeticVfxAnimator effect in UnityEngine.Object.FindObjectsOfType<CosmeticVfxAnimator>())
+                        effects.Add(effect.name);
+                    foreach (DamageNumber number in UnityEngine.Object.FindObjectsOfType<DamageNumber>())
+                        if (!numbers.Contains(number)) numbers.Add(number);
+                }
+            });
+
+            Assert.Contains("state stg_areaState = st_pilgrimagePath", log);
+            Assert.Contains("event Play_amb_pilgrimagePath on WwiseAmbiencePlayer", log);
+            Assert.Contains("state stg_musicState = st_combat", log);
+            Assert.Contains("unload bank SBPilgrimagePath", log);
+            Assert.Contains(log, line => line.StartsWith("event Play_sfx_cmbt_fb_"));
+            Assert.Contains("EnemyTurnStartFx(Clone)", effects);
+            Assert.Contains("JumpFx(Clone)", effects);
+            Assert.Contains("LandingFx(Clone)", effects);
+            Assert.True(effects.Contains("HitFx(Clone)") || effects.Contains("CriticalHitFx(Clone)"));
+            Assert.NotEmpty(numbers);
+            Assert.All(numbers, number => Assert.True(number == null));
+        }
     }
 }

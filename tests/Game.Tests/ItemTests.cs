@@ -1,5 +1,6 @@
 using System.Linq;
 using Host;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -7,6 +8,38 @@ namespace Game.Tests
     /// <summary>The rules items rest on: gold, consumable charges, equipment rarity and affixes.</summary>
     public class ItemTests
     {
+        /// <summary>Job 4: the merchant of the first zone stocks equipment, a soul (or blank memento) and a consumable, two of them
+        /// discounted; buying the consumable through its dialogue and shop menu costs its price and puts it in the inventory.</summary>
+        [Fact]
+        public void TheMerchantSellsAConsumableForItsPrice()
+        {
+            TestGame.Boot();
+            SaveTests.EnterPilgrimsRest(true);
+            SaveTests.Walk(0f, 1f, 50);
+            SaveTests.Run("Interact", "wait 30", "Confirm", "wait 30", "Confirm", "wait 400");
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+            MerchantInteractable merchant = Object.FindObjectOfType<MerchantInteractable>(true);
+            Assert.NotNull(merchant);
+            Assert.Equal(4, merchant.StockedItems.Count);
+            Assert.Equal(2, merchant.StockedItems.Count(item => item.ItemType == ShopItemType.Equipment));
+            Assert.Equal(2, merchant.StockedItems.Count(item => item.IsDiscounted));
+            Assert.All(merchant.StockedItems, item => Assert.Equal(Mathf.CeilToInt(item.OriginalPrice * (1f - merchant.Discount)), item.DiscountedPrice));
+
+            InventoryManager.Instance.AddGold(100);
+            PlayerMovementController.Instance.transform.position = merchant.transform.position + new Vector3(0f, -30f, 0f);
+            SaveTests.Run("wait 5", "Interact", "wait 60", "Confirm", "wait 60");
+            ShopItem consumable = merchant.StockedItems.Single(item => item.ItemType == ShopItemType.Consumable);
+            Assert.True(SaveTests.Shows(consumable.GetName() + " - " + consumable.Price + " Gold"));
+            for (int i = 0; i < merchant.StockedItems.IndexOf(consumable); i++)
+                SaveTests.Run("Navigate 0 -1");
+            SaveTests.Run("Confirm", "wait 30");
+
+            Assert.Equal(100 - consumable.Price, InventoryManager.Instance.Gold);
+            Assert.Equal(consumable.Price, InventoryManager.Instance.GoldSpent);
+            Assert.Contains(InventoryManager.Instance.Consumables, item => item.Consumable == ((ConsumableInstance)consumable.ItemInstance).Consumable);
+            Assert.DoesNotContain(consumable, merchant.StockedItems);
+        }
+
         [Fact]
         public void ConsumableChargesAreUsedRefilledUpgradedAndKeptInTheRunSave()
         {

@@ -21,16 +21,16 @@ namespace Game.Tests
             GameHost.Boot();
         }
 
-        private static void Run(params string[] commands)
+        internal static void Run(params string[] commands)
         {
             foreach (string command in commands)
                 GameHost.Execute(command);
         }
 
-        private static bool Shows(string text) => GameHost.Screen().Any(x => x.Contains(text));
+        internal static bool Shows(string text) => GameHost.Screen().Any(x => x.Contains(text));
 
         /// <summary>Main menu → Pilgrim's Rest; on the first visit the first starter is chosen (no nickname) and the memento popups pass.</summary>
-        private static void EnterPilgrimsRest(bool firstVisit)
+        internal static void EnterPilgrimsRest(bool firstVisit)
         {
             Run("Confirm", "wait 200");
             if (firstVisit)
@@ -38,7 +38,7 @@ namespace Game.Tests
             Assert.True(EngineHost.StepUntil(() => GameStateManager.Instance.IsExploring, 900));
         }
 
-        private static void Walk(float x, float y, int frames)
+        internal static void Walk(float x, float y, int frames)
         {
             InputHost.Hold("Move", new Vector2(x, y));
             EngineHost.Step(frames);
@@ -47,7 +47,7 @@ namespace Game.Tests
         }
 
         /// <summary>Pause menu entries from the top: Resume, Map, Monsters, Journal, Inventory, Settings, Forfeit Run, Save &amp; Quit.</summary>
-        private static void PauseMenu(int entry)
+        internal static void PauseMenu(int entry)
         {
             Run("OpenMenu", "wait 30");
             for (int i = 0; i < entry; i++)

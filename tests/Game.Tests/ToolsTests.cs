@@ -167,15 +167,42 @@ namespace Game.Tests
                 Assert.Equal(3, CombatController.Instance.Enemies.Count);
 
                 // Fight it: the first player monster attacks its default target
-                int before = CombatController.Instance.Enemies.Sum(x => x.CurrentHealth);
-                Run("Confirm", "Confirm", "wait 300");
-                Assert.True(CombatController.Instance.Enemies.Sum(x => x.CurrentHealth) < before);
+                string attacker = CombatMenu.Instance.Monster.Name;
+                List<string> log = Run("Confirm", "Confirm", "wait 300");
+                Assert.Contains(attacker + "(player) Finish Action: Attack", log);
+                Assert.NotSame(CombatController.Instance.PlayerMonsters.First(x => x.Name == attacker), CombatMenu.Instance.Monster);
             }
             finally
             {
                 Environment.SetEnvironmentVariable(SFB.StandaloneFileBrowser.PathSetting, null);
                 File.Delete(file);
             }
+        }
+    
+        /// <summary>Presses Navigate down n times.</summary>
+        private static string[] Down(int n) => Enumerable.Repeat("Navigate 0 -1", n).ToArray();
+
+        [Fact]
+        public void CheatMenuInPilgrimsRestGivesGoldAndAetherCrystals()
+        {
+            TestGame.Boot();
+            // Pilgrim's Rest: pick the first monster and name it
+            Run("Confirm", "wait 200", "Confirm", "wait 60", "Confirm", "wait 60", "Confirm", "wait 60", "Navigate 1 0", "Confirm", "wait 60", "type Blaze", "wait 200");
+            Assert.True(GameStateManager.Instance.IsExploringOrInterrupted);
+            int gold = InventoryManager.Instance.Gold;
+            int crystals = ProgressManager.Instance.AetherCrystals;
+
+            // Infinite Money (8th exploration cheat)
+            Run("CheatsUtilityControl");
+            Assert.Contains("Infinite Money", GameHost.Screen());
+            Run(Down(7).Append("Confirm").ToArray());
+            Assert.Equal(gold + 1000000, InventoryManager.Instance.Gold);
+
+            // Gain Aether Crystals (29th) opens the value menu: 0, 1, 2… → 2
+            Run("CheatsUtilityControl");
+            Run(Down(28).Concat(new[] { "Confirm", "Navigate 0 -1", "Navigate 0 -1", "Confirm" }).ToArray());
+            Assert.Equal(crystals + 2, ProgressManager.Instance.AetherCrystals);
+            Assert.False(UIController.Instance.Cheats.IsOpen);
         }
     }
 }

@@ -167,6 +167,9 @@ public class MenuList : MonoBehaviour
             }
         }
 
+        // A closed list opens again unlocked (menus lock their list while a sub-menu is on top, then close both)
+        SetLocked(false);
+
         if (deactivate)
         {
             gameObject.SetActive(false);
