@@ -159,6 +159,7 @@ namespace Host
                 bubble.PrefabT = layoutT;
                 bubble.PrefabX = layoutX;
                 // the first zone has a merchant, the second the run's NPC event (one of the four NPCs)
+                // and the first zone's entry area the monster shrine; each zone has an area with an aether crystal and a gold pot to break
                 bubble.AreaPurposesToSpawn = new List<AreaPurposeSettings>
                 {
                     new AreaPurposeSettings
@@ -166,7 +167,10 @@ namespace Host
                         Placement = AreaPurposeSettings.RoomType.Default,
                         Purposes = new List<TilemapArea.TilemapAreaPurpose> { section == 0 ? TilemapArea.TilemapAreaPurpose.Merchant : TilemapArea.TilemapAreaPurpose.NPCEvent },
                     },
+                    new AreaPurposeSettings { Placement = AreaPurposeSettings.RoomType.Default, Purposes = new List<TilemapArea.TilemapAreaPurpose> { TilemapArea.TilemapAreaPurpose.AetherCrystal, TilemapArea.TilemapAreaPurpose.Gold } },
                 };
+                if (section == 0)
+                    bubble.AreaPurposesToSpawn.Add(new AreaPurposeSettings { Placement = AreaPurposeSettings.RoomType.Entry, Purposes = new List<TilemapArea.TilemapAreaPurpose> { TilemapArea.TilemapAreaPurpose.MonsterShrine } });
                 bubble.MandatoryLoot = new List<MapBubble.LootStashOption> { new MapBubble.LootStashOption { Loot = chest } };
                 bubble.OptionalLoot = new List<MapBubble.LootStashOption> { new MapBubble.LootStashOption { Loot = chest } };
                 bubble.OptionalLootCount = 1;

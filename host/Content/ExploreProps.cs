@@ -24,6 +24,57 @@ namespace Host
             props.NPCKnightPrefab = DialogueContent.KnightPrefab;
             props.NPCCookPrefab = DialogueContent.CookPrefab;
             props.NPCEnvoyPrefab = DialogueContent.EnvoyPrefab;
+            props.MonsterShrinePrefab = MonsterShrinePrefab();
+            props.AetherCrystalPrefab = BreakablePrefab("AetherCrystal", BreakableInteraction.EBreakMode.Any, ItemContent.AetherCrystalLoot);
+            props.GoldPrefab = BreakablePrefab("GoldPot", BreakableInteraction.EBreakMode.HasToDash, ItemContent.GoldLoot);
+        }
+
+        /// <summary>
+        /// A breakable prop (crystal cluster, pot): breaking it (Interact, or dashing into it where it has to be dashed) drops its loot
+        /// through its ItemDropper, wired in its OnBreak event as in the prefab.
+        /// </summary>
+        public static GameObject BreakablePrefab(string name, BreakableInteraction.EBreakMode mode, CollectibleLoot loot)
+        {
+            GameObject prefab = EngineHost.CreatePrefab(name);
+            Placement(prefab, 1, 1);
+            BoxCollider2D zone = GameScenes.Add<BoxCollider2D>(prefab);
+            zone.isTrigger = true;
+            zone.size = new Vector2(32f, 32f);
+            ItemDropper dropper = GameScenes.Add<ItemDropper>(prefab);
+            dropper.ItemToDrop = loot;
+            BreakableInteraction breakable = GameScenes.Add<BreakableInteraction>(prefab);
+            breakable.BreakMode = mode;
+            GameObject sprite = GameScenes.Child(prefab, "Sprite");
+            GameScenes.Add<SpriteRenderer>(sprite).sprite = UiPrefabBuilder.BlankSprite;
+            Serialized.Set(breakable, "ItemSpawnChance", 1f);
+            Serialized.Set(breakable, "BreakableObject", sprite);
+            GameObject particle = GameScenes.Child(prefab, "Destruction");
+            particle.SetActive(false);
+            Serialized.Set(breakable, "DestructionParticle", particle);
+            UnityEngine.Events.UnityEvent call = new UnityEngine.Events.UnityEvent();
+            UnityEngine.Events.UnityEventTools.AddPersistentListener(call, dropper.InstantiateLoot);
+            Serialized.Set(breakable, "ItemDropperCall", call);
+            GiveMaterials(prefab);
+            return prefab;
+        }
+
+        /// <summary>The monster shrine: the altar the player walks up to (summon point) with its animated pieces; Interact opens the shrine menu.</summary>
+        public static GameObject MonsterShrinePrefab()
+        {
+            GameObject prefab = EngineHost.CreatePrefab("MonsterShrine");
+            Placement(prefab, 1, 1);
+            BoxCollider2D zone = GameScenes.Add<BoxCollider2D>(prefab);
+            zone.isTrigger = true;
+            zone.size = new Vector2(64f, 64f);
+            MonsterShrineManager manager = GameScenes.Add<MonsterShrineManager>(prefab);
+            manager.AltarPieces = new List<MonsterShrineAnimator>();
+            UiPrefabBuilder.Fill(manager);
+            MonsterShrineTrigger trigger = GameScenes.Add<MonsterShrineTrigger>(prefab);
+            GameObject summon = GameScenes.Child(prefab, "SummonPoint");
+            summon.transform.localPosition = new Vector3(0f, -16f, 0f);
+            Serialized.Set(trigger, "summonTransform", summon.transform);
+            GiveMaterials(prefab);
+            return prefab;
         }
 
         /// <summary>A chest with gold in it (any rarity): the player opens it with Interact.</summary>

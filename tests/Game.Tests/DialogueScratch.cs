@@ -28,10 +28,12 @@ namespace Game.Tests
             EngineHost.Step(600);
             foreach (string l in GameHost.Screen()) output.WriteLine("S: " + l);
             output.WriteLine("scene " + SceneLoader.Instance.CurrentSceneType + " lg " + (LevelGenerator.Instance != null));
+            foreach (var go in LevelGenerator.Instance.PropGenerator.NPCEvents) output.WriteLine("placed npc " + go + " at " + go.transform.position);
+            output.WriteLine("placed merchant " + LevelGenerator.Instance.PropGenerator.Merchant + " smallevents " + LevelGenerator.Instance.PropGenerator.GeneratedSmallEvents.Count + " player " + PlayerMovementController.Instance.transform.position);
             Vector3 at = PlayerMovementController.Instance.transform.position + new Vector3(20f, 0f, 0f);
             output.WriteLine("tier " + LevelGenerator.Instance.Map?.LevelBiome?.Tier + " active " + MonsterManager.Instance.Active.Count + " gold " + InventoryManager.Instance.Gold);
             string which = System.Environment.GetEnvironmentVariable("NPC") ?? "Cook";
-            GameObject prefab = (GameObject)typeof(DialogueContent).GetProperty(which + "Prefab").GetValue(null);
+            GameObject prefab = which == "Merchant" ? ItemContent.MerchantPrefab : (GameObject)typeof(DialogueContent).GetProperty(which + "Prefab").GetValue(null);
             InventoryManager.Instance.AddGold(int.Parse(System.Environment.GetEnvironmentVariable("GOLD") ?? "0"));
             GameObject npc = Object.Instantiate(prefab, at, Quaternion.identity);
             EngineHost.Step(10);

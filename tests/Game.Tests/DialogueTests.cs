@@ -92,19 +92,21 @@ namespace Game.Tests
             Assert.True(rebirth.CheckConditions());
         }
 
-        /// <summary>Placeholders: {var_TYPE_NAME} reads the talking event manager's field, several in one text.</summary>
+        /// <summary>Placeholders: {PlayerMonster_ELEMENT} names the team's monster of that element; {var_TYPE_NAME} reads the talking event manager's fields.</summary>
         [Fact]
-        public void VariablePlaceholdersAreFilledFromTheTalkingEventManager()
+        public void PlaceholdersAreFilledFromTheTeamAndTheTalkingEventManager()
         {
             ArriveInPilgrimsRest(false);
+            Monster starter = MonsterManager.Instance.AddActiveMonster(CombatContent.PlayerMonsters[0]);
+            EElement element = starter.SkillManager.GetElements(EMonsterShift.Auto).First();
             GameObject pentagram = Object.Instantiate(DialogueContent.PentagramPrefab);
             SmallEventDialogueEventManager manager = pentagram.GetComponent<SmallEventDialogueEventManager>();
             manager.UpdateCurrentInteraction();
             manager.CameraMoveDuration = 0.25f;
 
             DialogueNodeData node = ScriptableObject.CreateInstance<DialogueNodeData>();
-            node.LocalizedText = "{var_string_Name}: {var_int_FullRebirthCost} gold, {var_perc_CameraMoveDuration} faster.";
-            Assert.Equal("Pentagram of Rebirth: 10 gold, 25% faster.", node.GetDialogueText());
+            node.LocalizedText = "{PlayerMonster_" + element + "} enters the {var_string_Name}: {var_int_FullRebirthCost} gold, {var_perc_CameraMoveDuration} faster.";
+            Assert.Equal(starter.GetName() + " enters the Pentagram of Rebirth: 10 gold, 25% faster.", node.GetDialogueText());
         }
     }
 }

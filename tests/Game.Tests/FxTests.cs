@@ -175,23 +175,13 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void AnAttackShowsTurnJumpHitEffectsAndAFadingDamageNumberWhileCombatMusicPlays()
+        public void AFightShowsTurnJumpHitEffectsAndFadingDamageNumbersUnderCombatThenVictoryMusic()
         {
             HashSet<string> effects = new HashSet<string>();
             List<DamageNumber> numbers = new List<DamageNumber>();
             List<string> log = AudioLog(() =>
             {
-                TestGame.Boot();
-                GameSettingsController.Instance.SetDisableDynamicTutorials(true);
-                foreach (string command in new[] { "Confirm", "wait 200", "Confirm", "Confirm", "Confirm", "wait 60", "Navigate 0 -1", "Confirm", "wait 300" })
-                    GameHost.Execute(command);
-                UnityEngine.Object.FindObjectOfType<NextAreaInteractable>().StartRunAnimation();
-                EngineHost.Step(600);
-                foreach (GameObject monster in CombatContent.PlayerMonsters)
-                    if (MonsterManager.Instance.Active.Count < MonsterManager.MAX_ACTIVE_MONSTERS && !MonsterManager.Instance.HasMonster(monster.GetComponent<Monster>()))
-                        MonsterManager.Instance.AddActiveMonster(monster);
-                GameController.Instance.StartCombat(CombatContent.Encounter(), false, -1);
-                EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen && CombatMenu.Instance.MenuList.IsSelecting, 3000);
+                CombatTests.StartFight();
 
                 GameHost.Execute("Confirm");
                 GameHost.Execute("Confirm");
@@ -203,6 +193,7 @@ namespace Game.Tests
                     foreach (DamageNumber number in UnityEngine.Object.FindObjectsOfType<DamageNumber>())
                         if (!numbers.Contains(number)) numbers.Add(number);
                 }
+                CombatTests.PlayUntilTheEnd();
             });
 
             Assert.Contains("state stg_areaState = st_pilgrimagePath", log);
@@ -216,6 +207,10 @@ namespace Game.Tests
             Assert.True(effects.Contains("HitFx(Clone)") || effects.Contains("CriticalHitFx(Clone)"));
             Assert.NotEmpty(numbers);
             Assert.All(numbers, number => Assert.True(number == null));
+            int victory = log.IndexOf("state stg_musicState = st_combat_victory");
+            Assert.True(victory > 0);
+            Assert.Contains("unload bank SBCombat", log.GetRange(victory, log.Count - victory));
+            Assert.Contains("state stg_musicState = st_exploration", log.GetRange(victory, log.Count - victory));
         }
     }
 }

@@ -27,7 +27,8 @@ namespace Game.Tests
 
             InventoryManager.Instance.AddGold(100);
             PlayerMovementController.Instance.transform.position = merchant.transform.position + new Vector3(0f, -30f, 0f);
-            SaveTests.Run("wait 5", "Interact", "wait 60", "Confirm", "wait 60");
+            Assert.True(EngineHost.StepUntil(() => PlayerInteractionController.Instance.GetFocusedInteractable?.gameObject == merchant.gameObject, 120));
+            SaveTests.Run("Interact", "wait 60", "Confirm", "wait 60");
             ShopItem consumable = merchant.StockedItems.Single(item => item.ItemType == ShopItemType.Consumable);
             Assert.True(SaveTests.Shows(consumable.GetName() + " - " + consumable.Price + " Gold"));
             for (int i = 0; i < merchant.StockedItems.IndexOf(consumable); i++)
@@ -38,6 +39,30 @@ namespace Game.Tests
             Assert.Equal(consumable.Price, InventoryManager.Instance.GoldSpent);
             Assert.Contains(InventoryManager.Instance.Consumables, item => item.Consumable == ((ConsumableInstance)consumable.ItemInstance).Consumable);
             Assert.DoesNotContain(consumable, merchant.StockedItems);
+        }
+
+        /// <summary>Job 3: a consumable in the inventory is offered in the combat menu; using it on the enemies spends a charge.</summary>
+        [Fact]
+        public void AConsumableIsUsedFromTheCombatMenu()
+        {
+            TestGame.Boot();
+            GameSettingsController.Instance.SetDisableDynamicTutorials(true);
+            SaveTests.EnterPilgrimsRest(true);
+            SaveTests.Walk(0f, 1f, 50);
+            SaveTests.Run("Interact", "wait 30", "Confirm", "wait 30", "Confirm", "wait 400");
+            ConsumableInstance bomb = new ConsumableInstance(ItemContent.Consumables[1]);
+            InventoryManager.Instance.AddConsumable(bomb);
+
+            GameController.Instance.StartCombat(CombatContent.Encounter(), false, -1);
+            Assert.True(EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen && CombatMenu.Instance.MenuList.IsSelecting, 3000));
+            int enemyHealth = CombatController.Instance.Enemies.Sum(enemy => enemy.CurrentHealth);
+            int index = CombatMenu.Instance.MenuList.List.FindIndex(item => item.Displayable == bomb);
+            for (int i = 0; i < index; i++)
+                SaveTests.Run("Navigate 0 -1");
+            SaveTests.Run("Confirm", "wait 30", "Confirm", "wait 300");
+
+            Assert.Equal(0, bomb.Charges);
+            Assert.True(CombatController.Instance.Enemies.Sum(enemy => enemy.CurrentHealth) < enemyHealth);
         }
 
         [Fact]

@@ -123,7 +123,7 @@ public class NextAreaInteractable : Interactable
 		EArea nextArea = SceneLoader.Instance.GetNextArea(ExplorationController.Instance.CurrentArea);
 		if (SceneLoader.Instance.AreaOrder.Contains(nextArea))
         {
-			SceneLoader.Instance.LoadScenesAsync(SceneLoader.Instance.ExplorationScene, ESceneType.Exploration, false, true, ELoadingScreenTransitionType.Default, ExplorationController.Instance.CurrentArea == EArea.Tutorial && !forceStartNextArea ? ExplorationController.Instance.StartFirstArea : ExplorationController.Instance.StartNextArea);
+			SceneLoader.Instance.LoadScenesAsync(SceneLoader.Instance.ExplorationScene, ESceneType.Exploration, false, true, ELoadingScreenTransitionType.Default, (ExplorationController.Instance.CurrentArea == EArea.Tutorial || ExplorationController.Instance.CurrentArea == EArea.PilgrimsRest) && !forceStartNextArea ? ExplorationController.Instance.StartFirstArea : ExplorationController.Instance.StartNextArea);
 		}
 		else
 		{

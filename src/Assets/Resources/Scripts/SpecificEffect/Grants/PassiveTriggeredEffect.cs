@@ -10,16 +10,7 @@ public abstract class PassiveTriggeredEffect : PassiveEffect
 {
 	public enum ETriggerType
 	{
-		CombatStart,
-		RoundStart,
-		TurnStart,
-		TurnEnd,
-		RoundEnd,
 		CombatEnd,
-		OnActionUsed,
-		OnHitEnemy,
-		OnCriticalHit,
-		OnBeingHit,
 		OnRetaliate,
 		OnReceiveBuff
 	}
@@ -48,67 +39,9 @@ public abstract class PassiveTriggeredEffect : PassiveEffect
 
 	#region Triggers
 
-	public override void OnCombatStart(PassiveInstance instance)
-	{
-		TryTrigger(ETriggerType.CombatStart, instance, null, null);
-	}
-
-	public override void OnRoundStart(PassiveInstance instance)
-	{
-		TryTrigger(ETriggerType.RoundStart, instance, null, null);
-	}
-
-	public override void OnTurnStart(PassiveInstance instance)
-	{
-		TryTrigger(ETriggerType.TurnStart, instance, null, null);
-	}
-
-	public override void OnTurnEnd(PassiveInstance instance)
-	{
-		TryTrigger(ETriggerType.TurnEnd, instance, null, null);
-	}
-
-	public override void OnRoundEnd(PassiveInstance instance)
-	{
-		TryTrigger(ETriggerType.RoundEnd, instance, null, null);
-	}
-
 	public override void OnCombatEnd(PassiveInstance instance)
 	{
 		TryTrigger(ETriggerType.CombatEnd, instance, null, null);
-	}
-
-	public override void OnActionFinished(PassiveInstance instance, BaseAction action)
-	{
-		if (action != null && action.Caster == instance.Target && MatchesAction(action))
-		{
-			TryTrigger(ETriggerType.OnActionUsed, instance, action, action.Target as Monster);
-		}
-	}
-
-	public override void OnHitEnemy(PassiveInstance instance, BaseAction action, Referenceable source, Monster target, CombinedStat damage, bool isCritical, List<EElement> elements)
-	{
-		// hits caused by this effect itself don't trigger it again
-		if (source != instance.Source && MatchesAction(action))
-		{
-			TryTrigger(ETriggerType.OnHitEnemy, instance, action, target);
-		}
-	}
-
-	public override void OnTriggerCritical(PassiveInstance instance, BaseAction action, Monster target, CombinedStat currentValue)
-	{
-		if (MatchesAction(action))
-		{
-			TryTrigger(ETriggerType.OnCriticalHit, instance, action, target);
-		}
-	}
-
-	public override void OnBeingHit(PassiveInstance instance, BaseAction action, CombinedStat damage)
-	{
-		if (MatchesAction(action))
-		{
-			TryTrigger(ETriggerType.OnBeingHit, instance, action, action != null ? action.Caster : null);
-		}
 	}
 
 	public override void OnRetaliate(PassiveInstance instance, BaseAction action, Monster attacker)
@@ -126,16 +59,6 @@ public abstract class PassiveTriggeredEffect : PassiveEffect
 	}
 
 	#endregion
-
-	protected bool MatchesAction(BaseAction action)
-	{
-		if (action == null)
-		{
-			return ActionType == EActionType.Any && ActionSubType == EActionSubType.Any && ElementType == EElement.Any && DedicationType == EDedicationType.Any;
-		}
-
-		return action.IsActionType(ActionType, ActionSubType, ElementType, DedicationType);
-	}
 
 	private PassiveStackTrigger TryTrigger(ETriggerType triggerType, PassiveInstance instance, BaseAction action, Monster contextMonster)
 	{
