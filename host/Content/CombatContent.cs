@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Host
@@ -160,6 +161,20 @@ namespace Host
                 GameObject quake = MakeAction(3209, "Quake", EActionType.PhysicalAttack, EActionAnimationType.PhysicalAttack, ETargetType.AllEnemies, Cost(EElement.Earth, 2), "Deals {0} Earth damage to all enemies.");
                 AddDamage(quake, 5);
 
+                // Actions that only level-ups offer (SkillPicker rolls three the monster can use: one of its elements, not known yet)
+                GameObject tremor = MakeAction(3211, "Tremor", EActionType.PhysicalAttack, EActionAnimationType.PhysicalAttack, ETargetType.SingleEnemy, Cost(EElement.Earth, 1), "Deals {0} Earth damage.");
+                AddDamage(tremor, 7);
+                List<GameObject> levelUpActions = new List<GameObject> { tremor };
+                foreach ((int id, string name, EElement first, EElement second) in new[] { (3212, "Scorch", EElement.Fire, EElement.Fire), (3213, "Steam", EElement.Fire, EElement.Water),
+                             (3214, "Magma", EElement.Fire, EElement.Earth), (3215, "Frost", EElement.Water, EElement.Water), (3216, "Mudslide", EElement.Water, EElement.Earth), (3217, "Boulder", EElement.Earth, EElement.Earth) })
+                {
+                    Aether cost = Cost(first, 1);
+                    cost.Add(Cost(second, 1));
+                    GameObject action = MakeAction(id, name, EActionType.Spell, EActionAnimationType.CastSpell, ETargetType.SingleEnemy, cost, "Deals {0} damage.");
+                    AddDamage(action, first == second ? 10 : 12);
+                    levelUpActions.Add(action);
+                }
+
                 // Traits
                 GameObject toughness = MakeTrait(3300, "Toughness", "Max health +10.", EStat.MaxHealth, 10f);
                 GameObject ferocity = MakeTrait(3301, "Ferocity", "Damage +2.", EStat.BaseDamageModifier, 2f);
@@ -169,7 +184,7 @@ namespace Host
                 // Player monsters
                 PlayerMonsters.Add(MakeMonster(3400, "Cherufe", EElement.Fire, 40, new[] { fireball, ignite }, ferocity, powerType, EElement.Water, EElement.Earth));
                 PlayerMonsters.Add(MakeMonster(3401, "Nixe", EElement.Water, 36, new[] { tide, mend }, toughness, weaknessType, EElement.Fire, EElement.Wind));
-                PlayerMonsters.Add(MakeMonster(3402, "Jotunn", EElement.Earth, 44, new[] { rockSlam, harden }, thickSkin, powerType, EElement.Wind, EElement.Wild));
+                PlayerMonsters.Add(MakeMonster(3402, "Jotunn", EElement.Earth, 44, new[] { rockSlam, harden, quake, tremor }, thickSkin, powerType, EElement.Wind, EElement.Wild)); // a full set: a new action replaces one
 
                 // Enemy monsters
                 EnemyMonsters.Add(MakeMonster(3410, "Galewing", EElement.Wind, 30, new[] { gust, rally }, keenEye, powerType, EElement.Fire, EElement.Earth));
@@ -180,6 +195,13 @@ namespace Host
                 AddDamage(crush, 45);
                 Brute = MakeMonster(3413, "Gravelord", EElement.Earth, 120, new[] { quake, harden }, thickSkin, powerType, EElement.Fire, EElement.Water, EElement.Wind);
                 Brute.GetComponent<SkillManager>().DefaultAttackOverride = crush;
+
+                // The skill pools of the types: every action and trait (the level-up choice takes what a monster can use)
+                foreach (MonsterType monsterType in Types)
+                {
+                    monsterType.Actions = new List<GameObject> { fireball, ignite, tide, mend, rockSlam, harden, gust, rally, hex, quake }.Concat(levelUpActions).Select(x => x.GetComponent<BaseAction>()).ToList();
+                    monsterType.Traits = new[] { toughness, ferocity, thickSkin, keenEye }.Select(x => x.GetComponent<Trait>()).ToList();
+                }
 
                 AllMonsters.AddRange(PlayerMonsters);
                 AllMonsters.AddRange(EnemyMonsters);

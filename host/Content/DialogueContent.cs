@@ -277,7 +277,7 @@ namespace Host
                 DialogueNodeData refuse = DialogueGraph.OnOpen(g.Node(c.Siriux, "No, thank you."), m.RefuseEvent);
                 DialogueNodeData who = g.Node(c.Cook, "Who gets the stew?", true);
                 DialogueNodeData monster = DialogueGraph.OnOpen(g.Multiplicator(c.Siriux, "{option}", NodeType.PlayerMonster, 3, EElement.Wild), m.GrantRandomEXP);
-                DialogueNodeData spiceAnswer = g.Node(c.Cook, "Ha! Fire-blooded ones always ask for more. Come back when they are hungry.");
+                DialogueNodeData spiceAnswer = g.Node(c.Cook, "Ha! Fire-blooded ones always ask for more. I fed {int_2_5} of them today.");
                 g.Start(offer).Link(offer, feed, spicy, refuse).Link(feed, who).Link(who, monster).Link(spicy, spiceAnswer);
                 c.CookPrefab.GetComponent<DialogueInteractable>().Dialogue = g.Container;
                 m.AfterEventDialogue = AfterEvent("Cook_After", 401, c.Cook, "The pot is empty. Safe travels!");

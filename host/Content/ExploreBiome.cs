@@ -148,7 +148,7 @@ namespace Host
                 bubble.name = "PilgrimagePath_Zone" + (section + 1);
                 bubble.MapBubbleID = section;
                 bubble.BubbleSection = (MapBubble.MapBubbleSection)section;
-                bubble.PathLength = 4;
+                bubble.PathLength = 6;
                 bubble.EncounterCount = 2;
                 bubble.MonsterEncounterSet = encounters;
                 bubble.HeightChance = 0f;

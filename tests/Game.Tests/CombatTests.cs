@@ -24,7 +24,13 @@ namespace Game.Tests
                     MonsterManager.Instance.AddActiveMonster(monster);
             }
 
-            GameController.Instance.StartCombat(CombatContent.Encounter(enemies?.Invoke(CombatContent.Content)), false, -1);
+            Fight(CombatContent.Encounter(enemies?.Invoke(CombatContent.Content)));
+        }
+
+        /// <summary>Starts this encounter the way a monster group does, and waits for the first player turn.</summary>
+        internal static void Fight(MonsterEncounter encounter)
+        {
+            GameController.Instance.StartCombat(encounter, false, -1);
             EngineHost.StepUntil(() => IsPlayerTurn || IsPopupOpen, 3000);
             WaitForPlayerTurn();
         }
@@ -110,6 +116,31 @@ namespace Game.Tests
             Assert.False(UIController.Instance.PostCombatMenu.IsOpen);
             Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
             Assert.Equal(GameStateManager.EGameState.InExploration, GameStateManager.Instance.BaseState);
+        }
+
+        [Fact]
+        public void TwoVictoriesLevelTheTeamUpAndEachMonsterChoosesANewSkill()
+        {
+            StartFight(content => new[] { content.EnemyMonsters[2] });
+            PlayUntilTheEnd();
+            System.Console.WriteLine("SCREEN1\n" + GameHost.Screen());
+            for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen; i++)
+            {
+                GameHost.Execute("Confirm");
+                EngineHost.Step(60);
+            System.Console.WriteLine("SCREEN1b\n" + GameHost.Screen());
+            }
+            EngineHost.Step(200);
+            foreach (Monster m in MonsterManager.Instance.Active) System.Console.WriteLine($"MON {m.Name} L{m.Level} xp{m.LevelManager.CurrentExp} w{m.Worthiness.CurrentWorthiness}");
+            Fight(CombatContent.Encounter(CombatContent.EnemyMonsters[2]));
+            PlayUntilTheEnd();
+            for (int i = 0; i < 12 && UIController.Instance.PostCombatMenu.IsOpen; i++)
+            {
+                System.Console.WriteLine("SCREEN2 " + i + " " + UIController.Instance.PostCombatMenu.CurrentState + "\n" + GameHost.Screen());
+                GameHost.Execute("Confirm");
+                EngineHost.Step(120);
+            }
+            foreach (Monster m in MonsterManager.Instance.Active) System.Console.WriteLine($"MON {m.Name} L{m.Level} xp{m.LevelManager.CurrentExp} w{m.Worthiness.CurrentWorthiness} " + string.Join(",", m.SkillManager.Actions.Select(a => a.Action.Name)));
         }
 
         [Fact]

@@ -89,6 +89,11 @@ namespace Game.Tests
             Assert.True(PlayerFollower.Instance.gameObject.activeSelf);
             Assert.True(GameStateManager.Instance.IsExploring);
 
+            // a run started at the portal begins with the start items and a monster shrine whose mementos were rolled
+            Assert.Equal(3, InventoryManager.Instance.MonsterSouls);
+            Assert.Contains(InventoryManager.Instance.Consumables, c => c.Consumable == ItemManager.Instance.GetCaptureAction());
+            Assert.NotEmpty(((MonsterShrineTrigger)map.MonsterShrine).ShrineSpecificSouls);
+
             Vector3 before = PlayerMovementController.Instance.transform.position;
             Walk(Vector2.right, 20);
             Assert.NotEqual(before, PlayerMovementController.Instance.transform.position);
@@ -109,6 +114,44 @@ namespace Game.Tests
             Assert.True(chest.WasUsedUp);
             Assert.Equal(chest.SelectedLoot.LootRewards[0].Amount, InventoryManager.Instance.Gold);
             Assert.True(GameStateManager.Instance.IsExploring);
+        }
+
+        [Fact]
+        public void DashingBreaksAPotAndInteractBreaksACrystalAndOpensTheShrine()
+        {
+            StartRun();
+            List<BreakableInteraction> breakables = LevelGenerator.Instance.PropGenerator.GeneratedBreakableObjects;
+            BreakableInteraction pot = breakables.Single(b => b.BreakMode == BreakableInteraction.EBreakMode.HasToDash);
+            BreakableInteraction crystal = breakables.Single(b => b.BreakMode == BreakableInteraction.EBreakMode.Any);
+
+            // Interact can't break the pot; a dash into it does, and the dash goes further than walking
+            PlaceBelow(pot, 40f);
+            GameHost.Execute("Interact");
+            Assert.False(pot.WasUsedUp);
+            Vector3 start = PlayerMovementController.Instance.transform.position;
+            InputHost.Hold("Move", Vector2.up);
+            GameHost.Execute("Dash");
+            InputHost.Release("Move");
+            Assert.True(pot.WasUsedUp);
+            Assert.True(PlayerMovementController.Instance.transform.position.y - start.y > 40f);
+            EngineHost.Step(120);
+            Assert.True(InventoryManager.Instance.Gold > 0);
+
+            PlaceBelow(crystal, 20f);
+            Walk(Vector2.up, 5);
+            int aether = ProgressManager.Instance.AetherCrystals;
+            GameHost.Execute("Interact");
+            EngineHost.Step(120);
+            Assert.True(crystal.WasUsedUp);
+            Assert.True(ProgressManager.Instance.AetherCrystals > aether);
+
+            MonsterShrineTrigger shrine = (MonsterShrineTrigger)LevelGenerator.Instance.Map.MonsterShrine;
+            PlaceBelow(shrine, 30f);
+            Walk(Vector2.up, 5);
+            Assert.Same(shrine, PlayerInteractionController.Instance.GetFocusedInteractable);
+            GameHost.Execute("Interact");
+            EngineHost.Step(200);
+            Assert.True(UIController.Instance.MonsterShrineMenu.IsOpen);
         }
 
         [Fact]

@@ -194,6 +194,9 @@ namespace Game.Tests
                         if (!numbers.Contains(number)) numbers.Add(number);
                 }
                 CombatTests.PlayUntilTheEnd();
+                for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen; i++)
+                    GameHost.Execute("Confirm");
+                EngineHost.Step(200);
             });
 
             Assert.Contains("state stg_areaState = st_pilgrimagePath", log);
