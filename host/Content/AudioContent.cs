@@ -130,24 +130,5 @@ namespace Host
             Serialized.Set(sfx, "InSoundbank", WwiseAudioController.ESoundbank.SBExplorationGeneral);
             return prefab;
         }
-
-        /// <summary>A combat action prefab's sound: WwiseActionSFX posts the event on the action's target when the action starts.</summary>
-        public static WwiseActionSFX AddActionSfx(GameObject actionPrefab, string eventName, bool singleTarget = true, bool targetSelf = false)
-        {
-            WwiseActionSFX sfx = GameScenes.Add<WwiseActionSFX>(actionPrefab);
-            Serialized.Set(sfx, "wwiseEvent", new Event { Name = eventName });
-            Serialized.Set(sfx, "singleTarget", singleTarget);
-            Serialized.Set(sfx, "targetSelf", targetSelf);
-            return sfx;
-        }
-
-        /// <summary>A monster prefab's own sound bank (Monster.Soundbank), loaded when a fight starts and unloaded when it ends.</summary>
-        public static AkBank AddMonsterSoundbank(Monster monster, string bankName)
-        {
-            AkBank bank = GameScenes.Add<AkBank>(monster.gameObject);
-            bank.data = new Bank { Name = bankName };
-            monster.Soundbank = bank;
-            return bank;
-        }
     }
 }

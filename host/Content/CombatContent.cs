@@ -190,6 +190,10 @@ namespace Host
                 EnemyMonsters.Add(MakeMonster(3410, "Galewing", EElement.Wind, 30, new[] { gust, rally }, keenEye, powerType, EElement.Fire, EElement.Earth));
                 EnemyMonsters.Add(MakeMonster(3411, "Mudgrub", EElement.Earth, 34, new[] { rockSlam, quake }, toughness, weaknessType, EElement.Wind, EElement.Water));
                 EnemyMonsters.Add(MakeMonster(3412, "Hexmoth", EElement.Wild, 28, new[] { hex, gust }, ferocity, weaknessType, EElement.Fire, EElement.Water));
+                // What the enemies' AI tries first each turn when their aether allows it (the default attack comes last)
+                Script(EnemyMonsters[0], gust);
+                Script(EnemyMonsters[1], rockSlam);
+                Script(EnemyMonsters[2], hex);
 
                 GameObject crush = MakeAction(3210, "Crush", EActionType.DefaultAttack, EActionAnimationType.PhysicalAttack, ETargetType.SingleEnemy, new Aether(), "Deals {0} damage.");
                 AddDamage(crush, 45);
@@ -464,7 +468,10 @@ namespace Host
                 {
                     skills.MonsterTypes = new List<GameObject> { type };
                     foreach (GameObject action in actions)
-                        action.GetComponent<BaseAction>().Types.Add(type);
+                    {
+                        if (!action.GetComponent<BaseAction>().Types.Contains(type))
+                            action.GetComponent<BaseAction>().Types.Add(type);
+                    }
                 }
                 skills.StaggerDefines = new List<StaggerDefine>();
                 foreach (EElement poiseElement in stagger)
@@ -497,6 +504,12 @@ namespace Host
 
                 Referenceables.Add(go);
                 return go;
+            }
+
+            private static void Script(GameObject monster, params GameObject[] actions)
+            {
+                foreach (GameObject action in actions)
+                    monster.GetComponent<MonsterAI>().Scripting.Add(new MonsterAIAction { Action = action, Conditions = new List<MonsterAIActionCondition>() });
             }
 
             private static AnimationClip Clip(string name, float length, bool loop = false)

@@ -153,12 +153,12 @@ namespace Host
         }
 
         /// <summary>
-        /// The NPCs of Pilgrim's Rest at their default places: the Old Pilgrim right beside the player's spawn (0,-64), so he can be
-        /// talked to at once; the Witch and the Lurker left and right of the path from the spawn to the portal (0,64).
+        /// The NPCs of Pilgrim's Rest at their default places: the Old Pilgrim and the Witch left and right beside the player's spawn
+        /// (0,-64), so either can be talked to at once (a Move press towards one focuses it); the Lurker right of the path to the portal (0,64).
         /// </summary>
         public static void PopulatePilgrimsRest(GameObject sceneRoot)
         {
-            PopulatePilgrimsRest(sceneRoot, new Vector3(-20f, -64f, 0f), new Vector3(-80f, 0f, 0f), new Vector3(80f, 0f, 0f));
+            PopulatePilgrimsRest(sceneRoot, new Vector3(-20f, -64f, 0f), new Vector3(20f, -64f, 0f), new Vector3(80f, 0f, 0f));
         }
 
         private static GameObject Place(GameObject prefab, GameObject sceneRoot, string name, Vector3 position)

@@ -4,8 +4,8 @@ using UnityEngine;
 namespace Host
 {
     /// <summary>
-    /// The game's visual effect prefabs in their plainest form: an action's hit effect (target outline and a screen shake) and the
-    /// champion auras, with a blank sprite and placeholder clips. Built like the prefabs hold them; the game's own components do the rest.
+    /// The game's visual effect prefabs in their plainest form: an action's hit effect (target outline and a screen shake), with a
+    /// blank sprite and placeholder clips. Built like the prefabs hold them; the game's own components do the rest.
     /// </summary>
     public static class FxContent
     {
@@ -64,24 +64,6 @@ namespace Host
                 new VFX.ChildVFX { VFX = hitVfx ?? HitVfx(actionPrefab.name + "_Hit"), Delay = delay, SpawnAtTarget = true },
             };
             return vfx;
-        }
-
-        /// <summary>The champion aura that CombatController puts on a champion monster's sprite (outline on its material).</summary>
-        public static CombatChampionVFX CombatChampionVfx()
-        {
-            GameObject prefab = EngineHost.CreatePrefab("CombatChampionVFX");
-            CombatChampionVFX champion = GameScenes.Add<CombatChampionVFX>(prefab);
-            champion.OutlineColor = new Color(1f, 0.8f, 0.2f);
-            return champion;
-        }
-
-        /// <summary>The champion aura that MonsterGroup puts on a champion monster in the overworld.</summary>
-        public static ExplorationChampionVFX ExplorationChampionVfx()
-        {
-            GameObject prefab = EngineHost.CreatePrefab("ExplorationChampionVFX");
-            ExplorationChampionVFX champion = GameScenes.Add<ExplorationChampionVFX>(prefab);
-            champion.OutlineColor = new Color(1f, 0.8f, 0.2f);
-            return champion;
         }
     }
 }

@@ -32,6 +32,7 @@ namespace Host
             UiPrefabBuilder.FieldParts["BiomeHistoryZonesDisplay.ChampionIcon"] = new Type[] { typeof(SpriteRenderer), typeof(SpriteAnim) };
             foreach (string element in new[] { "Earth", "Fire", "Water", "Wind", "Wild" })
                 UiPrefabBuilder.FieldParts["AetherHUD." + element + "PurgeBall"] = new Type[] { typeof(SpriteRenderer), typeof(PositionTween) };
+            UiPrefabBuilder.FieldParts["LevelUpUI.LevelUpTextBottom"] = new Type[] { typeof(MenuListItem) }; // the post-combat list's "choose a skill" entry per monster
             UiPrefabBuilder.FieldChildren["ExplorationMonsterOverviewActionsDisplay.IconContainer"] = (typeof(ExplorationMonsterOverviewActionIcon), 6);
 
             UiPrefabBuilder.ListSizes["CombatUIController.PlayerMonsterHUDs"] = TeamSlots;
@@ -133,6 +134,14 @@ namespace Host
             // The combat menu's entries show the action's aether cost
             controller.CombatUI.Menu.MenuList.MenuItemPrefab = UiPrefabBuilder
                 .PrefabObject("CombatMenuItem", new Type[] { typeof(MenuListItem), typeof(CombatMenuItem) }).GetComponent<MenuListItem>();
+
+            // A level-up says what the monster learns (the post-combat list entry opens the skill choice)
+            foreach (PostCombatMonsterInfo info in controller.PostCombatMenu.PostCombatMonsterInfos)
+            {
+                info.LevelUpUI.TextWhenGettingAction = "New Action";
+                info.LevelUpUI.TextWhenGettingTrait = "New Trait";
+                info.LevelUpUI.LevelUpTextBottom.text = "Level Up!";
+            }
 
             controller.CombatUI.gameObject.SetActive(false);
         }

@@ -11,6 +11,7 @@ namespace Host
         {
             EngineHost.RegisterScene(GameScenes.PilgrimsRestScene, CreatePilgrimsRest);
             EngineHost.RegisterScene(GameScenes.ExplorationScene, ExploreLevel.CreateExplorationScene);
+            EngineHost.RegisterScene(GameScenes.TutorialScene, ExploreTutorial.CreateTutorialScene);
         }
 
         /// <summary>Creates this part's objects of the ControllerScene.</summary>
@@ -77,6 +78,15 @@ namespace Host
             startRun.HeadlinerText = NextAreaInteractable.Headliner.StartRun;
             startRun.PlayAnimationBeforeSceneChange = true;
             startRun.Animation = PlayerAnimator.EAnim.StartOfRun;
+
+            // The portal to the tutorial, right of the run portal
+            GameObject tutorialPortal = GameScenes.Child(hub, "TutorialPortal");
+            tutorialPortal.transform.position = new Vector3(160f, 64f, 0f);
+            BoxCollider2D tutorialZone = GameScenes.Add<BoxCollider2D>(tutorialPortal);
+            tutorialZone.isTrigger = true;
+            tutorialZone.size = new Vector2(64f, 64f);
+            NextAreaInteractable tutorial = GameScenes.Add<NextAreaInteractable>(tutorialPortal);
+            tutorial.StartTutorial = true;
 
             DialogueContent.PopulatePilgrimsRest(hub);
         }

@@ -118,29 +118,76 @@ namespace Game.Tests
             Assert.Equal(GameStateManager.EGameState.InExploration, GameStateManager.Instance.BaseState);
         }
 
+        /// <summary>Confirms the post-combat menu's pages (worthiness, then XP) until it closes or waits for a level-up choice.</summary>
+        private static void ContinueAfterTheFight()
+        {
+            for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen && !UIController.Instance.PostCombatMenu.MenuList.IsOpen; i++)
+            {
+                GameHost.Execute("Confirm");
+                EngineHost.Step(90);
+            }
+        }
+
         [Fact]
         public void TwoVictoriesLevelTheTeamUpAndEachMonsterChoosesANewSkill()
         {
             StartFight(content => new[] { content.EnemyMonsters[2] });
             PlayUntilTheEnd();
-            System.Console.WriteLine("SCREEN1\n" + GameHost.Screen());
-            for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen; i++)
-            {
-                GameHost.Execute("Confirm");
-                EngineHost.Step(60);
-            System.Console.WriteLine("SCREEN1b\n" + GameHost.Screen());
-            }
-            EngineHost.Step(200);
-            foreach (Monster m in MonsterManager.Instance.Active) System.Console.WriteLine($"MON {m.Name} L{m.Level} xp{m.LevelManager.CurrentExp} w{m.Worthiness.CurrentWorthiness}");
-            Fight(CombatContent.Encounter(CombatContent.EnemyMonsters[2]));
+            ContinueAfterTheFight();
+            Monster cherufe = MonsterManager.Instance.Active[0];
+            int worthiness = cherufe.Worthiness.CurrentWorthiness;
+            Assert.Equal((1, 1), (cherufe.Level, cherufe.LevelManager.CurrentExp)); // a regular fight of tier 1: 1 of the 2 XP level 1 needs
+            Assert.True(worthiness > 0);
+
+            Fight(CombatContent.Encounter(CombatContent.EnemyMonsters[2])); // the zone's next monster group
             PlayUntilTheEnd();
-            for (int i = 0; i < 12 && UIController.Instance.PostCombatMenu.IsOpen; i++)
+            ContinueAfterTheFight();
+            Assert.True(cherufe.Worthiness.CurrentWorthiness > worthiness);
+            Assert.All(MonsterManager.Instance.Active, monster => Assert.Equal(2, monster.Level));
+
+            SkillSelectMenu choice = UIController.Instance.PostCombatMenu.SkillSelectMenu;
+            for (int i = 0; i < 3; i++) // one "Level Up!" entry per monster: Confirm opens its choice of three new actions
             {
-                System.Console.WriteLine("SCREEN2 " + i + " " + UIController.Instance.PostCombatMenu.CurrentState + "\n" + GameHost.Screen());
                 GameHost.Execute("Confirm");
-                EngineHost.Step(120);
+                EngineHost.Step(30);
+                Assert.True(choice.IsOpen);
+                Assert.Contains("Choose a new Action", GameHost.Screen());
+                SkillInstance[] offered = choice.SkillTooltips.Select(tooltip => (SkillInstance)tooltip.GetComponent<MenuListItem>().Displayable).ToArray();
+                Monster monster = offered[0].Owner;
+                Assert.Equal(3, offered.Select(skill => skill.Skill).Distinct().Count());
+                Assert.DoesNotContain(offered, skill => monster.SkillManager.Actions.Any(known => known.Skill == skill.Skill));
+
+                GameHost.Execute("Confirm");
+                EngineHost.Step(30);
+                if (monster.Name == "Jotunn") // four actions already: the new one replaces one he picks
+                {
+                    Assert.True(choice.SkillReplaceMenu.IsOpen);
+                    GameHost.Execute("Confirm");
+                    EngineHost.Step(30);
+                    Assert.DoesNotContain(monster.SkillManager.Actions, known => known.Action.Name == "Rock Slam");
+                }
+                Assert.Contains(monster.SkillManager.Actions, known => known.Skill == offered[0].Skill);
+                Assert.False(choice.IsOpen);
             }
-            foreach (Monster m in MonsterManager.Instance.Active) System.Console.WriteLine($"MON {m.Name} L{m.Level} xp{m.LevelManager.CurrentExp} w{m.Worthiness.CurrentWorthiness} " + string.Join(",", m.SkillManager.Actions.Select(a => a.Action.Name)));
+
+            ContinueAfterTheFight();
+            EngineHost.Step(200);
+            Assert.False(UIController.Instance.PostCombatMenu.IsOpen);
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+        }
+
+        [Fact]
+        public void Explore()
+        {
+            StartFight();
+            var t = CombatController.Instance.Timeline;
+            System.Console.WriteLine("ORDER " + string.Join(",", t.TurnOrder.Select(m => m.Name)) + " enemyAether " + CombatController.Instance.EnemyAether.Aether + " player " + CombatController.Instance.PlayerAether.Aether);
+            foreach (var e in CombatController.Instance.Enemies) System.Console.WriteLine("PICK " + e.Name + " " + string.Join(",", e.AI.PickedActionList.Select(p => p.Action.Action.Name + "->" + (p.Target as Monster)?.Name)));
+            for (int i = 0; i < 6; i++) { PlayTurn(0);
+            System.Console.WriteLine("ORDER " + string.Join(",", t.TurnOrder.Select(m => m.Name)) + " enemyAether " + CombatController.Instance.EnemyAether.Aether + " player " + CombatController.Instance.PlayerAether.Aether + " cur " + CombatMenu.Instance.Monster?.Name + " round " + t.CurrentRound);
+            foreach (var e in CombatController.Instance.Enemies) System.Console.WriteLine("PICK " + e.Name + " " + string.Join(",", e.AI.PickedActionList.Select(p => p.Action.Action.Name + "->" + (p.Target as Monster)?.Name)));
+            foreach (var m in CombatController.Instance.AllMonsters) System.Console.WriteLine($"HP {m.Name} {m.CurrentHealth}/{m.MaxHealth}");
+            }
         }
 
         [Fact]

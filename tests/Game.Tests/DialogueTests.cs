@@ -1,7 +1,6 @@
 using System.Linq;
 using Host;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using Xunit;
 using Condition = DialogueNodeCondition.DialogueConditionType;
 
@@ -33,6 +32,7 @@ namespace Game.Tests
         {
             ArriveInPilgrimsRest();
 
+            GameHost.Execute("Move -1 0");
             GameHost.Execute("Interact");
             EngineHost.Step(60);
             Assert.True(Shows("Old Pilgrim"));
@@ -56,16 +56,13 @@ namespace Game.Tests
             Assert.Equal("Pilgrim_Return", DialogueContent.Pilgrim.GetNextDialogue().name);
         }
 
-        /// <summary>Job 2: walking to the Witch and choosing "Show me the upgrades." fires the node's event, which opens the meta upgrade menu with her upgrades.</summary>
+        /// <summary>Job 2: turning to the Witch (on the spawn's other side) and choosing "Show me the upgrades." fires the node's event, which opens the meta upgrade menu with her upgrades.</summary>
         [Fact]
         public void TheWitchsOptionOpensTheMetaUpgradeMenu()
         {
             ArriveInPilgrimsRest();
-            DialogueInteractable witch = GameObject.Find("NPC_Witch").GetComponent<DialogueInteractable>();
 
-            InputHost.Hold("Move", new Vector2(-1f, 1f));
-            EngineHost.StepUntil(() => PlayerInteractionController.Instance.GetFocusedInteractable == witch, 600);
-            InputHost.Release("Move");
+            GameHost.Execute("Move 1 0");
             GameHost.Execute("Interact");
             EngineHost.Step(60);
             Assert.True(Shows("Aether crystals bind the memories of the world."));

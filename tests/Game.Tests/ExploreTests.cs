@@ -192,6 +192,36 @@ namespace Game.Tests
             Assert.Equal(ExploreBiome.PilgrimagePath.MapBubbles[1], LevelGenerator.Instance.Map.MapBubble);
         }
 
+        [Fact]
+        public void TheTutorialPlaysItsIntroAndItsPortalLeadsIntoTheRun()
+        {
+            EnterPilgrimsRest();
+            NextAreaInteractable tutorialPortal = Object.FindObjectsOfType<NextAreaInteractable>().Single(p => p.StartTutorial);
+            PlaceBelow(tutorialPortal, 40f);
+            Walk(Vector2.up, 5);
+            GameHost.Execute("Interact");
+            EngineHost.Step(300);
+            Assert.Equal(ESceneType.Tutorial, SceneLoader.Instance.CurrentSceneType);
+            Assert.True(LevelGenerator.Instance.Map.IsPremadeMap);
+            Assert.True(TutorialIntroScript.Instance.IntroCutscene.IsOpen);
+
+            // the intro's pages, the starter choice (no nickname), then the run's start items and the first dialogue
+            foreach (string command in new[] { "Confirm", "Confirm", "wait 120", "Confirm", "Confirm", "Confirm", "wait 60", "Navigate 0 -1", "Confirm", "wait 300" })
+                GameHost.Execute(command);
+            Assert.False(TutorialIntroScript.Instance.IntroCutscene.IsOpen);
+            Assert.Equal(EArea.Tutorial, ExplorationController.Instance.CurrentArea);
+            Assert.Equal(3, InventoryManager.Instance.MonsterSouls);
+            Assert.True(GameStateManager.Instance.IsExploring);
+
+            NextAreaInteractable runPortal = Object.FindObjectsOfType<NextAreaInteractable>().Single(p => !p.StartTutorial);
+            PlaceBelow(runPortal, 10f);
+            Assert.Same(runPortal, PlayerInteractionController.Instance.GetFocusedInteractable);
+            GameHost.Execute("Interact");
+            EngineHost.Step(400);
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+            Assert.Equal(ExploreBiome.PilgrimagePath.MapBubbles[0], LevelGenerator.Instance.Map.MapBubble);
+        }
+
         /// <summary>What a generated map consists of: its areas, its accessible tiles and where the monsters and chests are.</summary>
         private static string Fingerprint(GeneratedMap map)
         {

@@ -195,7 +195,10 @@ namespace Game.Tests
                 }
                 CombatTests.PlayUntilTheEnd();
                 for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen; i++)
+                {
                     GameHost.Execute("Confirm");
+                    EngineHost.Step(60);
+                }
                 EngineHost.Step(200);
             });
 

@@ -26,6 +26,11 @@ public class UIOpeningAnim : MonoBehaviour
         usesElements = Elements.Count > 0;
     }
 
+    private void OnDisable()
+    {
+        IsOpen = false; // a menu hidden without the animation (SetActive(false)) is closed: its next Open shows it again
+    }
+
     public void Add(GameObject element)
     {
         usesElements = true;

@@ -118,6 +118,7 @@ public class SceneLoader : MonoBehaviour
                 }
             }
 
+            CurrentSceneType = sceneType; // the new scene's objects check it in Awake/Start (Interactable, LevelGenerator.GeneratePremadeMap)
             AsyncOperation loading = SceneManager.LoadSceneAsync(scene, LoadSceneMode.Additive);
             while (loading != null && !loading.isDone)
             {
