@@ -96,8 +96,8 @@ namespace Host
                 PowerBuff = MakeBuff(3001, "Power", EBuffType.Buff, "Deals 2 more damage per stack.", EStat.BaseDamageModifier, 2f);
                 BarrierBuff = MakeBuff(3002, "Barrier", EBuffType.Buff, "Takes 2 less damage per stack.", EStat.Defense, 2f);
                 RegenerationBuff = MakeBuff(3003, "Regeneration", EBuffType.Buff, "Heals 2 more per stack.", EStat.HealReceivedModifier, 2f);
-                DodgeBuff = MakeBuff(3004, "Dodge", EBuffType.Buff, "10% evasion per stack.", EStat.Evasion, 0.1f);
-                ForceBuff = MakeBuff(3005, "Force", EBuffType.Buff, "10% critical chance per stack.", EStat.CritChance, 0.1f);
+                DodgeBuff = MakeBuff(3004, "Dodge", EBuffType.Buff, "10% evasion per stack until its next turn.", EStat.Evasion, 0.1f);
+                ForceBuff = MakeBuff(3005, "Force", EBuffType.Buff, "10% critical chance per stack on its next action.", EStat.CritChance, 0.1f);
                 AgeBuff = MakeBuff(3006, "Age", EBuffType.Buff, "Heals 1 more per stack.", EStat.HealBonus, 1f);
                 SidekickBuff = MakeBuff(3007, "Sidekick", EBuffType.Buff, "Sidekick attacks deal 2 more damage per stack.", EStat.SidekickDamageBonus, 2f);
                 RedirectBuff = MakeBuff(3008, "Redirect", EBuffType.Buff, "Shields 1 more per stack.", EStat.ShieldReceivedModifier, 1f);
@@ -109,6 +109,8 @@ namespace Host
                 BleedDebuff = MakeBuff(3024, "Bleed", EBuffType.Debuff, "Takes 1 more damage per stack.", EStat.DamageTakenModifier, 1f);
                 TerrorDebuff = MakeBuff(3025, "Terror", EBuffType.Debuff, "Deals 1 less damage per stack.", EStat.BaseDamageModifier, -1f);
                 PoisonDebuff.GetComponent<Buff>().IsAfflictionDebuff = true;
+                ForceBuff.GetComponent<Buff>().RemovedAfterMonsterAction = true; // for the monster's next action
+                DodgeBuff.GetComponent<Buff>().RemoveAtRoundStart = true; // until the monster's next turn
                 BleedDebuff.GetComponent<Buff>().IsAfflictionDebuff = true;
 
                 // Default actions
@@ -127,6 +129,7 @@ namespace Host
                 perk.Description = "Deals more damage.";
                 perk.Icon = BlankSprite;
                 PassiveStatModifier perkDamage = GameScenes.Add<PassiveStatModifier>(PerkDamage);
+                perkDamage.AuraType = EAuraType.Self;
                 perkDamage.Stat = EStat.BaseDamageModifier;
                 perkDamage.ModifyType = PassiveStatModifier.EModifyType.Add;
                 perkDamage.Value = 1f;
@@ -180,6 +183,7 @@ namespace Host
                 GameObject ferocity = MakeTrait(3301, "Ferocity", "Damage +2.", EStat.BaseDamageModifier, 2f);
                 GameObject thickSkin = MakeTrait(3302, "Thick Skin", "Defense +1.", EStat.Defense, 1f);
                 GameObject keenEye = MakeTrait(3303, "Keen Eye", "Critical chance +10%.", EStat.CritChance, 0.1f);
+                GameObject kindled = MakeTrait(3304, "Kindled", "Fire damage +3.", EStat.FireDamageModifier, 3f);
 
                 // Player monsters
                 PlayerMonsters.Add(MakeMonster(3400, "Cherufe", EElement.Fire, 40, new[] { fireball, ignite }, ferocity, powerType, EElement.Water, EElement.Earth));
@@ -204,7 +208,7 @@ namespace Host
                 foreach (MonsterType monsterType in Types)
                 {
                     monsterType.Actions = new List<GameObject> { fireball, ignite, tide, mend, rockSlam, harden, gust, rally, hex, quake }.Concat(levelUpActions).Select(x => x.GetComponent<BaseAction>()).ToList();
-                    monsterType.Traits = new[] { toughness, ferocity, thickSkin, keenEye }.Select(x => x.GetComponent<Trait>()).ToList();
+                    monsterType.Traits = new[] { toughness, ferocity, thickSkin, keenEye, kindled }.Select(x => x.GetComponent<Trait>()).ToList();
                 }
 
                 AllMonsters.AddRange(PlayerMonsters);
@@ -372,6 +376,7 @@ namespace Host
                 buff.MonsterHUDIcon = BlankSprite;
                 buff.MonsterHUDIconSmall = BlankSprite;
                 PassiveStatModifier modifier = GameScenes.Add<PassiveStatModifier>(go);
+                modifier.AuraType = EAuraType.Self; // on its own monster only (not an aura)
                 modifier.Stat = stat;
                 modifier.ModifyType = valuePerStack >= 0 ? PassiveStatModifier.EModifyType.Add : PassiveStatModifier.EModifyType.Subtract;
                 modifier.Value = Mathf.Abs(valuePerStack);
@@ -420,6 +425,7 @@ namespace Host
                 trait.Description = description;
                 trait.Icon = BlankSprite;
                 PassiveStatModifier modifier = GameScenes.Add<PassiveStatModifier>(go);
+                modifier.AuraType = EAuraType.Self; // on its own monster only (not an aura)
                 modifier.Stat = stat;
                 modifier.ModifyType = PassiveStatModifier.EModifyType.Add;
                 modifier.Value = value;

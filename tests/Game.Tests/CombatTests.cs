@@ -177,20 +177,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Explore()
-        {
-            StartFight();
-            var t = CombatController.Instance.Timeline;
-            System.Console.WriteLine("ORDER " + string.Join(",", t.TurnOrder.Select(m => m.Name)) + " enemyAether " + CombatController.Instance.EnemyAether.Aether + " player " + CombatController.Instance.PlayerAether.Aether);
-            foreach (var e in CombatController.Instance.Enemies) System.Console.WriteLine("PICK " + e.Name + " " + string.Join(",", e.AI.PickedActionList.Select(p => p.Action.Action.Name + "->" + (p.Target as Monster)?.Name)));
-            for (int i = 0; i < 6; i++) { PlayTurn(0);
-            System.Console.WriteLine("ORDER " + string.Join(",", t.TurnOrder.Select(m => m.Name)) + " enemyAether " + CombatController.Instance.EnemyAether.Aether + " player " + CombatController.Instance.PlayerAether.Aether + " cur " + CombatMenu.Instance.Monster?.Name + " round " + t.CurrentRound);
-            foreach (var e in CombatController.Instance.Enemies) System.Console.WriteLine("PICK " + e.Name + " " + string.Join(",", e.AI.PickedActionList.Select(p => p.Action.Action.Name + "->" + (p.Target as Monster)?.Name)));
-            foreach (var m in CombatController.Instance.AllMonsters) System.Console.WriteLine($"HP {m.Name} {m.CurrentHealth}/{m.MaxHealth}");
-            }
-        }
-
-        [Fact]
         public void LosingEveryMonsterEndsTheRunInPilgrimsRest()
         {
             StartFight(content => new[] { content.Brute });
@@ -223,20 +209,84 @@ namespace Game.Tests
             Assert.True(galewing.Turn.WasStaggered);
         }
 
+        /// <summary>A hit of this base damage and these elements from the attacker's default attack, as an action's damage queue deals it; returns the damage.</summary>
+        private static float Hit(Monster attacker, Monster target, int damage, EElement element)
+        {
+            BaseAction attack = attacker.SkillManager.Actions[0].Action;
+            return new DamageQueueItem(attacker, target, damage, new System.Collections.Generic.List<EElement> { element }, attack).HitTargetMonster(attack);
+        }
+
+        private static Buff Buff(GameObject prefab) => prefab.GetComponent<Buff>();
+
         [Fact]
-        public void BuffStacksAreCappedAndChangeTheStats()
+        public void BuffsExpireAndChangeTheDamageWithTheElementBonusesUpToTheirCap()
+        {
+            StartFight(content => new[] { content.EnemyMonsters[1] });
+            CombatContent.Set content = CombatContent.Content;
+            Monster cherufe = Player(0), mudgrub = CombatController.Instance.Enemies[0];
+
+            // Force lasts for the monster's next action, Dodge until its next turn
+            cherufe.BuffManager.AddBuff(Buff(content.ForceBuff), cherufe);
+            cherufe.BuffManager.AddBuff(Buff(content.DodgeBuff), cherufe);
+            PlayTurn();
+            Assert.Equal((0, 1), (cherufe.BuffManager.GetBuffStacks(Buff(content.ForceBuff)), cherufe.BuffManager.GetBuffStacks(Buff(content.DodgeBuff))));
+            PlayTurn();
+            PlayTurn();
+            Assert.Same(cherufe, CombatMenu.Instance.Monster);
+            Assert.Equal(0, cherufe.BuffManager.GetBuffStacks(Buff(content.DodgeBuff)));
+
+            // Damage: base + the attacker's damage bonus (Ferocity +2) and its bonus for the hit's element (Kindled: Fire +3),
+            // + the target's damage taken (Frail +2 a stack) - its defense (Barrier +2 a stack), at least 1
+            cherufe.SkillManager.LearnSkill(content.Types[0].Traits.First(trait => trait.Name == "Kindled"));
+            cherufe.Stats.Calculate(false);
+            Assert.Equal(3f, Hit(cherufe, mudgrub, 1, EElement.Earth));
+            Assert.Equal(6f, Hit(cherufe, mudgrub, 1, EElement.Fire));
+            cherufe.BuffManager.AddBuff(Buff(content.PowerBuff), cherufe, null, 3);
+            cherufe.BuffManager.AddBuff(Buff(content.PowerBuff), cherufe, null, 3);
+            mudgrub.BuffManager.AddBuff(Buff(content.ArmorBreakDebuff), cherufe, null, 1);
+            cherufe.Stats.Calculate(false);
+            mudgrub.Stats.Calculate(false);
+            Assert.Equal(5, cherufe.BuffManager.GetBuffStacks(Buff(content.PowerBuff)));
+            Assert.Equal(1f + 2f + 10f + 2f, Hit(cherufe, mudgrub, 1, EElement.Earth));
+            mudgrub.BuffManager.RemoveBuff(Buff(content.ArmorBreakDebuff));
+            cherufe.BuffManager.RemoveBuff(Buff(content.PowerBuff));
+            mudgrub.BuffManager.AddBuff(Buff(content.BarrierBuff), mudgrub, null, 5);
+            cherufe.Stats.Calculate(false);
+            mudgrub.Stats.Calculate(false);
+            Assert.Equal(1f, Hit(cherufe, mudgrub, 1, EElement.Earth));
+        }
+
+        [Fact]
+        public void EachRoundThePartyActsInOrderThenTheEnemiesDoWhatTheirAIPicked()
         {
             StartFight();
-            Monster monster = Player(0);
-            Buff power = CombatContent.Content.PowerBuff.GetComponent<Buff>();
-            float damage = monster.Stats.BaseDamageModifier.Value;
+            CombatController combat = CombatController.Instance;
+            Monster galewing = combat.Enemies[0], mudgrub = combat.Enemies[1];
 
-            monster.BuffManager.AddBuff(power, monster, null, 3);
-            monster.BuffManager.AddBuff(power, monster, null, 3);
-            monster.Stats.Calculate(false);
+            // the party in its order, then the enemies (in random order), each with the first scripted action its aether allows
+            Assert.Equal(combat.PlayerMonsters, combat.Timeline.TurnOrder.Take(3));
+            Assert.Equal(combat.Enemies.OrderBy(x => x.Name), combat.Timeline.TurnOrder.Skip(3).OrderBy(x => x.Name));
+            Assert.Equal(("Gust", "Rock Slam"), (galewing.AI.PickedAction.Action.Name, mudgrub.AI.PickedAction.Action.Name));
+            Assert.NotSame(galewing.AI.PickedTarget, mudgrub.AI.PickedTarget); // attacks spread over the party
+            Monster target = (Monster)galewing.AI.PickedTarget;
 
-            Assert.Equal(power.MaxStacks, monster.BuffManager.GetBuffStacks(power));
-            Assert.Equal(damage + 2f * power.MaxStacks, monster.Stats.BaseDamageModifier.Value);
+            // without the aether for its spell, the AI falls back to the default attack
+            Aether aether = new Aether(combat.EnemyAether.Aether);
+            combat.EnemyAether.Aether.Set(EElement.Wind, 0);
+            galewing.AI.PickedActionList.Clear();
+            galewing.AI.PickAction();
+            Assert.Equal("Attack", galewing.AI.PickedAction.Action.Name);
+            combat.EnemyAether.Aether.Set(aether);
+            galewing.AI.PickedActionList.Clear();
+            galewing.AI.PickAction();
+
+            int health = target.CurrentHealth;
+            PlayTurn();
+            PlayTurn();
+            PlayTurn(); // the enemies act, then round 2 starts with the party again
+            Assert.Equal(2, combat.Timeline.CurrentRound);
+            Assert.Same(Player(0), CombatMenu.Instance.Monster);
+            Assert.True(target.CurrentHealth < health);
         }
     }
 }

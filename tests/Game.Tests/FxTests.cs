@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using Host;
 using TMPro;
 using UnityEngine;
@@ -11,7 +10,7 @@ namespace Game.Tests
     /// <summary>Audio by game state, tweens and combat/exploration feedback (issue 8).</summary>
     public class FxTests
     {
-        /// <summary>Runs the action and returns the [audio] lines logged meanwhile (the log still goes to standard output).</summary>
+        /// <summary>Runs the action and returns the [audio] (without the prefix) and [camera] lines logged meanwhile (the log still goes to standard output).</summary>
         private static List<string> AudioLog(Action action)
         {
             List<string> lines = new List<string>();
@@ -19,6 +18,7 @@ namespace Game.Tests
             EngineHost.LogSink = (type, text) =>
             {
                 if (text.StartsWith("[audio] ")) lines.Add(text.Substring(8));
+                else if (text.StartsWith("[camera] ")) lines.Add(text);
                 previous(type, text);
             };
             try { action(); }
@@ -175,14 +175,27 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void AFightShowsTurnJumpHitEffectsAndFadingDamageNumbersUnderCombatThenVictoryMusic()
+        public void AFightShowsHitOutlineShakeTurnAndJumpEffectsFadingNumbersUnderCombatThenVictoryMusic()
         {
             HashSet<string> effects = new HashSet<string>();
             List<DamageNumber> numbers = new List<DamageNumber>();
+            List<string> start = AudioLog(() => CombatTests.StartFight());
+            Assert.Contains("state stg_areaState = st_pilgrimagePath", start);
+            Assert.Contains("event Play_amb_pilgrimagePath on WwiseAmbiencePlayer", start);
+            Assert.Contains("state stg_musicState = st_combat", start);
+            Assert.Contains("unload bank SBPilgrimagePath", start);
+
+            Monster target = CombatController.Instance.Enemies[0];
+            VFX hit = null;
+            List<string> shake = AudioLog(() => { hit = VFX.Play(FxContent.HitVfx(), target); EngineHost.Step(5); });
+            Assert.Contains(shake, line => line.StartsWith("[camera] impulse at"));
+            Assert.Equal(1, target.GetComponent<SpriteRenderer>().material.GetInt("_ShowOutline"));
+            EngineHost.Step(40);
+            Assert.Equal(0, target.GetComponent<SpriteRenderer>().material.GetInt("_ShowOutline"));
+            Assert.True(hit == null);
+
             List<string> log = AudioLog(() =>
             {
-                CombatTests.StartFight();
-
                 GameHost.Execute("Confirm");
                 GameHost.Execute("Confirm");
                 for (int frame = 0; frame < 300; frame++)
@@ -202,10 +215,6 @@ namespace Game.Tests
                 EngineHost.Step(200);
             });
 
-            Assert.Contains("state stg_areaState = st_pilgrimagePath", log);
-            Assert.Contains("event Play_amb_pilgrimagePath on WwiseAmbiencePlayer", log);
-            Assert.Contains("state stg_musicState = st_combat", log);
-            Assert.Contains("unload bank SBPilgrimagePath", log);
             Assert.Contains(log, line => line.StartsWith("event Play_sfx_cmbt_fb_"));
             Assert.Contains("EnemyTurnStartFx(Clone)", effects);
             Assert.Contains("JumpFx(Clone)", effects);
@@ -214,7 +223,7 @@ namespace Game.Tests
             Assert.NotEmpty(numbers);
             Assert.All(numbers, number => Assert.True(number == null));
             int victory = log.IndexOf("state stg_musicState = st_combat_victory");
-            Assert.True(victory > 0);
+            Assert.True(victory >= 0);
             Assert.Contains("unload bank SBCombat", log.GetRange(victory, log.Count - victory));
             Assert.Contains("state stg_musicState = st_exploration", log.GetRange(victory, log.Count - victory));
         }

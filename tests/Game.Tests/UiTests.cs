@@ -32,8 +32,10 @@ namespace Game.Tests
             Press("Interact");
             Press("Confirm");                 // the shown monster
             Press("Confirm");                 // "Select …?"
-            EngineHost.StepUntil(() => SceneLoader.Instance.CurrentSceneType == ESceneType.Exploration && GameStateManager.Instance.IsExploring, 900);
-            Assert.True(GameStateManager.Instance.IsExploring);
+            // the player takes control once the loading screen is gone and the spawn animation has played
+            EngineHost.StepUntil(() => SceneLoader.Instance.CurrentSceneType == ESceneType.Exploration && !SceneLoader.Instance.IsLoading
+                && GameStateManager.Instance.IsExploring && PlayerMovementController.Instance.CanMove, 900);
+            Assert.True(PlayerMovementController.Instance.CanMove);
         }
 
         private static void Press(string command)

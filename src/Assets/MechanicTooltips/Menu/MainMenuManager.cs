@@ -27,6 +27,9 @@ public class MainMenuManager : MonoBehaviour
 
     private void Start()
     {
+        // Back from a run (Save & Quit): no HUD over the main menu; on the first start the UI isn't loaded yet
+        if (UIController.Instance != null) UIController.Instance.ShowDefaultUiForScene(ESceneType.MainMenu);
+
         if (MenuAnimator != null)
         {
             MenuAnimator.PlayOpeningAnimation(PlayBootSequence);
