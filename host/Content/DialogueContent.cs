@@ -285,7 +285,7 @@ namespace Host
             }
         }
 
-        /// <summary>The Witch: a blank memento (item), or experience for a random monster.</summary>
+        /// <summary>The Witch: experience for a random monster, or a blank memento (item).</summary>
         public static GameObject WitchPrefab
         {
             get
@@ -299,10 +299,10 @@ namespace Host
                 m.T1RefuseExpAmount = 30; m.T2RefuseExpAmount = 60; m.T3RefuseExpAmount = 90;
 
                 DialogueGraph g = new DialogueGraph("Witch_Event", 500);
-                DialogueNodeData offer = g.Node(c.Witch, "Souls whisper to me, Aethermancer. Take a blank memento, or let me lend your monsters {var_int_CalculatedRefuseExpAmount} experience.", true);
-                DialogueNodeData memento = DialogueGraph.OnOpen(g.Node(c.Siriux, "Give me the blank memento."), m.GrantBlankMemento);
+                DialogueNodeData offer = g.Node(c.Witch, "Souls whisper to me, Aethermancer. Let me lend your monsters {var_int_CalculatedRefuseExpAmount} experience, or take a blank memento.", true);
                 DialogueNodeData exp = DialogueGraph.OnOpen(g.Node(c.Siriux, "The experience, please."), m.RefuseEvent);
-                g.Start(offer).Link(offer, memento, exp);
+                DialogueNodeData memento = DialogueGraph.OnOpen(g.Node(c.Siriux, "Give me the blank memento."), m.GrantBlankMemento);
+                g.Start(offer).Link(offer, exp, memento);
                 c.WitchPrefab.GetComponent<DialogueInteractable>().Dialogue = g.Container;
                 m.AfterEventDialogue = AfterEvent("Witch_After", 501, c.Witch, "The whispers are quiet now.");
                 return c.WitchPrefab;

@@ -116,7 +116,13 @@ namespace Host
             levelBiome.ChampionMonsters = new List<GameObject>();
             levelBiome.ChampionRarity = new List<float>();
             levelBiome.SmallEventProps = new List<GameObject>();
-            levelBiome.SmallEventOptions = new List<TilemapLevelBiome.SmallEventOption>();
+            // the small events of a run (each at most once a run): the cleansing spring, the pentagram of rebirth and the Lurker's riddle
+            levelBiome.SmallEventOptions = new List<TilemapLevelBiome.SmallEventOption>
+            {
+                new TilemapLevelBiome.SmallEventOption { Prop = DialogueContent.SpringPrefab, Weight = 1, Limit = 1 },
+                new TilemapLevelBiome.SmallEventOption { Prop = DialogueContent.PentagramPrefab, Weight = 1, Limit = 1 },
+                new TilemapLevelBiome.SmallEventOption { Prop = DialogueContent.LurkerPrefab, Weight = 1, Limit = 1 },
+            };
 
             MonsterEncounterSet encounters = ScriptableObject.CreateInstance<MonsterEncounterSet>();
             encounters.name = "PilgrimagePathEncounters";
@@ -169,8 +175,14 @@ namespace Host
                     },
                     new AreaPurposeSettings { Placement = AreaPurposeSettings.RoomType.Default, Purposes = new List<TilemapArea.TilemapAreaPurpose> { TilemapArea.TilemapAreaPurpose.AetherCrystal, TilemapArea.TilemapAreaPurpose.Gold } },
                 };
+                // the second zone has an aether spring
+                if (section == 1)
+                    bubble.AreaPurposesToSpawn.Add(new AreaPurposeSettings { Placement = AreaPurposeSettings.RoomType.Default, Purposes = new List<TilemapArea.TilemapAreaPurpose> { TilemapArea.TilemapAreaPurpose.AetherSpring } });
                 if (section == 0)
                     bubble.AreaPurposesToSpawn.Add(new AreaPurposeSettings { Placement = AreaPurposeSettings.RoomType.Entry, Purposes = new List<TilemapArea.TilemapAreaPurpose> { TilemapArea.TilemapAreaPurpose.MonsterShrine } });
+                // small events (spring, pentagram, Lurker), each in an area of its own: two in the first zone, one in the second
+                for (int i = 0; i < (section == 0 ? 2 : 1); i++)
+                    bubble.AreaPurposesToSpawn.Add(new AreaPurposeSettings { Placement = AreaPurposeSettings.RoomType.Default, Purposes = new List<TilemapArea.TilemapAreaPurpose> { TilemapArea.TilemapAreaPurpose.SmallEvent } });
                 bubble.MandatoryLoot = new List<MapBubble.LootStashOption> { new MapBubble.LootStashOption { Loot = chest } };
                 bubble.OptionalLoot = new List<MapBubble.LootStashOption> { new MapBubble.LootStashOption { Loot = chest } };
                 bubble.OptionalLootCount = 1;

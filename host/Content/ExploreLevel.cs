@@ -105,6 +105,10 @@ namespace Host
             Serialized.Set(light, "isExplorationLighting", true);
             Serialized.Set(light, "globalLight", GameScenes.Add<Light2D>(lighting));
             Serialized.Set(light, "fallbackSettings", new SunLightSettings(Color.white, 1f));
+            FogController fog = GameScenes.Add<FogController>(new GameObject("Fog"));
+            fog.PlayerFogRenderer = GameScenes.Add<SpriteRenderer>(GameScenes.Child(fog.gameObject, "PlayerFog"));
+            fog.PlayerFogRenderer.sharedMaterial = new Material(Shader.Find("Custom/PlayerFog"));
+            fog.TerrainFogRenderer = TilemapLayer(grid, "TerrainFog").GetComponent<TilemapRenderer>();
             GameScenes.Add<ConstantWindController>(new GameObject("Wind"));
             GameScenes.Add<PropVisibilityManager>(new GameObject("PropVisibilityManager"));
             GameScenes.Add<SoundSphereManager>(new GameObject("SoundSphereManager"));

@@ -27,6 +27,61 @@ namespace Host
             props.MonsterShrinePrefab = MonsterShrinePrefab();
             props.AetherCrystalPrefab = BreakablePrefab("AetherCrystal", BreakableInteraction.EBreakMode.Any, ItemContent.AetherCrystalLoot);
             props.GoldPrefab = BreakablePrefab("GoldPot", BreakableInteraction.EBreakMode.HasToDash, ItemContent.GoldLoot);
+            props.AetherSpringPrefab = AetherSpringPrefab();
+        }
+
+        /// <summary>
+        /// The boons an aether spring offers (ExplorationController.AvailableBoons): one tier-1 boon per element, each giving more gold
+        /// (IDs 4900-4903, registered in the WorldData so a saved run finds them again).
+        /// </summary>
+        public static List<GameObject> Boons(WorldData worldData)
+        {
+            List<GameObject> boons = new List<GameObject>();
+            EElement[] elements = { EElement.Fire, EElement.Water, EElement.Earth, EElement.Wind };
+            for (int i = 0; i < elements.Length; i++)
+            {
+                GameObject prefab = EngineHost.CreatePrefab("Boon" + elements[i]);
+                Boon boon = GameScenes.Add<Boon>(prefab);
+                boon.ID = 4900 + i;
+                boon.Name = elements[i] + " Boon";
+                boon.Description = "Gain {0} additional gold from each chest.";
+                boon.Tier = 1;
+                boon.Element = elements[i];
+                boon.Effect = Boon.BoonEffect.Gold;
+                Serialized.Set(boon, "gainedValue", 5 * (i + 1));
+                boons.Add(prefab);
+            }
+            worldData.Referenceables.AddRange(boons);
+            return boons;
+        }
+
+        /// <summary>The aether spring: Interact opens its menu of two boons (of two elements); the chosen one is activated for the run.</summary>
+        public static GameObject AetherSpringPrefab()
+        {
+            GameObject prefab = EngineHost.CreatePrefab("AetherSpring");
+            Placement(prefab, 1, 1);
+            BoxCollider2D zone = GameScenes.Add<BoxCollider2D>(prefab);
+            zone.isTrigger = true;
+            zone.size = new Vector2(48f, 48f);
+            GameObject sprite = GameScenes.Child(prefab, "Sprite");
+            GameScenes.Add<SpriteRenderer>(sprite).sprite = UiPrefabBuilder.BlankSprite;
+            AetherSpringInteractable spring = GameScenes.Add<AetherSpringInteractable>(prefab);
+            spring.Animator = GameScenes.Add<SpriteAnim>(sprite);
+            GameScenes.Add<WwiseAnimationSFX>(sprite);
+            spring.Idle = ExplorePlayer.Clip("SpringIdle", 1f, true);
+            spring.Cancel = ExplorePlayer.Clip("SpringCancel", 0.5f);
+            spring.SelectionStart = ExplorePlayer.Clip("SpringSelectionStart", 0.5f);
+            spring.SelectionIdle = ExplorePlayer.Clip("SpringSelectionIdle", 1f, true);
+            foreach (string element in new[] { "Earth", "Wind", "Fire", "Water" })
+            {
+                typeof(AetherSpringInteractable).GetField(element + "Activation").SetValue(spring, ExplorePlayer.Clip("Spring" + element + "Activation", 1f));
+                typeof(AetherSpringInteractable).GetField(element + "Loop").SetValue(spring, ExplorePlayer.Clip("Spring" + element + "Loop", 1f, true));
+            }
+            spring.BurstParticles = new ParticleSystem[0];
+            spring.ScreenShakeBurst = new Cinemachine.CinemachineImpulseDefinition();
+            spring.BurstStrength = 1f;
+            GiveMaterials(prefab);
+            return prefab;
         }
 
         /// <summary>
@@ -151,12 +206,27 @@ namespace Host
             }
         }
 
-        /// <summary>The tiles a placed prop takes (no terrain or level requirements).</summary>
+        /// <summary>
+        /// The tiles a placed prop takes: each stands on accessible ground (not on a height, not on water), off the path, on a tile
+        /// no other prop has blocked, and blocks it for the props placed after it.
+        /// </summary>
         public static PlacementRequirement Placement(GameObject prefab, int width, int height)
         {
             PlacementRequirement requirement = GameScenes.Add<PlacementRequirement>(prefab);
             requirement.Width = width;
             requirement.Height = height;
+            for (int x = 0; x < width; x++)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    requirement.PositionRequirements.Add(new PlacementRequirement.PositionInfo(new Vector3Int(x, y, 0), requirement)
+                    {
+                        FloorRequirement = PlacementRequirement.PositionRequirement.Ground,
+                        BlockGround = true,
+                        CheckBlockGround = true,
+                    });
+                }
+            }
             return requirement;
         }
 

@@ -34,6 +34,8 @@ namespace Host
             introCutscene.Text = GameScenes.Add<TextMeshPro>(GameScenes.Child(introCutscene.UiParent, "Text"));
             introCutscene.Pages = new List<string> { "Long ago, the Aethermancers bound monsters to their souls.", "Your pilgrimage begins here." };
             intro.IntroCutscene = introCutscene;
+            intro.PlayerSpawnPoint = GameScenes.Child(root, "PlayerSpawnPoint").transform;
+            intro.PlayerSpawnPoint.position = new Vector3(0f, -160f, 0f);
 
             // The tutorial's shrine (where the run's start mementos are rolled)
             GameObject shrine = Object.Instantiate(ExploreProps.MonsterShrinePrefab(), new Vector3(-160f, 160f, 0f), Quaternion.identity);

@@ -17,6 +17,8 @@ namespace Host
 
             // The monster entries of the monster selection are monster displays
             cheats.MonsterMenuItem = MonsterMenuItemPrefab();
+            // The stat changes of "Change Stat(s) for …" are held by a buff on each monster
+            cheats.ValueMenu.StatChangerBuff = StatChangerBuffPrefab();
 
             // Each sub-menu hides itself on start; its lists are shown beside it, under the cheat menu, while they are open
             foreach (MenuList list in cheats.GetComponentsInChildren<MenuList>(true))
@@ -215,6 +217,26 @@ namespace Host
             GameObject version = GameScenes.Child(overlay, "VersionDisplay");
             GameScenes.Add<TextMeshPro>(version);
             GameScenes.Add<VersionDisplay>(version);
+        }
+
+        private static GameObject statChangerBuffPrefab;
+
+        /// <summary>The cheat value menu's buff: a hidden buff whose PassiveStatChanger holds the stats changed by the cheat.</summary>
+        public static GameObject StatChangerBuffPrefab()
+        {
+            if (statChangerBuffPrefab != null)
+                return statChangerBuffPrefab;
+            GameObject go = EngineHost.CreatePrefab("CheatStatChanger");
+            Buff buff = GameScenes.Add<Buff>(go);
+            buff.ID = 3990;
+            buff.Name = "Cheat Stats";
+            buff.BuffType = EBuffType.Buff;
+            buff.MaxStacks = 1;
+            buff.Icon = UiPrefabBuilder.BlankSprite;
+            buff.MonsterHUDIcon = UiPrefabBuilder.BlankSprite;
+            buff.MonsterHUDIconSmall = UiPrefabBuilder.BlankSprite;
+            GameScenes.Add<PassiveStatChanger>(go).AuraType = EAuraType.Self; // on its own monster only
+            return statChangerBuffPrefab = go;
         }
 
         private static GameObject monsterMenuItemPrefab;

@@ -143,6 +143,15 @@ namespace Host
                 info.LevelUpUI.LevelUpTextBottom.text = "Level Up!";
             }
 
+            // The loot counter's text sits in its box, which the HUD shows only for a follower that reveals the map
+            ExplorationHUD hud = controller.ExplorationHUD;
+            hud.LootCollectionText.transform.SetParent(hud.LootCollectionInfo.transform, false);
+
+            // The Aethermancer takes no damage: its HUD has a portrait and buffs but no health bar (PlayerMonsterHUD checks HealthBar != null)
+            PlayerMonsterHUD aethermancer = controller.CombatUI.AethermancerMonsterHUD;
+            UnityEngine.Object.Destroy(aethermancer.HealthBar.gameObject);
+            aethermancer.HealthBar = null;
+
             controller.CombatUI.gameObject.SetActive(false);
         }
     }

@@ -64,6 +64,14 @@ namespace Host
             Serialized.Set(lightingController, "isExplorationLighting", false);
             Serialized.Set(lightingController, "fallbackSettings", new SunLightSettings(Color.white, 1f));
 
+            // The combat camera framing the fight around the origin (live over the exploration camera while the scene is loaded)
+            GameObject combatCamera = new GameObject("CombatVirtualCamera");
+            combatCamera.transform.position = new Vector3(0f, 0f, -100f);
+            Cinemachine.CinemachineVirtualCamera vcam = GameScenes.Add<Cinemachine.CinemachineVirtualCamera>(combatCamera);
+            vcam.m_Priority = 20;
+            vcam.m_Lens.OrthographicSize = 180f;
+            GameScenes.Add<Cinemachine.CinemachineImpulseListener>(combatCamera);
+
             // Hit, turn-start, landing and poise-break effects
             GameObject effects = new GameObject("CosmeticVfxController");
             CosmeticVfxController vfx = GameScenes.Add<CosmeticVfxController>(effects);

@@ -20,7 +20,7 @@ namespace Host
             // The run flow: starts Pilgrim's Rest, the areas and the fights, and outlives the scene loads that call it back
             GameObject exploration = new GameObject("ExplorationController");
             ExplorationController explorationController = GameScenes.Add<ExplorationController>(exploration);
-            explorationController.AvailableBoons = new List<GameObject>();
+            explorationController.AvailableBoons = ExploreProps.Boons(gameController.WorldData);
             explorationController.AvailableHalfBoons = new List<GameObject>();
             SetSecondaryMementos(explorationController);
 

@@ -22,6 +22,8 @@ namespace Host
         public static void CreateControllers(GameController gameController)
         {
             ToolsContent.CreateDebugOverlay(gameController.gameObject);
+            // The cheat value menu's stat buff is a buff of the game's world data like the others
+            gameController.WorldData.Referenceables.Add(ToolsContent.StatChangerBuffPrefab());
         }
 
         /// <summary>The recorder with its default test fight: the first three player monsters against the first three enemies.</summary>

@@ -221,19 +221,9 @@ namespace Game.Tests
         [Fact]
         public void BuffsExpireAndChangeTheDamageWithTheElementBonusesUpToTheirCap()
         {
-            StartFight(content => new[] { content.EnemyMonsters[1] });
+            StartFight();
             CombatContent.Set content = CombatContent.Content;
-            Monster cherufe = Player(0), mudgrub = CombatController.Instance.Enemies[0];
-
-            // Force lasts for the monster's next action, Dodge until its next turn
-            cherufe.BuffManager.AddBuff(Buff(content.ForceBuff), cherufe);
-            cherufe.BuffManager.AddBuff(Buff(content.DodgeBuff), cherufe);
-            PlayTurn();
-            Assert.Equal((0, 1), (cherufe.BuffManager.GetBuffStacks(Buff(content.ForceBuff)), cherufe.BuffManager.GetBuffStacks(Buff(content.DodgeBuff))));
-            PlayTurn();
-            PlayTurn();
-            Assert.Same(cherufe, CombatMenu.Instance.Monster);
-            Assert.Equal(0, cherufe.BuffManager.GetBuffStacks(Buff(content.DodgeBuff)));
+            Monster cherufe = Player(0), mudgrub = CombatController.Instance.Enemies[1];
 
             // Damage: base + the attacker's damage bonus (Ferocity +2) and its bonus for the hit's element (Kindled: Fire +3),
             // + the target's damage taken (Frail +2 a stack) - its defense (Barrier +2 a stack), at least 1
@@ -248,12 +238,23 @@ namespace Game.Tests
             mudgrub.Stats.Calculate(false);
             Assert.Equal(5, cherufe.BuffManager.GetBuffStacks(Buff(content.PowerBuff)));
             Assert.Equal(1f + 2f + 10f + 2f, Hit(cherufe, mudgrub, 1, EElement.Earth));
-            mudgrub.BuffManager.RemoveBuff(Buff(content.ArmorBreakDebuff));
-            cherufe.BuffManager.RemoveBuff(Buff(content.PowerBuff));
+            mudgrub.BuffManager.RemoveBuff(Buff(content.ArmorBreakDebuff), -1);
+            cherufe.BuffManager.RemoveBuff(Buff(content.PowerBuff), -1);
             mudgrub.BuffManager.AddBuff(Buff(content.BarrierBuff), mudgrub, null, 5);
             cherufe.Stats.Calculate(false);
             mudgrub.Stats.Calculate(false);
             Assert.Equal(1f, Hit(cherufe, mudgrub, 1, EElement.Earth));
+            mudgrub.BuffManager.RemoveBuff(Buff(content.BarrierBuff), -1);
+
+            // Force lasts for the monster's next action, Dodge until its next turn
+            cherufe.BuffManager.AddBuff(Buff(content.ForceBuff), cherufe);
+            cherufe.BuffManager.AddBuff(Buff(content.DodgeBuff), cherufe);
+            PlayTurn();
+            Assert.Equal((0, 1), (cherufe.BuffManager.GetBuffStacks(Buff(content.ForceBuff)), cherufe.BuffManager.GetBuffStacks(Buff(content.DodgeBuff))));
+            PlayTurn();
+            PlayTurn();
+            Assert.Same(cherufe, CombatMenu.Instance.Monster);
+            Assert.Equal(0, cherufe.BuffManager.GetBuffStacks(Buff(content.DodgeBuff)));
         }
 
         [Fact]
@@ -268,7 +269,6 @@ namespace Game.Tests
             Assert.Equal(combat.Enemies.OrderBy(x => x.Name), combat.Timeline.TurnOrder.Skip(3).OrderBy(x => x.Name));
             Assert.Equal(("Gust", "Rock Slam"), (galewing.AI.PickedAction.Action.Name, mudgrub.AI.PickedAction.Action.Name));
             Assert.NotSame(galewing.AI.PickedTarget, mudgrub.AI.PickedTarget); // attacks spread over the party
-            Monster target = (Monster)galewing.AI.PickedTarget;
 
             // without the aether for its spell, the AI falls back to the default attack
             Aether aether = new Aether(combat.EnemyAether.Aether);
@@ -279,6 +279,7 @@ namespace Game.Tests
             combat.EnemyAether.Aether.Set(aether);
             galewing.AI.PickedActionList.Clear();
             galewing.AI.PickAction();
+            Monster target = (Monster)galewing.AI.PickedTarget;
 
             int health = target.CurrentHealth;
             PlayTurn();

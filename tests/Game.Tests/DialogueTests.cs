@@ -74,6 +74,75 @@ namespace Game.Tests
             Assert.False(Shows("Show me the upgrades."));
         }
 
+        /// <summary>Starts a run at the portal (starter, confirm) and takes the first zone's exit portal to the second zone, which holds the run's NPC event.</summary>
+        private static void ReachTheSecondZone()
+        {
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            ArriveInPilgrimsRest();
+            System.Console.WriteLine("T arrive " + sw.ElapsedMilliseconds + " f" + Time.frameCount);
+            GameHost.Execute("Move 0 1");
+            foreach (string command in new[] { "wait 40", "Interact", "Confirm", "Confirm" })
+                GameHost.Execute(command);
+            Assert.True(EngineHost.StepUntil(() => SceneLoader.Instance.CurrentSceneType == ESceneType.Exploration && GameStateManager.Instance.IsExploring, 600));
+            System.Console.WriteLine("T zone1 " + sw.ElapsedMilliseconds + " f" + Time.frameCount);
+            WalkUpTo(LevelGenerator.Instance.PropGenerator.ExitInteractables[0]);
+            GameHost.Execute("Interact");
+            Assert.True(EngineHost.StepUntil(() => LevelGenerator.Instance.PropGenerator.NPCEvents.Count > 0 && GameStateManager.Instance.IsExploring, 600));
+            System.Console.WriteLine("T zone2 " + sw.ElapsedMilliseconds + " f" + Time.frameCount);
+        }
+
+        /// <summary>Puts the player a little below the object (as if it had walked there) and steps up to it.</summary>
+        private static void WalkUpTo(GameObject target)
+        {
+            PlayerMovementController.Instance.transform.position = target.transform.position + new Vector3(0f, -20f, 0f);
+            EngineHost.Step(20);
+            GameHost.Execute("Move 0 1");
+            GameHost.Execute("wait 5");
+            GameHost.Execute("Cancel");
+        }
+
+        /// <summary>
+        /// Job 2 in a run: the second zone's NPC event (the generation picks the Witch, Knight, Cook or Envoy) talks with its tier's
+        /// values filled in; its last option (Navigate up wraps to it) is its refusal reward, which the event manager grants; the
+        /// event ends: the NPC is used up and speaks its after-event line.
+        /// </summary>
+        [Fact]
+        public void TheRunsNpcEventGivesItsRewardAndThenSpeaksItsAfterEventLine()
+        {
+            ReachTheSecondZone();
+            NPCDialogueEventManager npc = LevelGenerator.Instance.PropGenerator.NPCEvents.Single().GetComponent<NPCDialogueEventManager>();
+            DialogueInteractable interactable = npc.GetComponent<DialogueInteractable>();
+            Monster monster = MonsterManager.Instance.Active[0];
+            monster.ModifyCorruption(5, ECorruptionSource.Any, false);
+            int gold = InventoryManager.Instance.Gold, mementos = InventoryManager.Instance.BlankMemento;
+
+            WalkUpTo(npc.gameObject);
+            Assert.Same(interactable, PlayerInteractionController.Instance.GetFocusedInteractable);
+            GameHost.Execute("Interact");
+            EngineHost.Step(60);
+            (int amount, string lastOption, System.Func<bool> rewarded) = npc switch
+            {
+                KnightDialogueEventManager knight => (knight.CalculatedRefuseGoldAmount, "I'll take the gold.", (System.Func<bool>)(() => InventoryManager.Instance.Gold == gold + knight.CalculatedRefuseGoldAmount)),
+                EnvoyDialogueEventManager envoy => (envoy.CalculatedRefuseGoldAmount, "The gold, please.", () => InventoryManager.Instance.Gold == gold + envoy.CalculatedRefuseGoldAmount),
+                WitchDialogueEventManager witch => (witch.CalculatedRefuseExpAmount, "Give me the blank memento.", () => InventoryManager.Instance.BlankMemento == mementos + 1),
+                _ => (((CookDialogueEventManager)npc).CalculatedRandomExpAmountResult, "No, thank you.", () => monster.Stats.CurrentCorruption == 0)
+            };
+            Assert.True(amount > 0 && Shows(" " + amount + " ") && Shows(lastOption));
+            Assert.False(rewarded());
+
+            foreach (string command in new[] { "Navigate 0 1", "wait 30", "Confirm", "wait 60", "Confirm", "wait 60" })
+                GameHost.Execute(command);
+            System.Console.WriteLine("DBG " + npc.name + " | " + string.Join(" | ", GameHost.Screen()));
+            Assert.True(GameStateManager.Instance.IsExploring);
+            Assert.True(rewarded());
+            Assert.True(interactable.WasUsedUp);
+            Assert.Same(npc.AfterEventDialogue, interactable.Dialogue);
+
+            GameHost.Execute("Interact");
+            EngineHost.Step(60);
+            Assert.True(Shows(npc.AfterEventDialogue.DialogueNodeData[0].DialogueText));
+        }
+
         /// <summary>A node's condition decides whether it is offered: the pentagram's rebirth option needs 10 gold.</summary>
         [Fact]
         public void AGoldConditionHidesTheOptionUntilThePlayerHasTheGold()

@@ -190,6 +190,24 @@ namespace Game.Tests
             EngineHost.Step(400);
 
             Assert.Equal(ExploreBiome.PilgrimagePath.MapBubbles[1], LevelGenerator.Instance.Map.MapBubble);
+
+            // the second zone's aether spring offers two boons of two elements; Confirm activates the selected (first) one for the run
+            AetherSpringInteractable spring = Object.FindObjectsOfType<AetherSpringInteractable>(true).Single();
+            PlaceBelow(spring, 20f);
+            Walk(Vector2.up, 5);
+            GameHost.Execute("Interact");
+            EngineHost.Step(120);
+            Assert.True(UIController.Instance.AetherSpringMenu.IsOpen);
+            Boon offered = spring.GetAvailableBoon(0).GetComponent<Boon>();
+            Assert.NotEqual(offered.Element, spring.GetAvailableBoon(1).GetComponent<Boon>().Element);
+            GameHost.Execute("Confirm"); // closes the first aether spring's tutorial popup
+            GameHost.Execute("Confirm");
+            EngineHost.Step(120);
+            Assert.False(UIController.Instance.AetherSpringMenu.IsOpen);
+            Assert.True(spring.WasUsedUp);
+            Assert.Equal(new[] { offered }, ExplorationController.Instance.ActiveBoons);
+            Assert.Equal(offered.ValueGained, ExplorationController.Instance.GetAdditionalGoldFromBoons());
+            Assert.True(GameStateManager.Instance.IsExploring);
         }
 
         [Fact]
@@ -212,6 +230,10 @@ namespace Game.Tests
             Assert.Equal(EArea.Tutorial, ExplorationController.Instance.CurrentArea);
             Assert.Equal(3, InventoryManager.Instance.MonsterSouls);
             Assert.True(GameStateManager.Instance.IsExploring);
+            // the intro ended with the player's spawn at the tutorial's spawn point: it walks
+            Assert.Equal(TutorialIntroScript.Instance.PlayerSpawnPoint.position, PlayerMovementController.Instance.transform.position);
+            Walk(Vector2.right, 20);
+            Assert.True(PlayerMovementController.Instance.transform.position.x > TutorialIntroScript.Instance.PlayerSpawnPoint.position.x);
 
             NextAreaInteractable runPortal = Object.FindObjectsOfType<NextAreaInteractable>().Single(p => !p.StartTutorial);
             PlaceBelow(runPortal, 10f);

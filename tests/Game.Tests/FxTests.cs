@@ -227,5 +227,38 @@ namespace Game.Tests
             Assert.Contains("unload bank SBCombat", log.GetRange(victory, log.Count - victory));
             Assert.Contains("state stg_musicState = st_exploration", log.GetRange(victory, log.Count - victory));
         }
+    
+
+        [Fact]
+        public void TheCameraFogAndMinimapFollowTheWalkingPlayerAndTheCombatCameraFramesTheFight()
+        {
+            TestGame.Boot();
+            GameSettingsController.Instance.SetDisableDynamicTutorials(true);
+            foreach (string command in new[] { "Confirm", "wait 200", "Confirm", "Confirm", "Confirm", "wait 60", "Navigate 0 -1", "Confirm", "wait 300",
+                         "Move 0 1", "wait 50", "Interact", "Confirm", "Confirm", "wait 400", "Move 1 0", "wait 60" })
+                GameHost.Execute(command);
+            Transform player = PlayerMovementController.Instance.transform;
+            Camera camera = CameraController.Instance.GameCamera;
+            Material fog = FogController.Instance.PlayerFogRenderer.material;
+            int explored = MinimapExplored();
+            Vector3 start = player.position;
+
+            GameHost.Execute("Move 0 -1");
+            GameHost.Execute("wait 60");
+            Assert.True(start.y - player.position.y > 100f);
+            Assert.Equal(player.position.x, camera.transform.position.x, 1);
+            Assert.InRange(camera.transform.position.y - player.position.y, 0f, 5f);
+            Assert.Equal((Vector4)player.position, fog.GetVector(CustomShaderReferences.FogPlayerPosition));
+            Assert.True(MinimapExplored() > explored);
+            Assert.True(GameController.Instance.ExplorationLighting.IsExplorationLighting);
+            Assert.Same(LevelGenerator.Instance.LevelBiome.PostProcessingProfile, PostProcessingController.Instance.BaseVolume.profile);
+
+            CombatTests.Fight(CombatContent.Encounter(null));
+            Assert.Equal(new Vector2(0f, 0f), (Vector2)camera.transform.position);
+            Assert.False(GameController.Instance.CombatLighting.IsExplorationLighting);
+        }
+
+        private static int MinimapExplored() =>
+            ((HashSet<Vector3Int>)typeof(Minimap).GetField("visitedPositions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Minimap.Instance)).Count;
     }
 }

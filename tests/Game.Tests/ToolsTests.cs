@@ -125,17 +125,61 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void CheatMenuInCombatGrantsAether()
+        public void CheatMenuInCombatMakesEachChangeItNames()
         {
             BootPrototypeIntoCombat();
-            int fire = CombatController.Instance.PlayerAether.Aether.Fire;
+            CombatController combat = CombatController.Instance;
+            CheatMenu cheats = UIController.Instance.Cheats;
+            Monster current = combat.CurrentMonster;
+            Monster enemy = combat.Enemies[0];
+            int fire = combat.PlayerAether.Aether.Fire;
+            int attack = current.Stats.Attack.ValueInt;
+            int actions = current.SkillManager.Actions.Count;
+            int traits = current.SkillManager.Traits.Count;
+            int consumables = InventoryManager.Instance.Consumables.Count;
 
             // Get Aether (4th entry) → Fire
             Run("CheatsUtilityControl");
             Assert.Contains("Win Combat", GameHost.Screen());
             Run("Navigate 0 -1", "Navigate 0 -1", "Navigate 0 -1", "Confirm", "Confirm", "wait 20");
-            Assert.Equal(fire + 1, CombatController.Instance.PlayerAether.Aether.Fire);
-            Assert.False(UIController.Instance.Cheats.IsOpen);
+            Assert.Equal(fire + 1, combat.PlayerAether.Aether.Fire);
+            Assert.False(cheats.IsOpen);
+
+            Cheat("Set HP for Monster");
+            Pick(cheats.CheatMonsterMenu.MenuList, current.Name + " - Player - 0");
+            Pick(cheats.ValueMenu.MenuList, "5");
+            Assert.Equal(5, current.CurrentHealth);
+            Cheat("Change Stat(s) for Player");
+            Pick(cheats.MonsterStatsMenu.MenuList, "Attack");
+            Pick(cheats.ValueMenu.MenuList, "5");
+            Assert.Equal(attack + 5, current.Stats.Attack.ValueInt);
+            Cheat("Grant Action");
+            Run("Confirm", "Confirm");
+            Assert.Equal(actions + 1, current.SkillManager.Actions.Count);
+            Cheat("Grant Trait");
+            Run("Confirm", "Confirm");
+            Assert.Equal(traits + 1, current.SkillManager.Traits.Count);
+            Cheat("Gain Perk");
+            Run("Confirm");
+            Assert.Single(current.Stats.Perks);
+            Cheat("Grant Artifact");
+            Run("Confirm");
+            Assert.Equal(consumables + 1, InventoryManager.Instance.Consumables.Count);
+            Cheat("Add (De)Buff(s) To Player");
+            Pick(cheats.BuffAddMenu.MenuList, "Power");
+            Assert.All(combat.PlayerMonsters, x => Assert.Contains(x.BuffManager.Buffs, b => b.Buff.Name == "Power"));
+            Cheat("Add Buff To Monster");
+            Pick(cheats.CheatMonsterMenu.MenuList, enemy.Name + " - Enemy - 3");
+            Pick(cheats.BuffAddMenu.MenuList, "Weakness");
+            Assert.Contains(enemy.BuffManager.Buffs, b => b.Buff.Name == "Weakness");
+            Cheat("Set Next Combat Level");
+            Pick(cheats.ValueMenu.MenuList, "4");
+            Assert.Equal(4, PrototypeScript.Instance.CurrentLevel);
+            Cheat("Kill Monster");
+            Pick(cheats.CheatMonsterMenu.MenuList, enemy.Name + " - Enemy - 3");
+            Run("wait 120");
+            Assert.DoesNotContain(enemy, combat.Enemies);
+            Assert.False(cheats.IsOpen);
         }
 
         [Fact]
@@ -182,27 +226,80 @@ namespace Game.Tests
         /// <summary>Presses Navigate down n times.</summary>
         private static string[] Down(int n) => Enumerable.Repeat("Navigate 0 -1", n).ToArray();
 
+        /// <summary>Picks the entry with this text in the open list (Navigate down to it, Confirm).</summary>
+        private static void Pick(MenuList list, string text)
+        {
+            int index = list.List.FindIndex(item => item.Text.text == text);
+            Assert.True(index >= 0, text + " is not listed");
+            Run(Down(index).Append("Confirm").ToArray());
+        }
+
+        /// <summary>Opens the cheat menu and picks the named cheat.</summary>
+        private static void Cheat(string name)
+        {
+            Run("CheatsUtilityControl");
+            Pick(UIController.Instance.Cheats.MenuList, name);
+        }
+
         [Fact]
-        public void CheatMenuInPilgrimsRestGivesGoldAndAetherCrystals()
+        public void CheatMenuInARunMakesEachChangeItNames()
         {
             TestGame.Boot();
-            // Pilgrim's Rest: pick the first monster and name it
-            Run("Confirm", "wait 200", "Confirm", "wait 60", "Confirm", "wait 60", "Confirm", "wait 60", "Navigate 1 0", "Confirm", "wait 60", "type Blaze", "wait 200");
-            Assert.True(GameStateManager.Instance.IsExploringOrInterrupted);
+            // Pilgrim's Rest: pick the first starter (no nickname), walk up to the portal and start a run with it
+            Run("Confirm", "wait 200", "Confirm", "Confirm", "Confirm", "wait 60", "Navigate 0 -1", "Confirm", "wait 300", "Move 0 1", "wait 50", "Interact", "Confirm", "Confirm", "wait 400");
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+            CheatMenu cheats = UIController.Instance.Cheats;
             int gold = InventoryManager.Instance.Gold;
             int crystals = ProgressManager.Instance.AetherCrystals;
+            int metaUpgrades = ProgressManager.Instance.UnlockedMetaUpgrades.Count;
+            int consumables = InventoryManager.Instance.Consumables.Count;
 
-            // Infinite Money (8th exploration cheat)
-            Run("CheatsUtilityControl");
-            Assert.Contains("Infinite Money", GameHost.Screen());
-            Run(Down(7).Append("Confirm").ToArray());
+            Cheat("Infinite Money");
             Assert.Equal(gold + 1000000, InventoryManager.Instance.Gold);
-
-            // Gain Aether Crystals (29th) opens the value menu: 0, 1, 2… → 2
-            Run("CheatsUtilityControl");
-            Run(Down(28).Concat(new[] { "Confirm", "Navigate 0 -1", "Navigate 0 -1", "Confirm" }).ToArray());
+            Cheat("Gain Aether Crystals");
+            Pick(cheats.ValueMenu.MenuList, "2");
             Assert.Equal(crystals + 2, ProgressManager.Instance.AetherCrystals);
-            Assert.False(UIController.Instance.Cheats.IsOpen);
+            Cheat("Gain Metaupgrade (Passives)");
+            Run("Confirm");
+            Assert.Equal(metaUpgrades + 1, ProgressManager.Instance.UnlockedMetaUpgrades.Count);
+            Cheat("Get a Soul according Memento");
+            Monster galewing = CombatContent.EnemyMonsters.Select(x => x.GetComponent<Monster>()).First(x => x.Name == "Galewing");
+            Assert.False(InventoryManager.Instance.OwnsMonsterMemento(galewing, EMonsterShift.Normal));
+            Pick(cheats.CheatMementoMenu.MenuList, "Memento of Galewing");
+            Assert.True(InventoryManager.Instance.OwnsMonsterMemento(galewing, EMonsterShift.Normal));
+            Cheat("Grant Artifact");
+            Run("Confirm");
+            Assert.Equal(consumables + 1, InventoryManager.Instance.Consumables.Count);
+
+            MapBubble bubble = LevelGenerator.Instance.Map.MapBubble;
+            Cheat("Progress to Next Bubble");
+            Run("Confirm", "wait 400");
+            Assert.NotSame(bubble, LevelGenerator.Instance.Map.MapBubble);
+
+            // Gain XP levels the first monster up; at its skill choice the cheat menu shows the weights of the offered skills
+            Cheat("Gain XP");
+            Pick(cheats.ValueMenu.MenuList, "2");
+            Run("wait 200", "Confirm", "wait 120");
+            Cheat("Show Weights");
+            Assert.Contains("1.6\tFireball", cheats.SkillWeightMenu.MenuList.List.Select(x => x.Text.text));
+            Run("Cancel", "Cancel", "Confirm", "wait 200");
+            for (int i = 0; i < 3 && UIController.Instance.PostCombatMenu.IsOpen; i++)
+                Run("Confirm", "wait 120");
+            Assert.False(UIController.Instance.PostCombatMenu.IsOpen, string.Join("|", GameHost.Screen()));
+
+            // Gain Equipment shows a new item; there the cheat menu picks another one and adds an affix to it
+            Cheat("Gain Equipment");
+            MonsterSelectMenu equipmentMenu = UIController.Instance.MonsterSelectMenu;
+            Assert.True(equipmentMenu.IsOpen);
+            Equipment picked = ItemManager.Instance.GetEquipmentWithRarities()[1];
+            Cheat("Select Equipment");
+            Pick(cheats.EquipmentMenu.MenuList, picked.GetName());
+            Assert.Same(picked, equipmentMenu.NewEquipmentInstance.Equipment);
+            int affixes = equipmentMenu.NewEquipmentInstance.Affixes.Count;
+            Cheat("Add Affix");
+            Run("Confirm");
+            Assert.Equal(affixes + 1, equipmentMenu.NewEquipmentInstance.Affixes.Count);
+            Assert.Contains(picked.GetName(), GameHost.Screen());
         }
     }
 }

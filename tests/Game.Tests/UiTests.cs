@@ -169,6 +169,56 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void SaveAndQuitShowsTheMainMenuWithoutTheHud()
+        {
+            TestGame.Boot();
+            EnterPilgrimsRest();
+            StartRun();
+            string monster = MonsterManager.Instance.Active[0].GetName();
+            Assert.Contains(monster, GameHost.Screen());
+
+            OpenPauseMenuEntry(7);            // Save & Quit
+            EngineHost.StepUntil(() => MainMenuManager.Instance != null && MainMenuManager.Instance.IsMainMenuOpen(), 900);
+            Assert.True(MainMenuManager.Instance.IsMainMenuOpen());
+            Assert.False(UIController.Instance.ExplorationHUD.IsVisible);
+            Assert.DoesNotContain(monster, GameHost.Screen());
+        }
+
+        [Fact]
+        public void EquipmentBoughtFromTheMerchantGoesToTheMonsterChosenInTheEquipmentSelection()
+        {
+            TestGame.Boot();
+            EnterPilgrimsRest();
+            StartRun();
+            MerchantInteractable merchant = Object.FindObjectOfType<MerchantInteractable>(true);
+            ShopItem equipment = merchant.StockedItems.First(item => item.ItemType == ShopItemType.Equipment);
+            InventoryManager.Instance.AddGold(100);
+            PlayerMovementController.Instance.transform.position = merchant.transform.position + new Vector3(0f, -30f, 0f);
+            EngineHost.StepUntil(() => PlayerInteractionController.Instance.GetFocusedInteractable?.gameObject == merchant.gameObject, 120);
+            Press("Interact");
+            EngineHost.Step(40);
+            Press("Confirm");                 // "Show me your wares."
+            EngineHost.Step(40);
+            for (int i = 0; i < merchant.StockedItems.IndexOf(equipment); i++)
+                Press("Navigate 0 -1");
+            Press("Confirm");
+            EngineHost.Step(40);
+
+            MonsterSelectMenu selection = UIController.Instance.MonsterSelectMenu;
+            Assert.True(selection.IsOpen);
+            Assert.Contains("New Equipment", GameHost.Screen());
+            Assert.Contains(equipment.ItemInstance.GetName(), GameHost.Screen());
+            Press("Cancel");                  // the bought equipment must go somewhere: Cancel doesn't close
+            Assert.True(selection.IsOpen);
+
+            Press("Confirm");                 // the first monster takes it
+            EngineHost.Step(40);
+            Assert.False(selection.IsOpen);
+            Assert.Same(equipment.ItemInstance, MonsterManager.Instance.Active[0].Equipment.Equipment);
+            Assert.True(UIController.Instance.MerchantMenu.IsOpen);
+        }
+
+        [Fact]
         public void TheHudShowsTheResourcesInExplorationAndTheTeamsHealthInCombat()
         {
             TestGame.Boot();

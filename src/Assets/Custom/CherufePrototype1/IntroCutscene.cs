@@ -72,6 +72,9 @@ public class IntroCutscene : MonoBehaviour
         UiParent.SetActive(false);
         GameStateManager.Instance.RemoveStateLayer(this);
 
+        // The intro ends with the Aethermancer appearing (spawn animation); the spawn unlocks the player and brings the follower
+        StartCoroutine(PlayerMovementController.Instance.Spawn(PlayerFollower.Instance.ActivateFollower));
+
         Action callback = onFinished;
         onFinished = null;
         callback?.Invoke();

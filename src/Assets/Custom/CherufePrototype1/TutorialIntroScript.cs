@@ -7,6 +7,7 @@ public class TutorialIntroScript : MonoBehaviour
     public static TutorialIntroScript Instance { get; private set; }
 
     public IntroCutscene IntroCutscene;
+    public Transform PlayerSpawnPoint;
     public Interactable MonsterShrine;
     public List<MapBubble> NextMapBubbles = new List<MapBubble>();
 
@@ -20,6 +21,15 @@ public class TutorialIntroScript : MonoBehaviour
     private void Awake()
     {
         Instance = this;
+    }
+
+    private void Start()
+    {
+        // The player (still locked by the portal that led here) waits at the spawn point until the intro has played
+        if (PlayerSpawnPoint != null)
+        {
+            PlayerMovementController.Instance.transform.position = PlayerSpawnPoint.position;
+        }
     }
 
     private void OnDestroy()
