@@ -116,6 +116,7 @@ namespace Host
                 // Default actions
                 DefaultAttack = MakeAction(3100, "Attack", EActionType.DefaultAttack, EActionAnimationType.PhysicalAttack, ETargetType.SingleEnemy, new Aether(), "Deals {0} damage.");
                 AddDamage(DefaultAttack, 4);
+                FxContent.AddActionVfx(DefaultAttack); // its hit effect on the target
                 ResetPoiseAction = MakeAction(3101, "Recover", EActionType.DefaultAction, EActionAnimationType.CastSpell, ETargetType.SelfOrOwner, new Aether(), "Recovers from stagger.");
                 GameScenes.Add<ActionModifyPoise>(ResetPoiseAction).ModifyType = ActionModifyPoise.EModifyType.ResetPoise;
                 ResetPoiseActionCasual = MakeAction(3102, "Recover (casual)", EActionType.DefaultAction, EActionAnimationType.CastSpell, ETargetType.SelfOrOwner, new Aether(), "Recovers from stagger.");

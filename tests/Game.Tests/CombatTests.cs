@@ -107,11 +107,7 @@ namespace Game.Tests
             Assert.Empty(CombatController.Instance.Enemies);
             Assert.True(UIController.Instance.PostCombatMenu.IsOpen);
 
-            for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen; i++) // worthiness, then XP
-            {
-                GameHost.Execute("Confirm");
-                EngineHost.Step(60);
-            }
+            ContinueAfterTheFight();
             EngineHost.Step(200);
             Assert.False(UIController.Instance.PostCombatMenu.IsOpen);
             Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
@@ -209,7 +205,7 @@ namespace Game.Tests
             Assert.True(galewing.Turn.WasStaggered);
         }
 
-        /// <summary>A hit of this base damage and these elements from the attacker's default attack, as an action's damage queue deals it; returns the damage.</summary>
+        /// <summary>A hit of this base damage and element from the attacker's default attack, as an action's damage queue deals it; returns the damage.</summary>
         private static float Hit(Monster attacker, Monster target, int damage, EElement element)
         {
             BaseAction attack = attacker.SkillManager.Actions[0].Action;

@@ -1,6 +1,7 @@
 using System.Linq;
 using Host;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Xunit;
 using Condition = DialogueNodeCondition.DialogueConditionType;
 
@@ -77,18 +78,14 @@ namespace Game.Tests
         /// <summary>Starts a run at the portal (starter, confirm) and takes the first zone's exit portal to the second zone, which holds the run's NPC event.</summary>
         private static void ReachTheSecondZone()
         {
-            var sw = System.Diagnostics.Stopwatch.StartNew();
             ArriveInPilgrimsRest();
-            System.Console.WriteLine("T arrive " + sw.ElapsedMilliseconds + " f" + Time.frameCount);
             GameHost.Execute("Move 0 1");
             foreach (string command in new[] { "wait 40", "Interact", "Confirm", "Confirm" })
                 GameHost.Execute(command);
             Assert.True(EngineHost.StepUntil(() => SceneLoader.Instance.CurrentSceneType == ESceneType.Exploration && GameStateManager.Instance.IsExploring, 600));
-            System.Console.WriteLine("T zone1 " + sw.ElapsedMilliseconds + " f" + Time.frameCount);
             WalkUpTo(LevelGenerator.Instance.PropGenerator.ExitInteractables[0]);
             GameHost.Execute("Interact");
-            Assert.True(EngineHost.StepUntil(() => LevelGenerator.Instance.PropGenerator.NPCEvents.Count > 0 && GameStateManager.Instance.IsExploring, 600));
-            System.Console.WriteLine("T zone2 " + sw.ElapsedMilliseconds + " f" + Time.frameCount);
+            Assert.True(EngineHost.StepUntil(() => LevelGenerator.Instance.PropGenerator.NPCEvents.Count > 0 && !SceneLoader.Instance.IsLoading && GameStateManager.Instance.IsExploring, 600));
         }
 
         /// <summary>Puts the player a little below the object (as if it had walked there) and steps up to it.</summary>
@@ -96,9 +93,10 @@ namespace Game.Tests
         {
             PlayerMovementController.Instance.transform.position = target.transform.position + new Vector3(0f, -20f, 0f);
             EngineHost.Step(20);
-            GameHost.Execute("Move 0 1");
-            GameHost.Execute("wait 5");
-            GameHost.Execute("Cancel");
+            InputHost.Hold("Move", Vector2.up);
+            EngineHost.Step(5);
+            InputHost.Release("Move");
+            EngineHost.Step(2);
         }
 
         /// <summary>
@@ -132,7 +130,6 @@ namespace Game.Tests
 
             foreach (string command in new[] { "Navigate 0 1", "wait 30", "Confirm", "wait 60", "Confirm", "wait 60" })
                 GameHost.Execute(command);
-            System.Console.WriteLine("DBG " + npc.name + " | " + string.Join(" | ", GameHost.Screen()));
             Assert.True(GameStateManager.Instance.IsExploring);
             Assert.True(rewarded());
             Assert.True(interactable.WasUsedUp);

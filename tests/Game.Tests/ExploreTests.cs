@@ -276,7 +276,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheExitMonstersAndChestsAreReachableFromTheEntry()
+        public void TheExitMonstersChestsAndPropsAreReachableFromTheEntryAndPropsKeepTheirPlacementRequirements()
         {
             GeneratedMap map = StartRun();
             HashSet<Vector3Int> reached = new HashSet<Vector3Int> { map.EntryPosition };
@@ -302,6 +302,21 @@ namespace Game.Tests
             foreach (Interactable chest in map.ChestInteractables)
                 Assert.Contains(map.WorldPositionToDataPosition(chest.transform.position), reached);
             Assert.Contains(map.WorldPositionToDataPosition(LevelGenerator.Instance.PropGenerator.ExitInteractables[0].transform.position), reached);
+
+            // placement requirements: each placed prop (merchant, shrine, small events, breakables...) stands on reachable ground
+            // off the path, alone on its tile
+            List<GameObject> placed = LevelGenerator.Instance.PropGenerator.AllProps
+                .Where(p => p != null && p.GetComponent<PlacementRequirement>() != null && p.GetComponent<MonsterGroup>() == null).ToList();
+            Assert.Contains(placed, p => p.GetComponent<MerchantInteractable>() != null);
+            Assert.Contains(placed, p => p.GetComponent<SmallEventDialogueEventManager>() != null || p.GetComponent<LurkerDialogueEventManager>() != null);
+            List<Vector3Int> cells = placed.Select(p => map.WorldPositionToDataPosition(p.transform.position)).ToList();
+            Assert.Equal(cells.Count, cells.Distinct().Count());
+            foreach (Vector3Int cell in cells)
+            {
+                PositionData data = map.GetPositionDataViaDataPosition(cell);
+                Assert.True(data.IsGround() && !data.IsPath, cell.ToString());
+                Assert.Contains(cell, reached);
+            }
         }
     }
 }

@@ -96,7 +96,11 @@ namespace Game.Tests
             TestGame.Boot();
             EnterPilgrimsRest(true);
             ProgressManager.Instance.AddAetherCrystals(200);
-            Walk(-1f, 1f, 40);
+            GameObject witch = GameObject.Find("NPC_Witch");
+            Vector3 towards = (witch.transform.position - PlayerMovementController.Instance.transform.position).normalized;
+            InputHost.Hold("Move", new Vector2(towards.x, towards.y));
+            Assert.True(EngineHost.StepUntil(() => PlayerInteractionController.Instance.GetFocusedInteractable?.gameObject == witch, 300));
+            InputHost.Release("Move");
             Run("Interact", "wait 60", "Confirm", "wait 60");
             Assert.True(Shows("Soul Catcher"));
             Run("Confirm", "wait 30");

@@ -194,10 +194,17 @@ namespace Game.Tests
                 Run("CheatsUtilityControl", "Navigate 0 -1", "Navigate 0 -1", "Navigate 0 -1", "Confirm", "Navigate 1 0", "Navigate 1 0", "Navigate 1 0", "Confirm", "wait 30");
                 Assert.Equal(3, CombatController.Instance.PlayerAether.Aether.Fire);
 
+                // Choose Background shows the picked one alone
+                Cheat("Choose Background");
+                Pick(UIController.Instance.Cheats.CombatBackgroundSelection.MenuList, "Background Pilgrimage Path");
+                Assert.NotNull(GameObject.Find("Background Pilgrimage Path"));
+                Assert.Null(GameObject.Find("Background Pilgrim's Rest"));
+
                 // Export Setup writes the JSON file; the user edits an enemy's health in it
                 Run("CheatsUtilityControl", "Navigate 0 -1", "Confirm", "wait 10");
                 CombatRecordingSetup setup = CombatRecordingSetup.FromJson(File.ReadAllText(file));
                 Assert.Equal(3, setup.PlayerAether.Fire);
+                Assert.Equal(1, setup.BackgroundIndex);
                 Assert.Equal(CombatContent.EnemyMonsters[0].GetComponent<Monster>().ID, setup.EnemyMonsters[0].ID);
                 setup.EnemyMonsters[0].CurrentHealth = 5;
                 setup.PlayerAether.Water = 2;
@@ -285,7 +292,7 @@ namespace Game.Tests
             Run("Cancel", "Cancel", "Confirm", "wait 200");
             for (int i = 0; i < 3 && UIController.Instance.PostCombatMenu.IsOpen; i++)
                 Run("Confirm", "wait 120");
-            Assert.False(UIController.Instance.PostCombatMenu.IsOpen, string.Join("|", GameHost.Screen()));
+            Assert.False(UIController.Instance.PostCombatMenu.IsOpen);
 
             // Gain Equipment shows a new item; there the cheat menu picks another one and adds an affix to it
             Cheat("Gain Equipment");

@@ -706,13 +706,13 @@ public class LevelGenerator : MonoBehaviour, ISaveFile
         if (value >= 0)
         {
             internalSeed = (int.Parse(Seed) + value).ToString();
-            UnityEngine.Random.InitState(internalSeed.GetHashCode());
+            UnityEngine.Random.InitState(int.Parse(internalSeed));
         }
         else
         {
             internalSeed = (int.Parse(internalSeed) + 1).ToString();
         }
-        UnityEngine.Random.InitState(internalSeed.GetHashCode());
+        UnityEngine.Random.InitState(int.Parse(internalSeed));
         internalSeed = (int.Parse(internalSeed) + 1).ToString();
     }
 
