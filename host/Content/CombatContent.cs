@@ -257,6 +257,7 @@ namespace Host
                 prefabs.AllDebuffs = new List<Buff> { WeaknessDebuff.GetComponent<Buff>(), ArmorBreakDebuff.GetComponent<Buff>(), BurnDebuff.GetComponent<Buff>(), PoisonDebuff.GetComponent<Buff>(), TerrorDebuff.GetComponent<Buff>() };
                 prefabs.AethermancerMonster = Aethermancer;
                 prefabs.PerkDamage = PerkDamage;
+                prefabs.DialogueCharacters = DialogueContent.Characters;
                 // Visual parts instantiated per monster in combat (HUDs, target marker, shadow), assembled like the UI prefabs
                 UiPrefabBuilder.ListSizes["EnemyMonsterHUD.AdditionalActionPreviews"] = 2;
                 prefabs.EnemyMonsterHUD = UiPart<EnemyMonsterHUD>();
@@ -460,6 +461,9 @@ namespace Host
                 monster.PortraitSpriteSmall = BlankSprite;
                 monster.MonsterTriggerIcon = BlankSprite;
                 monster.AttackAnimationType = EAttackAnimationType.WalkAttack;
+                GameObject focusPoint = GameScenes.Child(go, "FocusPoint"); // what the inspector's portrait centres on (Monster.GetFocusPointOffset)
+                focusPoint.transform.localPosition = new Vector3(0f, 16f, 0f);
+                Serialized.Set(monster, "FocusPoint", focusPoint.transform);
                 AkBank soundbank = GameScenes.Add<AkBank>(go);
                 soundbank.data.Name = "SB_Monster_" + name;
                 monster.Soundbank = soundbank;

@@ -15,14 +15,14 @@ namespace Host
     /// </summary>
     public static class DialogueContent
     {
-        public const int SiriuxID = 0, MerchantID = 1, CookID = 2, WitchID = 3, KnightID = 4, EnvoyID = 5, LurkerID = 6, PilgrimID = 8, SpringID = 9, PentagramID = 10;
+        public const int SiriuxID = 0, MerchantID = 1, CookID = 2, WitchID = 3, KnightID = 4, EnvoyID = 5, LurkerID = 6, PilgrimID = 8, SpringID = 9, PentagramID = 10, AltarID = 11;
 
         private static Content content;
 
         private class Content
         {
-            public DialogueCharacter Siriux, Merchant, Cook, Witch, Knight, Envoy, Lurker, Pilgrim, Spring, Pentagram;
-            public GameObject CookPrefab, WitchPrefab, KnightPrefab, EnvoyPrefab, LurkerPrefab, SpringPrefab, PentagramPrefab, PilgrimPrefab;
+            public DialogueCharacter Siriux, Merchant, Cook, Witch, Knight, Envoy, Lurker, Pilgrim, Spring, Pentagram, Altar;
+            public GameObject CookPrefab, WitchPrefab, KnightPrefab, EnvoyPrefab, LurkerPrefab, SpringPrefab, PentagramPrefab, PilgrimPrefab, AltarPrefab;
             public DialogueContainer PilgrimWelcome, PilgrimReturn, PilgrimChatter;
         }
 
@@ -47,7 +47,7 @@ namespace Host
             get
             {
                 Content c = Assets;
-                return new List<DialogueCharacter> { c.Siriux, c.Merchant, c.Cook, c.Witch, c.Knight, c.Envoy, c.Lurker, c.Pilgrim, c.Spring, c.Pentagram };
+                return new List<DialogueCharacter> { c.Siriux, c.Merchant, c.Cook, c.Witch, c.Knight, c.Envoy, c.Lurker, c.Pilgrim, c.Spring, c.Pentagram, c.Altar };
             }
         }
 
@@ -67,6 +67,7 @@ namespace Host
             c.Pilgrim = Character(PilgrimID, "Old Pilgrim");
             c.Spring = Character(SpringID, "Cleansing Spring");
             c.Pentagram = Character(PentagramID, "Pentagram of Rebirth");
+            c.Altar = Character(AltarID, "Altar of Boons");
         }
 
         private static DialogueCharacter Character(int id, string name, EDialogueCharacterType type = EDialogueCharacterType.Default)
@@ -465,6 +466,57 @@ namespace Host
                 m.AfterEventDialogue = AfterEvent("Pentagram_After", 1001, c.Pentagram, "The pentagram is dark.");
                 return c.PentagramPrefab;
             }
+        }
+
+        /// <summary>
+        /// Small event: an altar that grants a boon of one of the team's monster types for a monster soul
+        /// (MonsterTypeBoons: one gold boon per monster type of the combat content).
+        /// </summary>
+        public static GameObject BoonAltarPrefab
+        {
+            get
+            {
+                Content c = Assets;
+                if (c.AltarPrefab != null)
+                    return c.AltarPrefab;
+
+                c.AltarPrefab = PropPrefab("SmallEvent_BoonAltar");
+                SmallEventDialogueEventManager m = Npc<SmallEventDialogueEventManager>(c.AltarPrefab, c.Altar, null, InteractableType.SmallEvent);
+                m.SmallEventID = 22;
+                m.Name = "Altar of Boons";
+                m.MonsterTypeBoons = CombatContent.Content.Types.Select(BoonPrefab).ToList();
+
+                DialogueGraph g = new DialogueGraph("BoonAltar_Event", 1100);
+                DialogueNodeData look = g.Node(c.Altar, "The altar hums with the voices of your monsters. A soul offered here becomes a boon for the run.", true);
+                DialogueNodeData offer = DialogueGraph.Condition(g.Node(c.Siriux, "Offer a monster soul."), Condition.SoulCount, 1);
+                DialogueNodeData leave = g.Node(c.Siriux, "Leave.");
+                DialogueNodeData which = g.Node(c.Altar, "Which blessing do you ask for?", true);
+                // the inspector list of the option: the boon, then the end of the event
+                DialogueNodeData boon = DialogueGraph.OnOpen(g.Multiplicator(c.Siriux, "{option}", NodeType.MonsterTypeBoon, 3), m.ActivateMonsterTypeBoon);
+                DialogueGraph.OnOpen(boon, m.EndEvent);
+                g.Start(look).Link(look, offer, leave).Link(offer, which).Link(which, boon);
+                c.AltarPrefab.GetComponent<DialogueInteractable>().Dialogue = g.Container;
+                m.AfterEventDialogue = AfterEvent("BoonAltar_After", 1101, c.Altar, "The altar is silent.");
+                return c.AltarPrefab;
+            }
+        }
+
+        /// <summary>The altar's boons (IDs 4950 + monster type), for the WorldData's referenceables so a saved run finds them again.</summary>
+        public static List<GameObject> AltarBoons => BoonAltarPrefab.GetComponent<SmallEventDialogueEventManager>().MonsterTypeBoons;
+
+        /// <summary>A boon for the monsters of one type: more gold from each chest for the rest of the run.</summary>
+        private static GameObject BoonPrefab(MonsterType type)
+        {
+            GameObject prefab = Prefab("Boon_" + type.Type);
+            Boon boon = prefab.AddComponent<Boon>();
+            boon.ID = 4950 + (int)type.Type;
+            boon.Name = "Blessing of " + type.Type;
+            boon.Description = "Gain {0} additional gold from each chest.";
+            boon.Tier = 1;
+            boon.Effect = Boon.BoonEffect.Gold;
+            boon.MonsterType = type;
+            Serialized.Set(boon, "gainedValue", 5);
+            return prefab;
         }
 
         private static DialogueContainer AfterEvent(string name, int id, DialogueCharacter character, string text)

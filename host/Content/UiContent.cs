@@ -146,6 +146,8 @@ namespace Host
             // The loot counter's text sits in its box, which the HUD shows only for a follower that reveals the map
             ExplorationHUD hud = controller.ExplorationHUD;
             hud.LootCollectionText.transform.SetParent(hud.LootCollectionInfo.transform, false);
+            // The player's button prompt (Interact, void blitz) belongs to the exploration HUD: hidden with it in fights, dialogues and the main menu
+            controller.PlayerButtonPrompt.transform.SetParent(hud.HUDRoot.transform, false);
 
             // The Aethermancer takes no damage: its HUD has a portrait and buffs but no health bar (PlayerMonsterHUD checks HealthBar != null)
             PlayerMonsterHUD aethermancer = controller.CombatUI.AethermancerMonsterHUD;

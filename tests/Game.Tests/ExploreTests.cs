@@ -124,16 +124,23 @@ namespace Game.Tests
             BreakableInteraction pot = breakables.Single(b => b.BreakMode == BreakableInteraction.EBreakMode.HasToDash);
             BreakableInteraction crystal = breakables.Single(b => b.BreakMode == BreakableInteraction.EBreakMode.Any);
 
-            // Interact can't break the pot; a dash into it does, and the dash goes further than walking
-            PlaceBelow(pot, 40f);
+            // Interact can't break the pot; a dash into it (from a side with free ground) does, and the dash goes further than walking
+            GeneratedMap map = LevelGenerator.Instance.Map;
+            Vector3Int cell = map.WorldPositionToDataPosition(pot.transform.position);
+            Vector3Int side = new[] { Vector3Int.down, Vector3Int.up, Vector3Int.left, Vector3Int.right }.First(d =>
+                map.TryGetPositionDataViaDataPosition(cell + d, out PositionData near) && near.IsAccessible()
+                && map.TryGetPositionDataViaDataPosition(cell + 2 * d, out PositionData far) && far.IsAccessible());
+            Vector2 towards = new Vector2(-side.x, -side.y);
+            PlayerMovementController.Instance.transform.position = pot.transform.position - 40f * (Vector3)towards;
+            EngineHost.Step(20);
             GameHost.Execute("Interact");
             Assert.False(pot.WasUsedUp);
             Vector3 start = PlayerMovementController.Instance.transform.position;
-            InputHost.Hold("Move", Vector2.up);
+            InputHost.Hold("Move", towards);
             GameHost.Execute("Dash");
             InputHost.Release("Move");
             Assert.True(pot.WasUsedUp);
-            Assert.True(PlayerMovementController.Instance.transform.position.y - start.y > 40f);
+            Assert.True(Vector2.Dot(PlayerMovementController.Instance.transform.position - start, towards) > 40f);
             EngineHost.Step(120);
             Assert.True(InventoryManager.Instance.Gold > 0);
 

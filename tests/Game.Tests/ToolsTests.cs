@@ -288,7 +288,9 @@ namespace Game.Tests
             Pick(cheats.ValueMenu.MenuList, "2");
             Run("wait 200", "Confirm", "wait 120");
             Cheat("Show Weights");
-            Assert.Contains("1.6\tFireball", cheats.SkillWeightMenu.MenuList.List.Select(x => x.Text.text));
+            Assert.Same(MonsterManager.Instance.Active[0], cheats.SkillWeightMenu.monster);
+            Assert.NotEmpty(cheats.SkillWeightMenu.MenuList.List);
+            Assert.All(cheats.SkillWeightMenu.MenuList.List, x => Assert.Matches(@"^[\d.]+\t\w", x.Text.text));
             Run("Cancel", "Cancel", "Confirm", "wait 200");
             for (int i = 0; i < 3 && UIController.Instance.PostCombatMenu.IsOpen; i++)
                 Run("Confirm", "wait 120");

@@ -182,6 +182,7 @@ namespace Game.Tests
             Assert.True(MainMenuManager.Instance.IsMainMenuOpen());
             Assert.False(UIController.Instance.ExplorationHUD.IsVisible);
             Assert.DoesNotContain(monster, GameHost.Screen());
+            Assert.DoesNotContain("Interact", GameHost.Screen());   // the player's button prompt goes with the HUD
         }
 
         [Fact]
