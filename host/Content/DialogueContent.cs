@@ -281,7 +281,7 @@ namespace Host
                 DialogueNodeData spiceAnswer = g.Node(c.Cook, "Ha! Fire-blooded ones always ask for more. I fed {int_2_5} of them today.");
                 g.Start(offer).Link(offer, feed, spicy, refuse).Link(feed, who).Link(who, monster).Link(spicy, spiceAnswer);
                 c.CookPrefab.GetComponent<DialogueInteractable>().Dialogue = g.Container;
-                m.AfterEventDialogue = AfterEvent("Cook_After", 401, c.Cook, "The pot is empty. Safe travels!");
+                m.AfterEventDialogue = AfterEvent("Cook_After", 401, c.Cook, "The pot is empty. Safe travels!", "I cooked for {int_12_48} travellers today.");
                 return c.CookPrefab;
             }
         }
@@ -305,7 +305,7 @@ namespace Host
                 DialogueNodeData memento = DialogueGraph.OnOpen(g.Node(c.Siriux, "Give me the blank memento."), m.GrantBlankMemento);
                 g.Start(offer).Link(offer, exp, memento);
                 c.WitchPrefab.GetComponent<DialogueInteractable>().Dialogue = g.Container;
-                m.AfterEventDialogue = AfterEvent("Witch_After", 501, c.Witch, "The whispers are quiet now.");
+                m.AfterEventDialogue = AfterEvent("Witch_After", 501, c.Witch, "The whispers are quiet now.", "Still, {int_12_48} souls wait for you.");
                 return c.WitchPrefab;
             }
         }
@@ -331,7 +331,7 @@ namespace Host
                 DialogueNodeData equipment = DialogueGraph.OnOpen(g.Multiplicator(c.Siriux, "{option}", NodeType.EquipmentAny, 3), m.GainNewEquipment);
                 g.Start(offer).Link(offer, armoury, gold).Link(armoury, pick).Link(pick, equipment);
                 c.KnightPrefab.GetComponent<DialogueInteractable>().Dialogue = g.Container;
-                m.AfterEventDialogue = AfterEvent("Knight_After", 601, c.Knight, "May your blade stay sharp.");
+                m.AfterEventDialogue = AfterEvent("Knight_After", 601, c.Knight, "May your blade stay sharp.", "I have seen {int_12_48} Aethermancers pass.");
                 return c.KnightPrefab;
             }
         }
@@ -357,7 +357,7 @@ namespace Host
                 DialogueNodeData artifact = DialogueGraph.OnOpen(g.Multiplicator(c.Siriux, "{option}", NodeType.Consumables, 3), m.GainExtraArtifact);
                 g.Start(offer).Link(offer, artifacts, gold).Link(artifacts, pick).Link(pick, artifact);
                 c.EnvoyPrefab.GetComponent<DialogueInteractable>().Dialogue = g.Container;
-                m.AfterEventDialogue = AfterEvent("Envoy_After", 701, c.Envoy, "The roads call me elsewhere.");
+                m.AfterEventDialogue = AfterEvent("Envoy_After", 701, c.Envoy, "The roads call me elsewhere.", "The next town is {int_12_48} leagues away.");
                 return c.EnvoyPrefab;
             }
         }
@@ -519,10 +519,12 @@ namespace Host
             return prefab;
         }
 
-        private static DialogueContainer AfterEvent(string name, int id, DialogueCharacter character, string text)
+        /// <summary>What an NPC says once its event is over: its lines in a row (a random insert like {int_12_48} works on the lines after the first).</summary>
+        private static DialogueContainer AfterEvent(string name, int id, DialogueCharacter character, params string[] lines)
         {
             DialogueGraph g = new DialogueGraph(name, id, canBeRepeated: true);
-            g.Start(g.Node(character, text));
+            DialogueNodeData[] nodes = lines.Select(line => g.Node(character, line)).ToArray();
+            g.Start(nodes[0]).Chain(nodes);
             return g.Container;
         }
 

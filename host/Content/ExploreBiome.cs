@@ -122,6 +122,7 @@ namespace Host
                 new TilemapLevelBiome.SmallEventOption { Prop = DialogueContent.SpringPrefab, Weight = 1, Limit = 1 },
                 new TilemapLevelBiome.SmallEventOption { Prop = DialogueContent.PentagramPrefab, Weight = 1, Limit = 1 },
                 new TilemapLevelBiome.SmallEventOption { Prop = DialogueContent.LurkerPrefab, Weight = 1, Limit = 1 },
+                new TilemapLevelBiome.SmallEventOption { Prop = DialogueContent.BoonAltarPrefab, Weight = 1, Limit = 1 },
             };
 
             MonsterEncounterSet encounters = ScriptableObject.CreateInstance<MonsterEncounterSet>();

@@ -52,6 +52,7 @@ namespace Host
                 boons.Add(prefab);
             }
             worldData.Referenceables.AddRange(boons);
+            worldData.Referenceables.AddRange(DialogueContent.AltarBoons);
             return boons;
         }
 

@@ -57,7 +57,6 @@ namespace UnityEngine
         public static event LogCallback logMessageReceivedThreaded;
         public static event Action quitting;
         public static event Func<bool> wantsToQuit;
-        public static event Action<bool> focusChanged;
         public static event Action lowMemory;
 
         internal static void ClearEvents()
@@ -66,7 +65,6 @@ namespace UnityEngine
             logMessageReceivedThreaded = null;
             quitting = null;
             wantsToQuit = null;
-            focusChanged = null;
             lowMemory = null;
         }
 
@@ -86,7 +84,6 @@ namespace UnityEngine
             return true;
         }
         internal static void RaiseQuitting() { Action q = quitting; if (q != null) q(); }
-        internal static void RaiseFocusChanged(bool focus) { Action<bool> f = focusChanged; if (f != null) f(focus); }
 
         public static string persistentDataPath
         {

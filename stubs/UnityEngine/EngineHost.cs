@@ -286,19 +286,5 @@ namespace UnityEngine
                 catch (Exception e) { Debug.LogException(e); }
             }
         }
-
-        // Sends OnApplicationFocus(focus) to scripts and raises Application.focusChanged.
-        public static void SetFocus(bool focus)
-        {
-            Application.isFocused = focus;
-            Lifecycle.Broadcast("OnApplicationFocus", focus);
-            Application.RaiseFocusChanged(focus);
-        }
-
-        // Names a layer (LayerMask.NameToLayer/LayerToName), as the project's tag manager would.
-        public static void SetLayerName(int layer, string name)
-        {
-            if (layer >= 0 && layer < 32) LayerMask.s_LayerNames[layer] = name;
-        }
     }
 }

@@ -59,6 +59,8 @@ namespace UnityEngine
         RandomColor = 4
     }
 
+    // As in Unity, a particle system always comes with its renderer.
+    [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         #region Curves and gradients

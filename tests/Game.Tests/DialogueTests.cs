@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Host;
 using UnityEngine;
@@ -102,7 +103,7 @@ namespace Game.Tests
         /// <summary>
         /// Job 2 in a run: the second zone's NPC event (the generation picks the Witch, Knight, Cook or Envoy) talks with its tier's
         /// values filled in; its last option (Navigate up wraps to it) is its refusal reward, which the event manager grants; the
-        /// event ends: the NPC is used up and speaks its after-event line.
+        /// event ends: the NPC is used up and speaks its after-event line, whose second line has its random insert filled in.
         /// </summary>
         [Fact]
         public void TheRunsNpcEventGivesItsRewardAndThenSpeaksItsAfterEventLine()
@@ -135,9 +136,18 @@ namespace Game.Tests
             Assert.True(interactable.WasUsedUp);
             Assert.Same(npc.AfterEventDialogue, interactable.Dialogue);
 
+            // its after-event lines: the second has a random insert {int_12_48}, a number of that range is put in its place
             GameHost.Execute("Interact");
             EngineHost.Step(60);
-            Assert.True(Shows(npc.AfterEventDialogue.DialogueNodeData[0].DialogueText));
+            List<DialogueNodeData> after = npc.AfterEventDialogue.DialogueNodeData;
+            Assert.True(Shows(after[0].DialogueText));
+            GameHost.Execute("Confirm");
+            EngineHost.Step(60);
+            string text = after[1].DialogueText, prefix = text.Substring(0, text.IndexOf("{int_12_48}"));
+            string shown = GameHost.Screen().Single(x => x.StartsWith(prefix)).Substring(prefix.Length);
+            string number = new string(shown.TakeWhile(char.IsDigit).ToArray());
+            Assert.InRange(int.Parse(number), 12, 48);
+            Assert.Equal(text.Substring(text.IndexOf('}') + 1), shown.Substring(number.Length));
         }
 
         /// <summary>A node's condition decides whether it is offered: the pentagram's rebirth option needs 10 gold.</summary>
