@@ -179,6 +179,12 @@ namespace Host
                 // the second zone has an aether spring
                 if (section == 1)
                     bubble.AreaPurposesToSpawn.Add(new AreaPurposeSettings { Placement = AreaPurposeSettings.RoomType.Default, Purposes = new List<TilemapArea.TilemapAreaPurpose> { TilemapArea.TilemapAreaPurpose.AetherSpring } });
+                // the first zone has a secret room (a premade area, found by the follower monster)
+                if (section == 0)
+                {
+                    bubble.AreaPurposesToSpawn.Insert(0, new AreaPurposeSettings { Placement = AreaPurposeSettings.RoomType.Default, Purposes = new List<TilemapArea.TilemapAreaPurpose> { TilemapArea.TilemapAreaPurpose.Secret } });
+                    ExploreSecretRoom.AddTo(bubble, meadow, Layout);
+                }
                 if (section == 0)
                     bubble.AreaPurposesToSpawn.Add(new AreaPurposeSettings { Placement = AreaPurposeSettings.RoomType.Entry, Purposes = new List<TilemapArea.TilemapAreaPurpose> { TilemapArea.TilemapAreaPurpose.MonsterShrine } });
                 // small events (spring, pentagram, Lurker), each in an area of its own: two in the first zone, one in the second

@@ -325,5 +325,23 @@ namespace Game.Tests
                 Assert.Contains(cell, reached);
             }
         }
+
+        [Fact]
+        public void TheFollowerMonsterFindsTheSecretRoomAndItsContentAppears()
+        {
+            GeneratedMap map = StartRun();
+            SecretRoomInteractable room = (SecretRoomInteractable)Assert.Single(map.SecretRoomInteractables);
+            GameObject treasure = LevelGenerator.Instance.PropGenerator.AllProps.Single(p => p != null && p.name.StartsWith("Treasure"));
+            GameObject bush = LevelGenerator.Instance.PropGenerator.AllProps.Single(p => p != null && p.name.StartsWith("Bush"));
+            Assert.True(map.AllAreas.Single(a => a.IsPremadeArea).IsSinglePurpose(TilemapArea.TilemapAreaPurpose.Secret));
+            Assert.False(treasure.activeSelf);
+
+            PlaceBelow(room, 40f);
+            EngineHost.Step(120);
+
+            Assert.True(room.WasUsedUp);
+            Assert.True(treasure.activeSelf);
+            Assert.False(bush.activeSelf);
+        }
     }
 }
