@@ -17,7 +17,7 @@ namespace Host
         private static TilemapLevelBiome biome;
 
         /// <summary>The generator's marker tiles (layout prefabs are painted with them).</summary>
-        public static Tile WalkableTile, NonwalkableTile, EncounterGroundTile, MandatoryLootTile, OptionalLootTile;
+        public static Tile WalkableTile, NonwalkableTile, EncounterGroundTile, MandatoryLootTile, OptionalLootTile, HeightTile;
 
         /// <summary>Forgets the content of an earlier boot.</summary>
         public static void Reset()
@@ -77,6 +77,7 @@ namespace Host
                 EncounterGroundTile = Blank("EncounterGroundTile");
                 MandatoryLootTile = Blank("MandatoryLootTile");
                 OptionalLootTile = Blank("OptionalLootTile");
+                HeightTile = Blank("HeightTile");
             }
 
             TilemapTerrain grass = Terrain("Grass", TileTerrainType.Grass);
@@ -249,12 +250,17 @@ namespace Host
                 connection.WestPathPositions.Add(new Vector3Int(i, middle, 0));
             }
 
-            // No heights: every height variant is the same tilemap, which only marks where monsters (layer 0) and loot (layer 1) go
+            // Every height variant is the same tilemap (no height reaches a connection, so any neighbours fit): it marks the plateau, where monsters (layer 0) and loot (layer 1) go
             GameObject heights = GameScenes.Child(prefab, "Heights");
             Tilemap heightTilemap = GameScenes.Add<Tilemap>(heights);
             for (int x = 4; x <= 8; x++)
                 for (int y = 15; y <= 19; y++)
                     heightTilemap.SetTile(new Vector3Int(x, y, 0), EncounterGroundTile);
+            // a raised plateau (6x6) in the north-east quarter, off the paths, the monsters and the loot (not in premade rooms)
+            if (!shape.StartsWith("Secret"))
+                for (int x = 16; x <= 21; x++)
+                    for (int y = 15; y <= 20; y++)
+                        heightTilemap.SetTile(new Vector3Int(x, y, 0), HeightTile);
             heightTilemap.SetTile(new Vector3Int(18, 6, 1), MandatoryLootTile);
             heightTilemap.SetTile(new Vector3Int(6, 6, 1), OptionalLootTile);
             TilemapHeightData heightData = GameScenes.Add<TilemapHeightData>(heights);

@@ -38,9 +38,11 @@ namespace Host
             generator.EncounterGroundTile = ExploreBiome.EncounterGroundTile;
             generator.MandatoryLootTile = ExploreBiome.MandatoryLootTile;
             generator.OptionalLootTile = ExploreBiome.OptionalLootTile;
+            generator.HeightTile = ExploreBiome.HeightTile;
             generator.ClusterTiles = new List<TileBase>();
             ExploreBiome.FillTiles(stairs);
-            stairs.clusterTiles = new List<Tile>();
+            // the stair placer marks ground (0) and height (1) clusters with these
+            stairs.clusterTiles = new List<Tile> { ExploreBiome.Blank("GroundCluster"), ExploreBiome.Blank("HeightCluster") };
             stairs.StairPrefabs = new List<GameObject>();
             ExploreBiome.FillTiles(tiler);
             ExploreBiome.FillTiles(chunks);
@@ -94,6 +96,9 @@ namespace Host
             heightSwitch.InnerCollider = GameScenes.Add<PolygonCollider2D>(GameScenes.Child(colliders, "Inner"));
             heightSwitch.PropFenceCollider = GameScenes.Add<PolygonCollider2D>(GameScenes.Child(colliders, "PropFence"));
             heightSwitch.InnerTransitionCollider = GameScenes.Add<PolygonCollider2D>(GameScenes.Child(colliders, "InnerTransition"));
+            // the player's height switches which of them block: the ground side of the heights or the rims of their tops
+            heightSwitch.GroundCollider = heightSwitch.HeightGroundCollider;
+            heightSwitch.HeightCollider = heightSwitch.HeightTopCollider;
             heightSwitch.BorderCollider = GameScenes.Add<EdgeCollider2D>(GameScenes.Child(colliders, "Border"));
             heightSwitch.BorderStartCollider = GameScenes.Add<EdgeCollider2D>(GameScenes.Child(colliders, "BorderStart"));
             heightSwitch.BorderColliderDuplicate = GameScenes.Add<EdgeCollider2D>(GameScenes.Child(colliders, "BorderDuplicate"));

@@ -343,5 +343,31 @@ namespace Game.Tests
             Assert.True(treasure.activeSelf);
             Assert.False(bush.activeSelf);
         }
+
+        [Fact]
+        public void TheLevelHasHeightsAndDashingOffOneDropsThePlayerToTheGround()
+        {
+            GeneratedMap map = StartRun();
+            List<Vector3Int> heights = map.GetAllDataPositions().Where(p => map.GetPositionDataViaDataPosition(p).IsHeight()).ToList();
+            Assert.NotEmpty(heights);
+            Assert.Contains(map.AllClusters, cluster => cluster.Level == 1);
+
+            // stand on the south edge of a plateau (height tiles are drawn two tiles up) and dash south off it
+            PlayerMovementController player = PlayerMovementController.Instance;
+            Vector3Int edge = heights.First(p => !map.GetPositionDataViaDataPosition(p + Vector3Int.down).IsHeight());
+            Vector3 top = map.DataPositionToWorldPosition(edge) + player.HeightTileOffset * map.scale * Vector3.up;
+            player.transform.position = new Vector3(top.x, top.y, player.HeightZ);
+            EngineHost.Step(5);
+            Assert.True(player.IsOnHeight);
+            InputHost.Hold("Move", Vector2.down);
+            GameHost.Execute("Dash");
+            InputHost.Release("Move");
+            EngineHost.Step(60);
+            Assert.False(player.IsFalling);
+            Assert.False(player.IsOnHeight);
+            Assert.True(player.transform.position.y < top.y - 3 * map.scale);
+            Assert.True(HeightColliderSwitch.Instance.GroundCollider.enabled);
+            Assert.False(HeightColliderSwitch.Instance.HeightCollider.enabled);
+        }
     }
 }
