@@ -41,11 +41,6 @@ namespace UnityEngine.InputSystem
             {
                 return InputAction.ConvertValue<TValue>(m_Value);
             }
-
-            public bool ReadValueAsButton()
-            {
-                return InputAction.ConvertValue<float>(m_Value) >= 0.5f;
-            }
         }
 
         internal string m_Name;
@@ -87,7 +82,6 @@ namespace UnityEngine.InputSystem
         public InputActionMap actionMap => m_ActionMap;
         public bool enabled => m_Enabled;
         public InputActionPhase phase => m_Phase;
-        public InputControl activeControl => m_ActiveControl;
         public ReadOnlyArray<InputBinding> bindings => new ReadOnlyArray<InputBinding>(m_Bindings.ToArray());
 
         /// <summary>True in the frame in which the action was performed.</summary>
@@ -130,21 +124,6 @@ namespace UnityEngine.InputSystem
         public bool IsPressed()
         {
             return m_Enabled && (m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed);
-        }
-
-        public bool WasPressedThisFrame()
-        {
-            return m_PressedFrame == InputHost.CurrentFrame;
-        }
-
-        public bool WasReleasedThisFrame()
-        {
-            return m_ReleasedFrame == InputHost.CurrentFrame;
-        }
-
-        public bool WasPerformedThisFrame()
-        {
-            return m_PerformedFrame == InputHost.CurrentFrame;
         }
 
         public override string ToString()

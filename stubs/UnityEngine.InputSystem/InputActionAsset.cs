@@ -12,7 +12,6 @@ namespace UnityEngine.InputSystem
         internal readonly List<InputActionMap> m_ActionMaps = new List<InputActionMap>();
         internal readonly List<InputControlScheme> m_ControlSchemes = new List<InputControlScheme>();
 
-        public ReadOnlyArray<InputActionMap> actionMaps => new ReadOnlyArray<InputActionMap>(m_ActionMaps.ToArray());
         public ReadOnlyArray<InputControlScheme> controlSchemes => new ReadOnlyArray<InputControlScheme>(m_ControlSchemes.ToArray());
         public InputBinding? bindingMask { get; set; }
         public ReadOnlyArray<InputDevice>? devices { get; set; }
@@ -274,22 +273,5 @@ namespace UnityEngine.InputSystem
     /// <summary>Building maps and actions in code, as Unity's InputActionSetupExtensions.</summary>
     public static class InputActionSetupExtensions
     {
-        public static InputActionMap AddActionMap(this InputActionAsset asset, string name)
-        {
-            InputActionMap map = new InputActionMap(name);
-            map.m_Asset = asset;
-            asset.m_ActionMaps.Add(map);
-            return map;
-        }
-
-        public static InputAction AddAction(this InputActionMap map, string name, InputActionType type = InputActionType.Value, string binding = null, string interactions = null, string processors = null, string groups = null, string expectedControlType = null)
-        {
-            InputAction action = map.AddActionInternal(name, type, expectedControlType, Guid.Empty);
-            if (!string.IsNullOrEmpty(binding))
-            {
-                action.m_Bindings.Add(new InputBinding { path = binding, interactions = interactions, processors = processors, groups = groups, action = name });
-            }
-            return action;
-        }
     }
 }

@@ -91,9 +91,8 @@ namespace UnityEngine.InputSystem.Switch
 
 namespace UnityEngine.InputSystem.LowLevel
 {
-    /// <summary>Input state bookkeeping: the count of input updates run so far.</summary>
+    /// <summary>The Input System's low-level namespace, which the game imports; no member is used.</summary>
     public static class InputState
     {
-        public static uint updateCount => (uint)System.Math.Max(0, InputHost.CurrentFrame);
     }
 }

@@ -66,21 +66,6 @@ namespace UnityEngine.InputSystem
             pendingTyping.Add(new KeyValuePair<string, bool>(characters ?? string.Empty, submit));
         }
 
-        /// <summary>Names of the actions enabled right now ("Map/Action"), for the host's help output.</summary>
-        public static List<string> EnabledActionNames()
-        {
-            List<string> names = new List<string>();
-            foreach (InputAction action in enabledActions)
-            {
-                string name = action.actionMap != null ? action.actionMap.name + "/" + action.name : action.name;
-                if (!names.Contains(name))
-                {
-                    names.Add(name);
-                }
-            }
-            return names;
-        }
-
         /// <summary>Forgets all actions, pending presses and device state (between test runs).</summary>
         public static void Reset()
         {

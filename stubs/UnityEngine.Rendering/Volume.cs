@@ -61,16 +61,6 @@ namespace UnityEngine.Rendering
 
         [Range(0f, 1f)] public float weight = 1f;
 
-        public VolumeProfile sharedProfile
-        {
-            get { return sharedProfileField; }
-            set
-            {
-                sharedProfileField = value;
-                instanceProfile = null;
-            }
-        }
-
         /// <summary>As in SRP: reading gives this volume its own copy of the shared profile; setting replaces it.</summary>
         public VolumeProfile profile
         {

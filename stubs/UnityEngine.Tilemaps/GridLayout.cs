@@ -34,24 +34,9 @@ namespace UnityEngine
             return new Vector3Int(FloorDiv(localPosition.x, step.x), FloorDiv(localPosition.y, step.y), FloorDiv(localPosition.z, step.z));
         }
 
-        public Vector3 CellToWorld(Vector3Int cellPosition)
-        {
-            return transform.TransformPoint(CellToLocal(cellPosition));
-        }
-
-        public Vector3Int WorldToCell(Vector3 worldPosition)
-        {
-            return LocalToCell(transform.InverseTransformPoint(worldPosition));
-        }
-
         public Vector3 GetCellCenterLocal(Vector3Int position)
         {
             return CellToLocal(position) + Vector3.Scale(CellAnchor(), cellSize);
-        }
-
-        public Vector3 GetCellCenterWorld(Vector3Int position)
-        {
-            return transform.TransformPoint(GetCellCenterLocal(position));
         }
 
         private static int FloorDiv(float value, float step)

@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         public virtual Type m_NeighborType => typeof(TilingRuleOutput.Neighbor);
         public virtual int m_RotationAngle => 90;
-        public int m_RotationCount => 360 / m_RotationAngle;
 
         public Sprite m_DefaultSprite;
         public GameObject m_DefaultGameObject;
@@ -50,12 +49,9 @@ namespace UnityEngine
             public int m_Id;
             public Sprite[] m_Sprites = new Sprite[1];
             public GameObject m_GameObject;
-            public float m_MinAnimationSpeed = 1f;
-            public float m_MaxAnimationSpeed = 1f;
             public float m_PerlinScale = 0.5f;
             public OutputSprite m_Output = OutputSprite.Single;
             public Tile.ColliderType m_ColliderType = Tile.ColliderType.Sprite;
-            public Transform m_RandomTransform;
         }
 
         [Serializable]

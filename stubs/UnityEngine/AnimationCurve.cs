@@ -80,15 +80,6 @@ namespace UnityEngine
             Sort();
             return m_Keys.IndexOf(key);
         }
-        public int MoveKey(int index, Keyframe key)
-        {
-            m_Keys.RemoveAt(index);
-            m_Keys.Add(key);
-            Sort();
-            return m_Keys.IndexOf(key);
-        }
-        public void RemoveKey(int index) { m_Keys.RemoveAt(index); }
-        public void ClearKeys() { m_Keys.Clear(); }
 
         public float Evaluate(float time)
         {
@@ -128,16 +119,6 @@ namespace UnityEngine
                 }
             }
             return last.value;
-        }
-
-        public void SmoothTangents(int index, float weight)
-        {
-            if (index <= 0 || index >= m_Keys.Count - 1) return;
-            Keyframe prev = m_Keys[index - 1], k = m_Keys[index], next = m_Keys[index + 1];
-            float slope = (next.value - prev.value) / Mathf.Max(0.0001f, next.time - prev.time);
-            k.inTangent = slope;
-            k.outTangent = slope;
-            m_Keys[index] = k;
         }
 
         public static AnimationCurve Constant(float timeStart, float timeEnd, float value) { return Linear(timeStart, value, timeEnd, value); }

@@ -7,13 +7,6 @@ namespace UnityEngine
     {
         [SerializeField] private AnimationClip[] clips = new AnimationClip[0];
 
-        /// <summary>The clips of the controller's states; a state has the name of its clip.</summary>
-        public AnimationClip[] animationClips
-        {
-            get { return (AnimationClip[])clips.Clone(); }
-            set { clips = value != null ? (AnimationClip[])value.Clone() : new AnimationClip[0]; }
-        }
-
         internal AnimationClip FindClip(string stateName)
         {
             foreach (AnimationClip clip in clips)
@@ -34,8 +27,6 @@ namespace UnityEngine
         public float length { get; internal set; }
         public float speed { get; internal set; }
         public bool loop { get; internal set; }
-
-        public bool IsName(string name) => name == stateName || Animator.StringToHash(name) == shortNameHash || name == "Base Layer." + stateName;
     }
 
     public class Animator : Behaviour
@@ -94,21 +85,6 @@ namespace UnityEngine
         }
 
         private float StateLength => stateClip != null ? stateClip.length : 1f;
-
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
-        {
-            float length = StateLength;
-            return new AnimatorStateInfo
-            {
-                stateName = stateName,
-                shortNameHash = StringToHash(stateName),
-                fullPathHash = StringToHash("Base Layer." + stateName),
-                normalizedTime = length > 0f ? stateTime / length : 1f,
-                length = length,
-                speed = speed,
-                loop = stateClip != null && stateClip.isLooping
-            };
-        }
 
         /// <summary>Advances the current state by deltaTime (scaled by speed) and fires its clip's events.</summary>
         public void Update(float deltaTime)

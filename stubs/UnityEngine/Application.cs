@@ -95,40 +95,13 @@ namespace UnityEngine
             }
         }
         public static string dataPath { get { return Path.Combine(Directory.GetCurrentDirectory(), "Data"); } }
-        public static string streamingAssetsPath { get { return Path.Combine(dataPath, "StreamingAssets"); } }
-        public static string temporaryCachePath
-        {
-            get
-            {
-                string p = Path.Combine(Path.GetTempPath(), "game-cache");
-                Directory.CreateDirectory(p);
-                return p;
-            }
-        }
-        public static string consoleLogPath { get { return ""; } }
 
         public static string version { get { return EngineHost.ApplicationVersion; } }
-        public static string productName { get { return EngineHost.ProductName; } }
-        public static string companyName { get { return EngineHost.CompanyName; } }
         public static string identifier { get { return "com." + EngineHost.CompanyName + "." + EngineHost.ProductName; } }
-        public static string unityVersion { get { return "2022.3.0f1"; } }
-        public static string buildGUID { get { return "00000000000000000000000000000000"; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
-        public static bool isBatchMode { get { return true; } }
-        public static bool isMobilePlatform { get { return false; } }
-        public static bool isConsolePlatform { get { return false; } }
         public static bool isFocused { get; internal set; } = true;
-        public static bool runInBackground { get; set; } = true;
-        public static bool genuine { get { return true; } }
-        public static bool genuineCheckAvailable { get { return false; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
         public static SystemLanguage systemLanguage { get { return EngineHost.SystemLanguage; } }
-        public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
-        public static int targetFrameRate { get; set; } = -1;
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static string absoluteURL { get { return ""; } }
-        public static bool isLoadingLevel { get { return false; } }
 
         public static void Quit() { Quit(0); }
         public static void Quit(int exitCode)

@@ -23,16 +23,6 @@ namespace UnityEngine
             set { m_AllowSceneActivation = value; }
         }
 
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (m_IsDone) value(this);
-                else m_Completed += value;
-            }
-            remove { m_Completed -= value; }
-        }
-
         internal void Complete()
         {
             if (m_IsDone) return;

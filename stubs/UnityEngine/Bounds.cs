@@ -34,12 +34,6 @@ namespace UnityEngine
             extents += new Vector3(amount, amount, amount);
         }
         public void Expand(Vector3 amount) { extents += amount * .5f; }
-        public bool Intersects(Bounds bounds)
-        {
-            return (min.x <= bounds.max.x) && (max.x >= bounds.min.x) &&
-                (min.y <= bounds.max.y) && (max.y >= bounds.min.y) &&
-                (min.z <= bounds.max.z) && (max.z >= bounds.min.z);
-        }
         public bool Contains(Vector3 point)
         {
             Vector3 mn = min, mx = max;
@@ -50,7 +44,6 @@ namespace UnityEngine
             Vector3 mn = min, mx = max;
             return new Vector3(Mathf.Clamp(point.x, mn.x, mx.x), Mathf.Clamp(point.y, mn.y, mx.y), Mathf.Clamp(point.z, mn.z, mx.z));
         }
-        public float SqrDistance(Vector3 point) { return (ClosestPoint(point) - point).sqrMagnitude; }
 
         public static bool operator ==(Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
         public static bool operator !=(Bounds lhs, Bounds rhs) { return !(lhs == rhs); }

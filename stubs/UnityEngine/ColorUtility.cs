@@ -19,46 +19,10 @@ namespace UnityEngine
             { "aqua", new Color32(0, 255, 255, 255) }, { "magenta", new Color32(255, 0, 255, 255) },
         };
 
-        public static bool TryParseHtmlString(string htmlString, out Color color)
-        {
-            color = new Color(1f, 1f, 1f, 1f);
-            if (string.IsNullOrEmpty(htmlString)) return false;
-            if (htmlString[0] != '#')
-            {
-                Color32 named;
-                if (s_Named.TryGetValue(htmlString, out named)) { color = named; return true; }
-                return false;
-            }
-            string hex = htmlString.Substring(1);
-            uint v;
-            if (!uint.TryParse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out v)) return false;
-            byte r, g, b, a = 255;
-            switch (hex.Length)
-            {
-                case 3:
-                    r = (byte)(((v >> 8) & 0xF) * 17); g = (byte)(((v >> 4) & 0xF) * 17); b = (byte)((v & 0xF) * 17); break;
-                case 4:
-                    r = (byte)(((v >> 12) & 0xF) * 17); g = (byte)(((v >> 8) & 0xF) * 17); b = (byte)(((v >> 4) & 0xF) * 17); a = (byte)((v & 0xF) * 17); break;
-                case 6:
-                    r = (byte)((v >> 16) & 0xFF); g = (byte)((v >> 8) & 0xFF); b = (byte)(v & 0xFF); break;
-                case 8:
-                    r = (byte)((v >> 24) & 0xFF); g = (byte)((v >> 16) & 0xFF); b = (byte)((v >> 8) & 0xFF); a = (byte)(v & 0xFF); break;
-                default:
-                    return false;
-            }
-            color = new Color32(r, g, b, a);
-            return true;
-        }
-
         public static string ToHtmlStringRGB(Color color)
         {
             Color32 c = color;
             return string.Format("{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b);
-        }
-        public static string ToHtmlStringRGBA(Color color)
-        {
-            Color32 c = color;
-            return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
         }
     }
 }

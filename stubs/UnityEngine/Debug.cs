@@ -58,9 +58,6 @@ namespace UnityEngine
         }
 
         static readonly ILogger s_Logger = new Logger(new DefaultHandler());
-        public static ILogger unityLogger { get { return s_Logger; } }
-        public static bool isDebugBuild { get { return EngineHost.IsDebugBuild; } }
-        public static bool developerConsoleVisible { get; set; }
 
         internal static string ToText(object message)
         {
@@ -95,14 +92,12 @@ namespace UnityEngine
         }
         public static void LogAssertion(object message) { Write(LogType.Assert, ToText(message)); }
         public static void LogAssertion(object message, Object context) { Write(LogType.Assert, ToText(message)); }
-        public static void LogAssertionFormat(string format, params object[] args) { Write(LogType.Assert, string.Format(format, args)); }
 
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, ToText(message)); }
         public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
         public static void Assert(bool condition, Object context) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message, Object context) { if (!condition) Write(LogType.Assert, ToText(message)); }
-        public static void AssertFormat(bool condition, string format, params object[] args) { if (!condition) Write(LogType.Assert, string.Format(format, args)); }
 
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
@@ -112,9 +107,6 @@ namespace UnityEngine
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration, bool depthTest) { }
-        public static void Break() { }
-        public static void DebugBreak() { }
-        public static void ClearDeveloperConsole() { }
     }
 }
 

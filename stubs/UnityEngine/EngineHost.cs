@@ -30,12 +30,6 @@ namespace UnityEngine
             if (hook != null) OnReset += hook;
         }
 
-        // Runs the hook once a frame at the end of Step (after destroys and scene loads). Survives Reset().
-        public static void RegisterFrameEndHook(Action hook)
-        {
-            if (hook != null) AfterFrame += hook;
-        }
-
         // Where log lines go (default: standard output). Tests may replace it to capture the log.
         public static Action<LogType, string> LogSink = DefaultLogSink;
 
@@ -46,8 +40,6 @@ namespace UnityEngine
         public static string ProductName { get; set; } = "Game";
         public static string CompanyName { get; set; } = "Company";
         public static SystemLanguage SystemLanguage { get; set; } = SystemLanguage.English;
-
-        public static int FrameCount { get { return Time.frameCount; } }
 
         // Folder for Application.persistentDataPath: the env var GAME_PERSISTENT_DATA_PATH if set, else <cwd>/persistent.
         public static string PersistentDataPath
@@ -155,8 +147,6 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action setup) { Scenes.Register(name, setup); }
 
-        public static void RegisterResource(string path, Object asset) { Resources.Register(path, asset); }
-
         // Loads a registered scene at once (Single or Additive), without waiting for a frame; for the host's first scene.
         public static Scene LoadSceneNow(string name, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -178,13 +168,6 @@ namespace UnityEngine
         public static GameObject CreatePrefab(string name)
         {
             using (BuildingPrefabs()) return new GameObject(name);
-        }
-
-        // Inside this scope, Awake/OnEnable of new components wait until the scope ends (as for objects of a loading scene), so serialized fields can be set first.
-        public static IDisposable DeferAwake()
-        {
-            Lifecycle.BeginDefer();
-            return new Scope(Lifecycle.EndDefer);
         }
 
         sealed class Scope : IDisposable

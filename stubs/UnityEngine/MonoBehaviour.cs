@@ -7,9 +7,6 @@ namespace UnityEngine
 {
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
-        public bool runInEditMode { get; set; }
-
         #region Coroutines
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -65,12 +62,6 @@ namespace UnityEngine
         #region Invoke
 
         public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            if (repeatRate <= 0.00001f && repeatRate != 0.0f)
-                throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
-            Invokes.Add(this, methodName, time, repeatRate);
-        }
         public void CancelInvoke() { Invokes.Cancel(this, null); }
         public void CancelInvoke(string methodName) { Invokes.Cancel(this, methodName); }
         public bool IsInvoking() { return Invokes.IsInvoking(this, null); }

@@ -107,12 +107,7 @@ namespace UnityEngine
 
             public ParticleSystemCurveMode mode { get => m_Mode; set => m_Mode = value; }
             public float constant { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float constantMin { get => m_ConstantMin; set => m_ConstantMin = value; }
-            public float constantMax { get => m_ConstantMax; set => m_ConstantMax = value; }
-            public float curveMultiplier { get => m_CurveMultiplier; set => m_CurveMultiplier = value; }
             public AnimationCurve curve { get => m_CurveMax; set => m_CurveMax = value; }
-            public AnimationCurve curveMin { get => m_CurveMin; set => m_CurveMin = value; }
-            public AnimationCurve curveMax { get => m_CurveMax; set => m_CurveMax = value; }
 
             public float Evaluate(float time) => Evaluate(time, 1f);
 
@@ -199,11 +194,7 @@ namespace UnityEngine
 
             public ParticleSystemGradientMode mode { get => m_Mode; set => m_Mode = value; }
             public Color color { get => m_ColorMax; set => m_ColorMax = value; }
-            public Color colorMin { get => m_ColorMin; set => m_ColorMin = value; }
-            public Color colorMax { get => m_ColorMax; set => m_ColorMax = value; }
             public Gradient gradient { get => m_GradientMax; set => m_GradientMax = value; }
-            public Gradient gradientMin { get => m_GradientMin; set => m_GradientMin = value; }
-            public Gradient gradientMax { get => m_GradientMax; set => m_GradientMax = value; }
 
             public Color Evaluate(float time) => Evaluate(time, 1f);
 
@@ -339,12 +330,6 @@ namespace UnityEngine
             public int subEmittersCount => m_SubEmitters.Count;
 
             public ParticleSystem GetSubEmitterSystem(int index) => m_SubEmitters[index];
-
-            public void AddSubEmitter(ParticleSystem subEmitter)
-            {
-                m_SubEmitters.Add(subEmitter);
-                m_Enabled = true;
-            }
         }
 
         #endregion
@@ -375,7 +360,6 @@ namespace UnityEngine
         }
 
         public MainModule main => m_Main;
-        public EmissionModule emission => m_Emission;
         public ShapeModule shape => m_Shape;
         public TextureSheetAnimationModule textureSheetAnimation => m_TextureSheetAnimation;
         public SubEmittersModule subEmitters => m_SubEmitters;

@@ -100,14 +100,5 @@ namespace UnityEngine
             }
             return list.ToArray();
         }
-
-        public static void UnloadAsset(Object assetToUnload) { }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            AsyncOperation op = new AsyncOperation();
-            op.Complete();
-            return op;
-        }
     }
 }

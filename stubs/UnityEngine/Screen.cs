@@ -76,19 +76,9 @@ namespace UnityEngine
 
         public static int width { get { return s_Width; } }
         public static int height { get { return s_Height; } }
-        public static float dpi { get { return 96f; } }
         public static Resolution currentResolution { get { return new Resolution(1920, 1080, 60); } }
         public static Resolution[] resolutions { get { return (Resolution[])s_Resolutions.Clone(); } }
-        public static bool fullScreen
-        {
-            get { return s_Mode != FullScreenMode.Windowed; }
-            set { s_Mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
-        }
-        public static FullScreenMode fullScreenMode { get { return s_Mode; } set { s_Mode = value; } }
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static int sleepTimeout { get; set; }
-        public static Rect safeArea { get { return new Rect(0f, 0f, s_Width, s_Height); } }
-        public static float brightness { get; set; } = 1f;
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -110,12 +100,6 @@ namespace UnityEngine
         None = 0,
         Locked = 1,
         Confined = 2
-    }
-
-    public enum CursorMode
-    {
-        Auto = 0,
-        ForceSoftware = 1
     }
 
     public static class Cursor

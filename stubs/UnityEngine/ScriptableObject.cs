@@ -40,7 +40,5 @@ namespace UnityEngine
         }
 
         public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-
-        public void SetDirty() { }
     }
 }

@@ -45,30 +45,18 @@ namespace UnityEngine
         internal static void OnSceneLoaded() { s_TimeSinceLevelLoadStart = s_Time; }
 
         public static float time { get { return s_Time; } }
-        public static double timeAsDouble { get { return s_Time; } }
-        public static float timeSinceLevelLoad { get { return s_Time - s_TimeSinceLevelLoadStart; } }
         public static float deltaTime { get { return s_InFixedStep ? s_FixedDeltaTime : s_DeltaTime; } }
         public static float unscaledTime { get { return s_UnscaledTime; } }
-        public static double unscaledTimeAsDouble { get { return s_UnscaledTime; } }
         public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
         public static float fixedTime { get { return s_FixedTime; } }
-        public static float fixedUnscaledTime { get { return s_UnscaledTime; } }
-        public static float fixedUnscaledDeltaTime { get { return s_FixedDeltaTime; } }
-        public static float fixedDeltaTime { get { return s_FixedDeltaTime; } set { s_FixedDeltaTime = value <= 0f ? 0.0001f : value; } }
-        public static float smoothDeltaTime { get { return s_DeltaTime; } }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
-        public static float maximumParticleDeltaTime { get; set; } = 0.03f;
         public static float timeScale
         {
             get { return s_TimeScale; }
             set { s_TimeScale = value < 0f ? 0f : value; }
         }
         public static int frameCount { get { return s_FrameCount; } }
-        public static int renderedFrameCount { get { return s_FrameCount; } }
         public static float realtimeSinceStartup { get { return s_UnscaledTime; } }
-        public static double realtimeSinceStartupAsDouble { get { return s_UnscaledTime; } }
         public static int captureFramerate { get; set; }
-        public static float captureDeltaTime { get; set; }
-        public static bool inFixedTimeStep { get { return s_InFixedStep; } }
     }
 }

@@ -142,24 +142,6 @@ namespace UnityEngine
             set { rotation = Quaternion.LookRotation(value); }
         }
 
-        public bool hasChanged { get; set; }
-
-        public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
-        {
-            this.position = position;
-            this.rotation = rotation;
-        }
-        public void SetLocalPositionAndRotation(Vector3 localPosition, Quaternion localRotation)
-        {
-            this.localPosition = localPosition;
-            this.localRotation = localRotation;
-        }
-        public void GetPositionAndRotation(out Vector3 position, out Quaternion rotation)
-        {
-            position = this.position;
-            rotation = this.rotation;
-        }
-
         #endregion
 
         #region Movement
@@ -193,14 +175,6 @@ namespace UnityEngine
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
         public void Rotate(Vector3 axis, float angle) { Rotate(axis, angle, Space.Self); }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            Vector3 dif = position - point;
-            dif = q * dif;
-            position = point + dif;
-            rotation = q * rotation;
-        }
 
         public void LookAt(Transform target) { if ((object)target != null) LookAt(target.position, Vector3.up); }
         public void LookAt(Transform target, Vector3 worldUp) { if ((object)target != null) LookAt(target.position, worldUp); }
@@ -223,8 +197,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(float x, float y, float z) { return TransformDirection(new Vector3(x, y, z)); }
         public Vector3 InverseTransformDirection(Vector3 direction) { return Quaternion.Inverse(rotation) * direction; }
         public Vector3 InverseTransformDirection(float x, float y, float z) { return InverseTransformDirection(new Vector3(x, y, z)); }
-        public Vector3 TransformVector(Vector3 vector) { return localToWorldMatrix.MultiplyVector(vector); }
-        public Vector3 InverseTransformVector(Vector3 vector) { return worldToLocalMatrix.MultiplyVector(vector); }
 
         #endregion
 
@@ -235,7 +207,6 @@ namespace UnityEngine
             get { return m_Parent; }
             set { SetParent(value, true); }
         }
-        public Transform parentInternal { get { return m_Parent; } set { SetParent(value, true); } }
 
         public Transform root
         {
@@ -344,7 +315,6 @@ namespace UnityEngine
             }
             return current;
         }
-        public Transform FindChild(string n) { return Find(n); }
 
         public void DetachChildren()
         {
@@ -363,22 +333,6 @@ namespace UnityEngine
             return false;
         }
 
-        public int GetSiblingIndex()
-        {
-            if ((object)m_Parent == null)
-            {
-                SceneData s = m_GameObject.SceneData;
-                int i = 0;
-                foreach (GameObject go in Registry.LiveGameObjects())
-                {
-                    if ((object)go.m_Transform.m_Parent != null || go.SceneData != s) continue;
-                    if (ReferenceEquals(go, m_GameObject)) return i;
-                    i++;
-                }
-                return 0;
-            }
-            return m_Parent.m_Children.IndexOf(this);
-        }
         public void SetSiblingIndex(int index)
         {
             if ((object)m_Parent == null) return;
@@ -389,8 +343,6 @@ namespace UnityEngine
             list.Insert(index, this);
             Lifecycle.SendTransformChildrenChanged(m_Parent);
         }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { if ((object)m_Parent != null) SetSiblingIndex(m_Parent.m_Children.Count - 1); }
 
         public IEnumerator GetEnumerator() { return new Enumerator(this); }
 

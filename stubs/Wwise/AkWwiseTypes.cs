@@ -84,8 +84,6 @@ namespace AK.Wwise
             get { return groupName ?? string.Empty; }
             set { groupName = value; }
         }
-
-        public uint GroupId => AkSoundEngine.GetIDFromString(GroupName);
     }
 
     [Serializable]

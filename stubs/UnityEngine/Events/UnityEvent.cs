@@ -11,13 +11,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
     public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-    public enum UnityEventCallState
-    {
-        Off = 0,
-        EditorAndRuntime = 1,
-        RuntimeOnly = 2
-    }
-
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -27,8 +20,6 @@ namespace UnityEngine.Events
         [NonSerialized] internal List<Delegate> m_Calls = new List<Delegate>();
 
         public int GetPersistentEventCount() { return m_PersistentCalls.Count; }
-        public Object GetPersistentTarget(int index) { return m_PersistentCalls[index].Target as Object; }
-        public string GetPersistentMethodName(int index) { return m_PersistentCalls[index].Method.Name; }
         public void RemoveAllListeners() { m_Calls.Clear(); }
 
         internal void AddPersistent(Delegate call) { if (call != null) m_PersistentCalls.Add(call); }

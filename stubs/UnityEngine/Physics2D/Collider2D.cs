@@ -50,11 +50,6 @@ namespace UnityEngine
             }
         }
 
-        public bool OverlapPoint(Vector2 point)
-        {
-            return GetWorldShape().ContainsPoint(point);
-        }
-
         /// <summary>The point itself when inside the shape, else the nearest point on it (an edge chain has no inside).</summary>
         public Vector2 ClosestPoint(Vector2 position)
         {

@@ -372,7 +372,6 @@ namespace UnityEngine
         public Vector2 normal { get; set; }
         public float distance { get; set; }
         public float fraction { get; set; }
-        public Rigidbody2D rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
 
         public static implicit operator bool(RaycastHit2D hit)
@@ -386,14 +385,6 @@ namespace UnityEngine
         public bool useTriggers;
         public bool useLayerMask;
         public LayerMask layerMask;
-
-        public ContactFilter2D NoFilter()
-        {
-            useTriggers = true;
-            useLayerMask = false;
-            layerMask = AllLayersMask();
-            return this;
-        }
 
         public void SetLayerMask(LayerMask mask)
         {

@@ -21,12 +21,6 @@ namespace UnityEngine
 
         public RigidbodyType2D bodyType { get; set; } = RigidbodyType2D.Dynamic;
 
-        public bool isKinematic
-        {
-            get { return bodyType == RigidbodyType2D.Kinematic; }
-            set { bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
-        }
-
         public bool simulated { get; set; } = true;
         public float mass { get; set; } = 1f;
 
@@ -51,13 +45,6 @@ namespace UnityEngine
                 Vector3 p = transform.position;
                 transform.position = new Vector3(value.x, value.y, p.z);
             }
-        }
-
-        /// <summary>Moves the body to the position in the next physics step.</summary>
-        public void MovePosition(Vector2 target)
-        {
-            m_HasMoveTarget = true;
-            m_MoveTarget = target;
         }
 
         internal bool IsSimulatedInWorld()

@@ -23,9 +23,6 @@ namespace UnityEngine.SceneManagement
         public string path { get { SceneData d = Data; return d == null ? null : d.Path; } }
         public int buildIndex { get { SceneData d = Data; return d == null ? -1 : d.BuildIndex; } }
         public bool isLoaded { get { SceneData d = Data; return d != null && d.IsLoaded; } }
-        public bool isDirty { get { return false; } }
-        public bool isSubScene { get { return false; } set { } }
-        public int rootCount { get { SceneData d = Data; return d == null ? 0 : d.GetRoots().Count; } }
 
         public GameObject[] GetRootGameObjects()
         {

@@ -49,8 +49,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static int sceneCount { get { return Scenes.LoadedScenes().Count; } }
-        public static int loadedSceneCount { get { return Scenes.LoadedScenes().Count; } }
-        public static int sceneCountInBuildSettings { get { return Scenes.RegisteredCount; } }
 
         public static Scene GetActiveScene() { return Scenes.Active == null ? new Scene() : Scenes.Active.AsScene(); }
 
@@ -75,7 +73,6 @@ namespace UnityEngine.SceneManagement
                 if (d.Name == name || d.Path == name) return d.AsScene();
             return new Scene();
         }
-        public static Scene GetSceneByPath(string scenePath) { return GetSceneByName(scenePath); }
         public static Scene GetSceneByBuildIndex(int buildIndex)
         {
             foreach (SceneData d in Scenes.LoadedScenes())
@@ -137,19 +134,5 @@ namespace UnityEngine.SceneManagement
             Scenes.UnloadNow(d);
             return true;
         }
-
-        public static void MoveGameObjectToScene(GameObject go, Scene scene)
-        {
-            SceneData d = scene.Data;
-            if ((object)go == null || d == null) return;
-            if ((object)go.transform.parent != null)
-            {
-                Debug.LogError("Gameobject is not a root in a scene");
-                return;
-            }
-            go.m_Scene = d;
-        }
-
-        public static Scene CreateScene(string sceneName) { return Scenes.CreateEmpty(sceneName).AsScene(); }
     }
 }
