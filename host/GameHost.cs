@@ -110,7 +110,30 @@ namespace Host
                 if (text.isActiveAndEnabled && !string.IsNullOrWhiteSpace(text.text))
                     lines.Add(text.text);
             }
+            lines.AddRange(Level());
             return lines;
+        }
+
+        /// <summary>
+        /// What the renderer would show of a generated level: its size, and its interactables with their offset from the player
+        /// in tiles, nearest first.
+        /// </summary>
+        private static IEnumerable<string> Level()
+        {
+            GeneratedMap map = LevelGenerator.Instance != null && LevelGenerator.Instance.isActiveAndEnabled ? LevelGenerator.Instance.Map : null;
+            if (map == null || map.AllAreas.Count == 0 || PlayerMovementController.Instance == null)
+                yield break;
+            Vector3Int size = map.GetLargestDataPosition() - map.GetSmallestDataPosition() + Vector3Int.one;
+            Vector3 player = PlayerMovementController.Instance.transform.position;
+            yield return $"[level] {(map.MapBubble != null ? map.MapBubble.name : "premade map")} (seed {map.Seed}): {size.x}x{size.y} tiles, {map.AllAreas.Count} areas";
+            // the level's props, also those hidden while out of view
+            foreach (Interactable interactable in UnityEngine.Object.FindObjectsOfType<Interactable>(true)
+                .Where(i => i.isActiveAndEnabled || map.PrefabParentGO != null && i.transform.IsChildOf(map.PrefabParentGO.transform))
+                .OrderBy(i => Vector2.Distance(i.transform.position, player)))
+            {
+                Vector2 offset = (interactable.transform.position - player) / map.scale;
+                yield return $"[level] {interactable.GetType().Name} {interactable.name.Replace("(Clone)", "")} at {offset.x:+0;-0;0},{offset.y:+0;-0;0} tiles{(interactable.WasUsedUp ? " (used)" : "")}";
+            }
         }
     }
 }

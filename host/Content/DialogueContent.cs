@@ -169,6 +169,20 @@ namespace Host
             return npc;
         }
 
+        /// <summary>
+        /// The tutorial's first dialogue: once the starter is bound, Siriux speaks to it (it starts by itself when the player is in
+        /// its zone, and is not repeated).
+        /// </summary>
+        public static void TutorialFirstDialogue(GameObject go)
+        {
+            DialogueGraph first = new DialogueGraph("Tutorial_FirstDialogue", 300);
+            DialogueNodeData bound = first.Node(Assets.Siriux, "Our souls are bound now. Monsters roam ahead: walk into them to fight, or sneak past.");
+            DialogueNodeData onward = first.Node(Assets.Siriux, "The portal beyond them leads onto the Pilgrimage Path.");
+            first.Start(bound).Chain(bound, onward);
+            Npc<DialogueEventManager>(go, Assets.Siriux, first.Container, InteractableType.MinorEvent).GetComponent<DialogueInteractable>().StartAutomatically = true;
+            go.GetComponent<CircleCollider2D>().radius = 96f;
+        }
+
         /// <summary>The Old Pilgrim: a talking NPC whose dialogue is picked from his pool by priority and requirements.</summary>
         public static GameObject PilgrimPrefab
         {

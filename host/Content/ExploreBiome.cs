@@ -17,7 +17,7 @@ namespace Host
         private static TilemapLevelBiome biome;
 
         /// <summary>The generator's marker tiles (layout prefabs are painted with them).</summary>
-        public static Tile WalkableTile, NonwalkableTile, EncounterGroundTile, MandatoryLootTile, OptionalLootTile, HeightTile;
+        public static Tile WalkableTile, NonwalkableTile, EncounterGroundTile, MandatoryLootTile, OptionalLootTile, HeightTile, GrapplingHookTile;
 
         /// <summary>Forgets the content of an earlier boot.</summary>
         public static void Reset()
@@ -78,6 +78,7 @@ namespace Host
                 MandatoryLootTile = Blank("MandatoryLootTile");
                 OptionalLootTile = Blank("OptionalLootTile");
                 HeightTile = Blank("HeightTile");
+                GrapplingHookTile = Blank("GrapplingHookTile");
             }
 
             TilemapTerrain grass = Terrain("Grass", TileTerrainType.Grass);
@@ -156,7 +157,7 @@ namespace Host
                 bubble.name = "PilgrimagePath_Zone" + (section + 1);
                 bubble.MapBubbleID = section;
                 bubble.BubbleSection = (MapBubble.MapBubbleSection)section;
-                bubble.PathLength = 6;
+                bubble.PathLength = 7;
                 bubble.EncounterCount = 2;
                 bubble.MonsterEncounterSet = encounters;
                 bubble.HeightChance = 0f;
@@ -261,6 +262,9 @@ namespace Host
                 for (int x = 16; x <= 21; x++)
                     for (int y = 15; y <= 20; y++)
                         heightTilemap.SetTile(new Vector3Int(x, y, 0), HeightTile);
+            // a grappling hook on the plateau, one tile in from its southern rim, pulls the player up from the ground
+            if (!shape.StartsWith("Secret"))
+                heightTilemap.SetTile(new Vector3Int(18, 16, 0), GrapplingHookTile);
             heightTilemap.SetTile(new Vector3Int(18, 6, 1), MandatoryLootTile);
             heightTilemap.SetTile(new Vector3Int(6, 6, 1), OptionalLootTile);
             TilemapHeightData heightData = GameScenes.Add<TilemapHeightData>(heights);

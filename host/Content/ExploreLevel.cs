@@ -39,11 +39,13 @@ namespace Host
             generator.MandatoryLootTile = ExploreBiome.MandatoryLootTile;
             generator.OptionalLootTile = ExploreBiome.OptionalLootTile;
             generator.HeightTile = ExploreBiome.HeightTile;
+            generator.GrapplingHookTile = ExploreBiome.GrapplingHookTile;
             generator.ClusterTiles = new List<TileBase>();
             ExploreBiome.FillTiles(stairs);
             // the stair placer marks ground (0) and height (1) clusters with these
             stairs.clusterTiles = new List<Tile> { ExploreBiome.Blank("GroundCluster"), ExploreBiome.Blank("HeightCluster") };
             stairs.StairPrefabs = new List<GameObject>();
+            stairs.GrapplingHookInteractible = ExploreProps.GrapplingHookPrefab();
             ExploreBiome.FillTiles(tiler);
             ExploreBiome.FillTiles(chunks);
 

@@ -197,6 +197,24 @@ namespace Host
             return prefab;
         }
 
+        /// <summary>A grappling hook on a height: Interact (from the ground within its reach) pulls the player up to it.</summary>
+        public static GameObject GrapplingHookPrefab()
+        {
+            GameObject prefab = EngineHost.CreatePrefab("GrapplingHook");
+            Placement(prefab, 1, 1).PositionRequirements[0].FloorRequirement = PlacementRequirement.PositionRequirement.Height;
+            CircleCollider2D reach = GameScenes.Add<CircleCollider2D>(prefab);
+            reach.isTrigger = true;
+            reach.radius = 128f;
+            GameScenes.Add<SpriteRenderer>(GameScenes.Child(prefab, "Sprite")).sprite = UiPrefabBuilder.BlankSprite;
+            GameObject indicator = GameScenes.Child(prefab, "InteractionIndicator");
+            GrapplingHook hook = GameScenes.Add<GrapplingHook>(prefab);
+            hook.CanBeInteractedWithThroughHeights = true;
+            hook.InteractionIndicators = new[] { indicator };
+            Serialized.Set(hook, "InteractionString", "Grapple");
+            GiveMaterials(prefab);
+            return prefab;
+        }
+
         /// <summary>Renderers come with the default sprite material, as in Unity.</summary>
         public static void GiveMaterials(GameObject prefab)
         {

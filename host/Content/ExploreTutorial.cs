@@ -52,6 +52,8 @@ namespace Host
                 manager.MonsterGroups.Add(group.GetComponent<MonsterGroup>());
             }
             GameObject firstDialogue = GameScenes.Child(root, "FirstDialogue");
+            firstDialogue.transform.position = intro.PlayerSpawnPoint.position;
+            DialogueContent.TutorialFirstDialogue(firstDialogue);
             firstDialogue.SetActive(false);
             Serialized.Set(manager, "firstDialogueInteractable", firstDialogue);
             Serialized.Set(manager, "tierSettings", Object.FindObjectOfType<LevelGenerator>().TierSettings[0]);

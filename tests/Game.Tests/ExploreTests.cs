@@ -236,6 +236,11 @@ namespace Game.Tests
             Assert.False(TutorialIntroScript.Instance.IntroCutscene.IsOpen);
             Assert.Equal(EArea.Tutorial, ExplorationController.Instance.CurrentArea);
             Assert.Equal(3, InventoryManager.Instance.MonsterSouls);
+            // the first dialogue starts by itself at the spawn; Confirm goes through it
+            Assert.Contains(GameHost.Screen(), line => line.Contains("Our souls are bound now."));
+            foreach (string command in new[] { "Confirm", "wait 30", "Confirm", "wait 60" })
+                GameHost.Execute(command);
+            Assert.DoesNotContain(GameHost.Screen(), line => line.Contains("Pilgrimage Path."));
             Assert.True(GameStateManager.Instance.IsExploring);
             // the intro ended with the player's spawn at the tutorial's spawn point: it walks
             Assert.Equal(TutorialIntroScript.Instance.PlayerSpawnPoint.position, PlayerMovementController.Instance.transform.position);
@@ -314,6 +319,12 @@ namespace Game.Tests
             // off the path, alone on its tile
             List<GameObject> placed = LevelGenerator.Instance.PropGenerator.AllProps
                 .Where(p => p != null && p.GetComponent<PlacementRequirement>() != null && p.GetComponent<MonsterGroup>() == null).ToList();
+            // grappling hooks stand on heights (drawn two tiles up), off their rims
+            List<GameObject> hooks = placed.Where(p => p.GetComponent<GrapplingHook>() != null).ToList();
+            Assert.NotEmpty(hooks);
+            foreach (Vector3Int cell in hooks.Select(p => map.WorldPositionToDataPosition(p.transform.position) + 2 * Vector3Int.down))
+                Assert.True(map.GetPositionDataViaDataPosition(cell).IsHeight() && !map.GetCluster(cell).EdgePositions.Contains(cell), cell.ToString());
+            placed = placed.Except(hooks).ToList();
             Assert.Contains(placed, p => p.GetComponent<MerchantInteractable>() != null);
             Assert.Contains(placed, p => p.GetComponent<SmallEventDialogueEventManager>() != null || p.GetComponent<LurkerDialogueEventManager>() != null);
             List<Vector3Int> cells = placed.Select(p => map.WorldPositionToDataPosition(p.transform.position)).ToList();
@@ -368,6 +379,19 @@ namespace Game.Tests
             Assert.True(player.transform.position.y < top.y - 3 * map.scale);
             Assert.True(HeightColliderSwitch.Instance.GroundCollider.enabled);
             Assert.False(HeightColliderSwitch.Instance.HeightCollider.enabled);
+
+            // from the ground below a plateau, Interact on its grappling hook pulls the player up onto the height
+            GrapplingHook hook = Object.FindObjectsOfType<GrapplingHook>().First(h => h.gameObject.activeInHierarchy);
+            player.transform.position = new Vector3(hook.transform.position.x, hook.transform.position.y - 4 * map.scale, 0f);
+            EngineHost.Step(20);
+            Assert.False(player.IsOnHeight);
+            Walk(Vector2.up, 2);
+            Assert.Same(hook, PlayerInteractionController.Instance.GetFocusedInteractable);
+            GameHost.Execute("Interact");
+            EngineHost.Step(60);
+            Assert.True(player.IsOnHeight);
+            Assert.Equal(hook.GetInteractablePosition().x, player.transform.position.x, 1);
+            Assert.True(HeightColliderSwitch.Instance.HeightCollider.enabled);
         }
     }
 }
