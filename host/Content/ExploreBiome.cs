@@ -6,7 +6,7 @@ using UnityEngine.Tilemaps;
 namespace Host
 {
     /// <summary>
-    /// The Pilgrimage Path biome in its plainest working form: blank tiles, one meadow subbiome (grass, a path) with a forest around it,
+    /// The biomes of the run's two areas (Pilgrimage Path, then Forbidden Fortress), each in its plainest working form: blank tiles, one meadow subbiome (grass, a path) with a forest around it,
     /// area layout prefabs for each connection shape (25x25 walkable tiles with a blocked rim opened towards each connection),
     /// the map bubbles of the zones and the monster encounters from combat's monsters.
     /// </summary>
@@ -14,7 +14,7 @@ namespace Host
     {
         public const int AreaSize = 25;
 
-        private static TilemapLevelBiome biome;
+        private static TilemapLevelBiome biome, fortress;
 
         /// <summary>The generator's marker tiles (layout prefabs are painted with them).</summary>
         public static Tile WalkableTile, NonwalkableTile, EncounterGroundTile, MandatoryLootTile, OptionalLootTile, HeightTile, GrapplingHookTile;
@@ -22,7 +22,7 @@ namespace Host
         /// <summary>Forgets the content of an earlier boot.</summary>
         public static void Reset()
         {
-            biome = null;
+            biome = fortress = null;
             WalkableTile = null;
         }
 
@@ -31,8 +31,19 @@ namespace Host
             get
             {
                 if (biome == null)
-                    biome = Build();
+                    biome = Build("PilgrimagePath", "Pilgrimage Path", 1);
                 return biome;
+            }
+        }
+
+        /// <summary>The second area of a run, reached through the rest site after the Pilgrimage Path.</summary>
+        public static TilemapLevelBiome ForbiddenFortress
+        {
+            get
+            {
+                if (fortress == null)
+                    fortress = Build("ForbiddenFortress", "Forbidden Fortress", 2);
+                return fortress;
             }
         }
 
@@ -68,7 +79,7 @@ namespace Host
             return terrain;
         }
 
-        private static TilemapLevelBiome Build()
+        private static TilemapLevelBiome Build(string name, string displayName, int levelID)
         {
             if (WalkableTile == null)
             {
@@ -98,9 +109,9 @@ namespace Host
             forest.Path = stone;
 
             TilemapLevelBiome levelBiome = ScriptableObject.CreateInstance<TilemapLevelBiome>();
-            levelBiome.name = "PilgrimagePath";
-            levelBiome.Name = "Pilgrimage Path";
-            levelBiome.LevelID = 1;
+            levelBiome.name = name;
+            levelBiome.Name = displayName;
+            levelBiome.LevelID = levelID;
             levelBiome.Tier = 1;
             levelBiome.ZoneCount = 2;
             levelBiome.Terrains = new List<TilemapTerrain> { grass, path, stone };
@@ -128,7 +139,7 @@ namespace Host
             };
 
             MonsterEncounterSet encounters = ScriptableObject.CreateInstance<MonsterEncounterSet>();
-            encounters.name = "PilgrimagePathEncounters";
+            encounters.name = name + "Encounters";
             encounters.EnemyLevel = 1;
             List<GameObject> enemies = CombatContent.EnemyMonsters;
             foreach (GameObject monster in CombatContent.AllMonsters)
@@ -154,7 +165,7 @@ namespace Host
             for (int section = 0; section < levelBiome.ZoneCount; section++)
             {
                 MapBubble bubble = ScriptableObject.CreateInstance<MapBubble>();
-                bubble.name = "PilgrimagePath_Zone" + (section + 1);
+                bubble.name = name + "_Zone" + (section + 1);
                 bubble.MapBubbleID = section;
                 bubble.BubbleSection = (MapBubble.MapBubbleSection)section;
                 bubble.PathLength = 7;
@@ -196,7 +207,8 @@ namespace Host
                 bubble.OptionalLoot = new List<MapBubble.LootStashOption> { new MapBubble.LootStashOption { Loot = chest } };
                 bubble.OptionalLootCount = 1;
                 bubble.ExitPrefabs = new List<GameObject> { exit };
-                bubble.ExitPrefabAmount = new List<int> { 1 };
+                // two portals, each to a zone of the next section; in the last zone the second leads out of the area
+                bubble.ExitPrefabAmount = new List<int> { 2 };
                 bubble.AllBiomes = new List<TilemapSubbiome> { meadow };
                 bubble.EntryBiomes = new List<TilemapSubbiome> { meadow };
                 bubble.ExitBiomes = new List<TilemapSubbiome> { meadow };

@@ -25,7 +25,7 @@ namespace Host
 
             TilemapLevelBiome biome = ExploreBiome.PilgrimagePath;
             generator.PP = biome;
-            generator.FF = biome;
+            generator.FF = ExploreBiome.ForbiddenFortress;
             generator.GD = biome;
             generator.Void = ScriptableObject.CreateInstance<TilemapLevelBiome>();
             generator.AreaSize = ExploreBiome.AreaSize;

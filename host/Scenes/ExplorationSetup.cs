@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Host
 {
-    /// <summary>The objects of the ControllerScene and the scenes for explore (Pilgrim's Rest, the exploration and tutorial scenes, the biome: issue 4).</summary>
+    /// <summary>The objects of the ControllerScene and the scenes for explore (Pilgrim's Rest, the exploration, tutorial and rest site scenes, the biome: issue 4).</summary>
     public static class ExplorationSetup
     {
         /// <summary>Registers the scenes of this part.</summary>
@@ -12,6 +12,7 @@ namespace Host
             EngineHost.RegisterScene(GameScenes.PilgrimsRestScene, CreatePilgrimsRest);
             EngineHost.RegisterScene(GameScenes.ExplorationScene, ExploreLevel.CreateExplorationScene);
             EngineHost.RegisterScene(GameScenes.TutorialScene, ExploreTutorial.CreateTutorialScene);
+            EngineHost.RegisterScene(GameScenes.RestSiteScene, ExploreRestSite.CreateRestSiteScene);
         }
 
         /// <summary>Creates this part's objects of the ControllerScene.</summary>
@@ -31,10 +32,11 @@ namespace Host
             // The run's areas in order
             SceneLoader sceneLoader = gameController.GetComponent<SceneLoader>();
             ExploreBiome.Reset();
-            sceneLoader.AreaOrder = new List<EArea> { EArea.PilgrimagePath };
+            sceneLoader.AreaOrder = new List<EArea> { EArea.PilgrimagePath, EArea.ForbiddenFortress };
             sceneLoader.Areas = new List<SceneLoader.AreaData>
             {
-                new SceneLoader.AreaData { Area = EArea.PilgrimagePath, LevelBiome = ExploreBiome.PilgrimagePath, RestSiteScene = "" },
+                new SceneLoader.AreaData { Area = EArea.PilgrimagePath, LevelBiome = ExploreBiome.PilgrimagePath, RestSiteScene = GameScenes.RestSiteScene },
+                new SceneLoader.AreaData { Area = EArea.ForbiddenFortress, LevelBiome = ExploreBiome.ForbiddenFortress, RestSiteScene = "" },
             };
         }
 

@@ -13,6 +13,7 @@ namespace Host
         public const string PilgrimsRestScene = "PilgrimsRest";
         public const string ExplorationScene = "TilemapScene";
         public const string TutorialScene = "TutorialScene";
+        public const string RestSiteScene = "RestSite_PilgrimagePath";
         public const string CombatScene = "CombatScene";
         public const string DemoScene = "DemoScene";
 

@@ -84,7 +84,7 @@ namespace Game.Tests
             foreach (string command in new[] { "wait 40", "Interact", "Confirm", "Confirm" })
                 GameHost.Execute(command);
             Assert.True(EngineHost.StepUntil(() => SceneLoader.Instance.CurrentSceneType == ESceneType.Exploration && GameStateManager.Instance.IsExploring, 600));
-            WalkUpTo(LevelGenerator.Instance.PropGenerator.ExitInteractables[0]);
+            WalkUpTo(LevelGenerator.Instance.PropGenerator.ExitInteractables.Single(exit => exit != null));
             GameHost.Execute("Interact");
             Assert.True(EngineHost.StepUntil(() => LevelGenerator.Instance.PropGenerator.NPCEvents.Count > 0 && !SceneLoader.Instance.IsLoading && GameStateManager.Instance.IsExploring, 600));
         }

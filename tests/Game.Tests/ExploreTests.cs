@@ -45,6 +45,22 @@ namespace Game.Tests
             EngineHost.Step(20);
         }
 
+        /// <summary>The portal that the generated level kept (of the ones placed, those without a zone to lead to are removed).</summary>
+        private static ExitInteractable LevelExit()
+        {
+            return LevelGenerator.Instance.PropGenerator.ExitInteractables.Single(exit => exit != null).GetComponent<ExitInteractable>();
+        }
+
+        /// <summary>Walks up to an exit portal and takes it.</summary>
+        private static void TakeExit(ExitInteractable exit)
+        {
+            PlaceBelow(exit, 20f);
+            Walk(Vector2.up, 5);
+            Assert.Same(exit, PlayerInteractionController.Instance.GetFocusedInteractable);
+            GameHost.Execute("Interact");
+            EngineHost.Step(400);
+        }
+
         [Fact]
         public void ConfirmEntersPilgrimsRestWhereThePlayerWalksToThePortal()
         {
@@ -78,7 +94,7 @@ namespace Game.Tests
             Assert.NotSame(map.EntryArea, map.ExitArea);
             Assert.Equal(map.MapBubble.EncounterCount, ExplorationController.Instance.EncounterGroups.Count);
             Assert.All(ExplorationController.Instance.EncounterGroups, group => Assert.Equal(2, group.OverworldMonsters.Count));
-            Assert.Single(LevelGenerator.Instance.PropGenerator.ExitInteractables);
+            Assert.Single(LevelGenerator.Instance.PropGenerator.ExitInteractables, exit => exit != null);
             Assert.NotEmpty(map.ChestInteractables);
             Assert.NotNull(map.MerchantInteractable);
             Assert.True(LevelGenerator.Instance.GroundTilemap.HasTile(map.EntryPosition));
@@ -189,12 +205,7 @@ namespace Game.Tests
         public void TheExitPortalLeadsToTheNextZone()
         {
             GeneratedMap map = StartRun();
-            ExitInteractable exit = LevelGenerator.Instance.PropGenerator.ExitInteractables[0].GetComponent<ExitInteractable>();
-            PlaceBelow(exit, 20f);
-            Walk(Vector2.up, 5);
-            Assert.Same(exit, PlayerInteractionController.Instance.GetFocusedInteractable);
-            GameHost.Execute("Interact");
-            EngineHost.Step(400);
+            TakeExit(LevelExit());
 
             Assert.Equal(ExploreBiome.PilgrimagePath.MapBubbles[1], LevelGenerator.Instance.Map.MapBubble);
 
@@ -214,6 +225,27 @@ namespace Game.Tests
             Assert.True(spring.WasUsedUp);
             Assert.Equal(new[] { offered }, ExplorationController.Instance.ActiveBoons);
             Assert.Equal(offered.ValueGained, ExplorationController.Instance.GetAdditionalGoldFromBoons());
+            Assert.True(GameStateManager.Instance.IsExploring);
+        }
+
+        [Fact]
+        public void TheLastZonesExitLeadsThroughTheRestSiteIntoTheNextArea()
+        {
+            StartRun();
+            TakeExit(LevelExit());
+            TakeExit(LevelExit());
+
+            // the rest site: its merchant has its stock, its portal leads to the first zone of the next area
+            Assert.Equal(ESceneType.RestSite, SceneLoader.Instance.CurrentSceneType);
+            Assert.True(LevelGenerator.Instance.Map.IsPremadeMap);
+            Assert.NotEmpty(((MerchantInteractable)RestSiteScript.Instance.MerchantInteractable).StockedItems);
+            Assert.True(GameStateManager.Instance.IsExploring);
+            Assert.True(PlayerFollower.Instance.gameObject.activeSelf);
+            TakeExit(Object.FindObjectOfType<ExitInteractable>());
+
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+            Assert.Equal(EArea.ForbiddenFortress, ExplorationController.Instance.CurrentArea);
+            Assert.Equal(ExploreBiome.ForbiddenFortress.MapBubbles[0], LevelGenerator.Instance.Map.MapBubble);
             Assert.True(GameStateManager.Instance.IsExploring);
         }
 
@@ -313,7 +345,7 @@ namespace Game.Tests
                 Assert.Contains(map.WorldPositionToDataPosition(group.transform.position), reached);
             foreach (Interactable chest in map.ChestInteractables)
                 Assert.Contains(map.WorldPositionToDataPosition(chest.transform.position), reached);
-            Assert.Contains(map.WorldPositionToDataPosition(LevelGenerator.Instance.PropGenerator.ExitInteractables[0].transform.position), reached);
+            Assert.Contains(map.WorldPositionToDataPosition(LevelExit().transform.position), reached);
 
             // placement requirements: each placed prop (merchant, shrine, small events, breakables...) stands on reachable ground
             // off the path, alone on its tile

@@ -14,6 +14,7 @@ namespace UnityEngine
         [System.NonSerialized] private Quaternion cachedRotation;
         [System.NonSerialized] private Vector3 cachedScale;
         [System.NonSerialized] private PhysicsShape2D cachedShape;
+        [System.NonSerialized] internal bool isBeingDestroyed;
         private Vector2 m_Offset;
         private bool m_IsTrigger;
 
@@ -68,7 +69,7 @@ namespace UnityEngine
 
         internal bool IsActiveInWorld()
         {
-            return this != null && enabled && gameObject.IsLiveActive;
+            return this != null && !isBeingDestroyed && enabled && gameObject.IsLiveActive;
         }
 
         protected void ShapeChanged()

@@ -302,6 +302,20 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>A destroyed collider leaves its trigger contacts at once, and both sides hear the exit (Unity's callbacks on disable).</summary>
+        internal static void ColliderDestroyed(Collider2D collider)
+        {
+            collider.isBeingDestroyed = true;
+            foreach (KeyValuePair<long, TriggerContact> entry in new List<KeyValuePair<long, TriggerContact>>(contacts))
+            {
+                if (ReferenceEquals(entry.Value.A, collider) || ReferenceEquals(entry.Value.B, collider))
+                {
+                    contacts.Remove(entry.Key);
+                    SendBoth(entry.Value, "OnTriggerExit2D");
+                }
+            }
+        }
+
         private static void SendBoth(TriggerContact contact, string message)
         {
             Collider2D a = contact.A;

@@ -440,6 +440,7 @@ namespace UnityEngine
                 return;
             }
             GameObject go = c.m_GameObject;
+            if (c is Collider2D collider) Physics2D.ColliderDestroyed(collider);
             if (c.m_EnableCalled)
             {
                 MonoBehaviour mb = c as MonoBehaviour;
@@ -461,6 +462,9 @@ namespace UnityEngine
             List<GameObject> objs = new List<GameObject>();
             CollectHierarchy(root, objs);
             foreach (GameObject go in objs) go.m_DestroyPending = true;
+            foreach (GameObject go in objs)
+                foreach (Component c in go.m_Components.ToArray())
+                    if (c is Collider2D collider && !c.m_Destroyed) Physics2D.ColliderDestroyed(collider);
             // OnDisable for everything that was enabled, then OnDestroy for everything that was awoken.
             foreach (GameObject go in objs)
             {
