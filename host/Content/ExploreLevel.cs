@@ -133,6 +133,22 @@ namespace Host
             minimap.MinimapPOI = ExplorePlayer.Effect("MinimapPOI");
         }
 
+        /// <summary>
+        /// The exploration scene with a premade map painted on the generator's custom map tilemap: a walkable square around the
+        /// origin with a blocked rim three tiles thick.
+        /// </summary>
+        public static LevelGenerator CreatePremadeMapScene(int radius)
+        {
+            CreateExplorationScene();
+            LevelGenerator generator = Object.FindObjectOfType<LevelGenerator>();
+            generator.CustomLevelBiome = ExploreBiome.PilgrimagePath;
+            for (int x = -radius; x <= radius; x++)
+                for (int y = -radius; y <= radius; y++)
+                    generator.CustomMapTilemap.SetTile(new Vector3Int(x, y, 0),
+                        Mathf.Abs(x) >= radius - 2 || Mathf.Abs(y) >= radius - 2 ? ExploreBiome.NonwalkableTile : ExploreBiome.WalkableTile);
+            return generator;
+        }
+
         private static Tilemap TilemapLayer(GameObject grid, string name)
         {
             GameObject layer = GameScenes.Child(grid, name);

@@ -14,13 +14,7 @@ namespace Host
 
         public static void CreateRestSiteScene()
         {
-            ExploreLevel.CreateExplorationScene();
-            LevelGenerator generator = Object.FindObjectOfType<LevelGenerator>();
-            generator.CustomLevelBiome = ExploreBiome.PilgrimagePath;
-            for (int x = -MapRadius; x <= MapRadius; x++)
-                for (int y = -MapRadius; y <= MapRadius; y++)
-                    generator.CustomMapTilemap.SetTile(new Vector3Int(x, y, 0),
-                        Mathf.Abs(x) >= MapRadius - 2 || Mathf.Abs(y) >= MapRadius - 2 ? ExploreBiome.NonwalkableTile : ExploreBiome.WalkableTile);
+            ExploreLevel.CreatePremadeMapScene(MapRadius);
 
             // the rest site's props (they awake before the rest site's script generates its map and hands them to it)
             GameObject root = new GameObject("RestSite");

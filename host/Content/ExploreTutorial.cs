@@ -16,13 +16,7 @@ namespace Host
 
         public static void CreateTutorialScene()
         {
-            ExploreLevel.CreateExplorationScene();
-            LevelGenerator generator = Object.FindObjectOfType<LevelGenerator>();
-            generator.CustomLevelBiome = ExploreBiome.PilgrimagePath;
-            for (int x = -MapRadius; x <= MapRadius; x++)
-                for (int y = -MapRadius; y <= MapRadius; y++)
-                    generator.CustomMapTilemap.SetTile(new Vector3Int(x, y, 0),
-                        Mathf.Abs(x) >= MapRadius - 2 || Mathf.Abs(y) >= MapRadius - 2 ? ExploreBiome.NonwalkableTile : ExploreBiome.WalkableTile);
+            ExploreLevel.CreatePremadeMapScene(MapRadius);
 
             GameObject root = new GameObject("Tutorial");
             TutorialIntroScript intro = GameScenes.Add<TutorialIntroScript>(root);
