@@ -47,6 +47,10 @@ namespace Host
             controller.StartingItems = ItemContent.StartingItems;
             controller.AetherBlitzOutline = Color.white;
             controller.AetherBlitzAppearOffset = new Vector3(0f, -8f, 0f);
+            // a group can be aether blitzed from up to three tiles away (four from a height), farther than it engages the player
+            controller.AetherBlitzRange = 96f;
+            controller.AetherBlitzRangeCancel = 104f;
+            controller.AetherBlitzRangeOnHeight = 128f;
             controller.AmbushVfxPrefab = Effect("AmbushVfx");
             controller.ParryVfxPrefab = Effect("ParryVfx");
             controller.SuccessfulParryVfxPrefab = Effect("SuccessfulParryVfx");

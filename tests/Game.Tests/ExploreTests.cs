@@ -202,6 +202,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ConfirmNearAMonsterGroupAetherBlitzesItIntoAFight()
+        {
+            StartRun();
+            MonsterGroup group = ExplorationController.Instance.EncounterGroups[0];
+            PlaceBelow(group.OverworldMonsters[0], 72f);
+            Assert.Same(group, PlayerController.Instance.AetherBlitzTargetGroup);
+
+            GameHost.Execute("Confirm");
+            EngineHost.Step(200);
+            Assert.Equal(ESceneType.Combat, SceneLoader.Instance.CurrentSceneType);
+            Assert.True(CombatController.Instance.WasAetherBlitzed);
+            Assert.Same(group.EncounterData, CombatController.Instance.CurrentEncounter);
+        }
+
+        [Fact]
         public void TheExitPortalLeadsToTheNextZone()
         {
             GeneratedMap map = StartRun();
