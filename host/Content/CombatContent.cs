@@ -27,6 +27,7 @@ namespace Host
         public static List<GameObject> EnemyMonsters => Content.EnemyMonsters;
         public static List<GameObject> AllMonsters => Content.AllMonsters;
         public static GameObject Aethermancer => Content.Aethermancer;
+        public static GameObject Ambusher => Content.Ambusher;
 
         /// <summary>An encounter with these enemy prefabs (default: the first two enemy monsters) at enemy level 1, as a monster group holds it.</summary>
         public static MonsterEncounter Encounter(params GameObject[] enemies)
@@ -70,6 +71,9 @@ namespace Host
 
             /// <summary>A champion-strength enemy whose crushing default attack ends a fight quickly (not part of the regular enemy pool).</summary>
             public GameObject Brute;
+
+            /// <summary>An enemy that lies in wait beside loot and ambushes the player (the biome's ambush encounters).</summary>
+            public GameObject Ambusher;
 
             /// <summary>Every prefab with a Referenceable (for the WorldData).</summary>
             public List<GameObject> Referenceables = new List<GameObject>();
@@ -204,6 +208,14 @@ namespace Host
                 AddDamage(crush, 45);
                 Brute = MakeMonster(3413, "Gravelord", EElement.Earth, 120, new[] { quake, harden }, thickSkin, powerType, EElement.Fire, EElement.Water, EElement.Wind);
                 Brute.GetComponent<SkillManager>().DefaultAttackOverride = crush;
+                Ambusher = MakeMonster(3414, "Mimicap", EElement.Wild, 32, new[] { hex, rockSlam }, keenEye, weaknessType, EElement.Fire, EElement.Wind);
+                Script(Ambusher, hex);
+                OverworldMonsterBehaviour lurking = Ambusher.AddComponent<OverworldMonsterBehaviour>();
+                lurking.OverWorldBehaviour = EOverWorldBehaviour.Ambush;
+                lurking.IsAmbushMonster = true;
+                lurking.OnlyGenerateOneAmbushMonsterPerEncounter = true;
+                lurking.AmbushMonsterTriggerMultiplier = 3f;
+                lurking.TimePointWhenYouCanStartParrying = 0.5f;
 
                 // The skill pools of the types: every action and trait (the level-up choice takes what a monster can use)
                 foreach (MonsterType monsterType in Types)
@@ -215,6 +227,7 @@ namespace Host
                 AllMonsters.AddRange(PlayerMonsters);
                 AllMonsters.AddRange(EnemyMonsters);
                 AllMonsters.Add(Brute);
+                AllMonsters.Add(Ambusher);
 
                 // The Aethermancer (the player's avatar in combat; acts through the player's items, not in the turn order)
                 Aethermancer = MakeMonster(3499, "Aethermancer", EElement.Wild, 50, new GameObject[0], null, null, EElement.Any);

@@ -149,7 +149,10 @@ namespace Host
                 CombatContent.Encounter(enemies[0], enemies[1]),
                 CombatContent.Encounter(enemies[1], enemies[2]),
                 CombatContent.Encounter(enemies[2], enemies[0]),
+                CombatContent.Encounter(CombatContent.Ambusher, enemies[1]),
             };
+            // the last one lies in wait: its ambusher alone shows, beside the loot it guards (at most one a zone)
+            encounters.MonsterEncounters[3].EncounterType = MonsterEncounter.EEncounterType.Ambush;
             levelBiome.MonsterEncounters = encounters.MonsterEncounters;
 
             List<GameObject> layoutO = new List<GameObject> { Layout("O", "N") };
@@ -169,7 +172,7 @@ namespace Host
                 bubble.MapBubbleID = section;
                 bubble.BubbleSection = (MapBubble.MapBubbleSection)section;
                 bubble.PathLength = 7;
-                bubble.EncounterCount = 2;
+                bubble.EncounterCount = 3;
                 bubble.MonsterEncounterSet = encounters;
                 bubble.HeightChance = 0f;
                 bubble.Customization = section % 2 == 0 ? EPortalCustomization.Witch : EPortalCustomization.Knight;

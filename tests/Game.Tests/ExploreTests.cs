@@ -323,6 +323,33 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnAmbushParriedWithConfirmStartsTheFightAsIfBlitzed()
+        {
+            StartRun();
+            MonsterGroup ambush = null;
+            for (int seed = 1; ambush == null && seed < 20; seed++)
+            {
+                Generate(seed);
+                ambush = ExplorationController.Instance.EncounterGroups.FirstOrDefault(group => group != null && group.IsAmbush);
+            }
+            Assert.NotNull(ambush);
+            // only the ambusher shows, and it can't be blitzed; walking up to it springs the ambush
+            OverworldMonster lurker = ambush.OverworldMonsters.Single(monster => monster.gameObject.activeSelf);
+            Assert.True(lurker.IsAmbushMonster);
+            Assert.False(ambush.CanBeAetherBlitzed());
+            PlaceBelow(lurker, 40f);
+            EngineHost.Step(30);
+            Assert.True(PlayerController.Instance.IsBeingAmbushed);
+
+            GameHost.Execute("Confirm");
+            EngineHost.Step(200);
+            Assert.True(PlayerController.Instance.AetherParried);
+            Assert.Equal(ESceneType.Combat, SceneLoader.Instance.CurrentSceneType);
+            Assert.True(CombatController.Instance.WasAetherBlitzed);
+            Assert.Same(ambush.EncounterData, CombatController.Instance.CurrentEncounter);
+        }
+
+        [Fact]
         public void TheSameSeedGivesTheSameMapAndAnotherSeedAnother()
         {
             StartRun();
