@@ -16,6 +16,8 @@ public class UIOpeningAnim : MonoBehaviour
     public List<GameObject> Elements = new List<GameObject>();
 
     private readonly Dictionary<GameObject, Vector3> originalScales = new Dictionary<GameObject, Vector3>();
+    private Vector3 openOffset;
+    private Vector3 appliedOffset;
     private Coroutine runningAnimation;
     private bool usesElements;
 
@@ -52,7 +54,9 @@ public class UIOpeningAnim : MonoBehaviour
     /// </summary>
     /// <param name="restart">Starts the animation from the closed scale even if it is already open</param>
     /// <param name="playSound">Plays the menu opening sound</param>
-    public void Open(bool restart = false, bool playSound = true)
+    /// <param name="offsetX">The elements move in from this far right of their place</param>
+    /// <param name="offsetY">The elements move in from this far up of their place</param>
+    public void Open(bool restart = false, bool playSound = true, int offsetX = 0, int offsetY = 0)
     {
         if (IsOpen && !restart)
         {
@@ -61,6 +65,7 @@ public class UIOpeningAnim : MonoBehaviour
 
         IsOpen = true;
         CleanupTweens();
+        openOffset = new Vector3(offsetX, offsetY, 0f);
 
         List<GameObject> targets = GetTargets();
         foreach (GameObject target in targets)
@@ -69,6 +74,7 @@ public class UIOpeningAnim : MonoBehaviour
             target.SetActive(true);
             target.transform.localScale = Vector3.Scale(originalScales[target], ClosedScale);
         }
+        ApplyOffset(targets, openOffset);
 
         if (playSound)
         {
@@ -93,6 +99,7 @@ public class UIOpeningAnim : MonoBehaviour
     {
         IsOpen = false;
         CleanupTweens();
+        openOffset = Vector3.zero;
 
         List<GameObject> targets = GetTargets();
         foreach (GameObject target in targets)
@@ -133,6 +140,22 @@ public class UIOpeningAnim : MonoBehaviour
                 entry.Key.transform.localScale = entry.Value;
             }
         }
+        ApplyOffset(GetTargets(), Vector3.zero);
+    }
+
+    /// <summary>
+    /// Moves the elements by the offset, less the one they were moved by before.
+    /// </summary>
+    private void ApplyOffset(List<GameObject> targets, Vector3 offset)
+    {
+        foreach (GameObject target in targets)
+        {
+            if (target != null)
+            {
+                target.transform.localPosition += offset - appliedOffset;
+            }
+        }
+        appliedOffset = offset;
     }
 
     private List<GameObject> GetTargets()
@@ -180,6 +203,7 @@ public class UIOpeningAnim : MonoBehaviour
                     target.transform.localScale = Vector3.Scale(originalScales[target], factor);
                 }
             }
+            ApplyOffset(targets, openOffset * (1f - Mathf.Clamp01(time / Duration)));
 
             yield return null;
         }
@@ -190,6 +214,7 @@ public class UIOpeningAnim : MonoBehaviour
 
     private void FinishAnimation(List<GameObject> targets, bool deactivate)
     {
+        ApplyOffset(targets, Vector3.zero);
         foreach (GameObject target in targets)
         {
             if (target == null)

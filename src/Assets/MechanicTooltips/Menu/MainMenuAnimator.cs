@@ -49,6 +49,6 @@ public class MainMenuAnimator : MonoBehaviour
             backgroundParticle.Play();
         yield return new WaitForSeconds(openMenuDelay);
         MainMenu.OpenMainMenu();
-        MenuOpeningAnimator?.Open(false, false);
+        MenuOpeningAnimator?.Open(false, false, 10, 10);
     }
 }

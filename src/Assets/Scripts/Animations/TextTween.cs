@@ -271,7 +271,7 @@ public class TextTween : MonoBehaviour
     /// </summary>
     public static void QueueTween(GameObject gameObject, TextTweenData tweenData, bool recursive = false)
     {
-        StartTween(gameObject, tweenData, true);
+        StartTween(gameObject, tweenData, recursive, true);
     }
 
     /// <summary>
