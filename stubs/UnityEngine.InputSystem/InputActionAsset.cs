@@ -3,18 +3,12 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
     public class InputActionAsset : ScriptableObject, IInputActionCollection2
     {
         internal readonly List<InputActionMap> m_ActionMaps = new List<InputActionMap>();
-        internal readonly List<InputControlScheme> m_ControlSchemes = new List<InputControlScheme>();
-
-        public ReadOnlyArray<InputControlScheme> controlSchemes => new ReadOnlyArray<InputControlScheme>(m_ControlSchemes.ToArray());
-        public InputBinding? bindingMask { get; set; }
-        public ReadOnlyArray<InputDevice>? devices { get; set; }
 
         public bool enabled
         {
@@ -28,20 +22,6 @@ namespace UnityEngine.InputSystem
                     }
                 }
                 return false;
-            }
-        }
-
-        public IEnumerable<InputBinding> bindings
-        {
-            get
-            {
-                foreach (InputActionMap map in m_ActionMaps)
-                {
-                    foreach (InputBinding binding in map.bindings)
-                    {
-                        yield return binding;
-                    }
-                }
             }
         }
 
@@ -117,15 +97,6 @@ namespace UnityEngine.InputSystem
                     }
                 }
             }
-
-            JArray schemes = root["controlSchemes"] as JArray;
-            if (schemes != null)
-            {
-                foreach (JToken schemeToken in schemes)
-                {
-                    asset.m_ControlSchemes.Add(new InputControlScheme((string)schemeToken["name"], (string)schemeToken["bindingGroup"]));
-                }
-            }
             return asset;
         }
 
@@ -184,30 +155,6 @@ namespace UnityEngine.InputSystem
             return null;
         }
 
-        public int FindBinding(InputBinding mask, out InputAction action)
-        {
-            int offset = 0;
-            foreach (InputActionMap map in m_ActionMaps)
-            {
-                int index = map.FindBinding(mask, out action);
-                if (index >= 0)
-                {
-                    return offset + index;
-                }
-                foreach (InputAction each in map.m_Actions)
-                {
-                    offset += each.m_Bindings.Count;
-                }
-            }
-            action = null;
-            return -1;
-        }
-
-        public bool Contains(InputAction action)
-        {
-            return action != null && action.actionMap != null && action.actionMap.asset == this;
-        }
-
         public void Enable()
         {
             foreach (InputActionMap map in m_ActionMaps)
@@ -243,31 +190,13 @@ namespace UnityEngine.InputSystem
 
     public interface IInputActionCollection : IEnumerable<InputAction>
     {
-        InputBinding? bindingMask { get; set; }
-        ReadOnlyArray<InputDevice>? devices { get; set; }
-        ReadOnlyArray<InputControlScheme> controlSchemes { get; }
-        bool Contains(InputAction action);
         void Enable();
         void Disable();
     }
 
     public interface IInputActionCollection2 : IInputActionCollection
     {
-        IEnumerable<InputBinding> bindings { get; }
         InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false);
-        int FindBinding(InputBinding mask, out InputAction action);
-    }
-
-    public struct InputControlScheme
-    {
-        public InputControlScheme(string name, string bindingGroup = null)
-        {
-            this.name = name;
-            this.bindingGroup = bindingGroup ?? name;
-        }
-
-        public string name { get; }
-        public string bindingGroup { get; set; }
     }
 
     /// <summary>Building maps and actions in code, as Unity's InputActionSetupExtensions.</summary>

@@ -40,24 +40,6 @@ namespace UnityEngine.InputSystem
             }
         }
 
-        public InputBinding? bindingMask { get; set; }
-        public ReadOnlyArray<InputDevice>? devices { get; set; }
-        public ReadOnlyArray<InputControlScheme> controlSchemes => m_Asset != null ? m_Asset.controlSchemes : new ReadOnlyArray<InputControlScheme>(new InputControlScheme[0]);
-
-        public IEnumerable<InputBinding> bindings
-        {
-            get
-            {
-                foreach (InputAction action in m_Actions)
-                {
-                    foreach (InputBinding binding in action.m_Bindings)
-                    {
-                        yield return binding;
-                    }
-                }
-            }
-        }
-
         public void Enable()
         {
             foreach (InputAction action in m_Actions.ToArray())
@@ -72,11 +54,6 @@ namespace UnityEngine.InputSystem
             {
                 action.Disable();
             }
-        }
-
-        public bool Contains(InputAction action)
-        {
-            return action != null && m_Actions.Contains(action);
         }
 
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
@@ -114,25 +91,6 @@ namespace UnityEngine.InputSystem
                 throw new ArgumentException($"No action '{actionNameOrId}' in map '{m_Name}'", nameof(actionNameOrId));
             }
             return null;
-        }
-
-        public int FindBinding(InputBinding mask, out InputAction action)
-        {
-            int index = 0;
-            foreach (InputAction candidate in m_Actions)
-            {
-                foreach (InputBinding binding in candidate.m_Bindings)
-                {
-                    if (mask.Matches(binding))
-                    {
-                        action = candidate;
-                        return index;
-                    }
-                    index++;
-                }
-            }
-            action = null;
-            return -1;
         }
 
         public IEnumerator<InputAction> GetEnumerator()

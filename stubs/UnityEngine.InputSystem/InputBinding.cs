@@ -81,16 +81,6 @@ namespace UnityEngine.InputSystem
             return InputControl.MakeDisplayName(controlPath);
         }
 
-        internal bool Matches(InputBinding binding)
-        {
-            if (id != Guid.Empty && id != binding.id) return false;
-            if (path != null && !string.Equals(path, binding.path, StringComparison.OrdinalIgnoreCase)) return false;
-            if (action != null && !string.Equals(action, binding.action, StringComparison.OrdinalIgnoreCase)) return false;
-            if (name != null && !string.Equals(name, binding.name, StringComparison.OrdinalIgnoreCase)) return false;
-            if (groups != null && (binding.groups == null || Array.IndexOf(binding.groups.Split(';'), groups) < 0)) return false;
-            return true;
-        }
-
         public bool Equals(InputBinding other)
         {
             return string.Equals(effectivePath, other.effectivePath, StringComparison.OrdinalIgnoreCase)

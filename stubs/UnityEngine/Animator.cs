@@ -47,21 +47,6 @@ namespace UnityEngine
         [field: SerializeField] public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         [field: SerializeField] public float speed { get; set; } = 1f;
 
-        /// <summary>FNV-1a of the name: one stable id per name.</summary>
-        public static int StringToHash(string name)
-        {
-            unchecked
-            {
-                uint hash = 2166136261;
-                foreach (char c in name ?? string.Empty)
-                {
-                    hash ^= c;
-                    hash *= 16777619;
-                }
-                return (int)hash;
-            }
-        }
-
         public void Play(string stateName) => Play(stateName, -1, float.NegativeInfinity);
         public void Play(string stateName, int layer) => Play(stateName, layer, float.NegativeInfinity);
 

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Application (Unity engine): player facts (paths from EngineHost, version, platform, language) and Quit as a flag the host reads.
-using System;
 using System.IO;
 
 namespace UnityEngine
@@ -51,40 +50,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-        public static event LogCallback logMessageReceived;
-        public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public static event Action lowMemory;
-
-        internal static void ClearEvents()
-        {
-            logMessageReceived = null;
-            logMessageReceivedThreaded = null;
-            quitting = null;
-            wantsToQuit = null;
-            lowMemory = null;
-        }
-
-        internal static void RaiseLog(string condition, string stackTrace, LogType type)
-        {
-            LogCallback a = logMessageReceived, b = logMessageReceivedThreaded;
-            if (a != null) a(condition, stackTrace, type);
-            if (b != null) b(condition, stackTrace, type);
-        }
-
-        internal static bool RaiseWantsToQuit()
-        {
-            Func<bool> w = wantsToQuit;
-            if (w == null) return true;
-            foreach (Delegate d in w.GetInvocationList())
-                if (!((Func<bool>)d)()) return false;
-            return true;
-        }
-        internal static void RaiseQuitting() { Action q = quitting; if (q != null) q(); }
-
         public static string persistentDataPath
         {
             get
@@ -107,18 +72,10 @@ namespace UnityEngine
         public static void Quit(int exitCode)
         {
             if (EngineHost.QuitRequested) return;
-            if (!RaiseWantsToQuit()) return;
             EngineHost.QuitRequested = true;
             EngineHost.ExitCode = exitCode;
         }
 
-        public static void OpenURL(string url)
-        {
-            Debug.Log("[Application] OpenURL " + url + " (not opened: no browser in the headless player)");
-        }
-
-        public static bool CanStreamedLevelBeLoaded(string levelName) { return Scenes.IsRegistered(levelName); }
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) { return levelIndex >= 0 && levelIndex < Scenes.RegisteredCount; }
         public static void Unload() { Quit(); }
     }
 }

@@ -76,26 +76,10 @@ namespace UnityEngine
                 case LogType.Exception: prefix = "Exception: "; break;
                 default: prefix = ""; break;
             }
-            string stack = exception != null ? exception.StackTrace ?? "" : "";
             string line = exception != null ? prefix + TrimEngineFrames(exception.ToString()) : prefix + message;
             Action<LogType, string> sink = LogSink;
             if (sink != null) sink(type, line);
-            if (s_InLogCallback) return; // a log written by a log listener is not sent to the listeners again
-            s_InLogCallback = true;
-            try
-            {
-                Application.RaiseLog(message, stack, type);
-            }
-            catch (Exception)
-            {
-            }
-            finally
-            {
-                s_InLogCallback = false;
-            }
         }
-
-        [ThreadStatic] static bool s_InLogCallback;
 
         // Drops the reflection frames of the engine's message calls from a stack trace (they say nothing about the game).
         static string TrimEngineFrames(string text)
@@ -127,8 +111,6 @@ namespace UnityEngine
             Resources.Reset();
             Time.Reset();
             Random.Reset();
-            SceneManager.ClearEvents();
-            Application.ClearEvents();
             PlayerPrefs.Unload();
             Screen.Reset();
             Cursor.visible = true;
@@ -240,7 +222,6 @@ namespace UnityEngine
             {
                 s_QuitNotified = true;
                 Lifecycle.Broadcast("OnApplicationQuit", null);
-                try { Application.RaiseQuitting(); } catch (Exception e) { Debug.LogException(e); }
             }
         }
 

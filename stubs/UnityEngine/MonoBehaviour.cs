@@ -41,9 +41,6 @@ namespace UnityEngine
             return Coroutines.Start(this, routine, methodName);
         }
 
-        [Obsolete("StartCoroutine_Auto has been deprecated. Use StartCoroutine instead")]
-        public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
-
         public void StopCoroutine(IEnumerator routine)
         {
             if (routine == null) return;
@@ -62,7 +59,6 @@ namespace UnityEngine
         #region Invoke
 
         public void Invoke(string methodName, float time) { Invokes.Add(this, methodName, time, -1f); }
-        public void CancelInvoke() { Invokes.Cancel(this, null); }
         public void CancelInvoke(string methodName) { Invokes.Cancel(this, methodName); }
         public bool IsInvoking() { return Invokes.IsInvoking(this, null); }
         public bool IsInvoking(string methodName) { return Invokes.IsInvoking(this, methodName); }

@@ -105,15 +105,6 @@ namespace UnityEngine
         }
         public static void Destroy(Object obj) { Destroy(obj, 0f); }
 
-        public static void DestroyImmediate(Object obj, [DefaultValue("false")] bool allowDestroyingAssets)
-        {
-            if ((object)obj == null || obj.m_Destroyed) return;
-            Lifecycle.DestroyNow(obj);
-        }
-        public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
-        public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
-        public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
-
         public static void DontDestroyOnLoad(Object target)
         {
             if ((object)target == null || target.m_Destroyed) return;
@@ -151,7 +142,6 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T), false); }
         public static T FindObjectOfType<T>(bool includeInactive) where T : Object { return (T)FindObjectOfType(typeof(T), includeInactive); }
-        public static Object FindObjectOfType(Type type) { return FindObjectOfType(type, false); }
         public static Object FindObjectOfType(Type type, bool includeInactive)
         {
             foreach (Object o in Registry.FindObjects(type, includeInactive)) return o;
@@ -165,22 +155,13 @@ namespace UnityEngine
             foreach (Object o in Registry.FindObjects(typeof(T), includeInactive)) list.Add((T)o);
             return list.ToArray();
         }
-        public static Object[] FindObjectsOfType(Type type) { return FindObjectsOfType(type, false); }
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             return new List<Object>(Registry.FindObjects(type, includeInactive)).ToArray();
         }
 
         public static T FindFirstObjectByType<T>() where T : Object { return FindObjectOfType<T>(false); }
-        public static T FindFirstObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object { return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include); }
-        public static Object FindFirstObjectByType(Type type) { return FindObjectOfType(type, false); }
-        public static Object FindFirstObjectByType(Type type, FindObjectsInactive findObjectsInactive) { return FindObjectOfType(type, findObjectsInactive == FindObjectsInactive.Include); }
-        public static T FindAnyObjectByType<T>() where T : Object { return FindObjectOfType<T>(false); }
-        public static T FindAnyObjectByType<T>(FindObjectsInactive findObjectsInactive) where T : Object { return FindObjectOfType<T>(findObjectsInactive == FindObjectsInactive.Include); }
-        public static Object FindAnyObjectByType(Type type) { return FindObjectOfType(type, false); }
-        public static Object FindAnyObjectByType(Type type, FindObjectsInactive findObjectsInactive) { return FindObjectOfType(type, findObjectsInactive == FindObjectsInactive.Include); }
 
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object { return SortById(FindObjectsOfType<T>(false), sortMode); }
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive, FindObjectsSortMode sortMode) where T : Object
         {
             return SortById(FindObjectsOfType<T>(findObjectsInactive == FindObjectsInactive.Include), sortMode);

@@ -18,8 +18,6 @@ namespace UnityEngine
             s_FixedDeltaTime = FrameSeconds;
             s_FrameCount = 0;
             s_InFixedStep = false;
-            maximumDeltaTime = 0.3333333f;
-            captureFramerate = 0;
         }
 
         internal static void BeginFrame()
@@ -49,7 +47,6 @@ namespace UnityEngine
         public static float unscaledTime { get { return s_UnscaledTime; } }
         public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
         public static float fixedTime { get { return s_FixedTime; } }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale
         {
             get { return s_TimeScale; }
@@ -57,6 +54,5 @@ namespace UnityEngine
         }
         public static int frameCount { get { return s_FrameCount; } }
         public static float realtimeSinceStartup { get { return s_UnscaledTime; } }
-        public static int captureFramerate { get; set; }
     }
 }

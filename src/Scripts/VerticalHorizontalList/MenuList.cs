@@ -27,14 +27,10 @@ public class MenuList : MonoBehaviour
     public int MaxItemsPerColumn = 10;
     [Tooltip("Number of columns (or rows for horizontal lists) on one page")]
     public int ColumnCount = 1;
-    public bool UsePaging;
     [Tooltip("Centers the items around the list's position instead of starting at it")]
     public bool VariableSize;
     [Tooltip("Items keep the positions they have in the scene")]
     public bool FixedItemPositions;
-
-    [Header("Navigation")]
-    public bool WrapAround = true;
     #endregion
 
     #region Properties
@@ -94,7 +90,10 @@ public class MenuList : MonoBehaviour
     public Func<Vector2, bool> OnNavigate;
 
     protected int CurrentPageIndex { get; set; } = 1;
-    protected bool HasPaging => UsePaging && MaxItemsPerPage > 0;
+    /// <summary>
+    /// The lists show all their items on one page.
+    /// </summary>
+    protected bool HasPaging => false;
     protected int MaxItemsPerPage => Mathf.Max(1, MaxItemsPerColumn) * Mathf.Max(1, ColumnCount);
     #endregion
 
@@ -520,7 +519,7 @@ public class MenuList : MonoBehaviour
             return;
         }
 
-        int index = GetNextSelectableIndex(CurrentIndex, step, WrapAround);
+        int index = GetNextSelectableIndex(CurrentIndex, step, true);
         if (index >= 0 && index != CurrentIndex)
         {
             SelectByIndex(index);

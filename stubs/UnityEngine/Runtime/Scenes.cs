@@ -64,7 +64,6 @@ namespace UnityEngine
         }
 
         internal static SceneData Active { get { return s_Active; } }
-        internal static int RegisteredCount { get { return s_Registered.Count; } }
         internal static List<SceneData> LoadedScenes() { return new List<SceneData>(s_Loaded); }
 
         internal static SceneData ByHandle(int handle)
@@ -79,8 +78,6 @@ namespace UnityEngine
                 if (r.Name == name) { r.Setup = setup; return; }
             s_Registered.Add(new Registered { Name = name, Setup = setup });
         }
-
-        internal static bool IsRegistered(string name) { return ResolveNameQuiet(name) >= 0; }
 
         static SceneData NewScene(string name, int buildIndex)
         {
@@ -111,9 +108,7 @@ namespace UnityEngine
         internal static void SetActive(SceneData d)
         {
             if (d == s_Active) return;
-            SceneData old = s_Active;
             s_Active = d;
-            SceneManager.RaiseActiveSceneChanged(old == null ? new Scene() : old.AsScene(), d.AsScene());
         }
 
         internal static void MoveToDontDestroyOnLoad(GameObject go)
@@ -224,9 +219,7 @@ namespace UnityEngine
             }
             SceneData d = NewScene(reg.Name, index);
             s_Loaded.Add(d);
-            SceneData previousActive = s_Active;
-            bool becomesActive = mode == LoadSceneMode.Single || s_Active == null;
-            if (becomesActive) s_Active = d;
+            if (mode == LoadSceneMode.Single || s_Active == null) s_Active = d;
 
             Lifecycle.BeginDefer();
             SceneData previousCreating = s_Creating;
@@ -243,12 +236,9 @@ namespace UnityEngine
             {
                 s_Creating = previousCreating;
                 d.IsLoaded = true;
-                if (becomesActive && previousActive != d)
-                    SceneManager.RaiseActiveSceneChanged(previousActive == null ? new Scene() : previousActive.AsScene(), d.AsScene());
                 Lifecycle.EndDefer();
             }
             Time.OnSceneLoaded();
-            SceneManager.RaiseSceneLoaded(d.AsScene(), mode);
             return d;
         }
 
@@ -259,7 +249,6 @@ namespace UnityEngine
             d.IsLoaded = false;
             s_Loaded.Remove(d);
             if (s_Active == d) s_Active = s_Loaded.Count > 0 ? s_Loaded[0] : null;
-            SceneManager.RaiseSceneUnloaded(d.AsScene());
             s_ByHandle.Remove(d.Handle);
         }
     }

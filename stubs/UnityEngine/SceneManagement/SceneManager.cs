@@ -1,53 +1,10 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager (Unity engine): loads the scenes the host registered (their setup creates the scene's objects).
 using System;
-using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
-        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
-
-        internal static void ClearEvents()
-        {
-            sceneLoaded = null;
-            sceneUnloaded = null;
-            activeSceneChanged = null;
-        }
-
-        internal static void RaiseSceneLoaded(Scene s, LoadSceneMode mode)
-        {
-            UnityAction<Scene, LoadSceneMode> h = sceneLoaded;
-            if (h == null) return;
-            foreach (Delegate d in h.GetInvocationList())
-            {
-                try { ((UnityAction<Scene, LoadSceneMode>)d)(s, mode); }
-                catch (Exception e) { Debug.LogException(e); }
-            }
-        }
-        internal static void RaiseSceneUnloaded(Scene s)
-        {
-            UnityAction<Scene> h = sceneUnloaded;
-            if (h == null) return;
-            foreach (Delegate d in h.GetInvocationList())
-            {
-                try { ((UnityAction<Scene>)d)(s); }
-                catch (Exception e) { Debug.LogException(e); }
-            }
-        }
-        internal static void RaiseActiveSceneChanged(Scene a, Scene b)
-        {
-            UnityAction<Scene, Scene> h = activeSceneChanged;
-            if (h == null) return;
-            foreach (Delegate d in h.GetInvocationList())
-            {
-                try { ((UnityAction<Scene, Scene>)d)(a, b); }
-                catch (Exception e) { Debug.LogException(e); }
-            }
-        }
-
         public static int sceneCount { get { return Scenes.LoadedScenes().Count; } }
 
         public static Scene GetActiveScene() { return Scenes.Active == null ? new Scene() : Scenes.Active.AsScene(); }
@@ -71,12 +28,6 @@ namespace UnityEngine.SceneManagement
         {
             foreach (SceneData d in Scenes.LoadedScenes())
                 if (d.Name == name || d.Path == name) return d.AsScene();
-            return new Scene();
-        }
-        public static Scene GetSceneByBuildIndex(int buildIndex)
-        {
-            foreach (SceneData d in Scenes.LoadedScenes())
-                if (d.BuildIndex == buildIndex) return d.AsScene();
             return new Scene();
         }
 
@@ -107,7 +58,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName) { return UnloadSceneAsync(GetSceneByName(sceneName)); }
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) { return UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex)); }
         public static AsyncOperation UnloadSceneAsync(Scene scene) { return UnloadSceneAsync(scene, UnloadSceneOptions.None); }
         public static AsyncOperation UnloadSceneAsync(string sceneName, UnloadSceneOptions options) { return UnloadSceneAsync(GetSceneByName(sceneName), options); }
         public static AsyncOperation UnloadSceneAsync(Scene scene, UnloadSceneOptions options)

@@ -923,25 +923,6 @@ public partial class @InputActions: IInputActionCollection2, IDisposable
         UnityEngine.Object.Destroy(asset);
     }
 
-    public InputBinding? bindingMask
-    {
-        get => asset.bindingMask;
-        set => asset.bindingMask = value;
-    }
-
-    public ReadOnlyArray<InputDevice>? devices
-    {
-        get => asset.devices;
-        set => asset.devices = value;
-    }
-
-    public ReadOnlyArray<InputControlScheme> controlSchemes => asset.controlSchemes;
-
-    public bool Contains(InputAction action)
-    {
-        return asset.Contains(action);
-    }
-
     public IEnumerator<InputAction> GetEnumerator()
     {
         return asset.GetEnumerator();
@@ -962,16 +943,9 @@ public partial class @InputActions: IInputActionCollection2, IDisposable
         asset.Disable();
     }
 
-    public IEnumerable<InputBinding> bindings => asset.bindings;
-
     public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
     {
         return asset.FindAction(actionNameOrId, throwIfNotFound);
-    }
-
-    public int FindBinding(InputBinding bindingMask, out InputAction action)
-    {
-        return asset.FindBinding(bindingMask, out action);
     }
 
     // Main
