@@ -106,6 +106,7 @@ namespace Game.Tests
             Assert.True(CombatStateManager.Instance.WonEncounter);
             Assert.Empty(CombatController.Instance.Enemies);
             Assert.True(UIController.Instance.PostCombatMenu.IsOpen);
+            Assert.Equal(MonsterManager.Instance.Active.Count, GameHost.Screen().Count(line => line.EndsWith(" / 300"))); // the team's worthiness
 
             ContinueAfterTheFight();
             EngineHost.Step(200);

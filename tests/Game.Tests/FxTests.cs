@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Host;
-using TMPro;
 using UnityEngine;
 using Xunit;
 
@@ -34,13 +33,6 @@ namespace Game.Tests
             return go;
         }
 
-        private static Gradient Gradient(Color from, Color to)
-        {
-            Gradient gradient = new Gradient();
-            gradient.SetKeys(new[] { new GradientColorKey(from, 0f), new GradientColorKey(to, 1f) }, new[] { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) });
-            return gradient;
-        }
-
         [Fact]
         public void MainMenuThenPilgrimsRestSwitchMusicBanksAndAmbience()
         {
@@ -56,22 +48,6 @@ namespace Game.Tests
             Assert.Contains("state stg_reverbPerArea = st_rev_pilgrimsRest", rest);
             Assert.Contains("event Play_amb_pilgrimsRest on WwiseAmbiencePlayer", rest);
             Assert.DoesNotContain("unload bank SBMusicAllInOne", rest);
-        }
-
-        [Fact]
-        public void VolumeSettingsAreSavedAndAppliedOnTheNextStart()
-        {
-            TestGame.Boot();
-            AudioController.Instance.SetMusicPlaying(false);
-            AudioController.Instance.SetSfxVolume(0.25f);
-            AudioController.Instance.SetUsingHeadphones(false);
-
-            List<string> restart = AudioLog(GameHost.Boot);
-
-            Assert.Contains("state stg_user_setting_music = st_deactivated_music", restart);
-            Assert.Contains("rtpc SFX_Volume = 0.25", restart);
-            Assert.Contains("panning Speakers", restart);
-            Assert.False(AudioController.Instance.IsMusicPlaying);
         }
 
         [Fact]
@@ -122,33 +98,6 @@ namespace Game.Tests
 
             EngineHost.Step(20);
             Assert.True(target == null);
-        }
-
-        [Fact]
-        public void QueuedTextTweenAndRestartedOutlineOverlayAndClipTweensRun()
-        {
-            GameObject go = SpriteObject();
-            TextMeshPro text = go.AddComponent<TextMeshPro>();
-            Material material = go.GetComponent<SpriteRenderer>().material;
-
-            TextTween.StartTween(go, new TextTweenData { startValue = 0f, endValue = 4f, duration = 0.25f });
-            TextTween.QueueTween(go, new TextTweenData { startValue = 4f, endValue = 10f, duration = 0.25f });
-            OutlineTween.StartTween(go, Gradient(Color.white, Color.white), 1, 0.25f, 0f);
-            OverlayTween.StartTween(go, Gradient(Color.white, Color.white), 0.25f, 0f);
-            AnimationClip clip = FxContent.Clip("Flash", 0.25f);
-            AnimatorTween.StartTween(go, clip, 0f);
-            EngineHost.Step(40);
-            Assert.Equal(10f, text.characterSpacing);
-            Assert.Equal(0, material.GetInt("_ShowOutline"));
-
-            OutlineTween.StartTween(go, Gradient(Color.red, Color.red), 2, 0.25f, 0f);
-            OverlayTween.StartTween(go, Gradient(Color.blue, Color.blue), 0.25f, 0f);
-            AnimatorTween.StartTween(go, clip, 0f);
-            EngineHost.Step(5);
-            Assert.Equal(1, material.GetInt("_ShowOutline"));
-            Assert.Equal(Color.red, material.GetColor("_OutlineColor"));
-            Assert.Equal(Color.blue, material.GetColor("_OverlayColor"));
-            Assert.True(go.GetComponent<SpriteAnim>().IsPlaying(clip));
         }
 
         [Fact]

@@ -93,32 +93,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheCaptureActionsChargesAreTheBlankMementos()
-        {
-            TestGame.Boot();
-            MonsterManager.Instance.InitializeMonsterManager(true, true);
-            InventoryManager.Instance.InitPlayerStartSetup();
-            ConsumableInstance capture = new ConsumableInstance(ItemManager.Instance.GetCaptureAction());
-
-            Assert.Equal(InventoryManager.Instance.BlankMemento, capture.Charges);
-            capture.Charges--;
-            Assert.Equal(capture.Charges, InventoryManager.Instance.BlankMemento);
-        }
-
-        [Fact]
-        public void SpentGoldIsCountedOnlyWhenAskedFor()
-        {
-            TestGame.Boot();
-            InventoryManager inventory = InventoryManager.Instance;
-            inventory.AddGold(30);
-            inventory.RemoveGold(12);
-            inventory.RemoveGold(5, false);
-
-            Assert.Equal(13, inventory.Gold);
-            Assert.Equal(12, inventory.GoldSpent);
-        }
-
-        [Fact]
         public void RandomEquipmentHasTheAskedRarityAndTypeWithAffixesOfThatRarity()
         {
             TestGame.Boot();

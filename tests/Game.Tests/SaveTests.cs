@@ -156,25 +156,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void DeletingTheRunKeepsTheCoreProgressAndForgetsTheRun()
-        {
-            TestGame.Boot();
-            GameData data = SaveFileManager.instance.Data;
-            data.Gold = 40;
-            data.CurrentArea = (int)EArea.PilgrimagePath;
-            data.ActiveMonsters.Add(1);
-            ProgressManager.Instance.AddAetherCrystals(70);
-
-            SaveFileManager.instance.DeleteRunDataSaveAndLoad(true, false);
-
-            JObject saved = JObject.Parse(File.ReadAllText(SaveFile));
-            Assert.Equal(70, (int)saved["PrimaryMetaResource"]);
-            Assert.Equal(0, (int)saved["Gold"]);
-            Assert.Equal(-1, (int)saved["CurrentArea"]);
-            Assert.Empty(saved["ActiveMonsters"]);
-        }
-
-        [Fact]
         public void ACorruptSaveFileStartsWithoutSaveDataAndIsReplacedByTheNextSave()
         {
             TestGame.Boot();

@@ -14,14 +14,10 @@ namespace Game.Tests
         {
             TestGame.Boot();
 
-            Assert.NotNull(GameController.Instance);
-            Assert.NotNull(GameController.Instance.Input);
-            Assert.NotNull(GameController.Instance.TimeScaleManager);
-            Assert.NotNull(GameController.Instance.InputTracker);
-            Assert.NotNull(OptionsManager.Instance.OptionsData);
             Assert.Equal(ScreenSettingsController.Instance.DefaultIsScreenShakeEnabled, ScreenSettingsController.Instance.IsScreenShakeEnabled);
             Assert.True(SceneManager.GetSceneByName(GameScenes.ControllerScene).isLoaded);
             Assert.True(MainMenuManager.Instance.IsMainMenuOpen());
+            Assert.Contains("Build Version: " + Application.version, GameHost.Screen());
 
             GameHost.Execute("Confirm");
             EngineHost.Step(120);

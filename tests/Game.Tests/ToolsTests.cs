@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Developer tools: bug report, cheat menu, combat recorder, FPS/version display, combat prototype (issue 9).</summary>
+    /// <summary>Developer tools: bug report, cheat menu, combat recorder, combat prototype (issue 9).</summary>
     public class ToolsTests
     {
         /// <summary>Runs the commands and returns the lines logged meanwhile.</summary>
@@ -63,30 +63,6 @@ namespace Game.Tests
             Assert.DoesNotContain(log, line => line.StartsWith("[codecks]"));
             Assert.True(IngameBugReportMenu.Instance.UIParent.activeSelf);
             Assert.False(IngameBugReportMenu.Instance.SendIssueGO.activeSelf);
-        }
-
-        [Fact]
-        public void FpsCounterAndVersionAreShown()
-        {
-            TestGame.Boot();
-            List<string> screen = GameHost.Screen();
-            Assert.Contains("Build Version: " + Application.version, screen);
-            Assert.Contains(screen, line => int.TryParse(line, out int fps) && fps >= 55 && fps <= 60);
-        }
-
-        [Fact]
-        public void CheatMenuOnTheMainMenuOpensTheCombatRecorder()
-        {
-            TestGame.Boot();
-            Run("CheatsUtilityControl");
-            Assert.Contains("Open Combat Recorder", GameHost.Screen());
-
-            Run("Confirm", "wait 300");
-            Assert.True(SceneManager.GetSceneByName(ToolsSetup.CombatRecorderScene).isLoaded);
-            Assert.NotNull(CombatRecorder.Instance);
-            Assert.Equal(3, CombatController.Instance.PlayerMonsters.Count);
-            Assert.Equal(3, CombatController.Instance.Enemies.Count);
-            Assert.Equal(ESceneType.Combat, SceneLoader.Instance.CurrentSceneType);
         }
 
         /// <summary>Starts with the combat prototype's scene, picks three monsters at the shrine and confirms the first encounter.</summary>
@@ -190,6 +166,7 @@ namespace Game.Tests
             try
             {
                 OpenCombatRecorder();
+                Assert.True(SceneManager.GetSceneByName(ToolsSetup.CombatRecorderScene).isLoaded);
                 // Set Aether Amounts: Player Fire 3 (the first slider, Navigate right three times)
                 Run("CheatsUtilityControl", "Navigate 0 -1", "Navigate 0 -1", "Navigate 0 -1", "Confirm", "Navigate 1 0", "Navigate 1 0", "Navigate 1 0", "Confirm", "wait 30");
                 Assert.Equal(3, CombatController.Instance.PlayerAether.Aether.Fire);

@@ -239,31 +239,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WinningAFightShowsTheWorthinessOfTheTeamThenTheLevelAgain()
-        {
-            TestGame.Boot();
-            EnterPilgrimsRest();
-            StartRun();
-            GameController.Instance.StartCombat(CombatContent.Encounter(), false, -1);
-            EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen, 3000);
-            for (int i = 0; i < 5 && TutorialPopupController.Instance.IsOpen; i++)
-                Press("Confirm");             // the first fight's tutorial pages
-
-            Press("CheatsUtilityControl");    // the dev cheat menu: "Win Combat" is its first entry
-            Press("Confirm");
-            EngineHost.StepUntil(() => UIController.Instance.PostCombatMenu.IsOpen, 600);
-            Assert.Equal(MonsterManager.Instance.Active.Count, GameHost.Screen().Count(line => line.EndsWith(" / 300")));
-
-            for (int i = 0; i < 10 && SceneLoader.Instance.CurrentSceneType == ESceneType.Combat; i++)
-            {
-                Press("Confirm");
-                EngineHost.Step(60);
-            }
-            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
-            Assert.False(UIController.Instance.PostCombatMenu.IsOpen);
-        }
-
-        [Fact]
         public void NavigatingUpFromTheFirstEntryWrapsToTheLastShownOne()
         {
             TestGame.Boot();
