@@ -26,6 +26,12 @@ public class MonsterUISprite : MonoBehaviour
     /// </summary>
     public void SetMonster(Monster monster)
     {
+        // A sprite made under an inactive list is set before it awakes
+        if (monsterAnimator == null)
+        {
+            Awake();
+        }
+
         Monster = monster;
 
         if (monster == null)
