@@ -297,10 +297,13 @@ public class CombatRecorder : MonoBehaviour
         for (int i = 0; i < playerMonsterInstances.Length; ++i)
         {
             ApplyMonsterHealth(playerMonsterInstances[i], PlayerMonsterData[i]);
-            ApplyMonsterHealth(enemyMonsterInstances[i], EnemyMonsterData[i]);
             ApplyMonsterPoise(playerMonsterInstances[i], PlayerMonsterData[i]);
-            ApplyMonsterPoise(enemyMonsterInstances[i], EnemyMonsterData[i]);
             ReinitializeBaseSkills(playerMonsterInstances[i], PlayerMonsterData[i]);
+        }
+        for (int i = 0; i < enemyMonsterInstances.Length; ++i)
+        {
+            ApplyMonsterHealth(enemyMonsterInstances[i], EnemyMonsterData[i]);
+            ApplyMonsterPoise(enemyMonsterInstances[i], EnemyMonsterData[i]);
             ReinitializeBaseSkills(enemyMonsterInstances[i], EnemyMonsterData[i]);
         }
 

@@ -200,21 +200,23 @@ namespace Game.Tests
                 Assert.NotNull(GameObject.Find("Background Pilgrimage Path"));
                 Assert.Null(GameObject.Find("Background Pilgrim's Rest"));
 
-                // Export Setup writes the JSON file; the user edits an enemy's health in it
+                // Export Setup writes the JSON file; the user edits the third enemy's health in it and leaves a player monster out
                 Run("CheatsUtilityControl", "Navigate 0 -1", "Confirm", "wait 10");
                 CombatRecordingSetup setup = CombatRecordingSetup.FromJson(File.ReadAllText(file));
                 Assert.Equal(3, setup.PlayerAether.Fire);
                 Assert.Equal(1, setup.BackgroundIndex);
                 Assert.Equal(CombatContent.EnemyMonsters[0].GetComponent<Monster>().ID, setup.EnemyMonsters[0].ID);
-                setup.EnemyMonsters[0].CurrentHealth = 5;
+                setup.EnemyMonsters[2].CurrentHealth = 5;
+                setup.PlayerMonsters = setup.PlayerMonsters.Take(2).ToArray();
                 setup.PlayerAether.Water = 2;
                 File.WriteAllText(file, setup.ToJson());
 
-                // Import Setup restarts the fight with the file's values
+                // Import Setup restarts the fight with the file's values, two player monsters against three enemies
                 Run("CheatsUtilityControl", "Confirm", "wait 300");
-                Monster enemy = CombatController.Instance.Enemies.First(x => x.ID == setup.EnemyMonsters[0].ID);
+                Monster enemy = CombatController.Instance.Enemies.First(x => x.ID == setup.EnemyMonsters[2].ID);
                 Assert.Equal(5, enemy.CurrentHealth);
                 Assert.Equal(2, CombatController.Instance.PlayerAether.Aether.Water);
+                Assert.Equal(2, CombatController.Instance.PlayerMonsters.Count);
                 Assert.Equal(3, CombatController.Instance.Enemies.Count);
 
                 // Fight it: the first player monster attacks its default target
