@@ -38,11 +38,12 @@ public class ShadeLayer : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows the shade behind the given menu.
+    /// Shows the given menu with the shade behind it.
     /// </summary>
     /// <param name="duration">Fade duration, a negative value uses the default duration</param>
     public void Open(GameObject source, float duration = -1f)
     {
+        source.SetActive(true);
         openedBy.Remove(source);
         openedBy.Add(source);
 
