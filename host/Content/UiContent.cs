@@ -73,6 +73,7 @@ namespace Host
             Add("Barrier", "Takes 2 less damage per stack.", new Color(0.4f, 0.7f, 1f));
             Add("Regeneration", "Heals 2 more per stack.", new Color(0.4f, 1f, 0.4f));
             Add("Weakness", "Deals 2 less damage per stack.", new Color(0.7f, 0.4f, 1f));
+            Add("Frail", "Takes 2 more damage per stack.", new Color(0.9f, 0.4f, 0.4f));
             Add("Poise", "Breaking an enemy's poise staggers it: it loses its next action.", Color.white);
             Add("Aether", "Actions cost aether of their elements; aether is generated each round.", new Color(0.6f, 0.9f, 1f));
             return keywords;

@@ -33,6 +33,7 @@ namespace Host
             { "InteractableIcon", new Type[] { typeof(SpriteRenderer), typeof(MouseEventHandler) } },
             { "SummonToSpawn", new Type[0] },
             { "BuffPrefab", new Type[] { typeof(BuffViewMonsterHUD) } },
+            { "KeywordTooltipPrefab", new Type[] { typeof(KeywordTooltip) } },
         };
 
         /// <summary>Number of elements of a list or array part, by "Type.Field" (lists not named here stay empty).</summary>
