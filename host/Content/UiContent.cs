@@ -100,6 +100,15 @@ namespace Host
             Add(ETutorial.MonsterShrineIntroduction2, "Choose which monster to rebirth. It replaces a team member if your team is full.");
             Add(ETutorial.AetherSpringIntroduction, "An aether spring grants a boon of one element for the rest of the run.");
             Add(ETutorial.FirstTimeMonsterSpotsPlayer, "A monster has spotted you! Touching it starts a fight.");
+            Add(ETutorial.FastTravelAndIndexTutorial, "The map shows the places you have found. Select one to fast travel there; the index lists what each icon means.");
+            Add(ETutorial.CritIntroduction, "A critical hit! It deals more damage than a normal hit.");
+            Add(ETutorial.PlayerEquipmentIntroduction, "Your items are actions too: the Aethermancer uses them in combat beside the team's actions.");
+            Add(ETutorial.FirstOutOfTutorialCombatMessage, "Defeat every enemy monster to win the fight.");
+            Add(ETutorial.AetherGenerationIntroduction, "Each monster generates aether of its elements at the start of a round.");
+            Add(ETutorial.PoiseResetTutorial, "This enemy is about to reset its poise. Break it before it does!");
+            Add(ETutorial.CaptureTutorialSecondFight, "Break an enemy's poise, then capture it with a blank memento to gain its memento.");
+            Add(ETutorial.MonsterLossRebirthSuggestionShrineAvailable, "A monster of your team has fallen. The monster shrine of this zone can rebirth a new one.");
+            Add(ETutorial.MonsterLossRebirthSuggestionShrineUnavailable, "A monster of your team has fallen. Find a monster shrine to rebirth a new one.");
             return tutorials;
         }
 

@@ -142,6 +142,10 @@ namespace Game.Tests
             OpenPauseMenuEntry(1);            // Map
             Assert.True(UIController.Instance.ExplorationMap.IsOpen);
             Assert.Contains(GameHost.Screen(), line => line.StartsWith("Map - "));
+            Assert.Contains(GameHost.Screen(), line => line.Contains("fast travel")); // the map's first opening explains it
+            for (int i = 0; i < 3 && TutorialPopupController.Instance.IsOpen; i++)
+                Press("Confirm");
+            Assert.False(TutorialPopupController.Instance.IsOpen);
 
             Press("Cancel");
             Assert.False(UIController.Instance.ExplorationMap.IsOpen);
