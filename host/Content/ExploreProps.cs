@@ -133,7 +133,7 @@ namespace Host
             return prefab;
         }
 
-        /// <summary>A chest with gold in it (any rarity): the player opens it with Interact.</summary>
+        /// <summary>A chest with gold, an artifact (consumable), a blank memento or equipment in it: the player opens it with Interact.</summary>
         public static GameObject ChestPrefab(string name, int gold)
         {
             GameObject prefab = EngineHost.CreatePrefab(name);
@@ -142,9 +142,10 @@ namespace Host
             zone.isTrigger = true;
             zone.size = new Vector2(48f, 48f);
             LootDropTable table = GameScenes.Add<LootDropTable>(prefab);
-            table.CommonDrops = new List<LootDropTable.LootDropOption> { GoldDrop(ERarity.Common, gold) };
-            table.RareDrops = new List<LootDropTable.LootDropOption> { GoldDrop(ERarity.Rare, gold * 2) };
-            table.EpicDrops = new List<LootDropTable.LootDropOption> { GoldDrop(ERarity.Epic, gold * 4) };
+            table.CommonDrops = new List<LootDropTable.LootDropOption> { Drop(ERarity.Common, LootDropTable.Reward.Gold, gold),
+                Drop(ERarity.Common, LootDropTable.Reward.Artifact, 1), Drop(ERarity.Common, LootDropTable.Reward.BlankMemento, 1) };
+            table.RareDrops = new List<LootDropTable.LootDropOption> { Drop(ERarity.Rare, LootDropTable.Reward.Gold, gold * 2), Drop(ERarity.Rare, LootDropTable.Reward.Equipment, 1) };
+            table.EpicDrops = new List<LootDropTable.LootDropOption> { Drop(ERarity.Epic, LootDropTable.Reward.Equipment, 1) };
             table.PityDrops = new List<LootDropTable.PityOption>();
 
             GameObject sprite = GameScenes.Child(prefab, "Sprite");
@@ -167,12 +168,12 @@ namespace Host
             return prefab;
         }
 
-        private static LootDropTable.LootDropOption GoldDrop(ERarity rarity, int gold)
+        private static LootDropTable.LootDropOption Drop(ERarity rarity, LootDropTable.Reward reward, int amount)
         {
             return new LootDropTable.LootDropOption
             {
                 Rarity = rarity,
-                LootRewards = new List<LootDropTable.LootReward> { new LootDropTable.LootReward { RewardType = LootDropTable.Reward.Gold, Amount = gold } },
+                LootRewards = new List<LootDropTable.LootReward> { new LootDropTable.LootReward { RewardType = reward, Amount = amount } },
             };
         }
 

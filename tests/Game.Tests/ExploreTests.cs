@@ -123,12 +123,14 @@ namespace Game.Tests
             PlaceBelow(chest, 20f);
             Walk(Vector2.up, 5);
             Assert.Same(chest, PlayerInteractionController.Instance.GetFocusedInteractable);
+            int items = InventoryManager.Instance.Consumables.Count;
 
             GameHost.Execute("Interact");
             EngineHost.Step(60);
 
             Assert.True(chest.WasUsedUp);
-            Assert.Equal(chest.SelectedLoot.LootRewards[0].Amount, InventoryManager.Instance.Gold);
+            Assert.Equal(LootDropTable.Reward.Artifact, chest.SelectedLoot.LootRewards[0].RewardType); // this chest holds an item, not gold
+            Assert.Equal(items + 1, InventoryManager.Instance.Consumables.Count);
             Assert.True(GameStateManager.Instance.IsExploring);
         }
 
