@@ -127,7 +127,7 @@ namespace Host
                 expItem = CreateItem<ExpItem>(ExpItemID, "Aether Essence", 5);
 
                 equipments = new List<Equipment>();
-                equipments.AddRange(CreateEquipmentLine(SwordCommonID, "Aether Blade", Equipment.EEquipmentType.Weapon, EStat.Attack, 2f));
+                equipments.AddRange(CreateEquipmentLine(SwordCommonID, "Aether Blade", Equipment.EEquipmentType.Weapon, EStat.BaseDamageModifier, 2f));
                 equipments.AddRange(CreateEquipmentLine(AmuletCommonID, "Warding Amulet", Equipment.EEquipmentType.Accessory, EStat.Defense, 2f));
 
                 captureAction = CreateItem<ConsumableCaptureAction>(CaptureActionID, "Capture", 0);
@@ -145,11 +145,11 @@ namespace Host
 
                 commonAffixes = new List<PerkInfos>
                 {
-                    CreateAffix(SharpAffixID, "Sharp", "+1 Attack", EStat.Attack, 1f, false),
+                    CreateAffix(SharpAffixID, "Sharp", "+1 Damage", EStat.BaseDamageModifier, 1f, false),
                     CreateAffix(SturdyAffixID, "Sturdy", "+1 Defense", EStat.Defense, 1f, false),
                     CreateAffix(VitalAffixID, "Vital", "+5 Max Health", EStat.MaxHealth, 5f, false),
                 };
-                rareAffixes = new List<PerkInfos> { CreateAffix(MightyAffixID, "Mighty", "+3 Attack", EStat.Attack, 3f, true) };
+                rareAffixes = new List<PerkInfos> { CreateAffix(MightyAffixID, "Mighty", "+3 Damage", EStat.BaseDamageModifier, 3f, true) };
                 curseAffixes = new List<PerkInfos> { CreateAffix(FrailAffixID, "Frail", "-1 Defense", EStat.Defense, -1f, false) };
 
                 goldLoot = CreateLoot("Gold", ECollectibleLoot.Gold, 5);
