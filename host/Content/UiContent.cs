@@ -145,6 +145,10 @@ namespace Host
             controller.CombatUI.Menu.MenuList.MenuItemPrefab = UiPrefabBuilder
                 .PrefabObject("CombatMenuItem", new Type[] { typeof(MenuListItem), typeof(CombatMenuItem) }).GetComponent<MenuListItem>();
 
+            // The popup's button label is a static text of its prefab: shown in the current language (Confirm/Cancel are handed over unlocalised)
+            using (EngineHost.BuildingPrefabs())
+                controller.PopupController.PopUpButtonMenuItem.GetComponent<MenuListItemWithAnimator>().Text.gameObject.AddComponent<LocalizedText>();
+
             // A level-up says what the monster learns (the post-combat list entry opens the skill choice)
             foreach (PostCombatMonsterInfo info in controller.PostCombatMenu.PostCombatMonsterInfos)
             {

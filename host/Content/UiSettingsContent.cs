@@ -65,6 +65,7 @@ namespace Host
                 PagingHeader header = GameScenes.Add<PagingHeader>(GameScenes.Child(menu.UiParent, pageNames[i] + "Header"));
                 TMPro.TextMeshPro label = Text(header.gameObject, "Label");
                 label.text = pageNames[i];
+                label.gameObject.AddComponent<LocalizedText>();
                 MenuList pageMenu = GameScenes.Add<MenuList>(containers[i]);
                 pageMenu.FixedItemPositions = false;
                 UiPrefabBuilder.Fill(pageMenu);
@@ -95,6 +96,7 @@ namespace Host
         {
             T item = UiPrefabBuilder.Build<T>(container, label.Replace(" ", ""));
             item.Text.text = label;
+            item.Text.gameObject.AddComponent<LocalizedText>(); // a static label: shown in the current language
             page.Add(item);
             return item;
         }
