@@ -118,6 +118,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ShowTooltipsOnASkillThatAppliesABuffShowsTheBuffsKeyword()
+        {
+            TestGame.Boot();
+            GameHost.Execute("Confirm");
+            EngineHost.Step(200);
+            Press("Confirm");                 // the shrine's starter selection
+            Press("Interact");                // inspect the shown monster
+            Press("Navigate 0 -1");
+            Press("Navigate 0 -1");           // its second action (Ignite: applies Frail)
+            Assert.DoesNotContain("Takes 2 more damage per stack.", GameHost.Screen());
+
+            Press("ShowTooltips");
+            Assert.Contains(GameHost.Screen(), line => line.Contains("Frail") && line.Contains("Takes 2 more damage per stack."));
+        }
+
+        [Fact]
+        public void InGermanTheSettingsLabelsAreGerman()
+        {
+            TestGame.Boot();
+            EnterPilgrimsRest();
+            OpenPauseMenuEntry(5);            // Settings
+            Press("Navigate 0 -1");
+            Press("Navigate 0 -1");           // Language
+            Press("Confirm");
+            Press("Navigate 0 -1");
+            Press("Navigate 0 -1");           // Deutsch
+            Press("Confirm");
+
+            Assert.Contains("Basis-Intro überspringen", GameHost.Screen());
+            Assert.Contains("Spielablauf", GameHost.Screen());
+            Assert.DoesNotContain("Skip Base Intro", GameHost.Screen());
+        }
+
+        [Fact]
         public void TheInventoryOpensFromThePauseMenuAndCancelReturns()
         {
             TestGame.Boot();
