@@ -73,6 +73,7 @@ namespace Host
             Add("Barrier", "Takes 2 less damage per stack.", new Color(0.4f, 0.7f, 1f));
             Add("Regeneration", "Heals 2 more per stack.", new Color(0.4f, 1f, 0.4f));
             Add("Weakness", "Deals 2 less damage per stack.", new Color(0.7f, 0.4f, 1f));
+            Add("Frail", "Takes 2 more damage per stack.", new Color(0.9f, 0.4f, 0.4f));
             Add("Poise", "Breaking an enemy's poise staggers it: it loses its next action.", Color.white);
             Add("Aether", "Actions cost aether of their elements; aether is generated each round.", new Color(0.6f, 0.9f, 1f));
             return keywords;
@@ -99,6 +100,15 @@ namespace Host
             Add(ETutorial.MonsterShrineIntroduction2, "Choose which monster to rebirth. It replaces a team member if your team is full.");
             Add(ETutorial.AetherSpringIntroduction, "An aether spring grants a boon of one element for the rest of the run.");
             Add(ETutorial.FirstTimeMonsterSpotsPlayer, "A monster has spotted you! Touching it starts a fight.");
+            Add(ETutorial.FastTravelAndIndexTutorial, "The map shows the places you have found. Select one to fast travel there; the index lists what each icon means.");
+            Add(ETutorial.CritIntroduction, "A critical hit! It deals more damage than a normal hit.");
+            Add(ETutorial.PlayerEquipmentIntroduction, "Your items are actions too: the Aethermancer uses them in combat beside the team's actions.");
+            Add(ETutorial.FirstOutOfTutorialCombatMessage, "Defeat every enemy monster to win the fight.");
+            Add(ETutorial.AetherGenerationIntroduction, "Each monster generates aether of its elements at the start of a round.");
+            Add(ETutorial.PoiseResetTutorial, "This enemy is about to reset its poise. Break it before it does!");
+            Add(ETutorial.CaptureTutorialSecondFight, "Break an enemy's poise, then capture it with a blank memento to gain its memento.");
+            Add(ETutorial.MonsterLossRebirthSuggestionShrineAvailable, "A monster of your team has fallen. The monster shrine of this zone can rebirth a new one.");
+            Add(ETutorial.MonsterLossRebirthSuggestionShrineUnavailable, "A monster of your team has fallen. Find a monster shrine to rebirth a new one.");
             return tutorials;
         }
 
@@ -134,6 +144,10 @@ namespace Host
             // The combat menu's entries show the action's aether cost
             controller.CombatUI.Menu.MenuList.MenuItemPrefab = UiPrefabBuilder
                 .PrefabObject("CombatMenuItem", new Type[] { typeof(MenuListItem), typeof(CombatMenuItem) }).GetComponent<MenuListItem>();
+
+            // The popup's button label is a static text of its prefab: shown in the current language (Confirm/Cancel are handed over unlocalised)
+            using (EngineHost.BuildingPrefabs())
+                controller.PopupController.PopUpButtonMenuItem.GetComponent<MenuListItemWithAnimator>().Text.gameObject.AddComponent<LocalizedText>();
 
             // A level-up says what the monster learns (the post-combat list entry opens the skill choice)
             foreach (PostCombatMonsterInfo info in controller.PostCombatMenu.PostCombatMonsterInfos)

@@ -118,6 +118,40 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ShowTooltipsOnASkillThatAppliesABuffShowsTheBuffsKeyword()
+        {
+            TestGame.Boot();
+            GameHost.Execute("Confirm");
+            EngineHost.Step(200);
+            Press("Confirm");                 // the shrine's starter selection
+            Press("Interact");                // inspect the shown monster
+            Press("Navigate 0 -1");
+            Press("Navigate 0 -1");           // its second action (Ignite: applies Frail)
+            Assert.DoesNotContain("Takes 2 more damage per stack.", GameHost.Screen());
+
+            Press("ShowTooltips");
+            Assert.Contains(GameHost.Screen(), line => line.Contains("Frail") && line.Contains("Takes 2 more damage per stack."));
+        }
+
+        [Fact]
+        public void InGermanTheSettingsLabelsAreGerman()
+        {
+            TestGame.Boot();
+            EnterPilgrimsRest();
+            OpenPauseMenuEntry(5);            // Settings
+            Press("Navigate 0 -1");
+            Press("Navigate 0 -1");           // Language
+            Press("Confirm");
+            Press("Navigate 0 -1");
+            Press("Navigate 0 -1");           // Deutsch
+            Press("Confirm");
+
+            Assert.Contains("Basis-Intro überspringen", GameHost.Screen());
+            Assert.Contains("Spielablauf", GameHost.Screen());
+            Assert.DoesNotContain("Skip Base Intro", GameHost.Screen());
+        }
+
+        [Fact]
         public void TheInventoryOpensFromThePauseMenuAndCancelReturns()
         {
             TestGame.Boot();
@@ -142,6 +176,10 @@ namespace Game.Tests
             OpenPauseMenuEntry(1);            // Map
             Assert.True(UIController.Instance.ExplorationMap.IsOpen);
             Assert.Contains(GameHost.Screen(), line => line.StartsWith("Map - "));
+            Assert.Contains(GameHost.Screen(), line => line.Contains("fast travel")); // the map's first opening explains it
+            for (int i = 0; i < 3 && TutorialPopupController.Instance.IsOpen; i++)
+                Press("Confirm");
+            Assert.False(TutorialPopupController.Instance.IsOpen);
 
             Press("Cancel");
             Assert.False(UIController.Instance.ExplorationMap.IsOpen);
