@@ -93,6 +93,7 @@ namespace Host
             GameObject colliders = new GameObject("HeightColliders");
             HeightColliderSwitch heightSwitch = GameScenes.Add<HeightColliderSwitch>(colliders);
             heightSwitch.HeightTopCollider = GameScenes.Add<PolygonCollider2D>(GameScenes.Child(colliders, "HeightTop"));
+            heightSwitch.HeightTopCollider.enabled = false; // the player starts on the ground: the rims of the tops block only once it is up
             heightSwitch.HeightTopFenceCollider = GameScenes.Add<PolygonCollider2D>(GameScenes.Child(colliders, "HeightTopFence"));
             heightSwitch.HeightGroundCollider = GameScenes.Add<PolygonCollider2D>(GameScenes.Child(colliders, "HeightGround"));
             heightSwitch.InnerCollider = GameScenes.Add<PolygonCollider2D>(GameScenes.Child(colliders, "Inner"));
@@ -131,6 +132,11 @@ namespace Host
             minimap.MinimapTile = minimapTile;
             minimap.MapTile = mapTile;
             minimap.MinimapPOI = ExplorePlayer.Effect("MinimapPOI");
+            // explored ground is drawn up to these intensities; icons show within eight tiles (the map is drawn two units a tile)
+            minimap.AccessibleColor = Color.white;
+            minimap.BorderColor = new Color(0.5f, 0.5f, 0.5f);
+            minimap.MapRenderer.transform.localScale = new Vector3(2f, 2f, 1f);
+            minimap.IconMaxDistance = 2f * minimap.viewfieldRadius;
         }
 
         /// <summary>

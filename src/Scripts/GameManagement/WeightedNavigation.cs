@@ -178,7 +178,7 @@ public class WeightedNavigation : MonoBehaviour
         Vector2 probe = position + direction * (radius + LookAheadDistance);
         foreach (Collider2D collider in colliders)
         {
-            if (collider == null || !collider.enabled)
+            if (collider == null || !collider.enabled || collider.shapeCount == 0)
             {
                 continue;
             }

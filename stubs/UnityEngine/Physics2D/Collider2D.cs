@@ -51,6 +51,16 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The number of shapes the collider is made of: none while it has no points.</summary>
+        public int shapeCount
+        {
+            get
+            {
+                PhysicsShape2D shape = GetWorldShape();
+                return shape.IsEmpty ? 0 : shape.Kind == PhysicsShape2D.ShapeKind.Circle ? 1 : shape.Paths.Count;
+            }
+        }
+
         /// <summary>The point itself when inside the shape, else the nearest point on it (an edge chain has no inside).</summary>
         public Vector2 ClosestPoint(Vector2 position)
         {

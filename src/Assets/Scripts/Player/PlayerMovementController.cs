@@ -331,6 +331,11 @@ public class PlayerMovementController : MonoBehaviour, ISaveFile
         }
         else
         {
+            if (IsOnHeight && HeightColliderSwitch.Instance != null)
+            {
+                // the rim of a plateau holds walking, not a dash: past it the player falls to the ground
+                HeightColliderSwitch.Instance.HeightCollider.enabled = false;
+            }
             while (time < DashDuration)
             {
                 SetVelocity(direction * DashSpeed);
@@ -355,6 +360,7 @@ public class PlayerMovementController : MonoBehaviour, ISaveFile
 
     private void FinishDash(Vector2 direction)
     {
+        SetHeight(IsOnHeight);
         GameStateManager.Instance.RemoveStateLayer(this);
         lastSafePosition = transform.position;
 
@@ -403,7 +409,7 @@ public class PlayerMovementController : MonoBehaviour, ISaveFile
 
         Vector3 start = transform.position;
         Vector3 target;
-        bool landsOnGround = IsOnHeight && IsWalkable(start, false);
+        bool landsOnGround = IsOnHeight && IsWalkable(GetMapPosition(start, true), false);
         if (landsOnGround)
         {
             // Drop from the height onto the ground below
@@ -814,7 +820,7 @@ public class PlayerMovementController : MonoBehaviour, ISaveFile
     #endregion
 
     #region Save
-    // The player is placed by the level on load; only its last position is kept (the minimap centers on it)
+    // The level places the player at its entry; a save made in this bubble puts it back where it was (on a height or not)
     public bool LoadDataCore(GameData data)
     {
         return true;
@@ -827,6 +833,10 @@ public class PlayerMovementController : MonoBehaviour, ISaveFile
 
     public bool LoadDataBubble(GameData data)
     {
+        bool onHeight = data.PlayerPosition.z > 0f;
+        SetHeight(onHeight);
+        transform.position = new Vector3(data.PlayerPosition.x, data.PlayerPosition.y, onHeight ? HeightZ : 0f);
+        lastSafePosition = transform.position;
         return true;
     }
 
