@@ -132,11 +132,12 @@ namespace Host
             minimap.MinimapTile = minimapTile;
             minimap.MapTile = mapTile;
             minimap.MinimapPOI = ExplorePlayer.Effect("MinimapPOI");
-            // explored ground is drawn up to these intensities; icons show within eight tiles (the map is drawn two units a tile)
+            // explored ground is drawn up to these intensities; the map is drawn two units a tile, its icons 14 units in front of it:
+            // they show within about ten tiles of the player
             minimap.AccessibleColor = Color.white;
             minimap.BorderColor = new Color(0.5f, 0.5f, 0.5f);
             minimap.MapRenderer.transform.localScale = new Vector3(2f, 2f, 1f);
-            minimap.IconMaxDistance = 2f * minimap.viewfieldRadius;
+            minimap.IconMaxDistance = 24f;
         }
 
         /// <summary>
