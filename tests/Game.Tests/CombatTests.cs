@@ -115,7 +115,7 @@ namespace Game.Tests
         }
 
         /// <summary>Confirms the post-combat menu's pages (worthiness, then XP) until it closes or waits for a level-up choice.</summary>
-        private static void ContinueAfterTheFight()
+        internal static void ContinueAfterTheFight()
         {
             for (int i = 0; i < 8 && UIController.Instance.PostCombatMenu.IsOpen && !UIController.Instance.PostCombatMenu.MenuList.IsOpen; i++)
             {

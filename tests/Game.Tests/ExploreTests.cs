@@ -38,6 +38,58 @@ namespace Game.Tests
             EngineHost.Step(2);
         }
 
+        /// <summary>
+        /// Walks the player with Move, steering as a user does, along the shortest way over the cells it can stand on (the ground,
+        /// or the height it is on) to the reachable cell nearest to the target; stops there or once the player is no longer exploring.
+        /// </summary>
+        private static void WalkTo(Vector3 target)
+        {
+            GeneratedMap map = LevelGenerator.Instance.Map;
+            PlayerMovementController player = PlayerMovementController.Instance;
+            bool onHeight = player.IsOnHeight;
+            Vector3 lift = onHeight ? player.HeightTileOffset * map.scale * Vector3.up : Vector3.zero; // heights are drawn two tiles up
+            Vector3Int start = map.WorldPositionToDataPosition(player.transform.position - lift, true);
+            Vector3Int goal = map.WorldPositionToDataPosition(target - lift, true);
+            Dictionary<Vector3Int, Vector3Int> from = new Dictionary<Vector3Int, Vector3Int> { [start] = start };
+            Queue<Vector3Int> open = new Queue<Vector3Int>(new[] { start });
+            Vector3Int best = start;
+            while (open.Count > 0)
+            {
+                Vector3Int cell = open.Dequeue();
+                if (Vector3Int.Distance(cell, goal) < Vector3Int.Distance(best, goal))
+                    best = cell;
+                foreach (Vector3Int next in new[] { cell + Vector3Int.up, cell + Vector3Int.down, cell + Vector3Int.left, cell + Vector3Int.right })
+                {
+                    if (!from.ContainsKey(next) && map.TryGetPositionDataViaDataPosition(next, out PositionData data) && data.IsAccessible()
+                        && (onHeight ? data.IsHeight() : !data.HasHeight()))
+                    {
+                        from[next] = cell;
+                        open.Enqueue(next);
+                    }
+                }
+            }
+            List<Vector3Int> path = new List<Vector3Int>();
+            for (Vector3Int cell = best; cell != start; cell = from[cell])
+                path.Insert(0, cell);
+            foreach (Vector3Int cell in path)
+            {
+                Vector3 point = TileCenter(map, cell) + lift;
+                for (int frame = 0; frame < 60 && GameStateManager.Instance.IsExploring && Vector2.Distance(point, player.transform.position) > 3f; frame++)
+                {
+                    InputHost.Hold("Move", ((Vector2)(point - player.transform.position)).normalized);
+                    EngineHost.Step(1);
+                }
+            }
+            InputHost.Release("Move");
+            EngineHost.Step(2);
+        }
+
+        /// <summary>The middle of the cell's tile as drawn (tiles and colliders lie half a tile up and right of the cell's position).</summary>
+        private static Vector3 TileCenter(GeneratedMap map, Vector3Int cell)
+        {
+            return map.DataPositionToWorldPosition(cell) + 0.5f * map.scale * new Vector3(1f, 1f, 0f);
+        }
+
         /// <summary>Puts the player below the target (as if it had walked there); props around it become visible.</summary>
         private static void PlaceBelow(Component target, float distance)
         {
@@ -181,18 +233,24 @@ namespace Game.Tests
         public void WalkingIntoAMonsterGroupStartsItsFight()
         {
             StartRun();
+            GameSettingsController.Instance.SetDisableDynamicTutorials(true); // the settings' "Disable Tutorial Pop-Ups"
             MonsterGroup group = ExplorationController.Instance.EncounterGroups[0];
-            PlaceBelow(group.OverworldMonsters[0], 40f);
-            Walk(Vector2.up, 30);
+            for (int i = 0; i < 10 && GameStateManager.Instance.IsExploring; i++)
+                WalkTo(group.OverworldMonsters[0].transform.position);
+            Vector3 position = PlayerMovementController.Instance.transform.position;
             EngineHost.Step(200);
 
             Assert.Equal(ESceneType.Combat, SceneLoader.Instance.CurrentSceneType);
             Assert.True(group.GetComponentInChildren<MonsterGroupTrigger>(true).StartedCombat);
             Assert.Same(group.EncounterData, CombatController.Instance.CurrentEncounter);
 
-            // the encounter's end of a won fight returns to the level: the player is back where it was, the group is beaten
-            Vector3 position = PlayerMovementController.Instance.transform.position;
-            CombatController.Instance.CurrentEncounter.OnCombatFinished.Invoke(true);
+            // the starter wins with Fireball (the second action) each turn; back in the level the player stands where it was, the group is beaten
+            CombatTests.WaitForPlayerTurn();
+            for (int i = 0; i < 20 && CombatStateManager.Instance.IsCombatLoop; i++)
+                CombatTests.PlayTurn(1);
+            EngineHost.Step(300);
+            Assert.True(CombatStateManager.Instance.WonEncounter);
+            CombatTests.ContinueAfterTheFight();
             EngineHost.Step(300);
             Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
             Assert.True(PlayerMovementController.Instance.gameObject.activeInHierarchy);
@@ -421,7 +479,7 @@ namespace Game.Tests
             Assert.True(map.AllAreas.Single(a => a.IsPremadeArea).IsSinglePurpose(TilemapArea.TilemapAreaPurpose.Secret));
             Assert.False(treasure.activeSelf);
 
-            PlaceBelow(room, 40f);
+            WalkTo(room.transform.position);
             EngineHost.Step(120);
 
             Assert.True(room.WasUsedUp);
@@ -433,38 +491,72 @@ namespace Game.Tests
         public void TheLevelHasHeightsAndDashingOffOneDropsThePlayerToTheGround()
         {
             GeneratedMap map = StartRun();
-            List<Vector3Int> heights = map.GetAllDataPositions().Where(p => map.GetPositionDataViaDataPosition(p).IsHeight()).ToList();
-            Assert.NotEmpty(heights);
-            Assert.Contains(map.AllClusters, cluster => cluster.Level == 1);
-
-            // stand on the south edge of a plateau (height tiles are drawn two tiles up) and dash south off it
             PlayerMovementController player = PlayerMovementController.Instance;
-            Vector3Int edge = heights.First(p => !map.GetPositionDataViaDataPosition(p + Vector3Int.down).IsHeight());
-            Vector3 top = map.DataPositionToWorldPosition(edge) + player.HeightTileOffset * map.scale * Vector3.up;
-            player.transform.position = new Vector3(top.x, top.y, player.HeightZ);
-            EngineHost.Step(5);
-            Assert.True(player.IsOnHeight);
-            InputHost.Hold("Move", Vector2.down);
-            GameHost.Execute("Dash");
-            InputHost.Release("Move");
-            EngineHost.Step(60);
-            Assert.False(player.IsFalling);
-            Assert.False(player.IsOnHeight);
-            Assert.True(player.transform.position.y < top.y - 3 * map.scale);
-            Assert.True(HeightColliderSwitch.Instance.GroundCollider.enabled);
-            Assert.False(HeightColliderSwitch.Instance.HeightCollider.enabled);
+            GrapplingHook hook = Object.FindObjectsOfType<GrapplingHook>().Where(h => h.gameObject.activeInHierarchy)
+                .OrderBy(h => Vector2.Distance(h.transform.position, player.transform.position)).First();
+            TilemapCluster plateau = map.AllClusters.Where(c => c.Level == 1)
+                .OrderBy(c => c.Positions.Min(p => Vector2.Distance(TileCenter(map, p), hook.transform.position))).First();
 
-            // from the ground below a plateau, Interact on its grappling hook pulls the player up onto the height
-            GrapplingHook hook = Object.FindObjectsOfType<GrapplingHook>().First(h => h.gameObject.activeInHierarchy);
-            player.transform.position = new Vector3(hook.transform.position.x, hook.transform.position.y - 4 * map.scale, 0f);
-            EngineHost.Step(20);
+            // on the ground, the player walks around the plateau to the ground behind it, where its top is drawn
+            Vector3 behind = TileCenter(map, new Vector3Int((plateau.Positions.Min(p => p.x) + plateau.Positions.Max(p => p.x)) / 2, plateau.Positions.Max(p => p.y) + 2, 0));
+            WalkTo(behind);
             Assert.False(player.IsOnHeight);
+            Assert.True(Vector2.Distance(behind, player.transform.position) < 0.5f * map.scale);
+
+            // from the ground below the plateau, Interact on its grappling hook pulls the player up onto the height
+            WalkTo(hook.transform.position + 4 * map.scale * Vector3.down);
             Walk(Vector2.up, 2);
             Assert.Same(hook, PlayerInteractionController.Instance.GetFocusedInteractable);
             GameHost.Execute("Interact");
             EngineHost.Step(60);
             Assert.True(player.IsOnHeight);
             Assert.Equal(hook.GetInteractablePosition().x, player.transform.position.x, 1);
+            Assert.True(HeightColliderSwitch.Instance.HeightCollider.enabled);
+
+            // walking stops at the plateau's rim; a dash passes it and the player falls to the ground below, and walks on
+            Walk(Vector2.down, 180);
+            Assert.True(player.IsOnHeight);
+            float rim = player.transform.position.y;
+            InputHost.Hold("Move", Vector2.down);
+            GameHost.Execute("Dash");
+            InputHost.Release("Move");
+            EngineHost.Step(60);
+            Assert.False(player.IsFalling);
+            Assert.False(player.IsOnHeight);
+            Assert.True(player.transform.position.y < rim - 3 * map.scale);
+            Assert.True(HeightColliderSwitch.Instance.GroundCollider.enabled);
+            Assert.False(HeightColliderSwitch.Instance.HeightCollider.enabled);
+            WalkTo(behind);
+            Assert.True(Vector2.Distance(behind, player.transform.position) < 0.5f * map.scale);
+        }
+
+        [Fact]
+        public void AfterSaveAndQuitContinuePutsThePlayerBackWhereItSaved()
+        {
+            StartRun();
+            PlayerMovementController player = PlayerMovementController.Instance;
+            GrapplingHook hook = Object.FindObjectsOfType<GrapplingHook>().Where(h => h.gameObject.activeInHierarchy)
+                .OrderBy(h => Vector2.Distance(h.transform.position, player.transform.position)).First();
+            WalkTo(hook.transform.position);
+            GameHost.Execute("Interact");
+            EngineHost.Step(60);
+            Vector3 saved = player.transform.position;
+            Assert.True(player.IsOnHeight);
+
+            // the pause menu's Save & Quit (its eighth entry) goes back to the main menu, where Confirm continues the run
+            GameHost.Execute("OpenMenu");
+            EngineHost.Step(30);
+            for (int i = 0; i < 7; i++)
+                GameHost.Execute("Navigate 0 -1");
+            GameHost.Execute("Confirm");
+            EngineHost.Step(300);
+            Assert.True(MainMenuManager.Instance.IsMainMenuOpen());
+            GameHost.Execute("Confirm");
+            EngineHost.Step(400);
+
+            Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
+            Assert.Equal(saved, PlayerMovementController.Instance.transform.position);
+            Assert.True(PlayerMovementController.Instance.IsOnHeight);
             Assert.True(HeightColliderSwitch.Instance.HeightCollider.enabled);
         }
     }
