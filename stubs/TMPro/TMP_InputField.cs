@@ -52,8 +52,13 @@ namespace TMPro
             set { m_TextComponent = value; }
         }
 
+        /// <summary>Gives the field the focus, as TextMeshPro does only while it is active.</summary>
         public void ActivateInputField()
         {
+            if (!isActiveAndEnabled)
+            {
+                return;
+            }
             if (Focused != null && Focused != this)
             {
                 Focused.DeactivateInputField();
@@ -70,6 +75,12 @@ namespace TMPro
             }
             Focused = null;
             m_OnEndEdit?.Invoke(m_Text);
+        }
+
+        /// <summary>A disabled field ends editing, as TextMeshPro's does.</summary>
+        private void OnDisable()
+        {
+            DeactivateInputField();
         }
 
         public override void OnSelect(BaseEventData eventData)

@@ -40,11 +40,11 @@ public class DialogueDisplay : MonoBehaviour
     {
         currentDialogue = dialogue;
         this.closeCallback = closeCallback;
-        isLastNode = false;
 
         gameObject.SetActive(true);
 
         ShowData(dialogue.GetNextDialogue(), true);
+        isLastNode = currentData.DialogueOptions.Length == 0;
 
         isAcceptingInput = false;
         if (openRoutine != null)
@@ -66,6 +66,9 @@ public class DialogueDisplay : MonoBehaviour
         isAcceptingInput = false;
         input.Disable();
 
+        // The dialogue may be closed while options are shown (a node event opened a shop or menu)
+        LeftCharacter.SetDialogOptions(null);
+        RightCharacter.SetDialogOptions(null);
         LeftCharacter.Hide(true);
         RightCharacter.Hide(true);
 

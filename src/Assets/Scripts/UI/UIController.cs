@@ -365,7 +365,16 @@ public class UIController : MonoBehaviour
         if (visible)
         {
             SetExplorationHUDVisibility(false);
-            DialogueDisplay.Open(dialogue, closeCallback);
+            DialogueDisplay.Open(dialogue, () =>
+            {
+                closeCallback?.Invoke();
+
+                // A node event may have opened a menu or a fight instead
+                if (GameStateManager.Instance.IsExploring)
+                {
+                    SetExplorationHUDVisibility(true);
+                }
+            });
             return;
         }
 
