@@ -76,14 +76,20 @@ namespace Game.Tests
             Assert.False(Shows("Show me the upgrades."));
         }
 
-        /// <summary>Starts a run at the portal (starter, confirm) and takes the first zone's exit portal to the second zone, which holds the run's NPC event.</summary>
-        private static void ReachTheSecondZone()
+        /// <summary>Starts a run at the portal (starter, confirm) and waits for its first zone.</summary>
+        private static void StartRun()
         {
             ArriveInPilgrimsRest();
             GameHost.Execute("Move 0 1");
             foreach (string command in new[] { "wait 40", "Interact", "Confirm", "Confirm" })
                 GameHost.Execute(command);
             Assert.True(EngineHost.StepUntil(() => SceneLoader.Instance.CurrentSceneType == ESceneType.Exploration && GameStateManager.Instance.IsExploring, 600));
+        }
+
+        /// <summary>Starts a run and takes the first zone's exit portal to the second zone, which holds the run's NPC event.</summary>
+        private static void ReachTheSecondZone()
+        {
+            StartRun();
             WalkUpTo(LevelGenerator.Instance.PropGenerator.ExitInteractables.Single(exit => exit != null));
             GameHost.Execute("Interact");
             Assert.True(EngineHost.StepUntil(() => LevelGenerator.Instance.PropGenerator.NPCEvents.Count > 0 && !SceneLoader.Instance.IsLoading && GameStateManager.Instance.IsExploring, 600));
@@ -148,6 +154,38 @@ namespace Game.Tests
             string number = new string(shown.TakeWhile(char.IsDigit).ToArray());
             Assert.InRange(int.Parse(number), 12, 48);
             Assert.Equal(text.Substring(text.IndexOf('}') + 1), shown.Substring(number.Length));
+        }
+
+        /// <summary>
+        /// A one-line dialogue (the used pentagram's after-event line) ends on Confirm and gives control back with the HUD shown.
+        /// The player walks there through the walls (the cheat menu's third entry, "Deactivate Player Collider").
+        /// </summary>
+        [Fact]
+        public void AOneLineDialogueEndsOnConfirmAndShowsTheHudAgain()
+        {
+            StartRun();
+            DialogueInteractable pentagram = Object.FindObjectsOfType<DialogueInteractable>(true).Single(x => x.name.StartsWith("SmallEvent_Pentagram"));
+            InventoryManager.Instance.AddGold(10);
+            foreach (string command in new[] { "CheatsUtilityControl", "Navigate 0 -1", "Navigate 0 -1", "Confirm" })
+                GameHost.Execute(command);
+            for (int i = 0; i < 200 && PlayerInteractionController.Instance.GetFocusedInteractable != pentagram; i++)
+            {
+                InputHost.Hold("Move", ((Vector2)(pentagram.GetInteractablePosition() - PlayerMovementController.Instance.transform.position)).normalized);
+                EngineHost.Step(5);
+            }
+            InputHost.Release("Move");
+            foreach (string command in new[] { "Interact", "wait 60", "Confirm", "wait 60", "Confirm", "wait 60", "Confirm", "wait 60" })
+                GameHost.Execute(command);   // rebirths the starter
+            Assert.True(pentagram.WasUsedUp);
+
+            GameHost.Execute("Interact");
+            EngineHost.Step(60);
+            Assert.True(Shows("The pentagram is dark."));
+            GameHost.Execute("Confirm");
+            EngineHost.Step(30);
+            Assert.False(Shows("The pentagram is dark."));
+            Assert.True(GameStateManager.Instance.IsExploring);
+            Assert.True(UIController.Instance.ExplorationHUD.IsVisible);
         }
 
         /// <summary>A node's condition decides whether it is offered: the pentagram's rebirth option needs 10 gold.</summary>
