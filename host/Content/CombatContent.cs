@@ -53,6 +53,9 @@ namespace Host
             public GameObject ResetPoiseAction;
             public GameObject ResetPoiseActionCasual;
 
+            /// <summary>The Aethermancer's opening blitz on a blitzed monster, one per element of the poise it breaks (Neutral: any other).</summary>
+            public GameObject VoidBlitzNeutral, VoidBlitzWater, VoidBlitzFire, VoidBlitzWind, VoidBlitzEarth;
+
             /// <summary>The damage perk leveled enemies get (+1 damage per multiplier point).</summary>
             public GameObject PerkDamage;
 
@@ -125,6 +128,11 @@ namespace Host
                 GameScenes.Add<ActionModifyPoise>(ResetPoiseAction).ModifyType = ActionModifyPoise.EModifyType.ResetPoise;
                 ResetPoiseActionCasual = MakeAction(3102, "Recover (casual)", EActionType.DefaultAction, EActionAnimationType.CastSpell, ETargetType.SelfOrOwner, new Aether(), "Recovers from stagger.");
                 GameScenes.Add<ActionModifyPoise>(ResetPoiseActionCasual).ModifyType = ActionModifyPoise.EModifyType.ResetPoise;
+                VoidBlitzNeutral = MakeVoidBlitz(3103, EElement.Neutral);
+                VoidBlitzWater = MakeVoidBlitz(3104, EElement.Water);
+                VoidBlitzFire = MakeVoidBlitz(3105, EElement.Fire);
+                VoidBlitzWind = MakeVoidBlitz(3106, EElement.Wind);
+                VoidBlitzEarth = MakeVoidBlitz(3107, EElement.Earth);
 
                 PerkDamage = EngineHost.CreatePrefab("Perk Damage");
                 Perk perk = GameScenes.Add<Perk>(PerkDamage);
@@ -250,6 +258,11 @@ namespace Host
                 prefabs.DefaultAttack = DefaultAttack;
                 prefabs.ResetPoiseAction = ResetPoiseAction;
                 prefabs.ResetPoiseActionCasual = ResetPoiseActionCasual;
+                prefabs.VoidBlitzNeutral = VoidBlitzNeutral;
+                prefabs.VoidBlitzWater = VoidBlitzWater;
+                prefabs.VoidBlitzFire = VoidBlitzFire;
+                prefabs.VoidBlitzWind = VoidBlitzWind;
+                prefabs.VoidBlitzEarth = VoidBlitzEarth;
                 prefabs.PowerBuff = PowerBuff;
                 prefabs.AgeBuff = AgeBuff;
                 prefabs.BarrierBuff = BarrierBuff;
@@ -415,6 +428,16 @@ namespace Host
                 action.ActionIconSmall = BlankSprite;
                 action.ActionIconCutSmall = BlankSprite;
                 Referenceables.Add(go);
+                return go;
+            }
+
+            /// <summary>An aether blitz: it breaks the blitzed monster's poise (GameplaySettings' blitz damage, more from a height).</summary>
+            private GameObject MakeVoidBlitz(int id, EElement element)
+            {
+                GameObject go = MakeAction(id, "Aether Blitz " + element, EActionType.DefaultAction, EActionAnimationType.CastSpell, ETargetType.SingleEnemy, new Aether(), "Breaks the blitzed monster's poise.");
+                if (element != EElement.Neutral)
+                    go.GetComponent<BaseAction>().ElementsOverride = new List<EElement> { element };
+                GameScenes.Add<ActionModifyPoise>(go).ModifyType = ActionModifyPoise.EModifyType.RemovePoiseVoidBlitz;
                 return go;
             }
 

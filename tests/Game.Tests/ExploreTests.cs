@@ -214,6 +214,13 @@ namespace Game.Tests
             Assert.Equal(ESceneType.Combat, SceneLoader.Instance.CurrentSceneType);
             Assert.True(CombatController.Instance.WasAetherBlitzed);
             Assert.Same(group.EncounterData, CombatController.Instance.CurrentEncounter);
+
+            // the Aethermancer's blitz opens the fight, which then runs to its end
+            CombatTests.WaitForPlayerTurn();
+            Assert.True(CombatTests.IsPlayerTurn);
+            CombatTests.PlayUntilTheEnd();
+            Assert.False(CombatStateManager.Instance.IsCombatLoop);
+            Assert.True(UIController.Instance.PostCombatMenu.IsOpen);
         }
 
         [Fact]
