@@ -263,7 +263,12 @@ namespace Game.Tests
             Assert.NotEmpty(((MerchantInteractable)RestSiteScript.Instance.MerchantInteractable).StockedItems);
             Assert.True(GameStateManager.Instance.IsExploring);
             Assert.True(PlayerFollower.Instance.gameObject.activeSelf);
-            TakeExit(Object.FindObjectOfType<ExitInteractable>());
+            // the player enters at the south and walks north up to the portal
+            ExitInteractable exit = Object.FindObjectOfType<ExitInteractable>();
+            Walk(Vector2.up, 240);
+            Assert.Same(exit, PlayerInteractionController.Instance.GetFocusedInteractable);
+            GameHost.Execute("Interact");
+            EngineHost.Step(400);
 
             Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
             Assert.Equal(EArea.ForbiddenFortress, ExplorationController.Instance.CurrentArea);

@@ -87,6 +87,7 @@ public class RestSiteScript : MonoBehaviour
         }
         else
         {
+            PlayerMovementController.Instance.LockPlayer(false);
             PlayerFollower.Instance.ActivateFollower();
         }
     }
