@@ -171,7 +171,7 @@ namespace Host
 
         /// <summary>
         /// The tutorial's first dialogue: once the starter is bound, Siriux speaks to it (it starts by itself when the player is in
-        /// its zone, and is not repeated).
+        /// its zone, and is not repeated); leaving it brings out the tutorial's monster groups.
         /// </summary>
         public static void TutorialFirstDialogue(GameObject go)
         {
@@ -179,7 +179,9 @@ namespace Host
             DialogueNodeData bound = first.Node(Assets.Siriux, "Our souls are bound now. Monsters roam ahead: walk into them to fight, or sneak past.");
             DialogueNodeData onward = first.Node(Assets.Siriux, "The portal beyond them leads onto the Pilgrimage Path.");
             first.Start(bound).Chain(bound, onward);
-            Npc<DialogueEventManager>(go, Assets.Siriux, first.Container, InteractableType.MinorEvent).GetComponent<DialogueInteractable>().StartAutomatically = true;
+            TutorialDialogueEventManager manager = Npc<TutorialDialogueEventManager>(go, Assets.Siriux, first.Container, InteractableType.MinorEvent);
+            manager.GetComponent<DialogueInteractable>().StartAutomatically = true;
+            DialogueGraph.OnClose(onward, manager.TriggerAfterIntroEvents);
             go.GetComponent<CircleCollider2D>().radius = 96f;
         }
 

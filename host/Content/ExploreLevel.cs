@@ -142,6 +142,7 @@ namespace Host
             CreateExplorationScene();
             LevelGenerator generator = Object.FindObjectOfType<LevelGenerator>();
             generator.CustomLevelBiome = ExploreBiome.PilgrimagePath;
+            generator.LevelBiome = ExploreBiome.PilgrimagePath; // no level is generated here: the scene's biome (its fights read it)
             for (int x = -radius; x <= radius; x++)
                 for (int y = -radius; y <= radius; y++)
                     generator.CustomMapTilemap.SetTile(new Vector3Int(x, y, 0),
