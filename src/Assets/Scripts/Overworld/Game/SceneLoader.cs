@@ -95,8 +95,10 @@ public class SceneLoader : MonoBehaviour
         bool isCombatOverlay = sceneType == ESceneType.Combat && scene == CombatScene;
         bool isReturnFromCombat = scene == null;
 
-        // Nothing to save in the main menu, and nothing is saved once the run was finished
-        if (!skipSaving && CurrentSceneType != ESceneType.MainMenu && SaveFileManager.instance.HasGameData())
+        // Nothing to save in the main menu, and nothing is saved once the run was finished. A run started in Pilgrims Rest lives in the
+        // managers until its first level has its biome and saves it (ExplorationController.StartRun): no save and load on the way
+        bool leavingPilgrimsRest = CurrentSceneType == ESceneType.PilgrimsRest;
+        if (!skipSaving && CurrentSceneType != ESceneType.MainMenu && !leavingPilgrimsRest && SaveFileManager.instance.HasGameData())
         {
             SaveFileManager.instance.SaveGame(false);
         }
@@ -138,7 +140,7 @@ public class SceneLoader : MonoBehaviour
         // Let the objects of the new scene run their Start (they subscribe to the SaveFileManager there)
         yield return null;
 
-        bool loadSaveData = !isCombatOverlay && !isReturnFromCombat && sceneType != ESceneType.MainMenu;
+        bool loadSaveData = !isCombatOverlay && !isReturnFromCombat && sceneType != ESceneType.MainMenu && !leavingPilgrimsRest;
         if (loadSaveData)
         {
             SaveFileManager.instance.LoadGameData();
