@@ -124,7 +124,11 @@ namespace Host
             zone.size = new Vector2(64f, 64f);
             MonsterShrineManager manager = GameScenes.Add<MonsterShrineManager>(prefab);
             manager.AltarPieces = new List<MonsterShrineAnimator>();
+            manager.CenterPieceLight = GameScenes.Add<Light2D>(GameScenes.Child(prefab, "CenterPieceLight"));
+            manager.PostProcessingTween = ScriptableObject.CreateInstance<PostProcessingTweenData>(); // the rebirth's post-processing layer (no overrides)
+            manager.PostProcessingTween.TweenCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             UiPrefabBuilder.Fill(manager);
+            manager.CenterPiece.GetComponent<MonsterShrineAnimator>().Disperse = ExplorePlayer.Clip("ShrineDisperse", 0.5f); // the rebirth waits for it
             MonsterShrineTrigger trigger = GameScenes.Add<MonsterShrineTrigger>(prefab);
             GameObject summon = GameScenes.Child(prefab, "SummonPoint");
             summon.transform.localPosition = new Vector3(0f, -16f, 0f);
