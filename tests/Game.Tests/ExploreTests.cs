@@ -274,6 +274,13 @@ namespace Game.Tests
             Assert.Equal(ESceneType.Combat, SceneLoader.Instance.CurrentSceneType);
             Assert.True(CombatController.Instance.WasAetherBlitzed);
             Assert.Same(group.EncounterData, CombatController.Instance.CurrentEncounter);
+
+            // the Aethermancer's blitz opens the fight, which then runs to its end
+            CombatTests.WaitForPlayerTurn();
+            Assert.True(CombatTests.IsPlayerTurn);
+            CombatTests.PlayUntilTheEnd();
+            Assert.False(CombatStateManager.Instance.IsCombatLoop);
+            Assert.True(UIController.Instance.PostCombatMenu.IsOpen);
         }
 
         [Fact]
@@ -316,7 +323,12 @@ namespace Game.Tests
             Assert.NotEmpty(((MerchantInteractable)RestSiteScript.Instance.MerchantInteractable).StockedItems);
             Assert.True(GameStateManager.Instance.IsExploring);
             Assert.True(PlayerFollower.Instance.gameObject.activeSelf);
-            TakeExit(Object.FindObjectOfType<ExitInteractable>());
+            // the player enters at the south and walks north up to the portal
+            ExitInteractable exit = Object.FindObjectOfType<ExitInteractable>();
+            Walk(Vector2.up, 240);
+            Assert.Same(exit, PlayerInteractionController.Instance.GetFocusedInteractable);
+            GameHost.Execute("Interact");
+            EngineHost.Step(400);
 
             Assert.Equal(ESceneType.Exploration, SceneLoader.Instance.CurrentSceneType);
             Assert.Equal(EArea.ForbiddenFortress, ExplorationController.Instance.CurrentArea);
