@@ -106,7 +106,7 @@ namespace Game.Tests
         /// <summary>Walks up to an exit portal and takes it.</summary>
         private static void TakeExit(ExitInteractable exit)
         {
-            PlaceBelow(exit, 20f);
+            WalkTo(exit.transform.position + new Vector3(0f, -20f, 0f));
             Walk(Vector2.up, 5);
             Assert.Same(exit, PlayerInteractionController.Instance.GetFocusedInteractable);
             GameHost.Execute("Interact");
