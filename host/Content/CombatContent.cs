@@ -56,6 +56,9 @@ namespace Host
             /// <summary>The damage perk leveled enemies get (+1 damage per multiplier point).</summary>
             public GameObject PerkDamage;
 
+            /// <summary>The perk a summon gives itself: it acts after its owner's action.</summary>
+            public GameObject SummonActionPerk;
+
             // Buffs and debuffs (each a stat change per stack)
             public GameObject PowerBuff, BarrierBuff, RegenerationBuff, DodgeBuff, ForceBuff, AgeBuff, SidekickBuff, RedirectBuff, CookingBuff;
             public GameObject WeaknessDebuff, ArmorBreakDebuff, BurnDebuff, PoisonDebuff, BleedDebuff, TerrorDebuff;
@@ -120,7 +123,6 @@ namespace Host
                 // Default actions
                 DefaultAttack = MakeAction(3100, "Attack", EActionType.DefaultAttack, EActionAnimationType.PhysicalAttack, ETargetType.SingleEnemy, new Aether(), "Deals {0} damage.");
                 AddDamage(DefaultAttack, 4);
-                FxContent.AddActionVfx(DefaultAttack); // its hit effect on the target
                 ResetPoiseAction = MakeAction(3101, "Recover", EActionType.DefaultAction, EActionAnimationType.CastSpell, ETargetType.SelfOrOwner, new Aether(), "Recovers from stagger.");
                 GameScenes.Add<ActionModifyPoise>(ResetPoiseAction).ModifyType = ActionModifyPoise.EModifyType.ResetPoise;
                 ResetPoiseActionCasual = MakeAction(3102, "Recover (casual)", EActionType.DefaultAction, EActionAnimationType.CastSpell, ETargetType.SelfOrOwner, new Aether(), "Recovers from stagger.");
@@ -139,6 +141,15 @@ namespace Host
                 perkDamage.ModifyType = PassiveStatModifier.EModifyType.Add;
                 perkDamage.Value = 1f;
                 Referenceables.Add(PerkDamage);
+                SummonActionPerk = EngineHost.CreatePrefab("Perk Summon Action");
+                Perk summonPerk = GameScenes.Add<Perk>(SummonActionPerk);
+                summonPerk.ID = 3351;
+                summonPerk.Name = "Minion";
+                summonPerk.ShortDescription = "Acts after its owner.";
+                summonPerk.Description = "Acts after its owner's action.";
+                summonPerk.Icon = BlankSprite;
+                GameScenes.Add<PassiveStartSummonAction>(SummonActionPerk);
+                Referenceables.Add(SummonActionPerk);
 
                 // Types
                 GameObject powerType = MakeType(EMonsterType.Power, PowerBuff);
@@ -169,6 +180,16 @@ namespace Host
                 GameObject quake = MakeAction(3209, "Quake", EActionType.PhysicalAttack, EActionAnimationType.PhysicalAttack, ETargetType.AllEnemies, Cost(EElement.Earth, 2), "Deals {0} Earth damage to all enemies.");
                 AddDamage(quake, 5);
 
+                // A minion that a monster summons onto an ally: it acts after its owner until its essence runs out
+                GameObject wispBolt = MakeAction(3219, "Wisp Bolt", EActionType.Spell, EActionAnimationType.CastSpell, ETargetType.SingleEnemy, new Aether(), "Deals {0} damage.");
+                AddDamage(wispBolt, 3);
+                GameObject wisp = MakeMonster<Summon, MonsterStatsSummon>(3415, "Wisp", EElement.Wild, 10, new[] { wispBolt }, null, null);
+                wisp.GetComponent<MonsterStatsSummon>().BaseMaxEssence = 3;
+                wisp.GetComponent<MonsterStatsSummon>().PerksToApplyToOwner = new List<PerkInfos>();
+                wisp.GetComponent<MonsterAI>().CannotUseDefaultAttack = true; // it only acts through its owner (the summon action perk)
+                GameObject callWisp = MakeAction(3218, "Call Wisp", EActionType.Spell, EActionAnimationType.CastSpell, ETargetType.SingleAlly, Cost(EElement.Neutral, 1), "Summons a Wisp onto an ally.");
+                GameScenes.Add<ActionSummon>(callWisp).Summon = wisp;
+
                 // Actions that only level-ups offer (SkillPicker rolls three the monster can use: one of its elements, not known yet)
                 GameObject tremor = MakeAction(3211, "Tremor", EActionType.PhysicalAttack, EActionAnimationType.PhysicalAttack, ETargetType.SingleEnemy, Cost(EElement.Earth, 1), "Deals {0} Earth damage.");
                 AddDamage(tremor, 7);
@@ -192,17 +213,17 @@ namespace Host
 
                 // Player monsters
                 PlayerMonsters.Add(MakeMonster(3400, "Cherufe", EElement.Fire, 40, new[] { fireball, ignite }, ferocity, powerType, EElement.Water, EElement.Earth));
-                PlayerMonsters.Add(MakeMonster(3401, "Nixe", EElement.Water, 36, new[] { tide, mend }, toughness, weaknessType, EElement.Fire, EElement.Wind));
+                PlayerMonsters.Add(MakeMonster(3401, "Nixe", EElement.Water, 36, new[] { tide, mend, callWisp }, toughness, weaknessType, EElement.Fire, EElement.Wind));
                 PlayerMonsters.Add(MakeMonster(3402, "Jotunn", EElement.Earth, 44, new[] { rockSlam, harden, quake, tremor }, thickSkin, powerType, EElement.Wind, EElement.Wild)); // a full set: a new action replaces one
 
                 // Enemy monsters
                 EnemyMonsters.Add(MakeMonster(3410, "Galewing", EElement.Wind, 30, new[] { gust, rally }, keenEye, powerType, EElement.Fire, EElement.Earth));
                 EnemyMonsters.Add(MakeMonster(3411, "Mudgrub", EElement.Earth, 34, new[] { rockSlam, quake }, toughness, weaknessType, EElement.Wind, EElement.Water));
-                EnemyMonsters.Add(MakeMonster(3412, "Hexmoth", EElement.Wild, 28, new[] { hex, gust }, ferocity, weaknessType, EElement.Fire, EElement.Water));
+                EnemyMonsters.Add(MakeMonster(3412, "Hexmoth", EElement.Wild, 28, new[] { hex, gust, callWisp, harden }, ferocity, weaknessType, EElement.Fire, EElement.Water));
                 // What the enemies' AI tries first each turn when their aether allows it (the default attack comes last)
                 Script(EnemyMonsters[0], gust);
                 Script(EnemyMonsters[1], rockSlam);
-                Script(EnemyMonsters[2], hex);
+                Script(EnemyMonsters[2], callWisp, harden, hex); // a minion for an ally, then a shield and Barrier
 
                 GameObject crush = MakeAction(3210, "Crush", EActionType.DefaultAttack, EActionAnimationType.PhysicalAttack, ETargetType.SingleEnemy, new Aether(), "Deals {0} damage.");
                 AddDamage(crush, 45);
@@ -270,6 +291,7 @@ namespace Host
                 prefabs.AllDebuffs = new List<Buff> { WeaknessDebuff.GetComponent<Buff>(), ArmorBreakDebuff.GetComponent<Buff>(), BurnDebuff.GetComponent<Buff>(), PoisonDebuff.GetComponent<Buff>(), TerrorDebuff.GetComponent<Buff>() };
                 prefabs.AethermancerMonster = Aethermancer;
                 prefabs.PerkDamage = PerkDamage;
+                prefabs.SummonActionPerk = SummonActionPerk;
                 prefabs.DialogueCharacters = DialogueContent.Characters;
                 // Visual parts instantiated per monster in combat (HUDs, target marker, shadow), assembled like the UI prefabs
                 UiPrefabBuilder.ListSizes["EnemyMonsterHUD.AdditionalActionPreviews"] = 2;
@@ -422,6 +444,7 @@ namespace Host
             {
                 ActionDamage actionDamage = GameScenes.Add<ActionDamage>(action);
                 actionDamage.Damage = damage;
+                FxContent.AddActionVfx(action, null, 0f); // its hit effect on the target, at the impact (the action can end at once)
             }
 
             private static void AddBuff(GameObject action, GameObject buff, int stacks)
@@ -463,10 +486,17 @@ namespace Host
 
             private GameObject MakeMonster(int id, string name, EElement element, int maxHealth, GameObject[] actions, GameObject trait, GameObject type, params EElement[] stagger)
             {
+                return MakeMonster<Monster, MonsterStats>(id, name, element, maxHealth, actions, trait, type, stagger);
+            }
+
+            /// <summary>A monster prefab with these monster and stats components (a summon has its own).</summary>
+            private GameObject MakeMonster<TMonster, TStats>(int id, string name, EElement element, int maxHealth, GameObject[] actions, GameObject trait, GameObject type, params EElement[] stagger)
+                where TMonster : Monster where TStats : MonsterStats
+            {
                 GameObject go = EngineHost.CreatePrefab(name);
                 AddSpriteRenderer(go);
 
-                Monster monster = GameScenes.Add<Monster>(go);
+                Monster monster = GameScenes.Add<TMonster>(go);
                 monster.ID = id;
                 monster.MonID = id;
                 monster.Name = name;
@@ -481,7 +511,7 @@ namespace Host
                 soundbank.data.Name = "SB_Monster_" + name;
                 monster.Soundbank = soundbank;
 
-                GameScenes.Add<MonsterStats>(go).BaseMaxHealth = maxHealth;
+                GameScenes.Add<TStats>(go).BaseMaxHealth = maxHealth;
 
                 SkillManager skills = GameScenes.Add<SkillManager>(go);
                 skills.MainType = EMonsterMainType.Attacker;

@@ -52,6 +52,7 @@ namespace Host
             UiPrefabBuilder.ListSizes["MonsterMementoPopup.Elements"] = 2;
             UiPrefabBuilder.ListSizes["WorthinessRunDataDisplay.CategoryDisplays"] = 4;
             UiPrefabBuilder.ListSizes["WorthinessRunDataDisplay.RowSelectionIndicators"] = TeamSlots;
+            UiPrefabBuilder.ListSizes["WorthinessRunCategoryDisplay.MonsterDisplays"] = TeamSlots + 1; // a row per team monster, then the dots of more
             UiPrefabBuilder.ListSizes["EndOfRunOtherStatsDisplay.Dividers"] = 6;
         }
 

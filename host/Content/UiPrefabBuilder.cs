@@ -53,6 +53,9 @@ namespace Host
         /// <summary>Part types that sit on the object of the component that references them (e.g. the opening animation of a popup, which hides the popup itself).</summary>
         public static readonly HashSet<Type> SameObjectTypes = new HashSet<Type> { typeof(UIOpeningAnim) };
 
+        /// <summary>GameObject fields that name the component's own object, by "Type.Field" (a buff container holds its icons as its own children).</summary>
+        public static readonly HashSet<string> OwnObjectFields = new HashSet<string> { "BuffContainer.BuffRoot" };
+
         /// <summary>Fields naming the object that a menu or HUD shows and hides; its other parts are built under it.</summary>
         public static readonly HashSet<string> RootFieldNames = new HashSet<string>
         {
@@ -211,6 +214,11 @@ namespace Host
                             field.SetValue(component, sibling);
                             continue;
                         }
+                    }
+                    if (OwnObjectFields.Contains(field.DeclaringType.Name + "." + field.Name))
+                    {
+                        field.SetValue(component, component.gameObject);
+                        continue;
                     }
                     if (SameObjectTypes.Contains(field.FieldType))
                     {

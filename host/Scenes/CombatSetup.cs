@@ -22,7 +22,7 @@ namespace Host
             GameObject combat = new GameObject("CombatController");
             GameScenes.Add<CombatTimeline>(combat);
             GameScenes.Add<CombatStateManager>(combat);
-            GameScenes.Add<CombatPlacements>(combat);
+            GameScenes.Add<CombatPlacements>(combat).EnemyTopPosition = new Vector3(184f, 24f, 2f); // the scene's top enemy slot, mirroring the player's
             CombatBackground backgrounds = GameScenes.Add<CombatBackground>(combat);
             Serialized.Set(backgrounds, "backgrounds", new[]
             {

@@ -44,7 +44,7 @@ public class ActionShield : ActionModifier {
 	public int CurrentShield { get; protected set; }
 
 	public override void StartAction() {
-		if (!TriggersOnInterrupt(action.Caster)) {
+		if (!TriggersOnInterrupt(Action.Caster)) {
 			AddShieldsForTargets();
 		}
 	}

@@ -46,7 +46,7 @@ public class ActionSummon : ActionModifier
 		}
 
 		public override void StartAction() {
-			AddQueueEntryPerTarget(QueueSummon, action.Target, SummonDelay, 0.2f);
+			AddQueueEntryPerTarget(QueueSummon, Action.Target, SummonDelay, 0.2f);
 		}
 
 		private void QueueSummon(Monster caster, float delay) {
