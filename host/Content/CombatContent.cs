@@ -167,7 +167,7 @@ namespace Host
                 GameScenes.Add<ActionHeal>(mend).HealAmount = 10;
                 GameObject rockSlam = MakeAction(3204, "Rock Slam", EActionType.PhysicalAttack, EActionAnimationType.PhysicalAttack, ETargetType.SingleEnemy, Cost(EElement.Earth, 1), "Deals {0} Earth damage.");
                 AddDamage(rockSlam, 8);
-                GameObject harden = MakeAction(3205, "Harden", EActionType.Spell, EActionAnimationType.CastSpell, ETargetType.SingleAlly, Cost(EElement.Earth, 1), "Shields an ally and applies Hardened.");
+                GameObject harden = MakeAction(3205, "Harden", EActionType.Spell, EActionAnimationType.CastSpell, ETargetType.SingleAlly, Cost(EElement.Neutral, 1), "Shields an ally and applies Barrier.");
                 GameScenes.Add<ActionShield>(harden).ShieldAmount = 8;
                 AddBuff(harden, BarrierBuff, 1);
                 GameObject gust = MakeAction(3206, "Gust", EActionType.Spell, EActionAnimationType.CastSpell, ETargetType.SingleEnemy, Cost(EElement.Wind, 1), "Deals {0} Wind damage.");
@@ -223,7 +223,9 @@ namespace Host
                 // What the enemies' AI tries first each turn when their aether allows it (the default attack comes last)
                 Script(EnemyMonsters[0], gust);
                 Script(EnemyMonsters[1], rockSlam);
-                Script(EnemyMonsters[2], callWisp, harden, hex); // a minion for an ally, then a shield and Barrier
+                Script(EnemyMonsters[2], callWisp, harden, hex); // once a minion for an ally, once a shield and Barrier, then its spell
+                foreach (MonsterAIAction once in EnemyMonsters[2].GetComponent<MonsterAI>().Scripting.Take(2))
+                    once.Conditions.Add(new MonsterAIActionCondition { Condition = MonsterAIActionCondition.ECondition.UseOnce });
 
                 GameObject crush = MakeAction(3210, "Crush", EActionType.DefaultAttack, EActionAnimationType.PhysicalAttack, ETargetType.SingleEnemy, new Aether(), "Deals {0} damage.");
                 AddDamage(crush, 45);

@@ -89,7 +89,7 @@ namespace Game.Tests
         [Fact]
         public void AFightIsPlayedByInputToVictoryAndReturnsToExploration()
         {
-            StartFight();
+            StartFight(content => new[] { content.EnemyMonsters[0], content.EnemyMonsters[2] });
             Monster galewing = CombatController.Instance.Enemies[0];
             Assert.Equal(2, CombatController.Instance.Enemies.Count);
             Assert.Same(Player(0), CombatMenu.Instance.Monster);
@@ -101,6 +101,26 @@ namespace Game.Tests
             Assert.Equal(fire - 1, CombatController.Instance.PlayerAether.Aether.Fire);
             Assert.True(galewing.CurrentHealth < health);
             Assert.Same(Player(1), CombatMenu.Instance.Monster);
+
+            // Jotunn shields another ally with Harden, which also gives it Barrier
+            PlayTurn();
+            foreach (string command in new[] { "Navigate 0 -1", "Navigate 0 -1", "Confirm", "Navigate 0 1" })
+                GameHost.Execute(command);
+            Monster ally = CombatMenu.Instance.TargetSelector.CurrentTarget;
+            Assert.NotSame(Player(2), ally);
+            GameHost.Execute("Confirm");
+            Assert.True(EngineHost.StepUntil(() => ally.Shield > 0 && ally.BuffManager.GetBuffStacks(Buff(CombatContent.Content.BarrierBuff)) == 1, 600));
+            WaitForPlayerTurn();
+
+            // Hexmoth's script: a Wisp for an ally in round 1, Harden on an ally in round 2; Nixe calls a Wisp onto an ally
+            Assert.Contains(CombatController.Instance.Enemies, enemy => enemy.AttachedSummons.Count == 1);
+            PlayTurn();
+            PlayTurn(3);
+            Assert.Contains(CombatController.Instance.PlayerMonsters, monster => monster.AttachedSummons.Count == 1);
+            GameHost.Execute("Confirm");
+            GameHost.Execute("Confirm");
+            Assert.True(EngineHost.StepUntil(() => CombatController.Instance.Enemies.Any(enemy => enemy.Shield > 0 && enemy.BuffManager.GetBuffStacks(Buff(CombatContent.Content.BarrierBuff)) == 1), 3000));
+            WaitForPlayerTurn();
 
             Assert.True(PlayUntilTheEnd());
             Assert.True(CombatStateManager.Instance.WonEncounter);
