@@ -136,26 +136,14 @@ namespace Host
                 VoidBlitzWind = MakeVoidBlitz(3106, EElement.Wind);
                 VoidBlitzEarth = MakeVoidBlitz(3107, EElement.Earth);
 
-                PerkDamage = EngineHost.CreatePrefab("Perk Damage");
-                Perk perk = GameScenes.Add<Perk>(PerkDamage);
-                perk.ID = 3350;
-                perk.Name = "Strength";
-                perk.ShortDescription = "More damage.";
-                perk.Description = "Deals more damage.";
-                perk.Icon = BlankSprite;
+                PerkDamage = MakePerk(3350, "Perk Damage", "Strength", "More damage.", "Deals more damage.");
                 PassiveStatModifier perkDamage = GameScenes.Add<PassiveStatModifier>(PerkDamage);
                 perkDamage.AuraType = EAuraType.Self;
                 perkDamage.Stat = EStat.BaseDamageModifier;
                 perkDamage.ModifyType = PassiveStatModifier.EModifyType.Add;
                 perkDamage.Value = 1f;
                 Referenceables.Add(PerkDamage);
-                SummonActionPerk = EngineHost.CreatePrefab("Perk Summon Action");
-                Perk summonPerk = GameScenes.Add<Perk>(SummonActionPerk);
-                summonPerk.ID = 3351;
-                summonPerk.Name = "Minion";
-                summonPerk.ShortDescription = "Acts after its owner.";
-                summonPerk.Description = "Acts after its owner's action.";
-                summonPerk.Icon = BlankSprite;
+                SummonActionPerk = MakePerk(3351, "Perk Summon Action", "Minion", "Acts after its owner.", "Acts after its owner's action.");
                 GameScenes.Add<PassiveStartSummonAction>(SummonActionPerk);
                 Referenceables.Add(SummonActionPerk);
 
@@ -434,6 +422,18 @@ namespace Host
                 modifier.Value = Mathf.Abs(valuePerStack);
                 modifier.MultiplyByStacks = true;
                 Referenceables.Add(go);
+                return go;
+            }
+
+            private GameObject MakePerk(int id, string prefabName, string name, string shortDescription, string description)
+            {
+                GameObject go = EngineHost.CreatePrefab(prefabName);
+                Perk perk = GameScenes.Add<Perk>(go);
+                perk.ID = id;
+                perk.Name = name;
+                perk.ShortDescription = shortDescription;
+                perk.Description = description;
+                perk.Icon = BlankSprite;
                 return go;
             }
 
