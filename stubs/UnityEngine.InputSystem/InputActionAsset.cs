@@ -198,9 +198,4 @@ namespace UnityEngine.InputSystem
     {
         InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false);
     }
-
-    /// <summary>Building maps and actions in code, as Unity's InputActionSetupExtensions.</summary>
-    public static class InputActionSetupExtensions
-    {
-    }
 }

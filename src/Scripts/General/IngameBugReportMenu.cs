@@ -166,7 +166,7 @@ public class IngameBugReportMenu : MonoBehaviour
 
             GameStateManager.Instance.RemoveStateLayer(this);
 
-            if(isSendingBug)
+            if(isSendingBug && !SendIssueGO.activeSelf)
             {
                 PopupController.Instance.Open(Loca.TEXT("Report Successful"), Loca.TEXT("Your report has been sent."), FinishClosing, null, previousTimeScale > 0);
             }

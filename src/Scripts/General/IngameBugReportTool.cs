@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using Codecks;
 using UnityEngine;
 
@@ -79,8 +78,6 @@ public class IngameBugReportTool : MonoBehaviour
             return;
         }
 
-        // The form counts the report as sending until it is closed or opened anew: a report not sent is not, so closing the form does not claim it was
-        typeof(IngameBugReportMenu).GetField("isSendingBug", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(menu, false);
         menu.UIParent.SetActive(true);
         menu.SendIssueGO.SetActive(true);
         menu.ResumeSelection();
