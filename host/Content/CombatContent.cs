@@ -191,7 +191,8 @@ namespace Host
                 AddDamage(tremor, 7);
                 List<GameObject> levelUpActions = new List<GameObject> { tremor };
                 foreach ((int id, string name, EElement first, EElement second) in new[] { (3212, "Scorch", EElement.Fire, EElement.Fire), (3213, "Steam", EElement.Fire, EElement.Water),
-                             (3214, "Magma", EElement.Fire, EElement.Earth), (3215, "Frost", EElement.Water, EElement.Water), (3216, "Mudslide", EElement.Water, EElement.Earth), (3217, "Boulder", EElement.Earth, EElement.Earth) })
+                             (3214, "Magma", EElement.Fire, EElement.Earth), (3215, "Frost", EElement.Water, EElement.Water), (3216, "Mudslide", EElement.Water, EElement.Earth), (3217, "Boulder", EElement.Earth, EElement.Earth),
+                             (3220, "Squall", EElement.Wind, EElement.Wind), (3221, "Hailstorm", EElement.Water, EElement.Wind), (3222, "Sandstorm", EElement.Wind, EElement.Earth) })
                 {
                     Aether cost = Cost(first, 1);
                     cost.Add(Cost(second, 1));

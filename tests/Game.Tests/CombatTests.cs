@@ -9,7 +9,7 @@ namespace Game.Tests
     public class CombatTests
     {
         /// <summary>A new player picks a starter in Pilgrim's Rest, walks to the portal and starts a run, then meets a group of the shipped enemies: the fight starts the way exploration starts it.</summary>
-        internal static void StartFight(System.Func<CombatContent.Set, GameObject[]> enemies = null)
+        internal static void StartFight(System.Func<CombatContent.Set, GameObject[]> enemies = null, System.Func<CombatContent.Set, GameObject[]> allies = null)
         {
             TestGame.Boot();
             GameSettingsController.Instance.SetDisableDynamicTutorials(true); // the settings' "Disable Tutorial Pop-Ups"
@@ -17,8 +17,8 @@ namespace Game.Tests
                          "Move 0 1", "wait 50", "Interact", "Confirm", "Confirm", "wait 400" })
                 GameHost.Execute(command);
 
-            // The party: the run's monsters, filled up with the shipped player monsters
-            foreach (GameObject monster in CombatContent.PlayerMonsters)
+            // The party: the run's monsters, filled up with the shipped player monsters (or these)
+            foreach (GameObject monster in allies?.Invoke(CombatContent.Content) ?? CombatContent.PlayerMonsters.ToArray())
             {
                 if (MonsterManager.Instance.Active.Count < MonsterManager.MAX_ACTIVE_MONSTERS && !MonsterManager.Instance.HasMonster(monster.GetComponent<Monster>()))
                     MonsterManager.Instance.AddActiveMonster(monster);
@@ -148,7 +148,7 @@ namespace Game.Tests
         [Fact]
         public void TwoVictoriesLevelTheTeamUpAndEachMonsterChoosesANewSkill()
         {
-            StartFight(content => new[] { content.EnemyMonsters[2] });
+            StartFight(content => new[] { content.EnemyMonsters[2] }, content => new[] { content.PlayerMonsters[2], content.EnemyMonsters[0] }); // Jotunn and Galewing (Wind)
             PlayUntilTheEnd();
             ContinueAfterTheFight();
             Monster cherufe = MonsterManager.Instance.Active[0];
