@@ -118,19 +118,18 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ShowTooltipsOnASkillThatAppliesABuffShowsTheBuffsKeyword()
+        public void ShowTooltipsOnASkillWhoseDescriptionMarksAKeywordShowsTheKeyword()
         {
             TestGame.Boot();
             GameHost.Execute("Confirm");
             EngineHost.Step(200);
             Press("Confirm");                 // the shrine's starter selection
             Press("Interact");                // inspect the shown monster
-            Press("Navigate 0 -1");
-            Press("Navigate 0 -1");           // its second action (Ignite: applies Frail)
-            Assert.DoesNotContain("Takes 2 more damage per stack.", GameHost.Screen());
+            Press("Navigate 0 -1");           // its first action (Fireball: more damage per stack of {Power})
+            Assert.DoesNotContain(GameHost.Screen(), line => line.Contains("Deals 2 more damage per stack."));
 
             Press("ShowTooltips");
-            Assert.Contains(GameHost.Screen(), line => line.Contains("Frail") && line.Contains("Takes 2 more damage per stack."));
+            Assert.Contains(GameHost.Screen(), line => line.Contains("Power") && line.Contains("Deals 2 more damage per stack."));
         }
 
         [Fact]

@@ -404,7 +404,7 @@ public class ActionApplyBuff : ActionModifier
             if (IsTemporary)
                 buffAndStacks += buffDefine.Buff.GetComponent<Buff>().GetTemporaryName();
             else
-                buffAndStacks += buffDefine.Buff.GetComponent<Buff>().GetName(true);
+                buffAndStacks += buffDefine.Buff.GetComponent<Buff>().GetName();
         }
         return buffAndStacks;
     }
