@@ -154,10 +154,6 @@ namespace Host
                 // Actions
                 GameObject fireball = MakeAction(3200, "Fireball", EActionType.Spell, EActionAnimationType.CastSpell, ETargetType.SingleEnemy, Cost(EElement.Fire, 1), "Deals {0} Fire damage.");
                 AddDamage(fireball, 9);
-                ActionDamage fireballDamage = fireball.GetComponent<ActionDamage>(); // stronger with Power: its description marks the keyword
-                fireballDamage.AdditionalDamageType = ActionDamage.EAdditionalDamageType.PerBuff;
-                fireballDamage.AdditionalDamage = 1;
-                fireballDamage.BuffsToCheck = new List<Buff> { PowerBuff.GetComponent<Buff>() };
                 GameObject ignite = MakeAction(3201, "Ignite", EActionType.Spell, EActionAnimationType.CastSpell, ETargetType.SingleEnemy, Cost(EElement.Fire, 2), "Deals {0} Fire damage and applies Frail.");
                 AddDamage(ignite, 6);
                 AddBuff(ignite, ArmorBreakDebuff, 2);

@@ -75,6 +75,8 @@ namespace Host
             Add("Regeneration", "Heals 2 more per stack.", new Color(0.4f, 1f, 0.4f));
             Add("Weakness", "Deals 2 less damage per stack.", new Color(0.7f, 0.4f, 1f));
             Add("Frail", "Takes 2 more damage per stack.", new Color(0.9f, 0.4f, 0.4f));
+            Add("Shield", "Takes damage before health does; lost at the start of its owner's turn.", new Color(0.8f, 0.8f, 0.8f));
+            keywords[keywords.Count - 1].Identifier.Add("Shields");
             Add("Poise", "Breaking an enemy's poise staggers it: it loses its next action.", Color.white);
             Add("Aether", "Actions cost aether of their elements; aether is generated each round.", new Color(0.6f, 0.9f, 1f));
             return keywords;

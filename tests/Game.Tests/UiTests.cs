@@ -124,12 +124,15 @@ namespace Game.Tests
             GameHost.Execute("Confirm");
             EngineHost.Step(200);
             Press("Confirm");                 // the shrine's starter selection
+            Press("Navigate 1 0");
+            Press("Navigate 1 0");            // Jotunn
             Press("Interact");                // inspect the shown monster
-            Press("Navigate 0 -1");           // its first action (Fireball: more damage per stack of {Power})
-            Assert.DoesNotContain(GameHost.Screen(), line => line.Contains("Deals 2 more damage per stack."));
+            Press("Navigate 0 -1");
+            Press("Navigate 0 -1");           // its second action (Harden: {Shields} an ally)
+            Assert.DoesNotContain(GameHost.Screen(), line => line.Contains("Takes damage before health does"));
 
             Press("ShowTooltips");
-            Assert.Contains(GameHost.Screen(), line => line.Contains("Power") && line.Contains("Deals 2 more damage per stack."));
+            Assert.Contains(GameHost.Screen(), line => line.Contains("Shield") && line.Contains("Takes damage before health does"));
         }
 
         [Fact]
