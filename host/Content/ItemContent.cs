@@ -265,6 +265,7 @@ namespace Host
             modifier.ModifyType = value >= 0 ? PassiveStatModifier.EModifyType.Add : PassiveStatModifier.EModifyType.Subtract;
             modifier.Value = Mathf.Abs(value);
             modifier.Conditions = new List<SkillCondition>();
+            modifier.AuraType = EAuraType.Self; // on its own monster only (not an aura)
             referenceables.Add(go);
             return new PerkInfos { Perk = go, Multiplier = 1f };
         }
@@ -303,6 +304,7 @@ namespace Host
                 modifier.ModifyType = PassiveStatModifier.EModifyType.Add;
                 modifier.Value = value * (i + 1);
                 modifier.Conditions = new List<SkillCondition>();
+                modifier.AuraType = EAuraType.Self; // on its own monster only (not an aura)
 
                 if (i > 0)
                     line[i - 1].Upgrade = equipment;

@@ -41,9 +41,10 @@ namespace Game.Tests
             Assert.DoesNotContain(consumable, merchant.StockedItems);
         }
 
-        /// <summary>Job 3: a consumable in the inventory is offered in the combat menu; using it on the enemies spends a charge.</summary>
+        /// <summary>Job 3: a consumable in the inventory is offered in the combat menu; using it on the enemies spends a charge.
+        /// An equipped item raises its owner's damage, not the enemies'.</summary>
         [Fact]
-        public void AConsumableIsUsedFromTheCombatMenu()
+        public void AConsumableIsUsedFromTheCombatMenuAndEquipmentStrengthensOnlyItsOwner()
         {
             TestGame.Boot();
             GameSettingsController.Instance.SetDisableDynamicTutorials(true);
@@ -52,9 +53,13 @@ namespace Game.Tests
             SaveTests.Run("Interact", "wait 30", "Confirm", "wait 30", "Confirm", "wait 400");
             ConsumableInstance bomb = new ConsumableInstance(ItemContent.Consumables[1]);
             InventoryManager.Instance.AddConsumable(bomb);
+            Equipment blade = ItemContent.Equipments[0];
+            MonsterManager.Instance.Active[0].Equipment.Equip(new EquipmentInstance(blade, MonsterManager.Instance.Active[0], 1f, false));
 
             GameController.Instance.StartCombat(CombatContent.Encounter(), false, -1);
             Assert.True(EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen && CombatMenu.Instance.MenuList.IsSelecting, 3000));
+            Assert.True(MonsterManager.Instance.Active[0].Stats.BaseDamageModifier.HasSource(blade));
+            Assert.All(CombatController.Instance.Enemies, enemy => Assert.False(enemy.Stats.BaseDamageModifier.HasSource(blade)));
             int enemyHealth = CombatController.Instance.Enemies.Sum(enemy => enemy.CurrentHealth);
             int index = CombatMenu.Instance.MenuList.List.FindIndex(item => item.Displayable == bomb);
             for (int i = 0; i < index; i++)
