@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Host
@@ -120,6 +121,35 @@ namespace Host
             banner.SetActive(false);
         }
 
+        /// <summary>A biome's row of zone icons in the run summary (a prefab per zone count): the icons and the defeat overlay appear
+        /// as the summary plays, the champion's icon covers the last zone until it fades out. Blank art, one fallback background and icon.</summary>
+        private static BiomeHistoryZonesDisplay ZonesDisplay(int zoneCount)
+        {
+            using (EngineHost.BuildingPrefabs())
+            {
+                BiomeHistoryZonesDisplay display = new GameObject("BiomeHistoryZonesDisplay" + zoneCount).AddComponent<BiomeHistoryZonesDisplay>();
+                display.ZoneIcons = new SpriteRenderer[zoneCount];
+                for (int i = 0; i < zoneCount; i++)
+                {
+                    display.ZoneIcons[i] = GameScenes.Add<SpriteRenderer>(GameScenes.Child(display.gameObject, "ZoneIcon" + i));
+                    display.ZoneIcons[i].transform.localPosition = new Vector3(16f * i, 0f, 0f);
+                    display.ZoneIcons[i].gameObject.SetActive(false);
+                }
+                display.ChampionNodeIndex = zoneCount - 1;
+                display.BiomeBackgroundOptions = new BiomeHistoryZonesDisplay.BiomeBackground[0];
+                display.FallbackBackground = new BiomeHistoryZonesDisplay.BiomeBackground { Background = UiPrefabBuilder.BlankSprite };
+                display.ZoneIconOptions = new BiomeHistoryZonesDisplay.ZoneIcon[0];
+                display.FallbackZoneIcon = new BiomeHistoryZonesDisplay.ZoneIcon { Icon = UiPrefabBuilder.BlankSprite };
+                display.DeityIcons = new[] { UiPrefabBuilder.BlankSprite };
+                display.ChampionFadeout = new AnimationClip { name = "ChampionFadeout", length = 0.5f };
+                display.DefeatOverlayAppearance = new AnimationClip { name = "DefeatOverlayAppearance", length = 0.5f };
+                UiPrefabBuilder.Fill(display);
+                display.ChampionIcon.transform.localPosition = display.ZoneIcons[zoneCount - 1].transform.localPosition;
+                display.DefeatOverlay.gameObject.SetActive(false);
+                return display;
+            }
+        }
+
         /// <summary>The UI art on the Prefabs component (worthiness badges and borders, the keyboard key), blank placeholders.</summary>
         public static void ConfigurePrefabArt(Prefabs prefabs)
         {
@@ -141,6 +171,14 @@ namespace Host
             // The end-of-run banners carry their words
             Banner(controller.EndOfRunMenu.VictoryBanner, "Victory");
             Banner(controller.EndOfRunMenu.DefeatBanner, "Defeat");
+
+            // The run summary's biome history: a zones display for each zone count a biome can have (the content's biomes have
+            // two zones, ExploreBiome; the tutorial's entry four, LevelGenerator.SaveData) and an icon for each biome
+            BiomeHistoryEntryDisplay biomeEntry = controller.EndOfRunMenu.BiomeHistory.BiomeHistoryEntryPrefab;
+            biomeEntry.ZonesDisplayPrefabs = new[] { 2, 4 }
+                .Select(count => new BiomeHistoryEntryDisplay.ZonesDisplayPrefab { ZoneCount = count, Prefab = ZonesDisplay(count) }).ToArray();
+            biomeEntry.BiomeIconOptions = new[] { EArea.Tutorial, EArea.PilgrimagePath, EArea.ForbiddenFortress }
+                .Select(area => new BiomeHistoryEntryDisplay.BiomeIconData { Biome = area, DisplayIcon = true, Icon = UiPrefabBuilder.BlankSprite, Background = UiPrefabBuilder.BlankSprite }).ToArray();
 
             // The combat menu's entries show the action's aether cost
             controller.CombatUI.Menu.MenuList.MenuItemPrefab = UiPrefabBuilder

@@ -192,6 +192,7 @@ namespace Game.Tests
             TestGame.Boot();
             EnterPilgrimsRest();
             StartRun();
+            string monster = MonsterManager.Instance.Active[0].GetName();
 
             OpenPauseMenuEntry(6);            // Forfeit Run → "Are you sure…" popup
             Assert.Contains("Forfeit", GameHost.Screen());
@@ -200,6 +201,7 @@ namespace Game.Tests
             EngineHost.Step(60);
             Assert.Contains("Defeat", GameHost.Screen());
             Assert.Contains("Damage Dealt", GameHost.Screen());
+            Assert.Contains(monster, GameHost.Screen());     // the biome history plays its zones, which bring in the team's row
 
             Press("Confirm");
             EngineHost.Step(200);
