@@ -269,6 +269,7 @@ namespace Game.Tests
             ExplorationHUD hud = UIController.Instance.ExplorationHUD;
             Assert.True(hud.IsVisible);
             Assert.Equal(InventoryManager.Instance.Gold.ToString(), hud.GoldText.text);
+            Assert.Equal(InventoryManager.Instance.MonsterSouls.ToString(), hud.MonsterSoulsText.text);
 
             GameController.Instance.StartCombat(CombatContent.Encounter(), false, -1);
             EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen, 3000);

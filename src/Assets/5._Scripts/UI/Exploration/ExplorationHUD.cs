@@ -34,6 +34,15 @@ public class ExplorationHUD : MonoBehaviour
         SecretRoomIndicator.SetActive(false);
     }
 
+    private void Update()
+    {
+        // Values set without a refresh (a new run's start setup in InventoryManager.InitPlayerStartSetup) show while the HUD is up
+        if (HUDRoot.activeSelf)
+        {
+            UpdateRessourcesText();
+        }
+    }
+
     private void OnDestroy()
     {
         if (Instance == this)
