@@ -194,6 +194,7 @@ namespace Game.Tests
             TestGame.Boot();
             EnterPilgrimsRest();
             StartRun();
+            string monster = MonsterManager.Instance.Active[0].GetName();
 
             OpenPauseMenuEntry(6);            // Forfeit Run → "Are you sure…" popup
             Assert.Contains("Forfeit", GameHost.Screen());
@@ -202,6 +203,7 @@ namespace Game.Tests
             EngineHost.Step(60);
             Assert.Contains("Defeat", GameHost.Screen());
             Assert.Contains("Damage Dealt", GameHost.Screen());
+            Assert.Contains(monster, GameHost.Screen());     // the biome history plays its zones, which bring in the team's row
 
             Press("Confirm");
             EngineHost.Step(200);
@@ -269,6 +271,7 @@ namespace Game.Tests
             ExplorationHUD hud = UIController.Instance.ExplorationHUD;
             Assert.True(hud.IsVisible);
             Assert.Equal(InventoryManager.Instance.Gold.ToString(), hud.GoldText.text);
+            Assert.Equal(InventoryManager.Instance.MonsterSouls.ToString(), hud.MonsterSoulsText.text);
 
             GameController.Instance.StartCombat(CombatContent.Encounter(), false, -1);
             EngineHost.StepUntil(() => CombatMenu.Instance != null && CombatMenu.Instance.MenuList.IsOpen, 3000);
