@@ -235,7 +235,6 @@ namespace Game.Tests
         public void WalkingIntoAMonsterGroupStartsItsFight()
         {
             StartRun();
-            GameSettingsController.Instance.SetDisableDynamicTutorials(true); // the settings' "Disable Tutorial Pop-Ups"
             MonsterGroup group = ExplorationController.Instance.EncounterGroups[0];
             for (int i = 0; i < 10 && GameStateManager.Instance.IsExploring; i++)
                 WalkTo(group.OverworldMonsters[0].transform.position);
@@ -245,6 +244,16 @@ namespace Game.Tests
             Assert.Equal(ESceneType.Combat, SceneLoader.Instance.CurrentSceneType);
             Assert.True(group.GetComponentInChildren<MonsterGroupTrigger>(true).StartedCombat);
             Assert.Same(group.EncounterData, CombatController.Instance.CurrentEncounter);
+
+            // the first turn's tutorial popup takes the input alone: Navigate doesn't move the combat menu beneath it, and the
+            // Confirm that closes it picks no action
+            Assert.True(EngineHost.StepUntil(() => TutorialPopupController.Instance.IsOpen, 3000));
+            GameSettingsController.Instance.SetDisableDynamicTutorials(true); // the settings' "Disable Tutorial Pop-Ups"
+            EngineHost.Step(30);
+            GameHost.Execute("Navigate 0 -1");
+            CombatTests.AnswerPopups();
+            Assert.Equal(0, CombatMenu.Instance.MenuList.CurrentIndex);
+            Assert.False(CombatMenu.Instance.TargetSelector.IsSelecting);
 
             // the starter wins with Fireball (the second action) each turn; back in the level the player stands where it was, the group is beaten
             CombatTests.WaitForPlayerTurn();

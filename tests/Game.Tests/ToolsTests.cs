@@ -188,8 +188,9 @@ namespace Game.Tests
                 setup.PlayerAether.Water = 2;
                 File.WriteAllText(file, setup.ToJson());
 
-                // Import Setup restarts the fight with the file's values, two player monsters against three enemies
-                Run("CheatsUtilityControl", "Confirm", "wait 300");
+                // Import Setup restarts the fight with the file's values, two player monsters against three enemies; a Confirm
+                // meanwhile acts on none of the replaced monsters' actions
+                Assert.DoesNotContain(Run("CheatsUtilityControl", "Confirm", "Confirm", "wait 300"), line => line.StartsWith("Exception"));
                 Monster enemy = CombatController.Instance.Enemies.First(x => x.ID == setup.EnemyMonsters[2].ID);
                 Assert.Equal(5, enemy.CurrentHealth);
                 Assert.Equal(2, CombatController.Instance.PlayerAether.Aether.Water);

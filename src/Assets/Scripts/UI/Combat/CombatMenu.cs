@@ -25,6 +25,24 @@ public class CombatMenu : UIDisableBaseClass
         Instance = this;
     }
 
+    private void Update()
+    {
+        // The monster can be gone while its menu is open (the combat recorder replaces the monsters): its actions are not offered
+        if (MenuList.IsOpen && Monster == null)
+        {
+            Close();
+        }
+    }
+
+    private void OnDisable()
+    {
+        // The combat UI is hidden when the fight is left: the menu's layer goes with it
+        if (GameController.Instance != null)
+        {
+            GameStateManager.Instance.RemoveStateLayer(this);
+        }
+    }
+
     #region Open / Close
 
     /// <summary>
@@ -62,7 +80,18 @@ public class CombatMenu : UIDisableBaseClass
             }
         }
 
+        // The menu takes input only while its layer is the active one (a popup or a menu over the combat takes it)
+        GameStateManager.Instance.AddStateLayer(this, GameStateManager.EGameState.InCombat, GameStateManagerCallBackFunction, forceOpen: false, affectsGameplay: false);
         MenuList.Open(true);
+        if (GameStateManager.Instance.IsPriorityLayerOpen)
+        {
+            MenuList.SetSelecting(false);
+        }
+    }
+
+    private void GameStateManagerCallBackFunction(bool isActiveLayer)
+    {
+        MenuList.SetSelecting(isActiveLayer && MenuList.IsOpen);
     }
 
     /// <summary>
@@ -101,6 +130,7 @@ public class CombatMenu : UIDisableBaseClass
     {
         MenuList.Close(false);
         IsSubmenu = false;
+        GameStateManager.Instance.RemoveStateLayer(this);
     }
 
     public void Close()
@@ -111,6 +141,7 @@ public class CombatMenu : UIDisableBaseClass
         IsSubmenu = false;
         submenuAction = null;
         selectedAction = null;
+        GameStateManager.Instance.RemoveStateLayer(this);
     }
 
     #endregion
@@ -119,8 +150,8 @@ public class CombatMenu : UIDisableBaseClass
 
     private void OnActionSelected(MenuListItem item)
     {
-        // A menu over the combat (cheat menu, bug report, pause menu) takes the input
-        if (GameStateManager.Instance.IsMenu)
+        // A menu over the combat (cheat menu, bug report, pause menu) takes the input; a gone monster doesn't act
+        if (GameStateManager.Instance.IsMenu || Monster == null)
         {
             return;
         }
