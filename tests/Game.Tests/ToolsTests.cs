@@ -283,6 +283,7 @@ namespace Game.Tests
             Equipment picked = ItemManager.Instance.GetEquipmentWithRarities()[1];
             Cheat("Select Equipment");
             Pick(cheats.EquipmentMenu.MenuList, picked.GetName());
+            Assert.DoesNotContain(ItemManager.Instance.GetEquipmentWithRarities()[0].GetName(), GameHost.Screen()); // the closed list is hidden
             Assert.Same(picked, equipmentMenu.NewEquipmentInstance.Equipment);
             int affixes = equipmentMenu.NewEquipmentInstance.Affixes.Count;
             Cheat("Add Affix");

@@ -52,7 +52,7 @@ public class ShadeLayer : MonoBehaviour
     }
 
     /// <summary>
-    /// Removes the given menu from the shade. The shade fades out when no menu uses it anymore.
+    /// Hides the given menu and removes it from the shade. The shade fades out when no menu uses it anymore.
     /// </summary>
     /// <param name="duration">Fade duration, a negative value uses the default duration</param>
     public void Close(GameObject source, float duration = -1f)
@@ -61,6 +61,8 @@ public class ShadeLayer : MonoBehaviour
         {
             return;
         }
+
+        source.SetActive(false);
 
         openedBy.RemoveAll(menu => menu == null);
 
