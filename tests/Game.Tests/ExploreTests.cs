@@ -38,58 +38,6 @@ namespace Game.Tests
             EngineHost.Step(2);
         }
 
-        /// <summary>
-        /// Walks the player with Move, steering as a user does, along the shortest way over the cells it can stand on (the ground,
-        /// or the height it is on) to the reachable cell nearest to the target; stops there or once the player is no longer exploring.
-        /// </summary>
-        private static void WalkTo(Vector3 target)
-        {
-            GeneratedMap map = LevelGenerator.Instance.Map;
-            PlayerMovementController player = PlayerMovementController.Instance;
-            bool onHeight = player.IsOnHeight;
-            Vector3 lift = onHeight ? player.HeightTileOffset * map.scale * Vector3.up : Vector3.zero; // heights are drawn two tiles up
-            Vector3Int start = map.WorldPositionToDataPosition(player.transform.position - lift, true);
-            Vector3Int goal = map.WorldPositionToDataPosition(target - lift, true);
-            Dictionary<Vector3Int, Vector3Int> from = new Dictionary<Vector3Int, Vector3Int> { [start] = start };
-            Queue<Vector3Int> open = new Queue<Vector3Int>(new[] { start });
-            Vector3Int best = start;
-            while (open.Count > 0)
-            {
-                Vector3Int cell = open.Dequeue();
-                if (Vector3Int.Distance(cell, goal) < Vector3Int.Distance(best, goal))
-                    best = cell;
-                foreach (Vector3Int next in new[] { cell + Vector3Int.up, cell + Vector3Int.down, cell + Vector3Int.left, cell + Vector3Int.right })
-                {
-                    if (!from.ContainsKey(next) && map.TryGetPositionDataViaDataPosition(next, out PositionData data) && data.IsAccessible()
-                        && (onHeight ? data.IsHeight() : !data.HasHeight()))
-                    {
-                        from[next] = cell;
-                        open.Enqueue(next);
-                    }
-                }
-            }
-            List<Vector3Int> path = new List<Vector3Int>();
-            for (Vector3Int cell = best; cell != start; cell = from[cell])
-                path.Insert(0, cell);
-            foreach (Vector3Int cell in path)
-            {
-                Vector3 point = TileCenter(map, cell) + lift;
-                for (int frame = 0; frame < 60 && GameStateManager.Instance.IsExploring && Vector2.Distance(point, player.transform.position) > 3f; frame++)
-                {
-                    InputHost.Hold("Move", ((Vector2)(point - player.transform.position)).normalized);
-                    EngineHost.Step(1);
-                }
-            }
-            InputHost.Release("Move");
-            EngineHost.Step(2);
-        }
-
-        /// <summary>The middle of the cell's tile as drawn (tiles and colliders lie half a tile up and right of the cell's position).</summary>
-        private static Vector3 TileCenter(GeneratedMap map, Vector3Int cell)
-        {
-            return map.DataPositionToWorldPosition(cell) + 0.5f * map.scale * new Vector3(1f, 1f, 0f);
-        }
-
         /// <summary>Puts the player below the target (as if it had walked there); props around it become visible.</summary>
         private static void PlaceBelow(Component target, float distance)
         {
@@ -106,7 +54,7 @@ namespace Game.Tests
         /// <summary>Walks up to an exit portal and takes it.</summary>
         private static void TakeExit(ExitInteractable exit)
         {
-            WalkTo(exit.transform.position + new Vector3(0f, -20f, 0f));
+            TestGame.WalkTo(exit.transform.position + new Vector3(0f, -20f, 0f));
             Walk(Vector2.up, 5);
             Assert.Same(exit, PlayerInteractionController.Instance.GetFocusedInteractable);
             GameHost.Execute("Interact");
@@ -237,7 +185,7 @@ namespace Game.Tests
             StartRun();
             MonsterGroup group = ExplorationController.Instance.EncounterGroups[0];
             for (int i = 0; i < 10 && GameStateManager.Instance.IsExploring; i++)
-                WalkTo(group.OverworldMonsters[0].transform.position);
+                TestGame.WalkTo(group.OverworldMonsters[0].transform.position);
             Vector3 position = PlayerMovementController.Instance.transform.position;
             EngineHost.Step(200);
 
@@ -502,7 +450,7 @@ namespace Game.Tests
             Assert.True(map.AllAreas.Single(a => a.IsPremadeArea).IsSinglePurpose(TilemapArea.TilemapAreaPurpose.Secret));
             Assert.False(treasure.activeSelf);
 
-            WalkTo(room.transform.position);
+            TestGame.WalkTo(room.transform.position);
             EngineHost.Step(120);
 
             Assert.True(room.WasUsedUp);
@@ -518,16 +466,16 @@ namespace Game.Tests
             GrapplingHook hook = Object.FindObjectsOfType<GrapplingHook>().Where(h => h.gameObject.activeInHierarchy)
                 .OrderBy(h => Vector2.Distance(h.transform.position, player.transform.position)).First();
             TilemapCluster plateau = map.AllClusters.Where(c => c.Level == 1)
-                .OrderBy(c => c.Positions.Min(p => Vector2.Distance(TileCenter(map, p), hook.transform.position))).First();
+                .OrderBy(c => c.Positions.Min(p => Vector2.Distance(TestGame.TileCenter(map, p), hook.transform.position))).First();
 
             // on the ground, the player walks around the plateau to the ground behind it, where its top is drawn
-            Vector3 behind = TileCenter(map, new Vector3Int((plateau.Positions.Min(p => p.x) + plateau.Positions.Max(p => p.x)) / 2, plateau.Positions.Max(p => p.y) + 2, 0));
-            WalkTo(behind);
+            Vector3 behind = TestGame.TileCenter(map, new Vector3Int((plateau.Positions.Min(p => p.x) + plateau.Positions.Max(p => p.x)) / 2, plateau.Positions.Max(p => p.y) + 2, 0));
+            TestGame.WalkTo(behind);
             Assert.False(player.IsOnHeight);
             Assert.True(Vector2.Distance(behind, player.transform.position) < 0.5f * map.scale);
 
             // from the ground below the plateau, Interact on its grappling hook pulls the player up onto the height
-            WalkTo(hook.transform.position + 4 * map.scale * Vector3.down);
+            TestGame.WalkTo(hook.transform.position + 4 * map.scale * Vector3.down);
             Walk(Vector2.up, 2);
             Assert.Same(hook, PlayerInteractionController.Instance.GetFocusedInteractable);
             GameHost.Execute("Interact");
@@ -549,7 +497,7 @@ namespace Game.Tests
             Assert.True(player.transform.position.y < rim - 3 * map.scale);
             Assert.True(HeightColliderSwitch.Instance.GroundCollider.enabled);
             Assert.False(HeightColliderSwitch.Instance.HeightCollider.enabled);
-            WalkTo(behind);
+            TestGame.WalkTo(behind);
             Assert.True(Vector2.Distance(behind, player.transform.position) < 0.5f * map.scale);
         }
 
@@ -560,7 +508,7 @@ namespace Game.Tests
             PlayerMovementController player = PlayerMovementController.Instance;
             GrapplingHook hook = Object.FindObjectsOfType<GrapplingHook>().Where(h => h.gameObject.activeInHierarchy)
                 .OrderBy(h => Vector2.Distance(h.transform.position, player.transform.position)).First();
-            WalkTo(hook.transform.position);
+            TestGame.WalkTo(hook.transform.position);
             GameHost.Execute("Interact");
             EngineHost.Step(60);
             Vector3 saved = player.transform.position;
