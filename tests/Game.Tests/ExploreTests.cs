@@ -38,11 +38,10 @@ namespace Game.Tests
             EngineHost.Step(2);
         }
 
-        /// <summary>Puts the player below the target (as if it had walked there); props around it become visible.</summary>
-        private static void PlaceBelow(Component target, float distance)
+        /// <summary>Walks the player to the reachable cell nearest to the point at that distance below the target.</summary>
+        private static void WalkBelow(Component target, float distance)
         {
-            PlayerMovementController.Instance.transform.position = target.transform.position + new Vector3(0f, -distance, 0f);
-            EngineHost.Step(20);
+            TestGame.WalkTo(target.transform.position + new Vector3(0f, -distance, 0f));
         }
 
         /// <summary>The portal that the generated level kept (of the ones placed, those without a zone to lead to are removed).</summary>
@@ -120,7 +119,7 @@ namespace Game.Tests
         {
             GeneratedMap map = StartRun();
             ChestInteractible chest = map.ChestInteractables.OfType<ChestInteractible>().First(c => c.gameObject.activeInHierarchy);
-            PlaceBelow(chest, 20f);
+            WalkBelow(chest, 20f);
             Walk(Vector2.up, 5);
             Assert.Same(chest, PlayerInteractionController.Instance.GetFocusedInteractable);
             int items = InventoryManager.Instance.Consumables.Count;
@@ -149,8 +148,7 @@ namespace Game.Tests
                 map.TryGetPositionDataViaDataPosition(cell + d, out PositionData near) && near.IsAccessible()
                 && map.TryGetPositionDataViaDataPosition(cell + 2 * d, out PositionData far) && far.IsAccessible());
             Vector2 towards = new Vector2(-side.x, -side.y);
-            PlayerMovementController.Instance.transform.position = pot.transform.position - 40f * (Vector3)towards;
-            EngineHost.Step(20);
+            TestGame.WalkTo(TestGame.TileCenter(map, cell + 2 * side));
             GameHost.Execute("Interact");
             Assert.False(pot.WasUsedUp);
             Vector3 start = PlayerMovementController.Instance.transform.position;
@@ -162,7 +160,7 @@ namespace Game.Tests
             EngineHost.Step(120);
             Assert.True(InventoryManager.Instance.Gold > 0);
 
-            PlaceBelow(crystal, 20f);
+            WalkBelow(crystal, 20f);
             Walk(Vector2.up, 5);
             int aether = ProgressManager.Instance.AetherCrystals;
             GameHost.Execute("Interact");
@@ -171,7 +169,9 @@ namespace Game.Tests
             Assert.True(ProgressManager.Instance.AetherCrystals > aether);
 
             MonsterShrineTrigger shrine = (MonsterShrineTrigger)LevelGenerator.Instance.Map.MonsterShrine;
-            PlaceBelow(shrine, 30f);
+            // the shortest way passes just behind a plateau, whose rounded collider corner stops WalkTo: the player goes round it higher up
+            TestGame.WalkTo(TestGame.TileCenter(map, new Vector3Int(24, 37, 0)));
+            WalkBelow(shrine, 30f);
             Walk(Vector2.up, 5);
             Assert.Same(shrine, PlayerInteractionController.Instance.GetFocusedInteractable);
             GameHost.Execute("Interact");
@@ -223,7 +223,8 @@ namespace Game.Tests
         {
             StartRun();
             MonsterGroup group = ExplorationController.Instance.EncounterGroups[0];
-            PlaceBelow(group.OverworldMonsters[0], 72f);
+            for (int i = 0; i < 5 && PlayerController.Instance.AetherBlitzTargetGroup != group; i++)
+                WalkBelow(group.OverworldMonsters[0], 72f); // the monster roams: the player walks on until it is within reach
             Assert.Same(group, PlayerController.Instance.AetherBlitzTargetGroup);
 
             GameHost.Execute("Confirm");
@@ -232,10 +233,12 @@ namespace Game.Tests
             Assert.True(CombatController.Instance.WasAetherBlitzed);
             Assert.Same(group.EncounterData, CombatController.Instance.CurrentEncounter);
 
-            // the Aethermancer's blitz opens the fight, which then runs to its end
+            // the Aethermancer's blitz opens the fight, which the starter then wins with Fireball (the second action) each turn
             CombatTests.WaitForPlayerTurn();
             Assert.True(CombatTests.IsPlayerTurn);
-            CombatTests.PlayUntilTheEnd();
+            for (int i = 0; i < 20 && CombatStateManager.Instance.IsCombatLoop; i++)
+                CombatTests.PlayTurn(1);
+            EngineHost.Step(300);
             Assert.False(CombatStateManager.Instance.IsCombatLoop);
             Assert.True(UIController.Instance.PostCombatMenu.IsOpen);
         }
@@ -250,7 +253,7 @@ namespace Game.Tests
 
             // the second zone's aether spring offers two boons of two elements; Confirm activates the selected (first) one for the run
             AetherSpringInteractable spring = Object.FindObjectsOfType<AetherSpringInteractable>(true).Single();
-            PlaceBelow(spring, 20f);
+            WalkBelow(spring, 20f);
             Walk(Vector2.up, 5);
             GameHost.Execute("Interact");
             EngineHost.Step(120);
@@ -298,8 +301,8 @@ namespace Game.Tests
         {
             EnterPilgrimsRest();
             NextAreaInteractable tutorialPortal = Object.FindObjectsOfType<NextAreaInteractable>().Single(p => p.StartTutorial);
-            PlaceBelow(tutorialPortal, 40f);
-            Walk(Vector2.up, 5);
+            Walk(Vector2.right, 75); // Pilgrim's Rest has no generated map: the tutorial's portal stands five tiles right of the run's
+            Walk(Vector2.up, 50);
             GameHost.Execute("Interact");
             EngineHost.Step(300);
             Assert.Equal(ESceneType.Tutorial, SceneLoader.Instance.CurrentSceneType);
@@ -324,7 +327,10 @@ namespace Game.Tests
             Assert.True(PlayerMovementController.Instance.transform.position.x > TutorialIntroScript.Instance.PlayerSpawnPoint.position.x);
 
             NextAreaInteractable runPortal = Object.FindObjectsOfType<NextAreaInteractable>().Single(p => !p.StartTutorial);
-            PlaceBelow(runPortal, 10f);
+            // the monster groups roam before the portal: the player goes round them on the right and comes down to the portal from above
+            TestGame.WalkTo(runPortal.transform.position + new Vector3(320f, -480f, 0f));
+            TestGame.WalkTo(runPortal.transform.position + new Vector3(0f, 128f, 0f));
+            TestGame.WalkTo(runPortal.transform.position + new Vector3(0f, 30f, 0f));
             Assert.Same(runPortal, PlayerInteractionController.Instance.GetFocusedInteractable);
             GameHost.Execute("Interact");
             EngineHost.Step(400);
@@ -366,7 +372,7 @@ namespace Game.Tests
             OverworldMonster lurker = ambush.OverworldMonsters.Single(monster => monster.gameObject.activeSelf);
             Assert.True(lurker.IsAmbushMonster);
             Assert.False(ambush.CanBeAetherBlitzed());
-            PlaceBelow(lurker, 40f);
+            WalkBelow(lurker, 40f);
             EngineHost.Step(30);
             Assert.True(PlayerController.Instance.IsBeingAmbushed);
 
