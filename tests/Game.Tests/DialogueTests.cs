@@ -90,16 +90,16 @@ namespace Game.Tests
         private static void ReachTheSecondZone()
         {
             StartRun();
+            TestGame.WalkTo(new Vector3(-752f, 1296f, 0f));   // round the north of the height, whose collider takes the row above it
             WalkUpTo(LevelGenerator.Instance.PropGenerator.ExitInteractables.Single(exit => exit != null));
             GameHost.Execute("Interact");
             Assert.True(EngineHost.StepUntil(() => LevelGenerator.Instance.PropGenerator.NPCEvents.Count > 0 && !SceneLoader.Instance.IsLoading && GameStateManager.Instance.IsExploring, 600));
         }
 
-        /// <summary>Puts the player a little below the object (as if it had walked there) and steps up to it.</summary>
+        /// <summary>Walks the player to a little below the object and steps up to it.</summary>
         private static void WalkUpTo(GameObject target)
         {
-            PlayerMovementController.Instance.transform.position = target.transform.position + new Vector3(0f, -20f, 0f);
-            EngineHost.Step(20);
+            TestGame.WalkTo(target.transform.position + new Vector3(0f, -20f, 0f));
             InputHost.Hold("Move", Vector2.up);
             EngineHost.Step(5);
             InputHost.Release("Move");

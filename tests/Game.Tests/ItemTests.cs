@@ -26,7 +26,7 @@ namespace Game.Tests
             Assert.All(merchant.StockedItems, item => Assert.Equal(Mathf.CeilToInt(item.OriginalPrice * (1f - merchant.Discount)), item.DiscountedPrice));
 
             InventoryManager.Instance.AddGold(100);
-            PlayerMovementController.Instance.transform.position = merchant.transform.position + new Vector3(0f, -30f, 0f);
+            TestGame.WalkTo(merchant.transform.position + new Vector3(0f, -30f, 0f));
             Assert.True(EngineHost.StepUntil(() => PlayerInteractionController.Instance.GetFocusedInteractable?.gameObject == merchant.gameObject, 120));
             SaveTests.Run("Interact", "wait 60", "Confirm", "wait 60");
             ShopItem consumable = merchant.StockedItems.Single(item => item.ItemType == ShopItemType.Consumable);

@@ -236,7 +236,7 @@ namespace Game.Tests
             MerchantInteractable merchant = Object.FindObjectOfType<MerchantInteractable>(true);
             ShopItem equipment = merchant.StockedItems.First(item => item.ItemType == ShopItemType.Equipment);
             InventoryManager.Instance.AddGold(100);
-            PlayerMovementController.Instance.transform.position = merchant.transform.position + new Vector3(0f, -30f, 0f);
+            TestGame.WalkTo(merchant.transform.position + new Vector3(0f, -30f, 0f));
             EngineHost.StepUntil(() => PlayerInteractionController.Instance.GetFocusedInteractable?.gameObject == merchant.gameObject, 120);
             Press("Interact");
             EngineHost.Step(40);
