@@ -90,7 +90,6 @@ namespace Game.Tests
         private static void ReachTheSecondZone()
         {
             StartRun();
-            TestGame.WalkTo(new Vector3(-752f, 1296f, 0f));   // round the north of the height, whose collider takes the row above it
             WalkUpTo(LevelGenerator.Instance.PropGenerator.ExitInteractables.Single(exit => exit != null));
             GameHost.Execute("Interact");
             Assert.True(EngineHost.StepUntil(() => LevelGenerator.Instance.PropGenerator.NPCEvents.Count > 0 && !SceneLoader.Instance.IsLoading && GameStateManager.Instance.IsExploring, 600));

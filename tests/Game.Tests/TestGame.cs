@@ -40,7 +40,7 @@ namespace Game.Tests
                 foreach (Vector3Int next in new[] { cell + Vector3Int.up, cell + Vector3Int.down, cell + Vector3Int.left, cell + Vector3Int.right })
                 {
                     if (!from.ContainsKey(next) && map.TryGetPositionDataViaDataPosition(next, out PositionData data) && data.IsAccessible()
-                        && (onHeight ? data.IsHeight() : !data.HasHeight()))
+                        && (onHeight ? data.IsHeight() : !data.HasHeight() && !BelowIsHeight(map, next)))
                     {
                         from[next] = cell;
                         open.Enqueue(next);
@@ -61,6 +61,12 @@ namespace Game.Tests
             }
             InputHost.Release("Move");
             EngineHost.Step(2);
+        }
+
+        /// <summary>A height's wall collider also covers the ground row just above it.</summary>
+        private static bool BelowIsHeight(GeneratedMap map, Vector3Int cell)
+        {
+            return map.TryGetPositionDataViaDataPosition(cell + Vector3Int.down, out PositionData below) && below.HasHeight();
         }
 
         /// <summary>The middle of the cell's tile as drawn (tiles and colliders lie half a tile up and right of the cell's position).</summary>
