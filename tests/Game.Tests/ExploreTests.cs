@@ -169,8 +169,6 @@ namespace Game.Tests
             Assert.True(ProgressManager.Instance.AetherCrystals > aether);
 
             MonsterShrineTrigger shrine = (MonsterShrineTrigger)LevelGenerator.Instance.Map.MonsterShrine;
-            // the shortest way passes just behind a plateau, whose rounded collider corner stops WalkTo: the player goes round it higher up
-            TestGame.WalkTo(TestGame.TileCenter(map, new Vector3Int(24, 37, 0)));
             WalkBelow(shrine, 30f);
             Walk(Vector2.up, 5);
             Assert.Same(shrine, PlayerInteractionController.Instance.GetFocusedInteractable);
