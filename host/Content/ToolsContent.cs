@@ -20,20 +20,6 @@ namespace Host
             // The stat changes of "Change Stat(s) for …" are held by a buff on each monster
             cheats.ValueMenu.StatChangerBuff = StatChangerBuffPrefab();
 
-            // Each sub-menu hides itself on start; its lists are shown beside it, under the cheat menu, while they are open
-            foreach (MenuList list in cheats.GetComponentsInChildren<MenuList>(true))
-            {
-                Transform owner = list.transform.parent;
-                if (owner == cheats.transform || owner.GetComponent<MenuList>() != null)
-                    continue;
-                // The recorder's team and monster menus keep their monster slots (which awake with the scene) under them
-                if ((owner.GetComponent<CombatRecordingMonsterTeamsMenu>() != null || owner.GetComponent<CombatRecordingMonsterMenu>() != null)
-                    && list.name == "MenuList")
-                    continue;
-                list.transform.SetParent(cheats.transform, false);
-                list.gameObject.name = owner.name + "." + list.gameObject.name;
-                list.gameObject.SetActive(false);
-            }
             foreach (MenuList list in new[] { cheats.MenuList, cheats.MonsterSelectMenu, cheats.ExplorationRecordingToolsMenu, cheats.MonsterGroupMenu })
             {
                 list.MaxItemsPerColumn = 60;

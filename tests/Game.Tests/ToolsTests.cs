@@ -65,8 +65,11 @@ namespace Game.Tests
             Assert.False(IngameBugReportMenu.Instance.SendIssueGO.activeSelf);
         }
 
-        /// <summary>Starts with the combat prototype's scene, picks three monsters at the shrine and confirms the first encounter.</summary>
-        private static void BootPrototypeIntoCombat()
+        /// <summary>
+        /// Starts with the combat prototype's scene, picks three monsters at the shrine (or with the cheat menu's Select Monster)
+        /// and confirms the first encounter.
+        /// </summary>
+        private static void BootPrototypeIntoCombat(bool teamFromCheatMenu = false)
         {
             Environment.SetEnvironmentVariable("GAME_FIRST_SCENE", ToolsSetup.CombatPrototypeScene);
             try { TestGame.Boot(); }
@@ -76,7 +79,12 @@ namespace Game.Tests
             Assert.Contains("Combat Prototype", GameHost.Screen());
             Run("Confirm", "wait 60");
             for (int i = 0; i < 3; i++)
-                Run("Confirm", "wait 30", "Confirm", "wait 120");
+            {
+                if (teamFromCheatMenu)
+                    Run(new[] { "CheatsUtilityControl", "Navigate 0 -1", "Confirm" }.Concat(Down(i)).Concat(new[] { "Confirm", "wait 120" }).ToArray());
+                else
+                    Run("Confirm", "wait 30", "Confirm", "wait 120");
+            }
             Assert.Contains("Enemy Level: 1", GameHost.Screen());
             Run("Confirm", "wait 300");
         }
@@ -84,10 +92,14 @@ namespace Game.Tests
         [Fact]
         public void CombatPrototypeFightsEncountersAndRaisesTheLevel()
         {
-            BootPrototypeIntoCombat();
+            BootPrototypeIntoCombat(teamFromCheatMenu: true);
             Assert.Equal(3, MonsterManager.Instance.Active.Count);
             Assert.True(GameStateManager.Instance.IsCombat);
             Assert.True(CombatRecorder.Instance == null);
+
+            // The team that the cheat menu picked plays: its monster attacks the default target
+            string attacker = CombatMenu.Instance.Monster.Name;
+            Assert.Contains(attacker + "(player) Finish Action: Attack", Run("Confirm", "Confirm", "wait 300"));
 
             // Win Combat (the cheat menu's first combat entry), then through the post-combat menu: the prototype counts the level up,
             // offers equipment, and after it is taken the next encounter is one level higher
@@ -176,6 +188,9 @@ namespace Game.Tests
                 Pick(UIController.Instance.Cheats.CombatBackgroundSelection.MenuList, "Background Pilgrimage Path");
                 Assert.NotNull(GameObject.Find("Background Pilgrimage Path"));
                 Assert.Null(GameObject.Find("Background Pilgrim's Rest"));
+
+                // Set Monsters applies the teams when its menu closes; closing the cheat menu right after opens no menu for a replaced monster
+                Assert.DoesNotContain(Run(Down(4).Prepend("CheatsUtilityControl").Concat(new[] { "Confirm", "wait 20", "Cancel", "wait 30", "Cancel", "wait 300" }).ToArray()), line => line.StartsWith("Exception"));
 
                 // Export Setup writes the JSON file; the user edits the third enemy's health in it and leaves a player monster out
                 Run("CheatsUtilityControl", "Navigate 0 -1", "Confirm", "wait 10");
@@ -283,10 +298,10 @@ namespace Game.Tests
             Equipment picked = ItemManager.Instance.GetEquipmentWithRarities()[1];
             Cheat("Select Equipment");
             Pick(cheats.EquipmentMenu.MenuList, picked.GetName());
-            Assert.DoesNotContain(ItemManager.Instance.GetEquipmentWithRarities()[0].GetName(), GameHost.Screen()); // the closed list is hidden
             Assert.Same(picked, equipmentMenu.NewEquipmentInstance.Equipment);
             int affixes = equipmentMenu.NewEquipmentInstance.Affixes.Count;
             Cheat("Add Affix");
+            Assert.DoesNotContain(ItemManager.Instance.GetEquipmentWithRarities()[0].GetName(), GameHost.Screen()); // the closed list stays hidden
             Run("Confirm");
             Assert.Equal(affixes + 1, equipmentMenu.NewEquipmentInstance.Affixes.Count);
             Assert.Contains(picked.GetName(), GameHost.Screen());

@@ -306,6 +306,7 @@ public class UIController : MonoBehaviour
         if (MonsterShrineMenu.IsOpen)
         {
             MonsterShrineMenu.Close();
+            GameStateManager.Instance.RemoveStateLayer(MonsterShrineMenu);
         }
     }
 

@@ -56,6 +56,11 @@ public class CombatMenu : UIDisableBaseClass
             monster = turnOrder.Count > 0 && turnOrder[0].BelongsToPlayer ? turnOrder[0] : CombatController.Instance.CurrentMonster;
         }
 
+        if (monster == null)
+        {
+            return;
+        }
+
         Monster = monster;
         CombatController.Instance.CurrentMonster = monster;
         IsSubmenu = false;
