@@ -81,7 +81,10 @@ namespace Game.Tests
             for (int i = 0; i < 3; i++)
             {
                 if (teamFromCheatMenu)
-                    Run(new[] { "CheatsUtilityControl", "Navigate 0 -1", "Confirm" }.Concat(Down(i)).Concat(new[] { "Confirm", "wait 120" }).ToArray());
+                {
+                    Cheat("Select Monster");
+                    Run(Down(i).Append("Confirm").Append("wait 120").ToArray());
+                }
                 else
                     Run("Confirm", "wait 30", "Confirm", "wait 120");
             }
@@ -190,7 +193,8 @@ namespace Game.Tests
                 Assert.Null(GameObject.Find("Background Pilgrim's Rest"));
 
                 // Set Monsters applies the teams when its menu closes; closing the cheat menu right after opens no menu for a replaced monster
-                Assert.DoesNotContain(Run(Down(4).Prepend("CheatsUtilityControl").Concat(new[] { "Confirm", "wait 20", "Cancel", "wait 30", "Cancel", "wait 300" }).ToArray()), line => line.StartsWith("Exception"));
+                Cheat("Set Monsters");
+                Assert.DoesNotContain(Run("wait 20", "Cancel", "wait 30", "Cancel", "wait 300"), line => line.StartsWith("Exception"));
 
                 // Export Setup writes the JSON file; the user edits the third enemy's health in it and leaves a player monster out
                 Run("CheatsUtilityControl", "Navigate 0 -1", "Confirm", "wait 10");
