@@ -154,6 +154,10 @@ public class AdjustMonsterGroupMenu : MonoBehaviour
     void OnMonsterSelected(MenuListItem item)
     {
         Monster monster = item.GetComponent<MonsterDisplay>().Monster;
+        while (group.EncounterData.Enemies.Count <= selectedIndex)
+        {
+            group.EncounterData.Enemies.Add(null);
+        }
         if (monster != null)
         {
             group.EncounterData.Enemies[selectedIndex] = monster.gameObject;
