@@ -158,7 +158,7 @@ public class PrototypeScript : MonoBehaviour
 
     private bool CanAddThisMonster(List<GameObject> encounter, int index)
     {
-        Monster monster = GameController.Instance.MonsterList[index].GetComponent<Monster>();
+        Monster monster = GameController.Instance.ActiveMonsterList[index].GetComponent<Monster>();
 
         // No corrupted
         if (monster.MonID >= 4444)
