@@ -104,6 +104,7 @@ public class SkillTooltip : UIDisableBaseClass
         IsOpen = true;
 
         var originalInstanceSource = instance.Source;
+        var originalInstanceMultiplier = instance.Multiplier;
         SetMonsterTypeText(string.Empty);
         if (instance.IsEnhanced && instance.Skill.EnhancedVersion != null)
         {
@@ -236,6 +237,7 @@ public class SkillTooltip : UIDisableBaseClass
         }
 
         instance.Source = originalInstanceSource;
+        instance.Multiplier = originalInstanceMultiplier;
 
         if (TweenObject != null)
             Utils.TriggerTweens(TweenObject, ETweenTrigger.OpenMenu);
