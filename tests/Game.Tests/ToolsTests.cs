@@ -144,6 +144,14 @@ namespace Game.Tests
             Pick(cheats.MonsterStatsMenu.MenuList, "Attack");
             Pick(cheats.ValueMenu.MenuList, "5");
             Assert.Equal(attack + 5, current.Stats.Attack.ValueInt);
+            // In the value menu CheatsUtilityControl switches the mode: Add → Subtract → Multiply → Divide; MaxHealth / 2 halves it
+            int maxHealth = current.Stats.MaxHealth.ValueInt;
+            Cheat("Change Stat(s) for Player");
+            Pick(cheats.MonsterStatsMenu.MenuList, "MaxHealth");
+            Run("CheatsUtilityControl", "CheatsUtilityControl", "CheatsUtilityControl");
+            Assert.Contains("Current Mode is: Divide", GameHost.Screen());
+            Pick(cheats.ValueMenu.MenuList, "2");
+            Assert.Equal(maxHealth / 2, current.Stats.MaxHealth.ValueInt);
             Cheat("Grant Action");
             Run("Confirm", "Confirm");
             Assert.Equal(actions + 1, current.SkillManager.Actions.Count);

@@ -64,7 +64,7 @@ public class PassiveStatChanger : PassiveEffect
 					instance.Owner.Stats.GetStat(item.Key).MultiplyEverythingOnStack(item.Value.Item2);
 					break;
 				case EModifyType.Divide:
-					instance.Owner.Stats.GetStat(item.Key).MultiplyEverythingOnStack(1 / item.Value.Item2);
+					instance.Owner.Stats.GetStat(item.Key).MultiplyEverythingOnStack(1f / item.Value.Item2);
 					break;
 				}
 			}
