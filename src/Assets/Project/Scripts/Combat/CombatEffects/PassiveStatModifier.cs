@@ -123,7 +123,7 @@ public class PassiveStatModifier : PassiveEffect
 	{
 		float num = 0f;
 
-		if (RequiresBuff && instance.Target.BuffManager.GetBuffStacks(Buff.GetComponent<Buff>()) > 0)
+		if (RequiresBuff)
 		{
 			if (MultiplyByStacks)
 			{
