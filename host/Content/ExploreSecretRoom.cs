@@ -93,8 +93,7 @@ namespace Host
             Serialized.Set(secret, "SecretRoomNotification", notification);
 
             Group(parent, "Decoy", "SecretRoomDecoy", 16 * tile, true, "Bush");
-            // the content group's first child (disassembled last) is not taken as content: the game's AssignAsContent leaves it out
-            Group(parent, "Content", "SecretRoomContent", 18 * tile, false, "Marker", "Treasure");
+            Group(parent, "Content", "SecretRoomContent", 18 * tile, false, "Treasure");
             ExploreProps.GiveMaterials(parent);
             return parent;
         }

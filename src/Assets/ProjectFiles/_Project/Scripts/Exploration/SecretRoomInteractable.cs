@@ -77,7 +77,7 @@ public class SecretRoomInteractable : FollowerInteractable
 	}
 	public void AssignAsContent(List<GameObject> props)
 	{
-		for (int i = 0; i < props.Count -1; i++)
+		for (int i = 0; i < props.Count; i++)
 		{
 			GameObject prop = props[i];
 			allContentProps.Add(prop);
