@@ -42,7 +42,7 @@ public class AnimationSpeedTween : MonoBehaviour
         newTween.type = type;
         newTween.delay = delay;
 
-        if (queued)
+        if (queued && currentTween != null)
         {
             if (QueuedTweens == null)
             {
