@@ -45,6 +45,12 @@ public class AnimatorTween : MonoBehaviour
 
     private void UpdateAnimation()
     {
+        if (CurrentTween == null)
+        {
+            EndCurrentTween();
+            return;
+        }
+
         if (Timer < CurrentTween.Delay) { return; }
 
         if (!targetAnimator.Playing)
