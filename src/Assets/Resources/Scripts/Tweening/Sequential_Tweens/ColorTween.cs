@@ -55,6 +55,12 @@ public class ColorTween : MonoBehaviour
             }
 
             QueuedTweens.Add(newTween);
+
+            if (finished && queuedTweenIndex < QueuedTweens.Count)
+            {
+                SetCurrentTween(QueuedTweens[queuedTweenIndex]);
+                queuedTweenIndex++;
+            }
         }
         else
         {
@@ -425,7 +431,7 @@ public class ColorTween : MonoBehaviour
             delay = delay
         };
 
-        ColorTween.StartTween(gameObject, newTween);
+        ColorTween.StartTween(gameObject, newTween, false, queued);
     }
 
     public static void FadeOut(GameObject gameObject, float duration, float delay = 0f, bool queued = false)
@@ -439,6 +445,6 @@ public class ColorTween : MonoBehaviour
             delay = delay
         };
 
-        ColorTween.StartTween(gameObject, newTween);
+        ColorTween.StartTween(gameObject, newTween, false, queued);
     }
 }
