@@ -81,7 +81,7 @@ public class Light2DTween : MonoBehaviour
     /// </summary>
     public void EndTween(bool clearQueuedTweens = false)
     {
-        ApplyTween(1);
+        ApplyTween(currentTween.Type == Light2DTweenType.PulseOnce || currentTween.Type == Light2DTweenType.PulseEndless ? 0 : 1);
 
         if (QueuedTweens != null && clearQueuedTweens)
         {
@@ -101,9 +101,9 @@ public class Light2DTween : MonoBehaviour
 
     private void Awake()
     {
-        if (!enabled) { return; }
-
         lightSource = GetComponent<Light2D>();
+
+        if (!enabled) { return; }
 
         if (TweenData != null)
         {
@@ -147,7 +147,7 @@ public class Light2DTween : MonoBehaviour
                     }
                     else
                     {
-                        ApplyTween((t - 0.5f) * 2);
+                        ApplyTween(1f - (t - 0.5f) * 2);
                     }
 
                     CheckEndTween();
@@ -254,7 +254,7 @@ public class Light2DTween : MonoBehaviour
             }
         }
 
-        if (renderer != null || textComponent != null)
+        if (renderer != null || textComponent != null || gameObject.GetComponent<Light2D>() != null)
         {
             Light2DTween existingTween = gameObject.GetComponent<Light2DTween>();
 
@@ -269,13 +269,13 @@ public class Light2DTween : MonoBehaviour
 
     public static void EndTween(GameObject gameObject, bool resetColor = false, bool recursive = false, int priority = 0)
     {
-        ColorTween[] tweens = gameObject.GetComponents<ColorTween>();
+        Light2DTween[] tweens = gameObject.GetComponents<Light2DTween>();
 
-        foreach (ColorTween tween in tweens)
+        foreach (Light2DTween tween in tweens)
         {
             if (tween.enabled)
             {
-                tween.EndTween(resetColor, true);
+                tween.EndTween(true);
             }
         }
 
