@@ -1613,7 +1613,7 @@ public class LevelGenerator : MonoBehaviour, ISaveFile
                 case AreaPurposeSettings.RoomType.ThreeAreaLoop:
                     foreach (var purposeArea in Map.NonMainPathAreas)
                     {
-                        if (purposeArea.First().content == "L" && purposeArea.Count >= 3)
+                        if (purposeArea.Count >= 3 && purposeArea.First().content == "L")
                         {
                             List<TilemapArea> itemsForExclusion = new List<TilemapArea>(purposeArea);
                             currentAreas.AddRange(itemsForExclusion);
@@ -1654,7 +1654,7 @@ public class LevelGenerator : MonoBehaviour, ISaveFile
                 possibleAreas = possibleAreas.Where(x => x.IsPurpose(TilemapArea.TilemapAreaPurpose.Unassigned)).ToList();
             }            
 
-            int random = (int)(UnityEngine.Random.value * (currentAreas.Count - 1));
+            int random = UnityEngine.Random.Range(0, currentAreas.Count);
             var currentArea = currentAreas[random];
             currentArea.AddAreaPurpose(purposeSettings.Purposes);
             possibleAreas.Remove(currentArea);
@@ -2292,7 +2292,7 @@ public class LevelGenerator : MonoBehaviour, ISaveFile
                     {
                         purposeChoices.Add(choices[j]);
                     }
-                    else if (premadeEvent.SmallEventID == selectedEvent.SmallEventID)
+                    else if (premadeEvent != null && selectedEvent != null && premadeEvent.SmallEventID == selectedEvent.SmallEventID)
                     {
                         purposeChoices.Add(choices[j]);
                     }
