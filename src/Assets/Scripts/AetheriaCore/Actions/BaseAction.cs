@@ -126,7 +126,6 @@ public class BaseAction : BaseSkill {
         if (dmg != null && dmg.AdditionalAetherConsumed != null && dmg.AdditionalAetherConsumed.TotalCurrentAether > 0) {
             Aether ret = new Aether(Cost);
             ret.Add(dmg.AdditionalAetherConsumed);
-            ret.Add(dmg.AdditionalAetherConsumed);
             return ret;
         }
         return Cost;
@@ -463,7 +462,9 @@ public class BaseAction : BaseSkill {
             return GetComponent<ActionShield>() != null || GetComponent<ActionHeal>() != null;
         case EActionSubType.NonCookingConsumingAction:
             ActionApplyBuff cookAct = GetComponent<ActionApplyBuff>();
-            return cookAct == null || cookAct.ConsumeBuff != Prefabs.Instance.CookingBuff || caster.BuffManager.GetBuffStacks(Prefabs.Instance.CookingBuff.GetComponent<Buff>()) == 0;
+            if (caster == null)
+                caster = Caster;
+            return cookAct == null || cookAct.ConsumeBuff != Prefabs.Instance.CookingBuff || caster == null || caster.BuffManager.GetBuffStacks(Prefabs.Instance.CookingBuff.GetComponent<Buff>()) == 0;
         default:
             return false;
         }
