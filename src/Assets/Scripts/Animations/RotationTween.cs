@@ -31,9 +31,10 @@ public class RotationTween : MonoBehaviour
         tweenDataCopy.type = newTween.type;
         tweenDataCopy.delay = newTween.delay;
         tweenDataCopy.rotationAxis = newTween.rotationAxis.normalized;
+        tweenDataCopy.repeat = newTween.repeat;
 
-        shouldLoop = newTween.shouldLoop;
-        remainingLoops = newTween.loopCount;
+        tweenDataCopy.shouldLoop = newTween.shouldLoop;
+        tweenDataCopy.loopCount = newTween.loopCount;
 
         if(newTween.type == RotationTweenType.Endless)
         {
@@ -51,6 +52,12 @@ public class RotationTween : MonoBehaviour
             }
 
             QueuedTweens.Add(tweenDataCopy);
+
+            if ((currentTween == null || finished) && queuedTweenIndex < QueuedTweens.Count)
+            {
+                SetCurrentTween(QueuedTweens[queuedTweenIndex]);
+                queuedTweenIndex++;
+            }
         }
         else
         {
@@ -77,6 +84,8 @@ public class RotationTween : MonoBehaviour
         currentTween = tween;
         dTimeAcc = 0f;
         finished = false;
+        shouldLoop = tween.shouldLoop;
+        remainingLoops = tween.loopCount;
 
         if (tween.delay == 0f)
         {
@@ -105,6 +114,11 @@ public class RotationTween : MonoBehaviour
 
     public void EndTween(bool resetRotation = false)
     {
+        if (currentTween == null)
+        {
+            return;
+        }
+
         if (resetRotation)
         {
             transform.localRotation = Quaternion.Euler(CurrentTween.rotationAxis * originalRotation);
