@@ -43,6 +43,8 @@ public class ScaleTween : MonoBehaviour
     public void Init(ScaleTweenData newTween, bool queued = false)
     {
         ScaleTweenData tweenDataCopy = new ScaleTweenData();
+        tweenDataCopy.startAtCurrentScale = newTween.startAtCurrentScale;
+        tweenDataCopy.repeat = newTween.repeat;
         tweenDataCopy.endScale = newTween.endScale;
         tweenDataCopy.endScale.z = 1;
 
@@ -64,6 +66,12 @@ public class ScaleTween : MonoBehaviour
             }
 
             QueuedTweens.Add(tweenDataCopy);
+
+            if ((currentTween == null || finished) && queuedTweenIndex < QueuedTweens.Count)
+            {
+                SetCurrentTween(QueuedTweens[queuedTweenIndex]);
+                queuedTweenIndex++;
+            }
         }
         else
         {
@@ -287,7 +295,12 @@ public class ScaleTween : MonoBehaviour
                 float t = Mathf.Clamp01(Mathf.Pow((1.6f * current) - 0.7f, 3) + 0.5f);
 
                 Vector3 scaleOffset = new Vector3((JumpOffset/200)*(-1*Mathf.Pow(t - 0.5f, 2) + 0.25f), (JumpOffset/100)*(-1 * Mathf.Pow(t - 0.5f, 2) + 0.25f), 0);
-                transform.localScale -= scaleOffset;
+                transform.localScale = currentTween.startScale - scaleOffset;
+
+                if (dTimeAcc >= currentTween.duration)
+                {
+                    EndTween(false);
+                }
                 break;
         }
     }
