@@ -177,6 +177,7 @@ public class TextTween : MonoBehaviour
 
             if (currentDelay <= 0f)
             {
+                InitStartValue();
                 ApplyTweenValue(currentTween.startValue);
             }
             return;
@@ -271,7 +272,7 @@ public class TextTween : MonoBehaviour
     /// </summary>
     public static void QueueTween(GameObject gameObject, TextTweenData tweenData, bool recursive = false)
     {
-        StartTween(gameObject, tweenData, recursive, true);
+        StartTween(gameObject, tweenData, true);
     }
 
     /// <summary>
