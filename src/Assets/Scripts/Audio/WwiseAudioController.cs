@@ -954,7 +954,7 @@ public class WwiseAudioController : MonoBehaviour
     {
         foreach(Monster monster in CombatController.Instance.AllMonsters)
         {
-            monster.Soundbank.UnloadBank(monster.gameObject);
+            monster.Soundbank?.UnloadBank(monster.gameObject);
         }
         UnloadSoundbank(GetSoundBank(ESoundbank.SBCombat));
     }
