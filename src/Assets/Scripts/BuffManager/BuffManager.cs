@@ -191,7 +191,9 @@ public class BuffManager : MonoBehaviour
 
         if(randomBuff.gameObject == Prefabs.Instance.PowerBuff)
         {
-            GetBuff(randomBuff).TemporaryStacks += 1;
+            BuffInstance randomBuffInstance = GetBuff(randomBuff);
+            if (randomBuffInstance != null)
+              randomBuffInstance.TemporaryStacks += 1;
         }
       }
 

@@ -264,7 +264,9 @@ public class ActionApplyBuff : ActionModifier
 
         if (IsTemporary)
         {
-            monster.BuffManager.GetBuff(buff).TemporaryStacks += stacks;
+            BuffInstance temporaryBuffInstance = monster.BuffManager.GetBuff(buff);
+            if (temporaryBuffInstance != null)
+                temporaryBuffInstance.TemporaryStacks += stacks;
             return;
         }
 
