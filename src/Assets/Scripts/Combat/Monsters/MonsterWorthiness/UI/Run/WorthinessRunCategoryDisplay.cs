@@ -59,6 +59,12 @@ public class WorthinessRunCategoryDisplay : MonoBehaviour
 
     public void SetData(WorthinessCategoryData categoryData)
     {
+        if (categoryData == null)
+        {
+            Clear();
+            return;
+        }
+
         currentCategoryData = categoryData;
 
         CategoryName.text = MonsterWorthinessManager.GetWorthinessTypeString(categoryData.Category);
@@ -100,6 +106,8 @@ public class WorthinessRunCategoryDisplay : MonoBehaviour
 
     IEnumerator AnimateDisplay()
     {
+        if (currentEntries == null) yield break;
+
         CategoryName.gameObject.SetActive(true);
         CategoryIcon.gameObject.SetActive(true);
         CategoryBorder.gameObject.SetActive(true);
@@ -116,6 +124,8 @@ public class WorthinessRunCategoryDisplay : MonoBehaviour
 
     private void UpdateDisplays()
     {
+        if (currentEntries == null) return;
+
         bool truncatedIsSelected = false;
 
         // Show or hide the monsterdisplays and highlight them if they are selected
