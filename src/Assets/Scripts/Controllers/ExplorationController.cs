@@ -708,8 +708,8 @@ public class ExplorationController : MonoBehaviour, ISaveFile
 
             for (int i = 0; i < MonsterManager.Instance.Active.Count; i++)
             {
-                // Always take first monster since perks aren't stacking
-                Monster monster = MonsterManager.Instance.Active[0];
+                // Apply the perk to each active monster
+                Monster monster = MonsterManager.Instance.Active[i];
 
                 monster.Stats.AddPerk(activeBoon.AppliedPerk, 1f);
                 monster.Stats.Perks[monster.Stats.Perks.Count - 1].BoonSource = instance;
