@@ -303,6 +303,9 @@ public class InventoryManager : MonoBehaviour, ISaveFile
         if (disableSummonRestrictions)
             return true;
 
+        if (checkSoul && MonsterSouls <= 0)
+            return false;
+
         if (checkMaxActive && MonsterManager.Instance.Active.Count >= 3)
             return false;
 
