@@ -82,6 +82,7 @@ public class DialogueCharacterDisplay : MonoBehaviour
     private ScaleTween characterScaleTween;
     private CharacterState currentCharacterState;
     private CharacterState previousCharacterState;
+    private int displayStateVersion;
 
     [Header("Normal Dialogue - References")]
     public GameObject TextBoxContainer;
@@ -255,13 +256,16 @@ public class DialogueCharacterDisplay : MonoBehaviour
 
             if (callback != null)
             {
-                Timer.StartTimer(gameObject, duration, () => callback());
+                int version = displayStateVersion;
+                Timer.StartTimer(gameObject, duration, () => { if (version == displayStateVersion) callback(); });
             }
         }
     }
 
     private void StopOngoingAnimations()
     {
+        displayStateVersion++;
+
         if (currentCoroutines != null && currentCoroutines.Count > 0)
         {
             foreach(Coroutine coroutine in currentCoroutines)
