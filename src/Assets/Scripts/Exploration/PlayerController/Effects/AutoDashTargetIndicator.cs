@@ -16,11 +16,13 @@ public class AutoDashTargetIndicator : MonoBehaviour
 
     private PlayerMovementController.EDirection currentDirection;
     private bool isMirrored;
+    private bool isPlaying;
 
     public void StartPlayingAnimation(PlayerMovementController.EDirection direction, bool mirror)
     {
         // Skip if already playing in correct direction
-        if (direction == currentDirection && mirror == isMirrored) return;
+        if (isPlaying && direction == currentDirection && mirror == isMirrored) return;
+        isPlaying = true;
         currentDirection = direction;
         isMirrored = mirror;
 
@@ -112,6 +114,7 @@ public class AutoDashTargetIndicator : MonoBehaviour
 
     public void StopPlayingAnimation()
     {
+        isPlaying = false;
         AfterImageParticles.Stop();
         CameraTarget.Deactivate();
     }
