@@ -400,9 +400,9 @@ public class MerchantInteractable : Interactable
         }
 
         // Add discount(s)
-        for (int i = 0; i < DiscountedItemAmount + (MonsterManager.Instance.AethermancerMonster.SkillManager.GetDiscountedItemBonus()) ; i++)
+        for (int i = 0; i < DiscountedItemAmount + (MonsterManager.Instance.AethermancerMonster.SkillManager.GetDiscountedItemBonus()) && StockedItems.Any(s => !s.IsDiscounted); i++)
         {
-            var item = StockedItems[(int)(UnityEngine.Random.value * (StockedItems.Count - 1))];
+            var item = StockedItems[UnityEngine.Random.Range(0, StockedItems.Count)];
             if (item.IsDiscounted)
                 i--;
             else
