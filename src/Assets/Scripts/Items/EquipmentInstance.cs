@@ -48,7 +48,10 @@ public class EquipmentInstance : PassiveInstance
     public void AddRandomAffix(Monster monster, bool isRareAffix = false)
     {
         PerkInstance newAffix = DetermineRandomAffix(monster, null, isRareAffix);
-        Affixes.Add(newAffix);
+        if (newAffix != null)
+        {
+            Affixes.Add(newAffix);
+        }
     }
 
     public void AddAffix(PerkInstance newAffix)
@@ -59,7 +62,7 @@ public class EquipmentInstance : PassiveInstance
     {
         List<PerkInstance> affixes = new List<PerkInstance>();
         bool addRareAffix = Random.Range(0f, 1f) < rareAffixChance;
-        for (int x = 0; x <= amount - (addRareAffix ? 1 : 0); x++)
+        for (int x = 0; x < amount - (addRareAffix ? 1 : 0); x++)
         {
             PerkInstance randomAffix = DetermineRandomAffix(monster, affixes);
             if (randomAffix != null)
@@ -107,6 +110,8 @@ public class EquipmentInstance : PassiveInstance
             }
         }
 
+        infosList.RemoveAll(x => Affixes.Exists(a => x.Perk.GetComponent<Perk>() == a.Perk || x.Perk.GetComponent<Perk>().IsElementalConversion() && a.Perk.IsElementalConversion()));
+
         if (infosList.Count == 0)
         {
             return null;
@@ -119,7 +124,7 @@ public class EquipmentInstance : PassiveInstance
         {
             if (perk == affix.Perk || perk.IsElementalConversion() && affix.Perk.IsElementalConversion())
             {
-                return DetermineRandomAffix(monsterToCheck, affixesToExclude);
+                return DetermineRandomAffix(monsterToCheck, affixesToExclude, isRareAffix);
             }
         }
 
