@@ -19,6 +19,7 @@ public class DialogueEventManager : MonoBehaviour
     private Coroutine cameraTargetCoroutine;
     private int currentFollowIndex = -1;
     private Dictionary<DialogueNodeData, int> selectionCountDuringDialogue = new Dictionary<DialogueNodeData, int>();
+    private Dictionary<DialogueNodeData, int> selectionIndexCountDuringDialogue = new Dictionary<DialogueNodeData, int>();
 
     public static DialogueEventManager CurrentInteraction { get; private set; }
 
@@ -31,6 +32,7 @@ public class DialogueEventManager : MonoBehaviour
     {
         CurrentInteraction = this;
         selectionCountDuringDialogue = new Dictionary<DialogueNodeData, int>();
+        selectionIndexCountDuringDialogue = new Dictionary<DialogueNodeData, int>();
     }
 
     public void OffsetPosition(Vector3 offset)
@@ -158,6 +160,7 @@ public class DialogueEventManager : MonoBehaviour
         if (CurrentInteraction.PreviousSelectionIndex != null) CurrentInteraction.PreviousSelectionIndex.Clear();
         // also clear all exit points (fallback)
         if (CurrentInteraction.selectionCountDuringDialogue != null) CurrentInteraction.selectionCountDuringDialogue.Clear();
+        if (CurrentInteraction.selectionIndexCountDuringDialogue != null) CurrentInteraction.selectionIndexCountDuringDialogue.Clear();
     }
     
     public void ResetCurrentSelection()
@@ -246,6 +249,7 @@ public class DialogueEventManager : MonoBehaviour
     public void TrackSelectionCount(DialogueNodeData nodeData)
     {
         if (nodeData != null && !selectionCountDuringDialogue.ContainsKey(nodeData)) selectionCountDuringDialogue.Add(nodeData, PreviousSelection.Count);
+        if (nodeData != null && !selectionIndexCountDuringDialogue.ContainsKey(nodeData)) selectionIndexCountDuringDialogue.Add(nodeData, PreviousSelectionIndex.Count);
     }
 
     public void SetSelectionsOnGoBack(DialogueNodeData goBackToNode)
@@ -257,8 +261,9 @@ public class DialogueEventManager : MonoBehaviour
             for (int start = selectionCountDuringDialogue[keys.First()], i = PreviousSelection.Count - 1; i >= start; i--)
             {
                 PreviousSelection.RemoveAt(i);
-                PreviousSelectionIndex.RemoveAt(i);
             }
+            int indexStart = selectionIndexCountDuringDialogue[keys.First()];
+            PreviousSelectionIndex.RemoveRange(indexStart, PreviousSelectionIndex.Count - indexStart);
         }
     }
 }
