@@ -44,7 +44,7 @@ public class ActionHealScaledWithCorruption : ActionModifier
 
 	public void AddHealsForMonster(Monster target, float delay)
 	{
-		this.AddHealToQueue(target, this.GetBaseHealAmount(base.Action.Target as Monster), base.Action.GetActionQueueTime(target, delay, 0.4f, 0.15f));
+		this.AddHealToQueue(target, this.GetBaseHealAmount(base.Action.Caster), base.Action.GetActionQueueTime(target, delay, 0.4f, 0.15f));
 	}
 
 	public void AddHealToQueue(Monster target, int healAmount, float healTime)
