@@ -134,6 +134,7 @@ public class ActionModifier : MonoBehaviour
 			{
 				return originalTarget;
 			}
+			targetable = Utils.DetermineRandom<Monster>(CombatController.Instance.GetAlliedMonsters(this.Action.Caster), null);
 		}
 		else if (target == ETargetType.RandomEnemyAndAlly)
 		{
