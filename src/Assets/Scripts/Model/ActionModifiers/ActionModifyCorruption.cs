@@ -39,7 +39,7 @@ public class ActionModifyCorruption : ActionModifier
 
 	private void ModifyCorruption(BaseAction action, Monster target)
 	{
-		if (target.Stats.CurrentCorruption <= 0)
+		if (this.ModifyType != ActionModifyCorruption.EModifyType.Apply && target.Stats.CurrentCorruption <= 0)
 		{
 			return;
 		}
