@@ -436,9 +436,9 @@ public class MonsterAI : MonoBehaviour
         }
 
         //Even without a reset poise refresh, if you used two actions you should get an extra turn
-        if (!isFreeAction && Monster.GetsAdditionalTurn && PickedActionList.Count < 2 && !Monster.Turn.SkipNextTurn)
+        if (!isFreeAction && result.Count > 0 && Monster.GetsAdditionalTurn && PickedActionList.Count < 2 && !Monster.Turn.SkipNextTurn)
         {
-            result.AddRange(PickAction(preferedMonsterToTarget != null));
+            result.AddRange(PickAction(false, preferedMonsterToTarget, actionsToChooseFrom, index < 0 ? index : index + 1));
         }
 
         return result;
