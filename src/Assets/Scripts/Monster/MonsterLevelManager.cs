@@ -87,7 +87,7 @@ public class MonsterLevelManager : MonoBehaviour
 	{
 		// We dont account for startingXP for now.
 		int level = 1;
-		while(xpGained > 0)
+		while(xpGained >= CalculateNeededExperience(level))
 		{
 			xpGained -= CalculateNeededExperience(level);
 			++level;
