@@ -615,6 +615,7 @@ public class OverworldMonster : MonoBehaviour
         if (ObjectBetweenPlayerAndMonster())
         {
             DecreaseSneakMeter();
+            return;
         }
 
         if (MonsterGroup.IsChampion) {
