@@ -218,6 +218,7 @@ public class PlayerMovementController : MonoBehaviour, ISaveFile
             IsDashing = false;
             IsInCoyoteTime = false;
             transform.position = new Vector3(transform.position.x, transform.position.y, IsOnHeight ? HeightZ : 0f);
+            SetHeight(IsOnHeight);
             GameStateManager.Instance.RemoveStateLayer(this);
         }
 
@@ -526,7 +527,7 @@ public class PlayerMovementController : MonoBehaviour, ISaveFile
     public void StartCutsceneMovement(CutscenePath path, Action onFinished)
     {
         StopAction();
-        StopMovement();
+        StopMovement(false, true);
         actionRoutine = StartCoroutine(CutsceneMovement(path, onFinished));
     }
 
