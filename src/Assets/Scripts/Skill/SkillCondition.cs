@@ -27,7 +27,7 @@ public class SkillCondition
     public EConditionType ConditionType;
     public float Param;
 
-    [DrawIfMulti("ConditionType", EConditionType.BuffEqualAboveOnTarget, EConditionType.BuffEqualAboveOnTraitOwner)]
+    [DrawIfMulti("ConditionType", EConditionType.BuffEqualAboveOnTarget, EConditionType.BuffEqualAboveOnTraitOwner, EConditionType.BuffExactCountOnTarget, EConditionType.BuffLessThanOnTarget)]
     public GameObject Buff;
 
     [DrawIf("ConditionType", EConditionType.BuffTypeEqualAboveOnTarget)]
