@@ -719,8 +719,8 @@ public class SkillManager : MonoBehaviour, IEnumerable<PassiveInstance>
             Debug.Log("Signature trait issue for monster! " + Monster.Name);
         }
 
-        BaseSkill signatureTrait = GetSignatureTrait().GetComponent<BaseSkill>();
-        if (SignatureTraitInstance.Trait.ID != signatureTrait.ID)
+        BaseSkill signatureTrait = GetSignatureTrait() != null ? GetSignatureTrait().GetComponent<BaseSkill>() : null;
+        if (signatureTrait != null && SignatureTraitInstance.Trait.ID != signatureTrait.ID)
         {
             Traits.Clear();
             SignatureTraitInstance = LearnSkill(signatureTrait);
