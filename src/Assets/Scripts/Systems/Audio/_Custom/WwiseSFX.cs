@@ -68,6 +68,13 @@ public class WwiseSFX : MonoBehaviour
 		Play();
 	}
 
+    private IEnumerator RetryOneshotIfBankNotLoaded(float waitTime)
+    {
+        yield return new WaitForSeconds(waitTime);
+
+        PlayOneshot();
+    }
+
     public void PlayOneshot()
     {
         if (WwiseAudioController.Instance.IsSoundBankLoaded(InSoundbank))
@@ -76,7 +83,7 @@ public class WwiseSFX : MonoBehaviour
         }
         else if (counter < maxCounter)
         {
-            StartCoroutine(RetryIfBankNotLoaded(0.1f));
+            StartCoroutine(RetryOneshotIfBankNotLoaded(0.1f));
             counter++;
         }
         else
