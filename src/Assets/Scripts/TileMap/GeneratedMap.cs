@@ -222,7 +222,7 @@ public class GeneratedMap
                 Debug.Log("ERROR");
                 return;
             }
-            string direction = openDirections[(int)(Random.value * (openDirections.Count - 1))];
+            string direction = openDirections[Random.Range(0, openDirections.Count)];
             TilemapArea newArea = new TilemapArea(this, "P", TilemapArea.AddDirectionToVector(currentArea.position, direction));
 
             currentArea.AddNeighbor(newArea, direction);
@@ -288,7 +288,7 @@ public class GeneratedMap
         for (int i = 0; i < numberOfEntryBranches; i++)
         {
             List<TilemapArea> possibleAreas = AllAreas.FindAll(x => x.content == "P" && x.GetOpenDirections().Count > 0);
-            int randomNumber = (int)(Random.value * (possibleAreas.Count-1));
+            int randomNumber = Random.Range(0, possibleAreas.Count);
             
             AddBranch(numberOfMiddleBranches, 1, possibleAreas[randomNumber], -1); //add a random branch onto Main Path
         }
@@ -586,7 +586,7 @@ public class GeneratedMap
 
             List<TilemapArea> possibleAreas = new List<TilemapArea>(possibleLoopAreas.Keys);
             possibleAreas.Remove(ExitArea); //do not build outer loop from exit
-            TilemapArea areaStart = possibleAreas[(int)(Random.value * (possibleAreas.Count - 1))];
+            TilemapArea areaStart = possibleAreas[Random.Range(0, possibleAreas.Count)];
             List<string> openDirections = possibleLoopAreas[areaStart];
 
             loopArea.Add(areaStart);
@@ -697,7 +697,7 @@ public class GeneratedMap
         
         List<string> openDirections = areaToExtend.GetOpenDirections();
         
-        string direction = openDirections[(int)(Random.value * (openDirections.Count -1))];
+        string direction = openDirections[Random.Range(0, openDirections.Count)];
         Vector3Int newPosition = TilemapArea.AddDirectionToVector(areaToExtend.position, direction);
 
         TilemapArea newArea = new TilemapArea(this, "B", newPosition);
@@ -767,7 +767,7 @@ public class GeneratedMap
             return false; //no possible positions where we can generate the loop
         }
 
-        direction = possibleDirections[(int)(Random.value * (possibleDirections.Count - 1))];
+        direction = possibleDirections[Random.Range(0, possibleDirections.Count)];
         return true;
     }
 
@@ -1460,6 +1460,10 @@ public class GeneratedMap
                                     clusteredEdgecases.Add(DataPosition, lowestCluster);
                                 }
                             }
+                            else
+                            {
+                                clusteredEdgecases.Add(DataPosition, clusterRedirects.ContainsKey(lowestCluster) ? clusterRedirects[lowestCluster] : lowestCluster);
+                            }
                         }
 
                     }
@@ -1953,6 +1957,10 @@ public class GeneratedMap
         for (int i = 0; i < Mathf.Min(ChestInteractables.Count, loadedData.ChestInteractables.Count); i++)
         {
             ChestInteractables[i]?.LoadInteraction(loadedData.ChestInteractables[i]);
+        }
+        for (int i = 0; i < Mathf.Min(BasicInteractables.Count, loadedData.BasicInteractables.Count); i++)
+        {
+            BasicInteractables[i]?.LoadInteraction(loadedData.BasicInteractables[i]);
         }
         for (int i = 0; i < Mathf.Min(SecretRoomInteractables.Count, loadedData.SecretRoomInteractables.Count); i++)
         {
