@@ -220,7 +220,7 @@ namespace Game.Tests
         public void ConfirmNearAMonsterGroupAetherBlitzesItIntoAFight()
         {
             StartRun();
-            MonsterGroup group = ExplorationController.Instance.EncounterGroups[0];
+            MonsterGroup group = ExplorationController.Instance.EncounterGroups.Last(encounterGroup => !encounterGroup.IsAmbush); // an ambush cannot be blitzed
             for (int i = 0; i < 5 && PlayerController.Instance.AetherBlitzTargetGroup != group; i++)
                 WalkBelow(group.OverworldMonsters[0], 72f); // the monster roams: the player walks on until it is within reach
             Assert.Same(group, PlayerController.Instance.AetherBlitzTargetGroup);

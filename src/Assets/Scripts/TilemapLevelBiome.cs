@@ -133,14 +133,14 @@ public class TilemapLevelBiome : ScriptableObject
             MonsterEncounter encounter;
             bool addAmbush = addedAmbushEncounters < ambushEncounters && i > 0;
             int remainingEncounters = amountOfEncounters - (addChampion ? 1 : 0) - i;
-            remainingEncounters = remainingEncounters - (mapBubble.HasDeity ? 1 : 0) - i;
+            remainingEncounters = remainingEncounters - (mapBubble.HasDeity ? 1 : 0);
             float ambushChance = remainingEncounters > 0 ? (float)(ambushEncounters - addedAmbushEncounters) / remainingEncounters : 0f;
 
             if (i == amountOfEncounters - 1 && addChampion)
             {
                 encounter = GetRandomEncounterByType(mapBubble.MonsterEncounterSet.MonsterEncounters, MonsterEncounter.EEncounterType.Champion, encounters);
             }
-            else if (i == amountOfEncounters - 1 && mapBubble.HasDeity)
+            else if (i == amountOfEncounters - (addChampion ? 2 : 1) && mapBubble.HasDeity)
             {
                 encounter = GetRandomEncounterByType(mapBubble.MonsterEncounterSet.MonsterEncounters, MonsterEncounter.EEncounterType.Deity, encounters);
             }
