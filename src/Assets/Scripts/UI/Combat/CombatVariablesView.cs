@@ -12,7 +12,7 @@ public class CombatVariablesView : UIDisableBaseClass
         int counterIndex = 0;
         foreach (var variable in CombatVariablesManager.Instance.Variables)
         {
-            if (variable.IsDisplayed && variable.Target.BelongsToPlayer == DisplaysPlayerTraits)
+            if (variable.IsDisplayed && (variable.Target == null || variable.Target.BelongsToPlayer == DisplaysPlayerTraits))
             {
                 if (counterIndex >= Counters.Count)
                 {
