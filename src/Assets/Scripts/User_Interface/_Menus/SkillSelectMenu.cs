@@ -243,9 +243,6 @@ public class SkillSelectMenu : MonoBehaviour
                 Close();
                 skillSelectDelegate();
             }
-            StatisticsManager.Instance.IncreaseStatistic(EStatistic.SkillTypeLearned, skill);
-            StatisticsManager.Instance.IncreaseStatistic(EStatistic.MaverickSkillLearned, skill);
-
             monster.SkillManager.SkillPicker.ClearLevelUpInfluences();
         }
     }
