@@ -13,8 +13,8 @@ public class AetherHUDFlyingBall : MonoBehaviour {
     public float delay = 0;
 
     public TextMeshPro TextElement;
-    public Event aetherMoveSfx;
-    public Event aetherAddSfx;
+    public AK.Wwise.Event aetherMoveSfx;
+    public AK.Wwise.Event aetherAddSfx;
 
     private Vector3 start;
     private Vector3 end;
