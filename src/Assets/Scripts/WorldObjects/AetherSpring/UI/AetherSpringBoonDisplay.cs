@@ -15,7 +15,7 @@ public class AetherSpringBoonDisplay : MonoBehaviour
     public void SetBoon(GameObject boonGO)
     {
         Boon boon = boonGO.GetComponent<Boon>();
-        EElement element = boon.Element;
+        EElement element = boon != null ? boon.Element : default(EElement);
         if (boon == null || boon.IsDiscovered == false)
         {
             BoonTitle.text = Loca.TEXT("Unknown Boon");
