@@ -118,7 +118,7 @@ public class PassiveChernobogUtility : PassiveEffect
         if (((Chernobog)instance.Owner).IsTransformed || IsPreview())
             return;
 
-        if (instance.Owner.CurrentHealth < damage.CeilToInt)
+        if (instance.Owner.CurrentHealth <= damage.CeilToInt)
         {
             damage.Value = instance.Owner.CurrentHealth - 1;
         }
