@@ -55,7 +55,7 @@ public class VFXObjectPositionTween : MonoBehaviour
     private void Start() {
         parentVFX = GetComponent<VFX>();
 
-        if (StartingTween != null) {
+        if (StartingTween != null && currentTween == null) {
             SetCurrentTween(StartingTween);
         }
     }
@@ -243,6 +243,10 @@ public class VFXObjectPositionTween : MonoBehaviour
 
     private Vector3 GetPosition(TargetType targetType)
     {
+        if (parentVFX == null) {
+            parentVFX = GetComponent<VFX>();
+        }
+
         if (parentVFX == null) {
             return Vector3.zero;
         }
