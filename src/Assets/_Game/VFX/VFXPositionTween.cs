@@ -28,13 +28,18 @@ public class VFXPositionTween : MonoBehaviour
 
     private VFX parentVFX;
 
+    private bool initialized;
+
     private void Start() {
-        Initialize(StartingTween);
+        if (!initialized) {
+            Initialize(StartingTween);
+        }
     }
 
     // Used to initialize a tween on the caster or target
     public void Initialize(VFXPositionTweenData tweenData)
     {
+        initialized = true;
         parentVFX = GetComponent<VFX>();
 
         if (Type == TargetType.Caster)
