@@ -243,7 +243,7 @@ public class DialogueContainer : ScriptableObject
                 int indexOfConfigSplit = node.LocalizedText.IndexOf("_", indexOfTagStart + placeHolderLength);
 
                 int startTagValue = int.Parse(node.LocalizedText.Substring(indexOfTagStart + placeHolderLength, indexOfConfigSplit - indexOfTagStart - placeHolderLength));
-                int indexOfEndOfRandomRange = indexOfTagStart + placeHolderLength + (int)(Math.Floor(Math.Log10(startTagValue) + 1)) + 1;
+                int indexOfEndOfRandomRange = indexOfConfigSplit + 1;
                 int endTagValue = int.Parse(node.LocalizedText.Substring(indexOfEndOfRandomRange, node.LocalizedText.IndexOf("}", indexOfEndOfRandomRange) - indexOfEndOfRandomRange));
                 
                 // stabilize
