@@ -94,25 +94,25 @@ public class DialogueNodeData : ScriptableObject
             switch (condition.ConditionType)
             {
                 case DialogueNodeCondition.DialogueConditionType.Gold:
-                    return InventoryManager.Instance.Gold >= condition.MinCount;
+                    if (!(InventoryManager.Instance.Gold >= condition.MinCount)) return false; break;
                 case DialogueNodeCondition.DialogueConditionType.SoulCount:
-                    return InventoryManager.Instance.MonsterSouls >= condition.MinCount;
+                    if (!(InventoryManager.Instance.MonsterSouls >= condition.MinCount)) return false; break;
                 case DialogueNodeCondition.DialogueConditionType.WaterMonster:
-                    return MonsterManager.Instance.Active.Where(x => x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Water) || x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wild)).Count() > 0;
+                    if (!(MonsterManager.Instance.Active.Where(x => x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Water) || x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wild)).Count() > 0)) return false; break;
                 case DialogueNodeCondition.DialogueConditionType.FireMonster:
-                    return MonsterManager.Instance.Active.Where(x => x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Fire) || x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wild)).Count() > 0;
+                    if (!(MonsterManager.Instance.Active.Where(x => x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Fire) || x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wild)).Count() > 0)) return false; break;
                 case DialogueNodeCondition.DialogueConditionType.EarthMonster:
-                    return MonsterManager.Instance.Active.Where(x => x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Earth) || x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wild)).Count() > 0;
+                    if (!(MonsterManager.Instance.Active.Where(x => x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Earth) || x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wild)).Count() > 0)) return false; break;
                 case DialogueNodeCondition.DialogueConditionType.WindMonster:
-                    return MonsterManager.Instance.Active.Where(x => x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wind) || x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wild)).Count() > 0;
+                    if (!(MonsterManager.Instance.Active.Where(x => x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wind) || x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Wild)).Count() > 0)) return false; break;
                 case DialogueNodeCondition.DialogueConditionType.CurrentInteractionConditionSuccessful:
-                    return DialogueEventManager.CurrentInteraction.InteractionConditionSuccessful;
+                    if (!DialogueEventManager.CurrentInteraction.InteractionConditionSuccessful) return false; break;
                 case DialogueNodeCondition.DialogueConditionType.EquipmentCount:
-                    return MonsterManager.Instance.Active.Where(x => x.Equipment.Equipment != null).Count() >= condition.MinCount;
+                    if (!(MonsterManager.Instance.Active.Where(x => x.Equipment.Equipment != null).Count() >= condition.MinCount)) return false; break;
                 case DialogueNodeCondition.DialogueConditionType.AetherCrystals:
-                    return ProgressManager.Instance.AetherCrystals >= condition.MinCount;
+                    if (!(ProgressManager.Instance.AetherCrystals >= condition.MinCount)) return false; break;
                 case DialogueNodeCondition.DialogueConditionType.MonsterMinLevel:
-                    return MonsterManager.Instance.Active.Where(x => x.Level >= condition.MinCount).Count() > 0;
+                    if (!(MonsterManager.Instance.Active.Where(x => x.Level >= condition.MinCount).Count() > 0)) return false; break;
             }
         }
 
@@ -151,7 +151,7 @@ public class DialogueNodeData : ScriptableObject
         bool isMonster = false;
         if (dialogueText.Contains("Monster"))
         {
-            int indexOfMonsterType = dialogueText.IndexOf("Monster");
+            int indexOfMonsterType = dialogueText.IndexOf("Monster", indexOfTagStart);
             if (indexOfMonsterType > indexOfTagStart && indexOfMonsterType < indexOfTagEnd)
             {
                 isMonster = true;
