@@ -273,7 +273,7 @@ public class ActionDamage : ActionModifier
 
     private int CalculateAdditionalDamageFromConsumeAether(List<EElement> aetherToConsume, int additionalDamage)
     {
-        return additionalDamage * AdditionalAetherConsumed.TotalCurrentAether;
+        return AdditionalAetherConsumed != null ? additionalDamage * AdditionalAetherConsumed.TotalCurrentAether : 0;
 
     }
 
@@ -309,8 +309,8 @@ public class ActionDamage : ActionModifier
 
     private int GetAdditionalStaggerPerTarget(Monster target)
     {
-        return CalculateTotalAdditionalStagger(target, AdditionalStagger, AdditionalDamageType, UseCoreDebuffsInstead, BuffsToCheck) +
-            CalculateTotalAdditionalStagger(target, SecondaryAdditionalStagger, SecondaryAdditionalDamageType, SecondaryUseCoreDebuffsInstead, SecondaryBuffsToCheck);
+        return CalculateTotalAdditionalStagger(target, AdditionalStagger, AdditionalDamageType, AdditionalDamageType == EAdditionalDamageType.PerBuff ? UseCoreBuffsInstead : UseCoreDebuffsInstead, BuffsToCheck) +
+            CalculateTotalAdditionalStagger(target, SecondaryAdditionalStagger, SecondaryAdditionalDamageType, SecondaryAdditionalDamageType == EAdditionalDamageType.PerBuff ? SecondaryUseCoreBuffsInstead : SecondaryUseCoreDebuffsInstead, SecondaryBuffsToCheck);
     }
 
     private int CalculateTotalAdditionalStagger(Monster target, int additionalStagger, EAdditionalDamageType additionalDamageType, bool useCoreDebuffsInstead, List<Buff> buffsToCheck)
