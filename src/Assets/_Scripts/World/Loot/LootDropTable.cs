@@ -64,25 +64,27 @@ public class LootDropTable : MonoBehaviour
             return null;
         }
 
-        foreach (var pityDrop in PityDrops)
-        {
-            if (ExplorationController.Instance.CheckShouldUsePityDrop(pityDrop) && CanDropLootFromList(lootDropOptions, pityDrop))
-            {
-                LootDropOption pityOption = GetLootDropFromList(lootDropOptions, pityDrop);
-                ExplorationController.Instance.LootDropDetermined(this, pityOption);
-                return pityOption;
-            }
-        }
-
         if(excludeMonsterSouls)
         {
             lootDropOptions = new List<LootDropOption>(lootDropOptions);
             lootDropOptions.RemoveAll(lootDropOption => lootDropOption.LootRewards.Any(lootReward => lootReward.RewardType == Reward.MonsterSoul));
         }
 
+        foreach (var pityDrop in PityDrops)
+        {
+            if (ExplorationController.Instance.CheckShouldUsePityDrop(pityDrop) && CanDropLootFromList(lootDropOptions, pityDrop))
+            {
+                selectedOption = GetLootDropFromList(lootDropOptions, pityDrop);
+                ExplorationController.Instance.LootDropDetermined(this, selectedOption);
+                return selectedOption;
+            }
+        }
+
         if(lootDropOptions.Count == 1)
         {
-            return lootDropOptions[0];
+            selectedOption = lootDropOptions[0];
+            ExplorationController.Instance.LootDropDetermined(this, selectedOption);
+            return selectedOption;
         }
         else if(lootDropOptions.Count == 0)
         {
