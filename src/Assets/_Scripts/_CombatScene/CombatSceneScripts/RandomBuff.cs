@@ -8,7 +8,8 @@ public class RandomBuff : MonoBehaviour
     public Buff GetRandomBuff(Monster target)
     {
         Buff buff = RandomBuffList[UnityEngine.Random.Range(0, RandomBuffList.Count)];
-        if (buff.MaxStacks > 0 && target.BuffManager.GetBuffStacks(buff) >= buff.MaxStacks)
+        if (buff.MaxStacks > 0 && target.BuffManager.GetBuffStacks(buff) >= buff.MaxStacks
+            && RandomBuffList.Exists(b => b.MaxStacks <= 0 || target.BuffManager.GetBuffStacks(b) < b.MaxStacks))
         {
             return GetRandomBuff(target); //Retry
         }
