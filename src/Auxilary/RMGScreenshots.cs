@@ -72,7 +72,7 @@ public class RMGScreenshots : MonoBehaviour
         yield return new WaitForSeconds(0.5f);
 
         // start the screenshot coroutine
-        StartCoroutine(ScreenshotCoroutine(screenshotSuperSize));
+        yield return StartCoroutine(ScreenshotCoroutine(screenshotSuperSize));
         yield return new WaitForSeconds(1);
 
         // either continue to the next level or stop 
