@@ -246,6 +246,7 @@ public class Aether
     /// </summary>
     public void Set(Aether other)
     {
+        other.Initialize();
         Fire = other.Fire;
         Water = other.Water;
         Wind = other.Wind;
