@@ -154,7 +154,7 @@ public class CombatAetherManager : MonoBehaviour
                     if (element != EElement.Wild && monster.Stats.WildConversion.ValueInt > monster.Stats.WildConversionCounter)
                     {
                         aether.Modify(EElement.Wild, 1);
-                        aether.Modify((EElement)aetherIndex, -1);
+                        aether.Modify(element, -1);
                         monster.Stats.WildConversionCounter += 1;
                     }
                 }
