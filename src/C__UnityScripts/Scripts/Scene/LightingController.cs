@@ -157,5 +157,11 @@ public class LightingController : MonoBehaviour
             timer += Time.deltaTime;
             lerpValue = timer / transitionTime;
         }
+
+        if (animationRoutine == null)
+        {
+            globalLight.color = transitionTo.LightColor;
+            globalLight.intensity = transitionTo.LightIntensity;
+        }
     }
 }
