@@ -38,6 +38,7 @@ public class CameraController : MonoBehaviour
     private CinemachineFramingTransposer transposer;
     private CinemachineImpulseListener impulseListener;
     private Coroutine lookaheadRoutine;
+    private RenderTexture gameRenderTexture;
 
     private void Awake()
     {
@@ -329,6 +330,8 @@ public class CameraController : MonoBehaviour
         }
 
         GameCamera.targetTexture = targetTexture;
+        if (gameRenderTexture != null) Destroy(gameRenderTexture);
+        gameRenderTexture = targetTexture;
 
         Shader.SetGlobalTexture(Shader.PropertyToID("_MainCameraTexture"), targetTexture);
 
