@@ -30,6 +30,7 @@ public class CameraTargetGroupHandler : MonoBehaviour
     {
         if (isLocked)
         {
+            cachedRemovals.RemoveAll(removal => removal.Target == target);
             cachedAdditions.Add(new CameraTargetData(target, weight, radius));
             return;
         }
@@ -55,6 +56,7 @@ public class CameraTargetGroupHandler : MonoBehaviour
     {
         if (isLocked)
         {
+            cachedAdditions.RemoveAll(addition => addition.Target == target);
             cachedRemovals.Add(new CameraTargetData(target, 0f, 0f));
             return;
         }
