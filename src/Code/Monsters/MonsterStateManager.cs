@@ -666,7 +666,7 @@ public class MonsterStateManager : MonoBehaviour
         }
 
         if (Monster.AttackAnimationType == EAttackAnimationType.Teleport) {
-            Monster targetMonster = (Monster)ActionTarget;
+            Monster targetMonster = ActionTarget is MonsterList monsterList ? monsterList.Monsters[(monsterList.Monsters.Count - 1) / 2] : (Monster)ActionTarget;
             Monster target = targetMonster.SkillManager.TryToJumpOnEnemy_AnimationOnly(Monster);
             var zoom = 0.96f;
             CameraController.Instance.MoveToPosition(target.transform.position * (1 - zoom), 0.5f, true);
