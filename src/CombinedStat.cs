@@ -352,6 +352,7 @@ public class CombinedStat
                 i--;
             }
         }
+        RecalculateTotal();
     }
 
     public void Subtract(CombinedStat other, int maxSubtract = -1)
