@@ -69,7 +69,7 @@ public class ChunkGenerator : MonoBehaviour
             List<TilemapSubbiome> possibleBiomes = GetPossibleBiomes(areas);
             if (possibleBiomes.Count > 0)
             {
-                int randomIndex = (int)(Random.value * (possibleBiomes.Count - 1));
+                int randomIndex = Random.Range(0, possibleBiomes.Count);
                 TilemapSubbiome chosenBiome = possibleBiomes[randomIndex];
                 assignedChunks.Add(chunk, chosenBiome);
             }
@@ -192,7 +192,7 @@ public class ChunkGenerator : MonoBehaviour
         }
         else
         {
-            int randomIndex = (int)(Random.value * (chunk.WidthSolutionChunks.Count - 1));
+            int randomIndex = Random.Range(0, chunk.WidthSolutionChunks.Count);
             neighbourChunk = chunk.WidthSolutionChunks[randomIndex].GetCurrentChunk();
         }
 

@@ -35,7 +35,7 @@ public class HeightGeneration : MonoBehaviour
             if (area.HeightData == null)
             {
                 List<TilemapHeightData.HeightData> possibleData = availableHeightPrefabs[area];
-                area.HeightData = possibleData[(int)(Random.value * (possibleData.Count - 1))];
+                area.HeightData = possibleData[Random.Range(0, possibleData.Count)];
             }
         }
     }
@@ -53,7 +53,7 @@ public class HeightGeneration : MonoBehaviour
         TilemapArea area = null;
         if (areasWithAlreadyDefinedHeight.Count > 0)
         {
-            area = areasWithAlreadyDefinedHeight[(int)(Random.value * (areasWithAlreadyDefinedHeight.Count - 1))];
+            area = areasWithAlreadyDefinedHeight[Random.Range(0, areasWithAlreadyDefinedHeight.Count)];
         }
         else
         {
