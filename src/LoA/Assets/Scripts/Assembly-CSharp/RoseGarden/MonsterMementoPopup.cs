@@ -139,12 +139,17 @@ public class MonsterMementoPopup : UIDisableBaseClass
 
         TypeLayout.Clear(false);
         List<GameObject> types = monster.SkillManager.GetMonsterTypes(shift);
-        for (int i = 0; i < types.Count; i++)
+        for (int i = 0; i < Types.Count; i++)
         {
-            if (Types.Count > i)
+            if (types.Count > i)
             {
+                Types[i].gameObject.SetActive(true);
                 Types[i].Init(types[i].GetComponent<MonsterType>());
                 TypeLayout.AddItem(Types[i].transform);
+            }
+            else
+            {
+                Types[i].gameObject.SetActive(false);
             }
         }
         TypeLayout.UpdateLayout();
