@@ -175,6 +175,9 @@ public class TutorialPopupController : UIDisableBaseClass
     {
         IsOpen = false;
 
+        var confirmDelegateCashed = confirmDelegate;
+        var callbackAfterTutorialCashed = callbackAfterTutorial;
+
         confirmDelegate = null;
         callbackAfterTutorial = null;
 
@@ -188,11 +191,11 @@ public class TutorialPopupController : UIDisableBaseClass
 
         //If one is further open call their showing
         if (currentTutorialData.Count > CurrentTutorialIndex)
-            Open(currentTutorialData, CurrentTutorialType, popupOffset, confirmDelegate, callbackAfterTutorial, freezeTime, openShadeLayer, CurrentTutorialIndex, true, false);
+            Open(currentTutorialData, CurrentTutorialType, popupOffset, confirmDelegateCashed, callbackAfterTutorialCashed, freezeTime, openShadeLayer, CurrentTutorialIndex, true, false);
         else
         {
-            confirmDelegate?.Invoke();
-            callbackAfterTutorial?.Invoke();
+            confirmDelegateCashed?.Invoke();
+            callbackAfterTutorialCashed?.Invoke();
 
             //Remove Shade Layer
             if (openShadeLayer)
@@ -304,15 +307,9 @@ public class TutorialPopupController : UIDisableBaseClass
         if (timeOpen < timeLocked)
             return;
 
-        var confirmDelegateCashed = confirmDelegate;
-        var callbackAfterTutorialCashed = callbackAfterTutorial;
-
         //Play Audio
         WwiseAudioController.Instance.PostWwiseEventGlobal("Play_SFX_menu_confirm");
 
         Close();
-
-        confirmDelegateCashed?.Invoke();
-        callbackAfterTutorialCashed?.Invoke();
     }
 }
