@@ -268,6 +268,11 @@ namespace Game.Tests
             int metaUpgrades = ProgressManager.Instance.UnlockedMetaUpgrades.Count;
             int consumables = InventoryManager.Instance.Consumables.Count;
 
+            // Cancelling Adjust Monster Groups (under Open Recording Tools) goes back to the cheat list, whose Cancel closes it
+            Cheat("Open Recording Tools");
+            Pick(cheats.ExplorationRecordingToolsMenu, "Adjust Monster Groups");
+            Run("Cancel", "Cancel");
+            Assert.False(cheats.IsOpen);
             Cheat("Infinite Money");
             Assert.Equal(gold + 1000000, InventoryManager.Instance.Gold);
             Cheat("Gain Aether Crystals");

@@ -1356,6 +1356,7 @@ public class CheatMenu : MonoBehaviour
         ShadeLayer.Instance.Close(MonsterGroupMenu.gameObject);
 
         ExplorationRecordingToolsMenu.SetLocked(false);
+        ReturnFromSubMenu();
     }
 
     private void AdjustMonsterGroup(int index)
