@@ -150,7 +150,7 @@ public class CheatMonsterMenu : MonoBehaviour
 						}
 					}
 
-					if (monster.AI.PickedAction != null && monster.AI.PickedAction.Action != null && monster.AI.PickedAction.Action.TargetType == ETargetType.SingleEnemy)
+					if (monster.AI.PickedAction != null && monster.AI.PickedAction.Action != null && monster.AI.PickedAction.Action.TargetType == ETargetType.SingleEnemy && id < MonsterManager.Instance.Active.Count)
 					{
 						monster.AI.PickedAction.Action.Target = MonsterManager.Instance.Active[id];
 					}
