@@ -25,7 +25,7 @@ public class ActionConsumeBuff : ActionModifier
 		{
 			for (int i = 0; i < ConsumeStacks; i++)
 			{
-				Monster monster = Utils.DetermineRated(CombatController.Instance.GetOppositeMonsters(Action.Caster), (Monster monster) => (float)monster.BuffManager.GetBuffStacks(ConsumeBuff.GetComponent<Buff>()) - (float)(pickedTargets.Contains(monster) ? 1 : 0));
+				Monster monster = Utils.DetermineRated(CombatController.Instance.GetOppositeMonsters(Action.Caster), (Monster monster) => (float)monster.BuffManager.GetBuffStacks(ConsumeBuff.GetComponent<Buff>()) - (float)pickedTargets.FindAll((Monster m) => m == monster).Count);
 				if (monster != null)
 				{
 					pickedTargets.Add(monster);
