@@ -450,6 +450,7 @@ public class PlayerController : MonoBehaviour
     {
         if (!CurrentMonsterShrine.IsIdle)
         {
+            GameStateManager.Instance.RemoveStateLayer(this);
             yield break;
         }
         // Play activation animation
