@@ -55,7 +55,7 @@ public class CombatPlacements : MonoBehaviour
 
     public Vector3 GetMonsterPosition(Monster monster, int index, bool useRecordingPosition = false, bool useManualPosition = false)
     {
-        if (index >= 3) return Vector3.zero;
+        if (index >= 4 || (index >= 3 && (monster.BelongsToPlayer || useManualPosition))) return Vector3.zero;
 
         if (monster.UseCustomCombatPosition)
         {
