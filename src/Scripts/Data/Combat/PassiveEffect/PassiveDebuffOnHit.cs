@@ -28,14 +28,14 @@ public class PassiveDebuffOnHit : PassiveEffect
             return;
         }
 
-        if (DebuffTrigger == EActionType.None || action.IsActionType(DebuffTrigger))
+        if (DebuffTrigger == EActionType.None || action != null && action.IsActionType(DebuffTrigger))
         {
             float debuffChance = isCritical && DebuffChanceCritical > 0 ? DebuffChanceCritical : DebuffChance;
             debuffChance *= instance.Multiplier;
 
             if (UnityEngine.Random.Range(0f, 1f) < debuffChance)
             {
-                target.BuffManager.AddBuff(DebuffType.GetComponent<Buff>(), action.Caster, instance.Source, Stacks);
+                target.BuffManager.AddBuff(DebuffType.GetComponent<Buff>(), action != null ? action.Caster : instance.Owner, instance.Source, Stacks);
             }
         }
     }
