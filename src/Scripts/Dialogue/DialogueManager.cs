@@ -139,8 +139,8 @@ public class DialogueManager : MonoBehaviour, ISaveFile
 		var lurkerDialoguePoolIDs = Prefabs.Instance.DialogueCharacters.Where(x => x.CharacterType == EDialogueCharacterType.Lurker).First().GetAllDialoguePoolIDs();
 		for (int i = 0; i < lurkerDialoguePoolIDs.Count; i++)
 		{
-			DialogueProgress.Remove(lurkerDialoguePoolIDs[i]);
-			DialogueRepeatedDialoguesPlayed.Remove(lurkerDialoguePoolIDs[i]);
+			DialogueProgress.RemoveAll(x => x == lurkerDialoguePoolIDs[i]);
+			DialogueRepeatedDialoguesPlayed.RemoveAll(x => x == lurkerDialoguePoolIDs[i]);
 		}
 		ExplorationController.Instance.SetPassedLurkerQuestion(true);
 	}
