@@ -276,11 +276,11 @@ public class MonsterGroup : MonoBehaviour
                         break;
                     default:
                         Debug.LogError("No OverWorldMonster set for this OverWorld Behaviour");
-                        break;
+                        continue;
                 }
             }
 
-            OverworldMonster currentMonster = OverworldMonsters[i];
+            OverworldMonster currentMonster = OverworldMonsters[OverworldMonsters.Count - 1];
             currentMonster.AssignMonster(encounter.Enemies[i], encounter.GetMonsterShift(i), new List<Collider2D>(generator.GetColliders(mask)), IsPlacedOnHeight, encounter,this);
             currentMonster.ChasePullSources.Add(player);
             if (encounter.EncounterType == MonsterEncounter.EEncounterType.Ambush)
@@ -472,7 +472,7 @@ public class MonsterGroup : MonoBehaviour
             return GetPositionAroundDestinationAnchor(distance, distance - 1);
         }
 
-        Vector3Int result = directions[(int)(Random.value * (directions.Count - 1))];
+        Vector3Int result = directions[Random.Range(0, directions.Count)];
         occupiedPositions.Add(result);
         return result;
     }
@@ -646,7 +646,7 @@ public class MonsterGroup : MonoBehaviour
         {
             GameObject monster = OverworldMonsters[i].gameObject;
 
-            int random = (int)(Random.value * (possiblePositions.Count - 1));
+            int random = Random.Range(0, possiblePositions.Count);
             Vector3Int position = possiblePositions[random];
 
             monster.transform.position = position + new Vector3(16, 16, monster.transform.position.z);
