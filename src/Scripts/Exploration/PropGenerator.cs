@@ -869,7 +869,7 @@ public class PropGenerator : MonoBehaviour
         List<Vector3Int> keys = new List<Vector3Int>(placements.Keys);
         for (int i = 0; i < amount; i++)
         {
-            int index = (int)(UnityEngine.Random.value * (placements.Keys.Count - 1));
+            int index = UnityEngine.Random.Range(0, placements.Keys.Count);
             Vector3Int position = keys[index];
             MonsterGroup group = placements[position];
             placements.Remove(position);
@@ -1039,7 +1039,7 @@ public class PropGenerator : MonoBehaviour
                 {
                     var randomAmbushMonsterEncounter = monsterEncounters[monsterEncounters.Count - 1];
                     monsterEncounters.Remove(randomAmbushMonsterEncounter);
-                    var index = monsterEncounters.IndexOf(regularMonsterEncounters[(int)(Random.value * (regularMonsterEncounters.Count - 1))]);
+                    var index = monsterEncounters.IndexOf(regularMonsterEncounters[Random.Range(0, regularMonsterEncounters.Count)]);
                     var swapCandidate = monsterEncounters[index];
                     monsterEncounters.Remove(swapCandidate);
                     monsterEncounters.Insert(index, randomAmbushMonsterEncounter);
@@ -1208,7 +1208,12 @@ public class PropGenerator : MonoBehaviour
             {
                 positions = GetPossiblePositions(area.TilePositions, prefab, true, false, false, true);
             }
-            var placePosition = positions[(int)(Random.value * (positions.Count - 1))];
+            if (positions.Count == 0)
+            {
+                Debug.LogError("Generation Error: Can't place prefab \"" + prefab.name + "\"");
+                continue;
+            }
+            var placePosition = positions[Random.Range(0, positions.Count)];
             gameObjects.Add(PlacePrefab(prefab, placePosition, false, false));
 
             if (purpose == TilemapArea.TilemapAreaPurpose.NPCEvent && overwritePurpose != TilemapArea.TilemapAreaPurpose.Unassigned)
@@ -1254,14 +1259,14 @@ public class PropGenerator : MonoBehaviour
             return null;
         }
         var notBlockedAreas = areaTiles.FindAll((x) => !x.CanPlaceEncounter());
-        var selectedArea = areaTiles[(int)(Random.value * (areaTiles.Count - 1))];
+        var selectedArea = areaTiles[Random.Range(0, areaTiles.Count)];
         if (notBlockedAreas.Count > 0)
         {
-            selectedArea = notBlockedAreas[(int)(Random.value * (notBlockedAreas.Count - 1))];
+            selectedArea = notBlockedAreas[Random.Range(0, notBlockedAreas.Count)];
         }
         selectedArea.AddAreaPurpose(purpose);
         var possiblePositions = GetPossiblePositions(selectedArea.TilePositions, prefab, false);
-        var placePosition = possiblePositions[(int)(Random.value * (possiblePositions.Count - 1))];
+        var placePosition = possiblePositions[Random.Range(0, possiblePositions.Count)];
         return PlacePrefab(prefab, placePosition, false, false);
     }
 
@@ -1617,7 +1622,7 @@ public class PropGenerator : MonoBehaviour
         {
             return false;
         }
-        prefabPosition = possiblePositions[(int)(Random.value * (possiblePositions.Count - 1))];
+        prefabPosition = possiblePositions[Random.Range(0, possiblePositions.Count)];
         return true;
     }
 
@@ -1635,7 +1640,7 @@ public class PropGenerator : MonoBehaviour
             
             var currentTilePositionDataNullable = Map.TryGetPositionDataViaDataPosition(currentPrefabPosition, out var currentTilePositionData);
             if (!currentTilePositionDataNullable)
-                return;
+                continue;
             if (sameLevelPositions.Count == 1)
             {
                 if (allowPremadeAreaPlacement || !currentTilePositionData.Area.IsPremadeArea)
@@ -1715,7 +1720,7 @@ public class PropGenerator : MonoBehaviour
             Vector3Int currentPrefabPosition = PrefabToTilemapPosition(reqs, reqs.GetReferencePosition(flipped), position, flipped, gridRotation);
             var currentPositionNullable = Map.TryGetPositionDataViaDataPosition(currentPrefabPosition, out var currentPosition);
             if (!currentPositionNullable)
-                return;
+                continue;
             if (!currentPosition.IsInaccessible())
             {
                 if (sameLevelPositions.Count == 1)
