@@ -23,7 +23,7 @@ public partial class ExplorationPrototypePlayerMonsterSelection : MonoBehaviour
             MonsterManager.Instance.InitializeMonsterManager(true, true);
             UIController.Instance.ShowDefaultUiForScene(ESceneType.Exploration);
             if(ExplorationController.Instance != null) ExplorationController.Instance.ResetAetherSprings();
-            ExplorationController.Instance.AddStartItems();
+            if(ExplorationController.Instance != null) ExplorationController.Instance.AddStartItems();
         }
     }
 }
