@@ -363,7 +363,7 @@ public class PlayerFollower : MonoBehaviour
 
     public float GetAetherBlitzDistanceIncrease()
     {
-        if (CurrentFollowerMonster == null || !CurrentFollowerMonster.GetComponent<OverworldMonsterBehaviour>())
+        if (CurrentFollowerMonster == null || !CurrentFollowerMonster.GetComponent<OverworldMonsterBehaviour>() || CurrentFollowerMonster.GetComponent<OverworldMonsterBehaviour>().FollowerAbility == null)
         {
             return 0.0f;
         }
@@ -373,7 +373,7 @@ public class PlayerFollower : MonoBehaviour
 
     public int GetMinimapViewfieldRadiusIncrease()
     {
-        if (CurrentFollowerMonster == null || !CurrentFollowerMonster.GetComponent<OverworldMonsterBehaviour>())
+        if (CurrentFollowerMonster == null || !CurrentFollowerMonster.GetComponent<OverworldMonsterBehaviour>() || CurrentFollowerMonster.GetComponent<OverworldMonsterBehaviour>().FollowerAbility == null)
         {
             return 0;
         }
@@ -549,7 +549,7 @@ public class PlayerFollower : MonoBehaviour
         {
             currentFollowerAbility = CurrentFollowerMonster.GetComponent<OverworldMonsterBehaviour>().FollowerAbility;
         }
-        else if (currentFollowerAbility == null)
+        if (currentFollowerAbility == null)
         {
             return;
         }
