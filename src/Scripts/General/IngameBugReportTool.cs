@@ -36,7 +36,14 @@ public class IngameBugReportTool : MonoBehaviour
         {
             foreach (string path in Directory.GetFiles(Application.persistentDataPath))
             {
-                files.Add(Path.GetFileName(path), File.ReadAllBytes(path));
+                try
+                {
+                    files.Add(Path.GetFileName(path), File.ReadAllBytes(path));
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    Debug.LogWarning("Save file could not be attached: " + path + " (" + e.Message + ")");
+                }
             }
         }
 
