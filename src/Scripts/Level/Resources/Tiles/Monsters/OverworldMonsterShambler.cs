@@ -16,6 +16,7 @@ public class OverworldMonsterShambler : OverworldMonster
 	public void OnEnable()
 	{
         currentDurationBetweenTeleports = 0;
+        currentlyTeleporting = false;
 	}
 
 	public override void AssignMonster(GameObject monster, EMonsterShift shift, List<Collider2D> colliders, bool isPlacedOnHeight, MonsterEncounter encounter, MonsterGroup group)
