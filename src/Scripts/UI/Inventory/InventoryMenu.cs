@@ -180,7 +180,7 @@ public class InventoryMenu : MonoBehaviour
         {
             var otherItem = OtherItems[i];
             int rest = offsetToSkip;
-            int finalIndex = i - rest + (currentPage * MementosPerPage - (currentPage > 0 ? 2 : 0));
+            int finalIndex = i - rest + (currentPage * MementosPerPage - (currentPage > 0 ? Math.Min(1, InventoryManager.Instance.BlankMemento) + Math.Min(1, InventoryManager.Instance.MonsterSouls) : 0));
             if (InventoryManager.Instance.Mementos.Count > finalIndex)
             {
                 otherItem.SetUp(InventoryManager.Instance.Mementos[finalIndex]);
