@@ -121,7 +121,7 @@ public class SelectionView : MonoBehaviour {
 
         SetEnabled(true);
 
-        if (oldTarget != null) {
+        if (oldTarget != null && (MonoBehaviour)oldTarget != null) {
             EndTween(((MonoBehaviour)oldTarget).gameObject);
         }
 
