@@ -40,10 +40,10 @@ public class OutlineTween : MonoBehaviour
 
     private void Awake()
     {
-        if (!enabled) return;
-
         SpriteRenderer spriteRenderer = GetComponent<SpriteRenderer>();
         targetMaterial = spriteRenderer.material;
+
+        if (!enabled) return;
 
         if (Trigger != ETweenTrigger.Awake)
             return;
@@ -112,6 +112,7 @@ public class OutlineTween : MonoBehaviour
     private void StopTweening()
     {
         QueuedTweens?.Clear();
+        queuedTweenIndex = 0;
         targetMaterial.SetInt("_ShowOutline", 0);
 
         enabled = false;
