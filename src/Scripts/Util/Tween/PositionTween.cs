@@ -92,6 +92,7 @@ public class PositionTween : MonoBehaviour
         tweenData.customTween = newTween.customTween != null ? newTween.customTween : new AnimationCurve();
         tweenData.customJumpTween = newTween.customJumpTween != null ? newTween.customJumpTween : new AnimationCurve();
         tweenData.JumpHeight = newTween.JumpHeight;
+        tweenData.repeat = newTween.repeat;
 
         resetPositionAfterAnimation = resetPosition;
         
@@ -99,6 +100,12 @@ public class PositionTween : MonoBehaviour
         {
             QueuedTweens ??= new List<PositionTweenData>();
             QueuedTweens.Add(tweenData);
+
+            if (currentTween == null || finished)
+            {
+                SetCurrentTween(QueuedTweens[queuedTweenIndex]);
+                ++queuedTweenIndex;
+            }
         }
         else
         {
@@ -176,13 +183,13 @@ public class PositionTween : MonoBehaviour
         {
             transform.localPosition = originPosition;
         }
-        else if (currentTween.type == PositionTweenType.Linear || currentTween.type == PositionTweenType.Accelerated ||
+        else if (currentTween != null && (currentTween.type == PositionTweenType.Linear || currentTween.type == PositionTweenType.Accelerated ||
                  currentTween.type == PositionTweenType.Decelerated || currentTween.type == PositionTweenType.DecelerateAccelerate ||
-                 currentTween.type == PositionTweenType.CubicJump || currentTween.type == PositionTweenType.Custom)
+                 currentTween.type == PositionTweenType.CubicJump || currentTween.type == PositionTweenType.Custom))
         {
             transform.localPosition = currentTween.endPosition;
         }
-        else
+        else if (currentTween != null)
         {
             transform.localPosition = currentTween.startPosition;
         }
