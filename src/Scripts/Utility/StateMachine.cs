@@ -59,6 +59,7 @@ public class StateMachine<T> where T : struct
     private StateFunction timeoutFunction;
 
     private float timeSinceLastStateChange;
+    private bool timeoutHandled;
     public float TimePassed { get { return timeSinceLastStateChange; } }
 
     public bool LogState { get; set; }
@@ -147,6 +148,7 @@ public class StateMachine<T> where T : struct
         }
 
         timeSinceLastStateChange = 0f;
+        timeoutHandled = false;
         CurrentState.StartState(duration);
     }
     public void SetState(T newState, float duration, T followUpState)
@@ -168,8 +170,9 @@ public class StateMachine<T> where T : struct
             CurrentState.UpdateFunction();
         }
 
-        if (CurrentState.StateDuration > 0 && timeSinceLastStateChange >= CurrentState.StateDuration)
+        if (CurrentState.StateDuration > 0 && timeSinceLastStateChange >= CurrentState.StateDuration && !timeoutHandled)
         {
+            timeoutHandled = true;
             State<T> prevState = CurrentState;
             if (CurrentState.TimeoutFunction != null)
             {
