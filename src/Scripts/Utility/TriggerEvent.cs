@@ -59,9 +59,9 @@ public class TriggerEvent : MonoBehaviour
             return true;
         }
 
-        float distance = Vector2.Distance(triggerPosition, new Vector2(other.transform.position.x, other.transform.position.y));
+        float distance = Vector2.Distance(circleCollider.transform.TransformPoint(circleCollider.offset), new Vector2(other.transform.position.x, other.transform.position.y));
 
-        return distance > circleCollider.radius;
+        return distance > circleCollider.radius * Mathf.Max(Mathf.Abs(circleCollider.transform.lossyScale.x), Mathf.Abs(circleCollider.transform.lossyScale.y));
     }
 
     public void TriggerTest()
