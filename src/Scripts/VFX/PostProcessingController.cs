@@ -23,6 +23,10 @@ public class PostProcessingController : MonoBehaviour
     
     private CustomVignetteSettings baseVignetteSettings;
     private GodRaySettings baseGodRaySettings;
+
+    private Coroutine baseTransition;
+    private Volume baseTransitionOld;
+    private Volume baseTransitionNew;
     
     private void Awake()
     {
@@ -69,12 +73,21 @@ public class PostProcessingController : MonoBehaviour
         }
         else
         {
+            if (baseTransition != null)
+            {
+                StopCoroutine(baseTransition);
+                FinishBaseTransition(baseTransitionOld, baseTransitionNew);
+                baseTransition = null;
+            }
+
             var layerObject = new GameObject("Base Volume");
             layerObject.transform.SetParent(transform, false);
             var newBase = layerObject.AddComponent<Volume>();
             newBase.profile  = profile;
             
-            StartCoroutine(TransitionBaseProfiles(BaseVolume, newBase, transitionTime));
+            baseTransitionOld = BaseVolume;
+            baseTransitionNew = newBase;
+            baseTransition = StartCoroutine(TransitionBaseProfiles(BaseVolume, newBase, transitionTime));
         }
     }
 
@@ -92,6 +105,12 @@ public class PostProcessingController : MonoBehaviour
             timer += Time.deltaTime;
         }
         
+        FinishBaseTransition(oldBase, newBase);
+        baseTransition = null;
+    }
+
+    private void FinishBaseTransition(Volume oldBase, Volume newBase)
+    {
         Destroy(oldBase);
         BaseVolume = newBase;
         baseProfile = newBase.profile;
@@ -141,6 +160,10 @@ public class PostProcessingController : MonoBehaviour
             }
             
             bloom.active = tween.ActivateBloom;
+            if (baseBloom == null)
+            {
+                baseBloom = bloom;
+            }
             
             bloom.threshold.value = tween.BloomThreshold.OverrideValue ? tween.BloomThreshold.Value : baseBloom.threshold.value;
             bloom.threshold.overrideState = tween.BloomThreshold.Activate;
@@ -161,6 +184,10 @@ public class PostProcessingController : MonoBehaviour
             }
             
             colorLookup.active = tween.ActivateColorLookup;
+            if (baseColorLookup == null)
+            {
+                baseColorLookup = colorLookup;
+            }
             
             colorLookup.texture.value = tween.ColorLookupTexture.OverrideValue ? tween.ColorLookupTexture.Value : baseColorLookup.texture.value;
             colorLookup.texture.overrideState = tween.ColorLookupTexture.Activate;
@@ -178,6 +205,10 @@ public class PostProcessingController : MonoBehaviour
             }
             
             vignette.active = tween.ActivateVignette;
+            if (baseVignette == null)
+            {
+                baseVignette = vignette;
+            }
             
             vignette.color.value = tween.VignetteColor.OverrideValue ? tween.VignetteColor.Value : baseVignette.color.value;
             vignette.color.overrideState = tween.VignetteColor.Activate;
