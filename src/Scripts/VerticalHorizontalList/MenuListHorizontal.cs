@@ -34,7 +34,7 @@ public class MenuListHorizontal : MenuList
             else
             {
                 int calcX = calcIndex - ((calcIndex / MaxItemsPerColumn) * MaxItemsPerColumn);
-                nextItemPosition = new Vector3((((MaxItemsPerColumn - 1) / 2f) + calcX) * item.ItemSize.x, ((ColumnCount / 2f) - calcRowIndex - 0.5f) * item.ItemSize.y, -2);
+                nextItemPosition = new Vector3((calcX - ((MaxItemsPerColumn - 1) / 2f)) * item.ItemSize.x, ((ColumnCount / 2f) - calcRowIndex - 0.5f) * item.ItemSize.y, -2);
             }
 
             item.transform.localPosition = nextItemPosition;
