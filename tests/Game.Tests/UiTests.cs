@@ -86,6 +86,14 @@ namespace Game.Tests
             Assert.Contains("Master Volume", GameHost.Screen());
             Press("Navigate -1 0");
             Assert.Contains("90 %", GameHost.Screen());
+            Assert.Contains("70 %", GameHost.Screen());   // Music Volume
+            Press("Confirm");                 // Master off: Music is disabled
+            Press("Navigate 0 -1");
+            Press("Navigate 1 0");
+            Press("Navigate 1 0");            // right on the disabled Music changes nothing
+            Press("Navigate 0 1");
+            Press("Confirm");                 // Master on again
+            Assert.Contains("70 %", GameHost.Screen());
 
             Press("Cancel");
             Assert.False(UIController.Instance.SettingsMenu.UiParent.activeSelf);

@@ -148,7 +148,7 @@ public class MenuListItemSliderAndToggle : MenuListItem
         {
             if (isOn)
             {
-                SetSliderValue(Mathf.Clamp(currentFill += Increment, MinValue, MaxValue));
+                SetSliderValue(Mathf.Clamp(currentFill + Increment, MinValue, MaxValue));
             }
             return true;
         }
@@ -156,7 +156,7 @@ public class MenuListItemSliderAndToggle : MenuListItem
         {
             if (isOn)
             {
-                SetSliderValue(Mathf.Clamp(currentFill -= Increment, MinValue, MaxValue));
+                SetSliderValue(Mathf.Clamp(currentFill - Increment, MinValue, MaxValue));
             }
             return true;
         }
