@@ -182,6 +182,7 @@ public class PositionData
 
         AddType(TileType.Ground);
         RemoveType(TileType.Inaccessible);
+        RemoveType(TileType.Height);
         Area.TilePositions.Add(Position);   
 
         IsEdgecaseOuterWall = false;
