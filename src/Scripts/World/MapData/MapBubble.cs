@@ -291,14 +291,14 @@ public class MapBubble : ScriptableObject
         int combinedProbabily = 0;
         options.ForEach(delegate (LootStashOption x) { combinedProbabily += x.Probability; });
 
-        // Random number between 0 and the combined probability
-        int rand = Mathf.RoundToInt(UnityEngine.Random.value * combinedProbabily);
+        // Random number from 0 up to, but excluding, the combined probability
+        int rand = UnityEngine.Random.Range(0, combinedProbabily);
 
         // check random number with probability of each possible item
         for (int i = 0; i < options.Count; i++)
         {
             LootStashOption today = options[i];
-            if (rand <= today.Probability)
+            if (rand < today.Probability)
             {
                 // item found
                 options.Remove(today);   
