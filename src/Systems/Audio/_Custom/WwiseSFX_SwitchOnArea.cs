@@ -44,7 +44,6 @@ public class WwiseSFX_SwitchOnArea : MonoBehaviour
 
 		SwitchOnArea();
         wwiseEvent.Post(gameObject);
-        AkSoundEngine.PostEvent(wwiseEvent.Name, gameObject);
 	}
 
 	private void SwitchOnArea()
