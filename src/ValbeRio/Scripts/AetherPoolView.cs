@@ -52,6 +52,7 @@ public class AetherPoolView : MonoBehaviour {
 
         if (emblemInstances[(int)element].Key != null && emblemInstances[(int)element].Value > 0) {
             emblemInstances[(int)element] = new KeyValuePair<AetherView, int>(emblemInstances[(int)element].Key, emblemInstances[(int)element].Value + 1);
+            Destroy(prefab);
         } else {
             emblemInstances[(int)element] = new KeyValuePair<AetherView, int>(av, 1);
         }
@@ -69,8 +70,11 @@ public class AetherPoolView : MonoBehaviour {
             }
             instance.Clear();
         }
-        foreach(var instance in emblemInstances) {
-            Destroy(instance.Key);
+        for (int i = 0; i < emblemInstances.Count; i++) {
+            if (emblemInstances[i].Key != null) {
+                Destroy(emblemInstances[i].Key.gameObject);
+            }
+            emblemInstances[i] = new KeyValuePair<AetherView, int>(null, 0);
         }
     }
 }
