@@ -413,7 +413,7 @@ public class DialogueInteractable : Interactable
     /// <returns></returns>
     private DialogueCharacter GetFirstNPCInDialogue(DialogueNodeData currentNode)
     {
-        List<DialogueNodeData> nextNodes = GetNextNode(currentNode, out _, false);
+        List<DialogueNodeData> nextNodes = Dialogue.NodeLinks.Where(x => x.BaseNodeGuid == currentNode.Guid && x.PortName != goBackPortName).SelectMany(l => Dialogue.DialogueNodeData.Where(n => n.Guid == l.TargetNodeGuid)).ToList();
 
         DialogueNodeData result = nextNodes.Find(x => !x.DialogueCharacter.IsMainCharacter);
         if (result != null)
@@ -422,7 +422,7 @@ public class DialogueInteractable : Interactable
         }
         else
         {
-            return GetFirstNPCInDialogue(nextNodes[0]);
+            return nextNodes.Count > 0 ? GetFirstNPCInDialogue(nextNodes[0]) : null;
         }
     }
 
@@ -512,7 +512,7 @@ public class DialogueInteractable : Interactable
                 }
 
                 isEnd = false;
-                return new List<DialogueNodeData>() { SelectStartNode(Dialogue.NodeLinks) };
+                return new List<DialogueNodeData>() { SelectStartNode(Dialogue.NodeLinks.Where(x => x.BaseNodeGuid == Dialogue.NodeLinks[0].BaseNodeGuid).ToList()) };
 
             }
         }
@@ -550,7 +550,7 @@ public class DialogueInteractable : Interactable
                 int baseValueEnd = currentNode.LocalizedText.IndexOf("_", baseValueStart + baseValueLength);
 
                 int baseValue = int.Parse(currentNode.LocalizedText.Substring(baseValueStart + baseValueLength, baseValueEnd - baseValueStart - baseValueLength));
-                int valueLength = (int)(baseValueStart + baseValueLength + Math.Floor(Math.Log10(baseValue) + 1) + 1);
+                int valueLength = baseValueEnd + 1;
 
                 int maxValue = int.Parse(currentNode.LocalizedText.Substring(valueLength, currentNode.LocalizedText.IndexOf("}", valueLength) - valueLength));
                 LevelGenerator.Instance.StabilizeGeneration(baseValue * maxValue);
@@ -577,7 +577,7 @@ public class DialogueInteractable : Interactable
         if (assignEvents)
             AssignEventDetection(selectionStartNode, ref multipliedData);
 
-        nodeData.Remove(nodeData[0]);
+        nodeData.Remove(nodeData.First(x => x.IsMultiplicatorNode == true));
 
         //Add multiplied node at the top
         List<DialogueNodeData> tmp = new List<DialogueNodeData>(nodeData);
@@ -857,9 +857,9 @@ public class DialogueInteractable : Interactable
             return options;
         }
 
-        for (int i = 0; i < maxCount; i++)
+        for (int i = 0; i < maxCount && allPossibleOptions.Count > 0; i++)
         {
-            int randomIndex = (int)(UnityEngine.Random.value * (allPossibleOptions.Count - 1));
+            int randomIndex = UnityEngine.Random.Range(0, allPossibleOptions.Count);
             object selectedOption = allPossibleOptions[randomIndex];
 
             if (selectedOption is MergedPerkInstance)
@@ -1091,7 +1091,7 @@ public class DialogueInteractable : Interactable
         //#0426 -> Campfire / Torment's blessing wrong dialogue display -> happens only in monologues
         if (IsOpeningDialogue())
         {
-            DialogueCharacter temp = GetNextConnectedDialogue().DialogueNodeData.Find(x => x.DialogueCharacter.IsMainCharacter)?.DialogueCharacter;
+            DialogueCharacter temp = GetNextConnectedDialogue()?.DialogueNodeData.Find(x => x.DialogueCharacter.IsMainCharacter)?.DialogueCharacter;
             if (temp != null)
             {
                 return temp;
