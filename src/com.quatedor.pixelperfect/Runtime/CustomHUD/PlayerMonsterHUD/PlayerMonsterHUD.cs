@@ -120,8 +120,11 @@ public class PlayerMonsterHUD : UIDisableBaseClass
         SelectedMonster = selectedMonster;
 
         transform.localPosition = isAboveSelectedMonster ? aboveSelectedPosition : basePosition;
-        BuffContainer.gameObject.transform.localPosition = selectedMonster ? ContaineOffsetWhenSelected : Vector3.zero;
-        BuffContainer.UpdateIcons(selectedMonster);
+        if (BuffContainer != null)
+        {
+            BuffContainer.gameObject.transform.localPosition = selectedMonster ? ContaineOffsetWhenSelected : Vector3.zero;
+            BuffContainer.UpdateIcons(selectedMonster);
+        }
 
         HealthBar?.SetSelected(selectedMonster);
 
