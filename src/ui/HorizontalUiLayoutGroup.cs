@@ -159,7 +159,7 @@ public class HorizontalUiLayoutGroup : MonoBehaviour, ILayoutElement
                     break;
 
                 case Direction.Center:
-                    dx = Root.position.x + lastWidth - bounds.xMin;
+                    dx = Root.position.x + lastWidth - bounds.xMin - MaxWidth * 0.5f;
                     dy = Root.position.y - bounds.yMin;
                     break;
 
