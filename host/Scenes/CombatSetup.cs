@@ -4,7 +4,7 @@ using UnityEngine.Rendering.Universal;
 
 namespace Host
 {
-    /// <summary>The objects of the ControllerScene and the scenes for combat (monsters, skills, buffs, the combat scene: issue 3).</summary>
+    /// <summary>The objects of the ControllerScene and the scenes for combat (monsters, skills, buffs, the combat scene).</summary>
     public static class CombatSetup
     {
         /// <summary>Registers the scenes of this part.</summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace Host
 {
-    /// <summary>The objects of the ControllerScene and the scenes for explore (Pilgrim's Rest, the exploration, tutorial and rest site scenes, the biome: issue 4).</summary>
+    /// <summary>The objects of the ControllerScene and the scenes for explore (Pilgrim's Rest, the exploration, tutorial and rest site scenes, the biome).</summary>
     public static class ExplorationSetup
     {
         /// <summary>Registers the scenes of this part.</summary>

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Host
 {
-    /// <summary>The objects of the ControllerScene and the scenes for tools (cheat menu, combat recorder, bug report, prototype: issue 9).</summary>
+    /// <summary>The objects of the ControllerScene and the scenes for tools (cheat menu, combat recorder, bug report, prototype).</summary>
     public static class ToolsSetup
     {
         /// <summary>The combat recorder's scene (loaded by the cheat menu's "Open Combat Recorder" from the main menu).</summary>

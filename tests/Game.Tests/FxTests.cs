@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Audio by game state, tweens and combat/exploration feedback (issue 8).</summary>
+    /// <summary>Audio by game state, tweens and combat/exploration feedback.</summary>
     public class FxTests
     {
         /// <summary>Runs the action and returns the [audio] (without the prefix) and [camera] lines logged meanwhile (the log still goes to standard output).</summary>

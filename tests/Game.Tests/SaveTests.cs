@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Saves, items and meta progression (issue 6).</summary>
+    /// <summary>Saves, items and meta progression.</summary>
     public class SaveTests
     {
         private static string SaveFile => Path.Combine(Application.persistentDataPath, SaveFileManager.DefaultProfile + ".json");

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Developer tools: bug report, cheat menu, combat recorder, combat prototype (issue 9).</summary>
+    /// <summary>Developer tools: bug report, cheat menu, combat recorder, combat prototype.</summary>
     public class ToolsTests
     {
         /// <summary>Runs the commands and returns the lines logged meanwhile.</summary>

@@ -158,7 +158,7 @@ public class DialogueInteractable : Interactable
 
         if (WasUsedUp)
         {
-            //Experimental fix to pass tutorial if player moved through tutorial without finishing it #0493
+            //Experimental fix to pass tutorial if player moved through tutorial without finishing it
             if (ExplorationController.Instance != null && ExplorationController.Instance.CurrentArea == EArea.ShopTutorial)
             {
                 if (DialogueCharacter != null)
@@ -1082,13 +1082,13 @@ public class DialogueInteractable : Interactable
 
     private DialogueCharacter FindMainCharacter(ref HashSet<DialogueCharacter> characters, bool isOpeningDialogue)
     {
-        //#0383 -> Afflictor Fights
+        //Afflictor Fights
         if (characters.Where(x => x.IsMainCharacter).ToArray().Length > 0)
         {
             return characters.First(x => x.IsMainCharacter);
         }
 
-        //#0426 -> Campfire / Torment's blessing wrong dialogue display -> happens only in monologues
+        //Campfire / Torment's blessing wrong dialogue display -> happens only in monologues
         if (IsOpeningDialogue())
         {
             DialogueCharacter temp = GetNextConnectedDialogue()?.DialogueNodeData.Find(x => x.DialogueCharacter.IsMainCharacter)?.DialogueCharacter;
