@@ -12,7 +12,7 @@ public class PassiveAddDotDamageToDebuff : PassiveEffect
         var stacks = instance.Target.BuffManager.GetBuffStacks(Buff);
         if (stacks > 0)
         {
-            CombatTimeline.Instance.AddCombatTrigger(new DelegateStackTrigger(DotDamage, instance.Target, instance.Target, Damage * stacks, 0.4f));
+            CombatTimeline.Instance.AddCombatTrigger(new DelegateStackTrigger(DotDamage, instance.Owner, instance.Target, Damage * stacks, 0.4f));
         }
     }
 
