@@ -78,9 +78,9 @@ public class PlayerPrefsManager : MonoBehaviour
             playerPrefs.PlayerPrefsFloat = pp.PlayerPrefsFloat;
             playerPrefs.PlayerPrefsString = pp.PlayerPrefsString;
         }
-        SaveInternal();
         instance = this;
         CheckSteamCloudForNewSettings();
+        SaveInternal();
     }
 
     void CheckSteamCloudForNewSettings()
