@@ -78,6 +78,8 @@ public class SettingsMenu : MonoBehaviour
 
 		AvailableLanguagesList.OnSelectionCancelled = CloseLanguageSelection;
         AvailableLanguagesList.OnItemSelected = HandleLanguageSelected;
+        ResolutionSelectionItem.OnItemSelected.AddListener(_ => OpenResolutionSelection());
+		LanguageSelectionItem.OnItemSelected.AddListener(_ => OpenLanguageSelection());
 
 		DataTrackingDisclaimer.gameObject.SetActive(true);
         UiParent.SetActive(false);
@@ -123,14 +125,12 @@ public class SettingsMenu : MonoBehaviour
 		WindowedModeItem.SetState(ScreenSettingsController.Instance.IsWindowed, false);
 
 		CurrentResolutionText.text = GetCurrentResolutionText();
-        ResolutionSelectionItem.OnItemSelected.AddListener(_ => OpenResolutionSelection());
 
 		ScreenShakeItem.SetState(ScreenSettingsController.Instance.IsScreenShakeEnabled, false);
 
 		SkipBaseIntroItem.SetState(GameSettingsController.Instance.SkipTutorial, false);
         DisableTutorialPopUpsItem.SetState(GameSettingsController.Instance.DisableDynamicTutorials, false);
 
-		LanguageSelectionItem.OnItemSelected.AddListener(_ => OpenLanguageSelection());
 		CurrentLanguageText.text = GetCurrentLanguageText();
 		
 		AllowDataTrackingItem.SetState(GameSettingsController.Instance.AllowDataTracking, false);
