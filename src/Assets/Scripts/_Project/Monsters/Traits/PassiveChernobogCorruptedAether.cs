@@ -76,12 +76,12 @@ public class PassiveChernobogCorruptedAether : PassiveEffect
                                 pickedActions.RemoveAt(i);
                             }
                         }
+                    }
 
-                        if (!IsPreview())
-                        {
-                            // Remove all the passive modifiers gained through Corrupted that came from this arm.
-                            skillInstance.Corrupted.RemoveModifiersFromSourceMonster(instance.Owner);
-                        }
+                    if (!IsPreview())
+                    {
+                        // Remove all the passive modifiers gained through Corrupted that came from this arm.
+                        skillInstance.Corrupted.RemoveModifiersFromSourceMonster(instance.Owner);
                     }
                 }
             }
