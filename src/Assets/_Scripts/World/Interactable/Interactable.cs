@@ -120,17 +120,15 @@ public abstract class Interactable : MonoBehaviour
     #region Public Methods
     public void StartBaseInteraction()
     {
+        // Because the function is virtual the derived class can override it, which we don't want to here
+        // As a failsafe, if somewhere a interactable script forgets to call the StartInteraction, we multicast here
+        // the OnStartInteraction 
         OnStartInteraction.Invoke();
         StartInteraction();
     }
 
     protected virtual void StartInteraction()
     {
-        // Because the function is virtual the derived class can override it, which we don't want to here
-        // As a failsafe, if somewhere a interactable script forgets to call the StartInteraction, we multicast here
-        // the OnStartInteraction 
-        OnStartInteraction.Invoke();
-
         RemoveAsCameraTarget();
     }
 

@@ -149,7 +149,7 @@ public class DialogueInteractable : Interactable
 
     public void ForceStart()
     {
-        this.StartInteraction();
+        this.StartBaseInteraction();
     }
 
     public override void LoadInteraction(SerializableInteractable loadedData)
