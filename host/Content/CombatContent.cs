@@ -207,6 +207,8 @@ namespace Host
                 GameObject thickSkin = MakeTrait(3302, "Thick Skin", "Defense +1.", EStat.Defense, 1f);
                 GameObject keenEye = MakeTrait(3303, "Keen Eye", "Critical chance +10%.", EStat.CritChance, 0.1f);
                 GameObject kindled = MakeTrait(3304, "Kindled", "Fire damage +3.", EStat.FireDamageModifier, 3f);
+                GameObject tidal = MakeTrait(3305, "Tidal", "Water damage +3.", EStat.WaterDamageModifier, 3f);
+                GameObject stonebound = MakeTrait(3306, "Stonebound", "Earth damage +3.", EStat.EarthDamageModifier, 3f);
 
                 // Player monsters
                 PlayerMonsters.Add(MakeMonster(3400, "Cherufe", EElement.Fire, 40, new[] { fireball, ignite }, ferocity, powerType, EElement.Water, EElement.Earth));
@@ -237,11 +239,12 @@ namespace Host
                 lurking.AmbushMonsterTriggerMultiplier = 3f;
                 lurking.TimePointWhenYouCanStartParrying = 0.5f;
 
-                // The skill pools of the types: every action and trait (the level-up choice takes what a monster can use)
+                // The skill pools of the types: every action and trait (the level-up choice takes what a monster can use; a monster
+                // keeps up to four traits and is offered three new ones)
                 foreach (MonsterType monsterType in Types)
                 {
                     monsterType.Actions = new List<GameObject> { fireball, ignite, tide, mend, rockSlam, harden, gust, rally, hex, quake }.Concat(levelUpActions).Select(x => x.GetComponent<BaseAction>()).ToList();
-                    monsterType.Traits = new[] { toughness, ferocity, thickSkin, keenEye, kindled }.Select(x => x.GetComponent<Trait>()).ToList();
+                    monsterType.Traits = new[] { toughness, ferocity, thickSkin, keenEye, kindled, tidal, stonebound }.Select(x => x.GetComponent<Trait>()).ToList();
                 }
 
                 AllMonsters.AddRange(PlayerMonsters);
