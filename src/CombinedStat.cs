@@ -363,7 +363,7 @@ public class CombinedStat
             {
                 break;
             }
-            Stack.Add(new(other.Stack[i].SourceMonster, other.Stack[i].Source, -other.Stack[i].Value, EModifyType.Add));
+            Stack.Add(new(other.Stack[i].SourceMonster, other.Stack[i].Source, -other.Stack[i].ModifiedDelta, EModifyType.Add));
         }
 
         RecalculateTotal();
