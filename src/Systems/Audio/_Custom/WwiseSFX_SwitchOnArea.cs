@@ -59,6 +59,9 @@ public class WwiseSFX_SwitchOnArea : MonoBehaviour
 			case EArea.ForbiddenFortress:
 				ForbiddenFortress_Switch.SetValue(gameObject);
 				break;
+			case EArea.GardenDistrict:
+				GardenDistrict_Switch.SetValue(gameObject);
+				break;
 			default:
 				break;
 		}
