@@ -200,7 +200,7 @@ public class CheatValueMenu : MonoBehaviour
 			if (Enum.TryParse(UIController.Instance.Cheats.MonsterStatsMenu.MenuList.CurrentSelected.Text.text,
 				    out EStat stat))
 			{
-				passive.ModifyStat(modifyType, stat , (int)value);
+				passive.ModifyStat(modifyType, stat , value);
 			}
 			
 			monster.Stats.Calculate(true);

@@ -152,6 +152,12 @@ namespace Game.Tests
             Assert.Contains("Current Mode is: Divide", GameHost.Screen());
             Pick(cheats.ValueMenu.MenuList, "2");
             Assert.Equal(maxHealth / 2, current.Stats.MaxHealth.ValueInt);
+            // A float stat is offered fractions: DebuffMitigation + 0.05
+            float mitigation = current.Stats.DebuffMitigation.Value;
+            Cheat("Change Stat(s) for Player");
+            Pick(cheats.MonsterStatsMenu.MenuList, "DebuffMitigation");
+            Pick(cheats.ValueMenu.MenuList, "0.05");
+            Assert.Equal(mitigation + 0.05f, current.Stats.DebuffMitigation.Value, 3);
             Cheat("Grant Action");
             Run("Confirm", "Confirm");
             Assert.Equal(actions + 1, current.SkillManager.Actions.Count);

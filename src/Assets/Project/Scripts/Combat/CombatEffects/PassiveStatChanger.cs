@@ -4,18 +4,18 @@ using UnityEngine;
 
 public class PassiveStatChanger : PassiveEffect
 {
-	private Dictionary<EStat, Tuple<EModifyType, int>> changedStats;
+	private Dictionary<EStat, Tuple<EModifyType, float>> changedStats;
 
 	private void Start()
 	{
-		changedStats = new Dictionary<EStat, Tuple<EModifyType, int>>();
+		changedStats = new Dictionary<EStat, Tuple<EModifyType, float>>();
 	}
 
-	public void ModifyStat(EModifyType modifyType, EStat stat, int value)
+	public void ModifyStat(EModifyType modifyType, EStat stat, float value)
 	{
 		if (changedStats == null)
 		{
-			changedStats = new Dictionary<EStat, Tuple<EModifyType, int>>();
+			changedStats = new Dictionary<EStat, Tuple<EModifyType, float>>();
 		}
 
 		if (changedStats.ContainsKey(stat))
@@ -56,7 +56,7 @@ public class PassiveStatChanger : PassiveEffect
 	{
 		if (changedStats != null)
 		{
-			foreach (KeyValuePair<EStat, Tuple<EModifyType, int>> item in changedStats)
+			foreach (KeyValuePair<EStat, Tuple<EModifyType, float>> item in changedStats)
 			{
 				switch (item.Value.Item1)
 				{
@@ -75,7 +75,7 @@ public class PassiveStatChanger : PassiveEffect
 	{
 		if (changedStats != null)
 		{
-			foreach (KeyValuePair<EStat, Tuple<EModifyType, int>> item in changedStats)
+			foreach (KeyValuePair<EStat, Tuple<EModifyType, float>> item in changedStats)
 			{
 				switch (item.Value.Item1)
 				{
