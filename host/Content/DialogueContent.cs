@@ -271,7 +271,7 @@ namespace Host
             merchantPrefab.GetComponent<DialogueInteractable>().Dialogue = g.Container;
         }
 
-        /// <summary>The Cook: experience for a chosen monster, a dish for a fire monster, or a refusal that cleanses corruption.</summary>
+        /// <summary>The Cook: experience for a chosen monster, a dish (worthiness) for a fire monster, or a refusal that cleanses corruption.</summary>
         public static GameObject CookPrefab
         {
             get
@@ -294,8 +294,9 @@ namespace Host
                 DialogueNodeData refuse = DialogueGraph.OnOpen(g.Node(c.Siriux, "No, thank you."), m.RefuseEvent);
                 DialogueNodeData who = g.Node(c.Cook, "Who gets the stew?", true);
                 DialogueNodeData monster = DialogueGraph.OnOpen(g.Multiplicator(c.Siriux, "{option}", NodeType.PlayerMonster, 3, EElement.Wild), m.GrantRandomEXP);
-                DialogueNodeData spiceAnswer = g.Node(c.Cook, "Ha! Fire-blooded ones always ask for more. I fed {int_2_5} of them today.");
-                g.Start(offer).Link(offer, feed, spicy, refuse).Link(feed, who).Link(who, monster).Link(spicy, spiceAnswer);
+                DialogueNodeData spiceAnswer = g.Node(c.Cook, "Ha! Fire-blooded ones always ask for more. I fed {int_2_5} of them today.", true);
+                DialogueNodeData fireMonster = DialogueGraph.OnOpen(g.Multiplicator(c.Siriux, "{option}", NodeType.PlayerMonster, 3, EElement.Fire), m.GrantWorthiness);
+                g.Start(offer).Link(offer, feed, spicy, refuse).Link(feed, who).Link(who, monster).Link(spicy, spiceAnswer).Link(spiceAnswer, fireMonster);
                 c.CookPrefab.GetComponent<DialogueInteractable>().Dialogue = g.Container;
                 m.AfterEventDialogue = AfterEvent("Cook_After", 401, c.Cook, "The pot is empty. Safe travels!", "I cooked for {int_12_48} travellers today.");
                 return c.CookPrefab;

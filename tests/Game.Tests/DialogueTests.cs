@@ -156,6 +156,34 @@ namespace Game.Tests
         }
 
         /// <summary>
+        /// The second zone's NPC is the Cook: the spices option (there for a fire monster) leads to a choice of the fire monsters,
+        /// and the one picked gains the Cook's worthiness; the event ends. Starting the talk tells its listeners once.
+        /// </summary>
+        [Fact]
+        public void TheCooksSpicesGiveTheChosenFireMonsterWorthinessAndEndTheEvent()
+        {
+            ReachTheSecondZone();
+            CookDialogueEventManager cook = Assert.IsType<CookDialogueEventManager>(LevelGenerator.Instance.PropGenerator.NPCEvents.Single().GetComponent<NPCDialogueEventManager>());
+            DialogueInteractable interactable = cook.GetComponent<DialogueInteractable>();
+            Monster cherufe = MonsterManager.Instance.Active.Single(x => x.SkillManager.GetElements(EMonsterShift.Auto).Contains(EElement.Fire));
+            int worthiness = cherufe.Worthiness.CurrentWorthiness, starts = 0;
+            interactable.OnStartInteraction.AddListener(() => starts++);
+
+            WalkUpTo(cook.gameObject);
+            GameHost.Execute("Interact");
+            EngineHost.Step(60);
+            Assert.Equal(1, starts);
+            foreach (string command in new[] { "Navigate 0 -1", "wait 30", "Confirm", "wait 60", "Confirm", "wait 60" }) // the spices, the Cook's answer
+                GameHost.Execute(command);
+            Assert.Contains("Cherufe", GameHost.Screen());
+            foreach (string command in new[] { "Confirm", "wait 60", "Confirm", "wait 60" })
+                GameHost.Execute(command);
+            Assert.Equal(worthiness + 20, cherufe.Worthiness.CurrentWorthiness);
+            Assert.True(interactable.WasUsedUp);
+            Assert.True(GameStateManager.Instance.IsExploring);
+        }
+
+        /// <summary>
         /// A one-line dialogue (the used pentagram's after-event line) ends on Confirm and gives control back with the HUD shown.
         /// The player walks there through the walls (the cheat menu's third entry, "Deactivate Player Collider").
         /// </summary>
